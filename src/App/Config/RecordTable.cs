@@ -1,0 +1,809 @@
+using System.Collections.Generic;
+using System.IO;
+using App.Core;
+using Decoding;
+
+namespace App.Config
+{
+	/// <summary>
+	/// Loads labels and source line information from a symbol file
+	/// </summary>
+	public class RecordTable
+	{
+		// <summary>
+		/// Labels keyed by physical (paged) address
+		/// </summary>
+		public Dictionary<int, Record> EntriesByAddress;
+		// <summary>
+		/// Find the label from the memory address
+		/// </summary>
+		public Dictionary<int, Record> EntriesById;
+		// <summary>
+		/// Find the label using the name string
+		/// </summary>
+		public Dictionary<string, Record> EntriesByName;
+
+		public int EntryCount;
+		public int SpareValue;
+		public Record FirstEntry;
+		public Record LastAdded;
+
+		/// <summary>
+		/// Construct object to handle the label tables
+		/// </summary>
+		public RecordTable()
+		{
+			// Initialise the Arrays
+			EntriesByAddress = new Dictionary<int, Record>();
+			EntriesById = new Dictionary<int, Record>();
+			EntriesByName = new Dictionary<string, Record>();
+			EntryCount = 0;
+		}
+
+		
+		// <summary>
+		/// Find the given label by name
+		/// </summary>
+		public Record FindByName(string what)
+		{
+			Record value;
+			if (EntriesByName.TryGetValue(what, out value))
+			{
+				return value;
+			}
+
+			return null;
+		}
+
+		// <summary>
+		/// Store a label
+		/// </summary>
+		public Record AddEntry(string name, int address, int page, ResultCode type, uint type2)
+		{
+			Record bpn = new Record();
+			LastAdded         = bpn;
+			bpn.flags         = type2;
+			bpn.address       = address;
+			bpn.page          = page;
+			bpn.type          = type;
+			bpn.name          = name;
+			bpn.upperName     = name.ToUpper();
+
+			// Names are unique case-insensitively; a second label with the same upper-cased name
+			// is not stored and null is returned, so callers must handle null.
+			if (!EntriesByName.ContainsKey(name.ToUpper()))
+			{
+				EntriesByName.Add(name.ToUpper(), bpn);
+				EntryCount++;
+			}
+			else
+			{
+				return null; // alias
+			}
+
+			// Labels of type Failed are kept by name only and never become visible through address
+			// lookups.
+			if (type != ResultCode.Failed)
+			{
+				// Only type 0 labels are keyed by page; the first label seen for a page or address
+				// wins and later ones are ignored.
+				if ((int)type == 0 && !EntriesByAddress.ContainsKey(page))
+				{
+					EntriesByAddress.Add(page, bpn);
+				}
+
+				if (!EntriesById.ContainsKey(address))
+				{
+					EntriesById.Add(address, bpn);
+				}
+			}
+
+			return bpn;
+		}
+
+		// <summary>
+		/// Find the label in the memory location
+		/// </summary>
+		private string GetLabel(int name)
+		{
+			Record value;
+			if (EntriesById.TryGetValue(name, out value))
+			{
+				return value.name;
+			}
+
+			return null;
+		}
+
+		/// <summary>
+		/// Return the label name of this routine
+		/// </summary>
+		public unsafe string ResolveName(int address, bool calling)
+		{
+			// Splits a 16-bit address into a 3-bit slot (8 slots of 8K) and a 13-bit offset; e.g.
+			// 0xC123 gives slot 6, offset 0x0123.
+			int bpage   = (address >> 13) & 0x07;
+			int baddress = address & 0x1fff;
+		   
+			int bx = Emulator.Memory.currentpagingram[bpage];
+
+			// A slot value of 0xff falls back to bank 0 or 1 by the low bit of the slot, so slots
+			// 0..7 map to 0,1,0,1,...
+			if (bx == 0xff)
+			{
+				bx = (address / 0x2000) & 0x01;
+			}
+
+			// Physical address is bank times 8K plus offset; e.g. bank 5, offset 0x0123 gives
+			// 0xA123, the key used by EntriesByAddress.
+			int testx = bx * 0x2000 + baddress;
+
+			Record value = null;
+
+			// When paging has been altered, the lookup uses the plain 16-bit address in
+			// EntriesById instead of the paged address.
+			if (Emulator.PagingAltered)
+			{
+				if (EntriesById.TryGetValue(address, out value))
+				{
+					if (calling)
+					{
+						return value.name;
+					}
+
+					return value.name;
+				}
+				else
+				{
+					return null;
+				}
+			}
+
+			if (EntriesByAddress.TryGetValue(testx, out value))
+			{
+				if (calling)
+				{
+					return value.name;
+				}
+
+				return value.name;
+			}
+			else
+			{
+				return null;
+			}
+		}
+
+		// <summary>
+		// load labels from a plain hex format file
+		// </summary>
+		public static void ReadHexRecords()
+		{
+			if (Emulator.breakpointFile == null)
+			{
+				return;
+			}
+
+			byte[] bytes;
+			try
+			{
+				bytes = File.ReadAllBytes(Emulator.breakpointFile);
+			}
+			catch
+			{
+				return;
+			}
+
+			int index = 0;
+			while (index < bytes.Length)
+			{
+				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
+					index++;// ignore leading whitespace
+				if (index >= bytes.Length)
+					break;
+
+                int address = 0;			
+                char c;
+				while (index < bytes.Length)
+				{
+					c = (char)bytes[index];
+					if (c >= '0' && c <= '9')
+					{
+						// Each hex digit shifts in four bits; parsing stops at the first non-hex
+						// byte, so a missing field gives 0.
+						address <<= 4;
+						address |= c - '0';
+					}
+					else if (c >= 'a' && c <= 'f')
+					{
+						address <<= 4;
+						address |= c - 'a' + 10;
+					}
+					else if (c >= 'A' && c <= 'F')
+					{
+						address <<= 4;
+						address |= c - 'A' + 10;
+					}
+					else
+					
+						    break;
+					
+					index++;
+				}
+				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
+					index++;// ignore whitespace
+				int page = 0;
+				while (index < bytes.Length)
+				{
+					c = (char)bytes[index];
+					if (c >= '0' && c <= '9')
+					{
+						page <<= 4;
+						page |= c - '0';
+					}
+					else if (c >= 'a' && c <= 'f')
+					{
+						page <<= 4;
+						page |= c - 'a' + 10;
+					}
+					else if (c >= 'A' && c <= 'F')
+					{
+						page <<= 4;
+						page |= c - 'A' + 10;
+					}
+					else
+					
+						    break;
+					
+					index++;
+				}
+				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
+					index++;// ignore whitespace
+				int type = 0;
+				while (index < bytes.Length)
+				{
+					c = (char)bytes[index];
+					if (c >= '0' && c <= '9')
+					{
+						type <<= 4;
+						type |= c - '0';
+					}
+					else if (c >= 'a' && c <= 'f')
+					{
+						type <<= 4;
+						type |= c - 'a' + 10;
+					}
+					else if (c >= 'A' && c <= 'F')
+					{
+						type <<= 4;
+						type |= c - 'A' + 10;
+					}
+					else
+					
+						    break;
+					
+					index++;
+				}
+				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
+					index++;// ignore whitespace
+				string lab = StringDecryptor.Text69();
+				while (index < bytes.Length && (bytes[index] != '\n' && bytes[index] != '\r'))
+				{
+					// The label runs to the end of the line, so it may contain spaces.
+					lab = lab + (char) bytes[index++];
+				}
+
+				lab = lab.ToUpper();
+				Emulator.asmLabels.AddEntry(lab, (address & 0xffff), page, (ResultCode) type, 0);
+			}
+		}
+		public static long ParseHex(string x)
+		{
+			string hexstring = StringDecryptor.Text76();
+			int index = 0;
+			long value = 0;
+			while (index < x.Length)
+			{
+				char c = x[index++];
+				int pos = hexstring.IndexOf(c);
+				if (pos < 0)
+				{
+					// Parsing stops at the first character not found in the digit string and
+					// returns what was read so far; an empty string gives 0.
+					return value;
+				}
+
+				value <<= 4;
+				value += pos;
+			}
+
+			return value;
+		}
+
+		//Read Labels in from a file section
+		public static int ReadEntryRows(string[] breaklines, int ib)
+		{
+			for (; ib < breaklines.Length; ib++)
+			{
+				string br = breaklines[ib];
+				// A row starting with '[' ends the section; the index of that row is returned so
+				// the caller resumes there. An empty row throws here.
+				if (br[0] == '[') // new section??
+					return ib;
+
+				// Rows need at least four space-separated fields: address, page, type and name;
+				// fewer throws.
+				string[] comps = br.Split(' ');
+
+
+				string sAddress = comps[0];
+				string sPage    = comps[1];
+				string stype    = comps[2];
+				string name     = comps[3].ToUpper();
+
+				Emulator.asmLabels.AddEntry(name, (int)ParseHex(sAddress) & 0xffff, (int)ParseHex(sPage), (ResultCode)ParseHex(stype), 0);
+			}
+			
+			return ib;
+		}
+		//Load the listed source files
+		public static int LoadTextFiles(string[] breakLines, int ib)
+		{
+			for (; ib < breakLines.Length; ib++)
+			{
+				string br = breakLines[ib];
+				if (br[0] == '[') // new section??
+					return ib;
+
+				Emulator.breakpointFiles.Add(br);
+				
+				string[] filelines;
+				try
+				{
+					filelines = File.ReadAllLines(br);
+				}
+				catch
+				{
+					filelines    = new string[1];
+					filelines[0] = StringDecryptor.Text398();
+				}
+				
+				// expand tabs to 4 column tab stops
+				for (int ib1 = 0; ib1 < filelines.Length; ib1++)
+				{
+					string csa = filelines[ib1];
+
+					while (true)
+					{
+						int i1 = csa.IndexOf('\t');
+						if (i1 < 0)
+						{
+							break;
+						}
+
+						csa       = csa.Remove(i1, 1);
+						// Spaces needed to reach the next multiple of 4; e.g. a tab at column 5
+						// gives (8>>2)*4-5 = 3. At a multiple of 4 the result is 0, so a full 4
+						// are inserted.
+						int insertnumber = (i1 + 3 >> 2) * 4 - i1;
+						
+						if (insertnumber == 0)
+						{
+							insertnumber += 4;
+						}
+
+						for (int ir = 0; ir < insertnumber; ir++)
+						{
+							// Inserts one text per step at the same position, so insertnumber
+							// copies end up at i1.
+							csa = csa.Insert(i1, StringDecryptor.Text92());
+						}
+
+						// i1 is recomputed from IndexOf on the next pass, so this update has no
+						// effect on the loop.
+						i1 += insertnumber;
+					}
+
+					filelines[ib1] = csa;
+				}
+
+				Emulator.breakpointtext.Add(filelines);
+			}
+			
+			return ib;
+		}
+
+		
+		// <summary>
+		/// Map memory addresses to source file lines
+		/// </summary>
+		public static int ReadSlotRows(string[] breakLines, int ib)
+		{
+			for (; ib < breakLines.Length; ib++)
+			{
+				string br = breakLines[ib];
+				if (br[0] == '[') // new section??
+					return ib;
+
+				string[] sp = br.Split(' ');
+				string   sp0 = sp[0];
+				string   sp1 = sp[1];
+				string   sp2 = sp[2].ToUpper();
+
+
+				Slot bcpl = new Slot();
+				bcpl.address = (int)ParseHex(sp0);
+				bcpl.line = (int)ParseHex(sp1);
+				bcpl.file = (int)ParseHex(sp2);
+				// The file index must refer to a file already loaded from the source file section,
+				// so that section must come first or this throws.
+				bcpl.fileName = Emulator.breakpointFiles[bcpl.file];
+				// Add to the line numbers it appears
+
+				Emulator.asmLines[bcpl.address] = bcpl;
+
+				// Packs file index into bits 22 and up and line into the low 22 bits, e.g. file 2,
+				// line 0x10 gives 0x800010; lines must stay below 0x400000 or they collide with
+				// the file field.
+				uint lnum2 = (uint) (bcpl.file << 22 | bcpl.line);
+
+				int k;
+
+				// Keeps the first address seen for each file and line, so a line maps to its
+				// lowest-listed address.
+				if (!Emulator.asmLabelsLines.TryGetValue(lnum2, out k))
+				{
+					Emulator.asmLabelsLines.Add(lnum2, bcpl.address);
+				}
+			}
+
+			return ib;
+		}
+
+		public static void ParseDescriptors(string[] symlis,
+													out Dictionary<string, Descriptor> brks)
+		{
+			brks = new Dictionary<string, Descriptor>();
+			
+			Dictionary<string, bool> outp;
+			outp = new Dictionary <string, bool>();
+
+			int lindex = 0;
+			while (lindex < symlis.Length)
+			{
+				string lin = symlis[lindex++];
+
+				// Every line must split into at least eight fields, and nine when the eighth is
+				// non-empty, or indexing throws.
+				string[] ws = lin.Split(new[] {'=', ';', ',', ':'});
+				
+				string name      = ws[0].Trim();
+				string address   = ws[1].Trim();
+				string symtype   = ws[2].Trim();
+				string value     = ws[3].Trim();
+				string val1      = ws[4].Trim();
+				string src       = ws[5].Trim();
+				string textpager = ws[6].Trim();
+				string desc      = ws[7].Trim();
+				
+				string bpdescription = string.Empty;
+				if (!string.IsNullOrEmpty(desc))
+				{
+					bpdescription = ws[8].Trim(); //not used yet
+				}
+
+				if (address[0] == '$')
+				{
+					address = address.Substring(1);
+				}
+
+				long addy = ParseHex(address);
+				long phyy = addy;
+				
+				if (!string.IsNullOrEmpty(textpager))
+				{
+					bool old;
+					if (outp.TryGetValue(textpager, out old) == false)
+					{
+						outp.Add(textpager, true);
+					}
+				}
+				else
+				{
+					if (name.StartsWith(StringDecryptor.Text399()) && name.EndsWith(StringDecryptor.Text400()))
+					{
+						string[] sp = name.Split(new []{'_'});
+						string sssp3 = sp[3];
+
+						int bankno = -1;
+						if (int.TryParse(sssp3, out bankno))
+						{
+							Descriptor qs = new Descriptor();
+							qs.Name = name;
+							qs.Index = bankno; 
+							qs.Address = (int) addy;
+
+							Descriptor comtmp2;
+							if (!brks.TryGetValue(name, out comtmp2))
+							{
+								brks.Add(name, qs);
+							}
+						}
+					}
+					else if (name.StartsWith(StringDecryptor.Text401()) && name.EndsWith(StringDecryptor.Text400()))
+					{
+						string[] sq = name.Split(new[] {'_'});
+						string sssq = sq[3];
+
+						int intsize = -1;
+
+						if (int.TryParse(sssq, out intsize))
+						{
+							Descriptor qs = new Descriptor();
+							qs.Name    = name;
+							// The number in the name is doubled to give the bank index.
+							qs.Index   = intsize * 2;
+							qs.Address = (int) addy;
+
+							Descriptor comtmp2;
+							if (brks.TryGetValue(name, out comtmp2) == false)
+							{
+								brks.Add(name, qs);
+							}
+						}
+					}
+					else if (name.StartsWith(StringDecryptor.Text402()) && name.EndsWith(StringDecryptor.Text400()))
+					{
+						Descriptor qs = new Descriptor();
+
+						qs.Name    = name;
+						// Index -1 marks a descriptor with no bank yet; ApplyDescriptors resolves
+						// it from another descriptor whose name contains the same page text.
+						qs.Index   = -1;
+						qs.Address = (int) addy;
+
+						Descriptor comtmp2;
+						if (brks.TryGetValue(name, out comtmp2) == false)
+						{
+							brks.Add(name, qs);
+						}
+					}
+				}
+			}
+		}
+
+		
+		//So we can do both global and logical page numbering
+		// <summary>
+		/// Add the labels of a descriptor format file
+		/// </summary>
+		public static void ApplyDescriptors(string[] symlis)
+		{
+			Dictionary<string, Descriptor> qqq;
+			// Descriptors are collected in a first pass so every line can be resolved to a bank
+			// regardless of file order.
+			ParseDescriptors(symlis, out qqq);
+
+			int ib = 0;
+			while (ib < symlis.Length)
+			{
+				string lin1 = symlis[ib++];
+
+				string[] ws = lin1.Split(new[] {'=', ';', ',', ':'});
+				
+				string name		 = ws[0].Trim();
+				string address   = ws[1].Trim();
+				string symtype   = ws[2].Trim();
+				string value     = ws[3].Trim();
+				string val1      = ws[4].Trim();
+				string src       = ws[5].Trim();
+				string textpager = ws[6].Trim();
+				string desc      = ws[7].Trim();
+				
+				string bpdescription = string.Empty;
+				
+				if (!string.IsNullOrEmpty(desc))
+				{
+					bpdescription = ws[8].Trim();
+				}
+
+				if (address[0] == '$')
+				{
+					address = address.Substring(1);
+				}
+				
+				long hexaddy = ParseHex(address);
+				long phyy    = hexaddy;
+
+				if (textpager.ToUpper().StartsWith(StringDecryptor.Text404()))
+				{
+					string[] sp = textpager.Split(new []{'_'});
+					string sssp1 = sp[1];
+					int ssdint = 0;
+					if (int.TryParse(sssp1, out ssdint) == false)
+					{
+						phyy = hexaddy;
+					}
+					else
+					{
+						// Physical address is the 8K offset placed in the named bank; e.g. bank 3
+						// and address 0xC010 give 0x0010 + 0x6000 = 0x6010.
+						int locad   = (int) hexaddy & 0x1fff;
+						phyy = locad + (ssdint * 0x2000);
+					}
+				}
+				else
+				{
+					string qqname = StringDecryptor.Text402() + textpager + StringDecryptor.Text400();
+					Descriptor qel;
+					if (qqq.TryGetValue(qqname, out qel))
+					{
+						if (qel.Index == -1)
+						{
+							// If several descriptors match, the last one enumerated wins.
+							foreach (var ssssq in qqq)
+							{
+								Descriptor sqw = ssssq.Value;
+								if (sqw.Name.Contains(textpager) && sqw.Index != - 1)
+								{
+									qel.Index = sqw.Index;
+									int xls = (int)hexaddy & 0x1fff;
+									phyy = (xls + (sqw.Index * 0x2000));
+								}
+							}
+						}
+						else
+						{
+							int locad   = (int) hexaddy & 0x1fff;
+							phyy = locad + (qel.Index * 0x2000);
+						}
+					}
+				}
+
+				if (name.StartsWith(StringDecryptor.Text405()))
+				{
+					name = name.Substring(1);
+				}
+
+				ResultCode lt = ResultCode.Failed;
+				if (symtype == StringDecryptor.Text406())
+				{
+					lt = ResultCode.Pending;
+				}
+
+				if (symtype == StringDecryptor.Text407())
+				{
+					lt = ResultCode.Success;
+				}
+
+				Record bpline;
+				// The logical address goes to EntriesById and the physical one to
+				// EntriesByAddress.
+				bpline = Emulator.asmLabels.AddEntry(name, (int)hexaddy, (int)phyy, lt, 0);
+
+				if (bpline != null && !string.IsNullOrEmpty(desc))
+				{
+					int filethen = -1;
+					// A non-numeric file index is treated as none.
+					if (!string.IsNullOrEmpty(bpdescription)
+						&& !int.TryParse(bpdescription, out filethen))
+					{
+						filethen = -1;
+					}
+
+					bpline.srccodefilename = desc;
+
+					if (filethen != -1)
+					{
+						bpline.fileIndex = filethen;
+					}
+				}
+			}
+
+
+		}
+
+		public static void LoadData(bool singlefile = false)
+		{
+			if (Emulator.breakpointFile == null)
+			{
+				return;
+			}
+
+			string[] breaklines;
+			try
+			{
+				breaklines = File.ReadAllLines(Emulator.breakpointFile);
+			}
+			catch
+			{
+				return;
+			}
+
+			if (singlefile == true)
+			{
+				ApplyDescriptors(breaklines);
+				return;
+			}
+			
+			
+			if (breaklines.Length == 0 || !breaklines[0].StartsWith(StringDecryptor.Text409()))
+			{
+				// Old plain hex format
+				ReadHexRecords();
+			    return;
+			}
+				// load a new format file with some special sections
+			int ib = 0;
+			bool cleared = false;
+			while (ib < breaklines.Length)
+			{
+				// The && binds only to the second test, so the first section header always clears
+				// the tables, while the other clears them only once.
+				if (breaklines[ib] == StringDecryptor.Text410() || breaklines[ib] == StringDecryptor.Text411() && !(cleared))
+				{
+					cleared = true;
+					// 256 banks of 8K slots, one per physical address.
+					Emulator.asmLines = new Slot[0x2000 * 0x100];
+
+					Emulator.breakpointFiles = new List<string>();
+					Emulator.breakpointtext = new List<string[]>();
+					Emulator.asmLabelsLines = new Dictionary<uint, int>();
+				}
+				if (breaklines[ib] == StringDecryptor.Text412())
+				{
+					ib++;
+					ib = ReadEntryRows(breaklines, ib);
+				}
+				else if(breaklines[ib] == StringDecryptor.Text410())
+				{
+					ib++;
+					ib = LoadTextFiles(breaklines, ib);
+				}
+				else if(breaklines[ib] == StringDecryptor.Text411())
+				{
+					ib++;
+					ib = ReadSlotRows(breaklines, ib);
+				}
+				else if(breaklines[ib] == StringDecryptor.Text413())
+				{
+					break;
+				}
+			}
+
+			// finally populate the blanks
+			Slot cl = null;
+			int sizeOfBnks = 0;
+			// Finds the highest filled slot; filling stops below it, and stays empty if no slots
+			// are filled.
+			for (int i = 0; i < 0x2000 * 0x100; i++)
+			{
+				if (Emulator.asmLines[i] != null)
+					sizeOfBnks = i;
+			}
+
+			for (int i = 0; i < sizeOfBnks; i++)
+			{
+				if (Emulator.asmLines[i] == null)
+				{
+					// Each empty slot inherits the nearest filled slot below it, so any address
+					// inside an instruction maps to its source line; slots before the first entry
+					// stay null.
+					Emulator.asmLines[i] = cl;
+				}
+				else
+				{
+					cl = Emulator.asmLines[i];
+				}
+			}
+		}
+
+		public class Descriptor
+		{
+			public string Name;
+			public int    Index;
+			public int    Address;
+		}
+	}
+
+}

@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+
+namespace App.Config {
+	public class SoundFactory {
+		/// <summary>
+		/// Returns the mixer only through the sink interface, so callers depend on IBufferSink
+		/// alone.
+		/// </summary>
+		public static IBufferSink Create() {
+			global::Devices.SoundMixer mixer = new global::Devices.SoundMixer();
+			return mixer;
+		}
+
+		public SoundFactory() {
+		}
+	}
+}

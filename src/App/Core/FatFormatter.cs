@@ -1,0 +1,382 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace App.Core
+{
+    /// <summary>
+    /// Builds a FAT32 layout in memory from pool sectors. sectorDictionary finds any sector by LBA,
+    /// and sectorListM keeps the FAT sectors in order, so index i is FAT sector i. sectorPool,
+    /// sectorDictionary and sectorListM must be set before any builder runs.
+    /// </summary>
+    class FatFormatter
+    {
+        public const int SectorSize = 512;
+        public const long MaxImageBytes = 0x400000000L;
+        public const long SmallImageBytes = 0x2000000L;
+        public const long UnitLength = 0x01L;
+
+        Frame sectorMBR;
+        Frame sectorBR1;
+        Frame sectorBR2;
+
+        List<FileEntry> files;
+        int totalFiles;
+        int totalDirs;
+
+        Dictionary<int, Frame> sectorDictionary;
+        List<Frame> sectorListM;
+
+        SectorPool sectorPool;
+
+        public FatFormatter()
+        {
+        }
+
+        /// <summary>
+        /// Builds the FAT and returns the LBA of its first sector. The pool hands out sectors in
+        /// sequence, so the whole FAT occupies consecutive LBAs.
+        /// </summary>
+        int CreateMBR()
+        {
+            Int64 rootdir = 256 * 1024; // default 128Mb root dir size
+
+            Frame nsd = sectorPool.AllocateSector(true);
+            sectorDictionary.Add(nsd.Kind, nsd);
+            sectorListM.Add(nsd);
+            byte[] data = nsd.Payload;
+            int s = nsd.Length;
+            // These fill the first two 32-bit FAT entries, which are reserved.
+            data[s] = 0xF0;
+            data[s + 1] = 0xff;
+            data[s + 2] = 0xff;
+            data[s + 3] = 0x0f;
+            data[s + 4] = 0xff;
+            data[s + 5] = 0xff;
+            data[s + 6] = 0xff;
+            data[s + 7] = 0x0f;
+
+            // One sector is already allocated, so 262143 more make 262144, matching the
+            // sectors-per-FAT value written in CreateBR1. At 512 bytes each, that is 128 MiB of
+            // pool memory.
+            rootdir--;
+            for (int i = 0; i < rootdir; i++)
+            {
+                Frame nsd1 = sectorPool.AllocateSector(true);
+                sectorDictionary.Add(nsd1.Kind, nsd1);
+                sectorListM.Add(nsd1);
+            }
+            return nsd.Kind;
+        }
+
+        int CreateBR1()
+        {
+            Frame nsd = sectorPool.AllocateSector(true);
+            sectorDictionary.Add(nsd.Kind, nsd);
+            sectorBR1 = nsd;
+            byte[] data = nsd.Payload;
+            int s = nsd.Length;
+            // Called right after this sector is allocated, so the FAT takes the LBAs just after
+            // the boot sector.
+            int mptIndex = CreateMBR();
+            // bootsector and bpb
+            data[s + 0] = 0xEB;
+            data[s + 1] = 0x00;
+            data[s + 2] = 0x90;
+            data[s + 3] = 0x20;     // O E M N a m e
+            data[s + 4] = 0x20;
+            data[s + 5] = 0x20;
+            data[s + 6] = 0x20;
+            data[s + 7] = 0x20;
+            data[s + 8] = 0x20;
+            data[s + 9] = 0x20;
+            data[s + 10] = 0x20;
+            // Little-endian 0x0200 = 512.
+            data[s + 11] = 0x00;     //  bytes per sec.
+            data[s + 12] = 0x02;
+            // 64 × 512 = 32 KiB per cluster.
+            data[s + 13] = 0x40;     //  sec per clust.
+            // Little-endian 0x0234 = 564.
+            data[s + 14] = 0x34;     //  reserved sec.
+            data[s + 15] = 0x02;
+            data[s + 16] = 0x01;     //  fat's
+            data[s + 17] = 0x00;     //  root dirs.
+            data[s + 17] = 0x00;
+
+            data[s + 21] = 0xF8;     //  media type.
+
+            data[s + 22] = 0x00;
+            data[s + 23] = 0x00;
+            data[s + 24] = 0x3F;
+            data[s + 25] = 0x00;
+            data[s + 26] = 0xFF;
+            data[s + 27] = 0x00;
+            data[s + 28] = 0x00;    //   hidden.
+            data[s + 29] = 0x20;    //   hidden.
+            data[s + 30] = 0x00;
+            data[s + 31] = 0x00;
+            // Total sectors, little-endian 0x02000000 = 33554432, which is 16 GiB at 512 bytes
+            // each.
+            data[s + 32] = 0x00;
+            data[s + 33] = 0x00;
+            data[s + 34] = 0x00;
+            data[s + 35] = 0x02;
+            // At 128 four-byte entries per sector, 262144 FAT sectors cover 33554432 clusters.
+            long ts0 = 262144;// 512 * 1024;
+            data[s + 36] = (byte)((ts0 & 0xff));     //  sects per FAT
+            data[s + 37] = (byte)((ts0 >> 8) & 0xff);
+            data[s + 38] = (byte)((ts0 >> 16) & 0xff);
+            data[s + 39] = (byte)((ts0 >> 24) & 0xff);
+            data[s + 44] = (byte)((ts0 & 0xff));
+            data[s + 45] = (byte)((ts0 >> 8) & 0xff);
+            data[s + 46] = (byte)((ts0 >> 16) & 0xff);
+            data[s + 47] = (byte)((ts0 >> 24) & 0xff);
+            data[s + 44] = (byte)((ts0 & 0xff));
+            data[s + 45] = (byte)((ts0 >> 8) & 0xff);
+            data[s + 46] = (byte)((ts0 >> 16) & 0xff);
+            data[s + 47] = (byte)((ts0 >> 24) & 0xff);
+
+            // FAT32 extended fields: drive number 0x80, a reserved byte, signature 0x29 and four
+            // serial bytes, then 11 label bytes and 8 type bytes.
+            data[s + 64 + 0] = 0x80;
+            data[s + 64 + 1] = 0x00;
+            data[s + 64 + 2] = 0x29;
+            data[s + 64 + 3] = 0x01;
+            data[s + 64 + 4] = 0x23;
+            data[s + 64 + 5] = 0x45;
+            data[s + 64 + 6] = 0x67;
+            data[s + 64 + 7] = 0x43;
+            data[s + 64 + 8] = 0x53;
+            data[s + 64 + 9] = 0x70;
+            data[s + 64 + 10] = 0x65;
+            data[s + 64 + 11] = 0x63;
+            data[s + 64 + 12] = 0x74;
+            data[s + 64 + 13] = 0x20;
+            data[s + 64 + 14] = 0x43;
+            data[s + 64 + 15] = 0x41;
+            data[s + 64 + 16] = 0x52;
+            data[s + 64 + 17] = 0x44;
+            data[s + 64 + 18] = 0x46;
+            data[s + 64 + 19] = 0x41;
+            data[s + 64 + 20] = 0x54;
+            data[s + 64 + 21] = 0x33;
+            data[s + 64 + 22] = 0x32;
+            data[s + 64 + 23] = 0x20;
+            data[s + 64 + 24] = 0x20;
+            data[s + 64 + 25] = 0x20;
+
+            // The boot sector signature is required at offsets 510 and 511.
+            data[s + 510] = 0x55;
+            data[s + 511] = 0xAA;
+            return nsd.Kind;
+        }
+
+        /// <summary>
+        /// Allocated first, so the MBR takes LBA 0 when the pool is fresh. CreateBR1 then places
+        /// the boot sector and the FAT after it.
+        /// </summary>
+        public void WriteMasterBootRecord()
+        {
+            Frame nsd = sectorPool.AllocateSector(true);
+            sectorDictionary.Add(nsd.Kind, nsd);
+            sectorMBR = nsd;
+            byte[] data = nsd.Payload;
+            int s = nsd.Length;
+            // Partition entry 1 at offset 446: status, start CHS, type, end CHS, then start LBA.
+            data[s + 446 + 0] = 0x00;
+            data[s + 446 + 1] = 0x82;
+            data[s + 446 + 2] = 0x03;
+            data[s + 446 + 3] = 0x00;
+
+            data[s + 446 + 4] = 0x0C;  // 0x0c - ibm fat32 lba
+            data[s + 446 + 5] = 0xFE;  // high-head
+            data[s + 446 + 6] = 0xff;  // high-cyl (6:15)
+            data[s + 446 + 7] = 0xff;  // high-sect (0:5)
+
+            int mptIndex = CreateBR1();
+            data[s + 446 + 8] = (byte)((mptIndex & 0xff));  // low sector in dword
+            data[s + 446 + 9] = (byte)((mptIndex >> 8) & 0xff);
+            data[s + 446 + 10] = (byte)((mptIndex >> 16) & 0xff);
+            data[s + 446 + 11] = (byte)((mptIndex >> 24) & 0xff);
+
+            data[s + 446 + 8] = 0x00;  // low sector in dword
+            data[s + 446 + 9] = 0x00;
+            data[s + 446 + 10] = 0x00;
+            data[s + 446 + 11] = 0x02;
+            data[s + 510] = 0x55; // MBR signature
+            data[s + 511] = 0xAA; // MBR signature
+        }
+
+        /// <summary>
+        /// Walks dir recursively, putting subdirectories before files in each list and counting
+        /// each into totalDirs or totalFiles. Only files get a size and attributes.
+        /// </summary>
+        List<FileEntry> AddFilesToDir(string dir)
+        {
+            List<FileEntry> nf = new List<FileEntry>(32);
+            string[] files1 = Directory.GetDirectories(dir);
+            foreach (string f in files1)
+            {
+                FileEntry rd = new FileEntry(f, fattribute.subdirectory);
+                rd.files = AddFilesToDir(Path.Combine(dir, f));
+                nf.Add(rd);
+                totalDirs++;
+            }
+            files1 = Directory.GetFiles(dir);
+            foreach (string f in files1)
+            {
+                FileEntry fi = new FileEntry(f, fattribute.normal);
+                FileInfo fdir = new FileInfo(f);
+                fi.fileSize = fdir.Length;
+                fi.creation = fdir.Attributes;
+                nf.Add(fi);
+                totalFiles++;
+            }
+            return nf;
+        }
+
+        /// <summary>
+        /// A directory sector holds 512 / 32 = 16 entries. A slot counts as free while its first
+        /// byte is 0.
+        /// </summary>
+        Frame CreateSubDir(Frame s, out int index)
+        {
+            int nsize = SectorSize / 32;
+            int si = s.Kind;
+            while (true)
+            {
+                Frame ns;
+                sectorDictionary.TryGetValue(si, out ns);
+                byte[] data = ns.Payload;
+                int s1 = ns.Length;
+                for (int i = 0; i < nsize; i++)
+                {
+                    if (data[s1 + i * 32] == 0)
+                    {
+                        index = i;
+                        return ns;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Blanking the 11 name bytes to spaces also marks the slot as used for CreateSubDir, since
+        /// its first byte is no longer 0. The other 21 bytes are zero apart from entry byte 13.
+        /// </summary>
+        void AddDirStats(Frame sm, int offset)
+        {
+            byte[] mdata = sm.Payload;
+            int s = sm.Length;
+
+            int dirOff = offset * 32;
+            for (int i = 0; i < 11; i++)
+                mdata[s + dirOff + i] = (byte)' ';
+            mdata[s + dirOff + 11 + 0] = 0;
+            mdata[s + dirOff + 11 + 1] = 0;
+            mdata[s + dirOff + 11 + 2] = 32;
+            mdata[s + dirOff + 11 + 3] = 0;
+            mdata[s + dirOff + 11 + 4] = 0;
+            mdata[s + dirOff + 11 + 5] = 0;
+            mdata[s + dirOff + 11 + 6] = 0;
+            mdata[s + dirOff + 11 + 7] = 0;
+            mdata[s + dirOff + 11 + 8] = 0;
+            mdata[s + dirOff + 11 + 9] = 0;
+            mdata[s + dirOff + 11 + 10] = 0;
+            mdata[s + dirOff + 11 + 11] = 0;
+            mdata[s + dirOff + 11 + 12] = 0;
+            mdata[s + dirOff + 11 + 13] = 0;
+            mdata[s + dirOff + 11 + 14] = 0;
+            mdata[s + dirOff + 11 + 15] = 0;
+            mdata[s + dirOff + 11 + 16] = 0;
+            mdata[s + dirOff + 11 + 17] = 0;
+            mdata[s + dirOff + 11 + 18] = 0;
+            mdata[s + dirOff + 11 + 19] = 0;
+            mdata[s + dirOff + 11 + 20] = 0;
+        }
+
+        void AddFilesIntoDirectorySectors(Frame s, List<FileEntry> flist)
+        {
+            foreach (FileEntry f in flist)
+            {
+                string name = f.fileName;
+                int offset = -1;
+                Frame ns = CreateSubDir(s, out offset);
+                string n = Path.GetFileNameWithoutExtension(name);
+                string ext = Path.GetExtension(name);
+                AddDirStats(ns, offset);
+                byte[] sdata = ns.Payload;
+                int s1 = ns.Length;
+                int dirOff = offset * 32;
+                // Base names over 8 characters keep the blank name rather than being shortened.
+                // Each character is cut to its low byte.
+                int l = n.Length;
+                if (l > 8)
+                    l = 0;
+                for (int i = 0; i < l; i++)
+                    sdata[s1 + dirOff + i] = (byte)(n[i]);
+                l = ext.Length;
+                if (l > 8)
+                    l = 0;
+                for (int i = 0; i < l; i++)
+                    sdata[s1 + dirOff + i] = (byte)(ext[i]);
+            }
+        }
+
+        /// <summary>
+        /// offset is a FAT entry index, and 128 indexes per sector select the sector in
+        /// sectorListM. For example, offset 300 gives sector 2 with remainder 44. The four bytes
+        /// become FF FF FF FF, an end-of-chain value.
+        /// </summary>
+        void AddBootSectorToFat(int offset, int nextCluster)
+        {
+            int hex512sect = 128;
+
+            // for each sector in the FAT partition we need to update four bytes 
+            // with the lba data
+            int dsect = offset / hex512sect;
+            int doff = offset - dsect * hex512sect;
+            Frame ns = sectorListM[dsect];
+            byte[] sdata = ns.Payload;
+            int s = ns.Length;
+            sdata[s + doff + 0] = 0xff;
+            sdata[s + doff + 1] = 0xff;
+            sdata[s + doff + 2] = 0xff;
+            sdata[s + doff + 3] = 0xff;
+            if (nextCluster > 0)
+            {
+                int nsect = nextCluster / hex512sect;
+                int noff = nextCluster - dsect * hex512sect;
+                Frame nd = sectorListM[nsect];
+                byte[] ndata = nd.Payload;
+                int n = nd.Length;
+                sdata[s + doff + 0] = (byte)(offset & 0xff);
+                sdata[s + doff + 1] = (byte)((offset >> 8) & 0xff);
+                sdata[s + doff + 2] = (byte)((offset >> 16) & 0xff);
+                sdata[s + doff + 3] = (byte)((offset >> 8) & 0x3F);
+            }
+        }
+
+        /// <summary>
+        /// Needs sectorBR1 from CreateBR1 and files from AddFilesToDir. The new sector's LBA serves
+        /// as its FAT index and is marked end-of-chain before the file entries go in.
+        /// </summary>
+        void AddBootSector2()
+        {
+            Frame nsd = sectorPool.AllocateSector(true);
+            sectorDictionary.Add(nsd.Kind, nsd);
+            sectorBR2 = nsd;
+            int lba = nsd.Kind;
+            int sector = nsd.Length;
+            AddBootSectorToFat(lba, -1);
+
+            byte[] sdata = sectorBR1.Payload;
+
+            sdata[sector + 44] = (byte)((lba) & 0xff);  // low sector in dword
+            sdata[sector + 45] = (byte)((lba >> 8) & 0xff);
+            sdata[sector + 46] = (byte)((lba >> 16) & 0xff);
+            sdata[sector + 47] = (byte)((lba >> 24) & 0xff);
+            AddFilesIntoDirectorySectors(nsd, files);
+        }
+    }
+}

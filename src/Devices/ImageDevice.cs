@@ -1,0 +1,661 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using App.Core;
+using Decoding;
+
+namespace Devices
+{
+    /// <summary>
+    /// Card emulation over a disk image file. Each command runs in two steps: a call with tick set
+    /// queues the whole reply in response, then calls with tick clear hand it out one byte per
+    /// exchange. If the image cannot be opened, fs stays null and every exchange answers 0xFF.
+    /// </summary>
+    class ImageDevice : Q
+    {
+        const int sectorSize = 512;
+        p state;
+
+        private byte[] cmd = new byte[16];
+        private byte[] OCR = new byte[4];
+        private byte[] data = new byte[sectorSize];
+
+        string vhdpath;
+        FileStream fs;
+        int readLength;
+        /// <summary>
+        /// Serves two roles: the cursor into response while a reply is read out, and the count of
+        /// received bytes while a block write arrives.
+        /// </summary>
+        int readPointer;
+        int receivedPointer;
+        byte[] response;
+        int lenOut;
+        int blockWritten;
+
+        public p Command
+        {
+            get { return state; }
+            set { state = value; }
+        }
+        public string ImagePath
+        {
+            get { return vhdpath; }
+        }
+
+        void BuildOcr()
+        {
+            OCR = new byte[4];
+            OCR[0] = 0xC0;
+            OCR[0] = 0xFF;
+            OCR[1] = 0xFF;
+            OCR[2] = 0xFF;
+            OCR[3] = 0xFF;
+        }
+        void BuildLegacyCsd()
+        {
+            // make cmd 9
+            cmd = new byte[16];
+            cmd[5] = 0x09;
+            cmd[4] = 0x50;
+            cmd[3] = 0x5B;
+            if (fs != null)
+            {
+                int blocksize = sectorSize;
+                int m = 4096;
+                int sizemult = -1;
+                long fsize = new FileInfo(vhdpath).Length;
+                long mult;
+                do
+                {
+                    mult = fsize / (blocksize);
+                    mult /= (m * 1024);
+                    if (mult != 0)
+                    {
+                        sizemult = (byte)mult;
+                        break;
+                    }
+                    m >>= 1;
+                } while (m >= 256);
+                if (sizemult == -1)
+                {
+                    sizemult = 1;
+                }
+                int size = m << 6;
+                cmd[6] = (byte)((size >> 16) & 0x3);
+                cmd[7] = (byte)((size >> 8) & 0xFF);
+                cmd[8] = (byte)((size >> 0) & 0xC0);
+
+                int size1 = (sizemult << 7);
+                cmd[9] = (byte)((size1 & 0x300) >> 8);
+                cmd[10] = (byte)((size1 & 0x080) >> 0);
+                cmd[15] = 0xFF;
+            }
+        }
+        /// <summary>
+        /// Only the capacity bytes depend on the image. They hold its length in whole 512-byte
+        /// sectors, low byte first in cmd[10..12], and only 22 bits are kept. For example, a 64 MiB
+        /// image is 131072 sectors, giving 0x00, 0x00, 0x02. Without an open image those bytes stay
+        /// 0.
+        /// </summary>
+        void BuildCsd()
+        {
+            cmd = new byte[16];
+            cmd[0] = 0x40;
+            cmd[5] = 0x09;
+            cmd[4] = 0x50;
+            cmd[3] = 0x5B;
+            if (fs != null)
+            {
+                long fsize = new FileInfo(vhdpath).Length;
+                int block = (int)(fsize / sectorSize) ; // length in 512-sectors
+                int size = block;
+                cmd[10] = (byte)((size) & 0xFF);
+                cmd[11] = (byte)((size >> 8) & 0xFF);
+                cmd[12] = (byte)((size >> 16) & 0x3F);
+                cmd[15] = 0xFF;
+            }
+        }
+
+        public void Close()
+        {
+            if (fs != null)
+            {
+                fs.Close();
+                fs = null;
+            }
+        }
+
+        public ImageDevice(string path)
+        {
+            // p.A is the value that sends SessionChannel back to reading headers.
+            Command = p.A;
+            vhdpath = path;
+            fs = null;
+            try
+            {
+                // Shared read/write access lets other handles open the image while the card holds
+                // it.
+                fs = File.Open(vhdpath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+            }
+            catch (Exception ee)
+            {
+                fs = null;
+                MessageBox.Show(StringDecryptor.Qp() + ee.Message);
+                // Returning here leaves fs null, which every exchange checks first. In that case
+                // response is never allocated.
+                return;
+            }
+            // BuildCsd reads the file length, so it must run after fs is open. It fills the
+            // capacity bytes only when fs is set.
+            BuildCsd();
+            BuildOcr();
+            data = new byte[sectorSize];
+            // The largest reply is a block read: 2 + 1 + 3 + 1 + 512 + 2 = 521 bytes, which fits
+            // in 1536.
+            response = new byte[1536];
+            readLength = sectorSize;
+        }
+
+        /// <summary>
+        /// Appends from lenOut. A reply longer than the 1536 bytes of response throws
+        /// IndexOutOfRangeException.
+        /// </summary>
+        void Respond(byte[] bytes, int count)
+        {
+            int i = 0;
+            while (i < count)
+            {
+                response[lenOut++] = bytes[i++];
+            }
+        }
+        void Respond(byte b0)
+        {
+            response[lenOut++] = b0;
+        }
+        void Respond(byte b0, byte b1)
+        {
+            response[lenOut++] = b0;
+            response[lenOut++] = b1;
+        }
+        void Respond(byte b0, byte b1, byte b2)
+        {
+            response[lenOut++] = b0;
+            response[lenOut++] = b1;
+            response[lenOut++] = b2;
+        }
+        void Respond(byte b0, byte b1, byte b2, byte b3)
+        {
+            response[lenOut++] = b0;
+            response[lenOut++] = b1;
+            response[lenOut++] = b2;
+            response[lenOut++] = b3;
+        }
+        void ResetResponse()
+        {
+            readPointer = 0;
+            lenOut = 0;
+        }
+        /// <summary>
+        /// Handing out the last queued byte sets Command back to p.A, which ends the exchange for
+        /// SessionChannel.
+        /// </summary>
+        byte NextResponseByte()
+        {
+            byte b = response[readPointer++];
+            if (readPointer == lenOut)
+            {
+                Command = p.A;
+            }
+            return b;
+        }
+
+        /// <summary>
+        /// The reply is eight 0xFF filler bytes, then status 1. The tick call returns 0xFF itself,
+        /// and the reply starts on the next read.
+        /// </summary>
+        public byte ExchangeGoIdle(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.a;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(1);
+                return 0xFF;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeInit(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.B;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0);
+                return 0xFF;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeSendIfCond(PacketHeader e, bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.b;
+                ResetResponse();
+                for (int i = 0; i < 2; i++)
+                {
+                    Respond(0xff);
+                }
+                // Only an argument of 426 gets the five-byte echo 01 00 00 01 AA. Any other value
+                // gets the single byte 5.
+                if (e.Pack() == 426)
+                {
+                    Respond(1);
+                    Respond(0);
+                    Respond(0);
+                    Respond(1);
+                    Respond(0xaa);
+                }
+                else
+                {
+                    Respond(5);
+                }
+                return 0xFF;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeReadCsd(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.C;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0);
+                Respond(0xfe);
+                // The 16 bytes from BuildCsd sit between the 0xFE start byte and two trailing 0xFF
+                // bytes.
+                Respond(cmd, 16);
+                Respond(0xff);
+                Respond(0xff);
+                return 0xff;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeStopTransmission(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.D;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0xfe);
+                return 0;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeAppCommand(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.d;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0);
+                Respond(0);
+                return 0;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeSetBlockLength(PacketHeader e, bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.E;
+                readLength = (int)e.Pack();
+                ResetResponse();
+                for (int i = 0; i < 2; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0);
+                return 0xff;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeReadBlock(PacketHeader e, bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.e;
+                // The argument is a sector number, not a byte address: sector 3 seeks to byte
+                // 1536.
+                fs.Seek(e.Pack() * (long)sectorSize, SeekOrigin.Begin);
+                // A short read near the end of the image leaves the rest of data holding bytes
+                // from the previous transfer.
+                fs.Read(data, 0, sectorSize);
+                ResetResponse();
+                for (int i = 0; i < 2; i++)
+                {
+                    Respond(0xff);
+                }
+                // Status 0, three 0xFF waits and the 0xFE start byte come before the 512 data
+                // bytes.
+                Respond(0);
+                Respond(0xff);
+                Respond(0xff);
+                Respond(0xff);
+                Respond(0xfe);
+                Respond(data, sectorSize);
+                Respond(0xff);
+                Respond(0xff);
+                return 0;
+            }
+            return NextResponseByte();
+        }
+        /// <summary>
+        /// A block write runs in three phases. The tick call stores the target sector and queues FF
+        /// FF 00. Reading those out ends in p.A, which the tail of this method turns back into p.f
+        /// with readPointer at 0, so SessionChannel keeps forwarding host bytes. Received bytes
+        /// then fill data. Once the sector is written, blockWritten routes reads to the 05 FF FF FE
+        /// reply, whose last byte ends the exchange.
+        /// </summary>
+        public byte ExchangeWriteBlock(PacketHeader e, bool tick, bool write, byte dat)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+
+            int i;
+            if (tick)
+            {
+                Command = p.f;
+                receivedPointer = (int)e.Pack();
+                blockWritten = 0;
+                ResetResponse();
+                for (i = 0; i < 2; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0);
+                return 0;
+            }
+
+            if (blockWritten == 1)
+            {
+                return NextResponseByte();
+            }
+
+            if (write)
+            {
+                // The first received byte is taken as the start token and not stored.
+                if (readPointer == 0)
+                {
+                    readPointer++;
+                }
+                else if (readPointer < sectorSize + 1)
+                {
+                    data[readPointer - 1] = dat;
+                    readPointer++;
+                }
+                else
+                {
+                    // The two bytes after the 512 data bytes trigger the write: 1 + 512 + 2 = 515
+                    // bytes in all, with readPointer reaching 515.
+                    readPointer++;
+                    if (readPointer >= sectorSize + 3)
+                    {
+                        try
+                        {
+                            fs.Seek(receivedPointer * (long)sectorSize, SeekOrigin.Begin);
+                        }
+                        catch (Exception ee)
+                        {
+                            Console.WriteLine(StringDecryptor.QQ() + ee.Message);
+                        }
+
+                        // Flushing before queuing the reply puts the sector in the file before the
+                        // host sees 0x05.
+                        fs.Write(data, 0, sectorSize);
+                        fs.Flush();
+                        // ResetResponse also zeroes readPointer, which ends its use as a byte
+                        // counter.
+                        ResetResponse();
+                        Respond(0x05);
+                        Respond(0xff);
+                        Respond(0xff);
+                        Respond(0xfe);
+                        blockWritten = 1;
+                        Command = p.f;
+                    }
+                }
+                return 0;
+            }
+
+            byte b = NextResponseByte();
+            // Only reached while the FF FF 00 acknowledgement is read out, as described above the
+            // method.
+            if (Command == p.A)
+            {
+                readPointer = 0;
+                Command = p.f;
+            }
+            return b;
+        }
+        public byte ExchangeReadOcr(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.H;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0x01);
+                return 0xFF;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeSendOcr(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.h;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0);
+                Respond(OCR, 4);
+                return 0;
+            }
+            return NextResponseByte();
+        }
+        public byte ExchangeSendStatus(bool tick)
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+            if (tick)
+            {
+                Command = p.g;
+                ResetResponse();
+                for (int i = 0; i < 8; i++)
+                {
+                    Respond(0xff);
+                }
+                Respond(0x00);
+                return 0xFF;
+            }
+            return NextResponseByte();
+        }
+        /// <summary>
+        /// Starts the reply for one complete six-byte header. Categories not listed leave Command
+        /// and any queued reply as they were.
+        /// </summary>
+        public void DispatchCommand(PacketHeader e)
+        {
+            if (fs == null)
+            {
+                return;
+            }
+
+            p state = e.Category;
+            switch (state)
+            {
+                case p.a:
+                    ExchangeGoIdle(true);
+                    return;
+                case p.B:
+                    ExchangeInit(true);
+                    return;
+                case p.b:
+                    ExchangeSendIfCond(e, true);
+                    return;
+                case p.C:
+                    ExchangeReadCsd(true);
+                    return;
+                case p.D:
+                    ExchangeStopTransmission(true);
+                    return;
+                case p.d:
+                    ExchangeAppCommand(true);
+                    return;
+                case p.E:
+                    ExchangeSetBlockLength(e, true);
+                    return;
+                case p.e:
+                    ExchangeReadBlock(e, true);
+                    return;
+                case p.f:
+                    ExchangeWriteBlock(e, true, false, 0);
+                    break;
+                case p.H:
+                    ExchangeReadOcr(true);
+                    break;
+                case p.h:
+                    ExchangeSendOcr(true);
+                    break;
+                case p.g:
+                    ExchangeSendStatus(true);
+                    break;
+            }
+        }
+        public byte ReadNextByte()
+        {
+            if (fs == null)
+            {
+                return 0xFF;
+            }
+
+            switch (Command)
+            {
+                case p.a:
+                    return ExchangeGoIdle(false);
+                case p.B:
+                    return ExchangeInit(false);
+                case p.b:
+                    // The null header is never read, because the tick-clear paths ignore it.
+                    return ExchangeSendIfCond((PacketHeader)null, false);
+                case p.C:
+                    return ExchangeReadCsd(false);
+                case p.D:
+                    return ExchangeStopTransmission(false);
+                case p.d:
+                    return ExchangeAppCommand(false);
+
+                case p.E:
+                    return ExchangeSetBlockLength((PacketHeader)null, false);
+                case p.e:
+                    return ExchangeReadBlock((PacketHeader)null, false);
+                case p.f:
+                    return ExchangeWriteBlock((PacketHeader)null, false, false, 0);
+                case p.H:
+                    return ExchangeReadOcr(false);
+                case p.h:
+                    return ExchangeSendOcr(false);
+                case p.g:
+                    return ExchangeSendStatus(false);
+            }
+            // Any other Command, including p.A, yields 0xFF.
+            return 0xff;
+        }
+
+        /// <summary>
+        /// Only a block write in progress consumes host bytes. All other bytes are dropped.
+        /// </summary>
+        public void ReceiveByte(byte e)
+        {
+
+            if (fs == null)
+            {
+                return;
+            }
+
+            p state = Command;
+            if (state == p.f)
+                ExchangeWriteBlock((PacketHeader)null, false, true, e);
+        }
+    }
+}

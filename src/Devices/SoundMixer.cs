@@ -1,0 +1,133 @@
+using App.Config;
+
+namespace Devices
+{
+	public class SoundMixer : IBufferSink
+	{
+		public ChannelId Channel;
+		public int ClockRate = 1773400;
+		public int SampleRate = 31200;
+		private float[][] panTables = new float[3][];
+		private float[] scalars;
+		private SoundChip generator;
+		private byte[] buffer;
+
+		public SoundMixer()
+		{
+			// Each table holds six gains, taken in pairs per generator output: left then right for
+			// outputs 0, 1 and 2.
+			this.panTables[0] = new float[]
+			{
+				0.499f,
+				0f,
+				0.499f,
+				0.499f,
+				0f,
+				0.499f
+			};
+			this.panTables[1] = new float[]
+			{
+				0.499f,
+				0f,
+				0f,
+				0.499f,
+				0.499f,
+				0.499f
+			};
+			// Equal gains of 0.332 keep the three summed outputs just under full scale in both
+			// sides.
+			this.panTables[2] = new float[]
+			{
+				0.332f,
+				0.332f,
+				0.332f,
+				0.332f,
+				0.332f,
+				0.332f
+			};
+		}
+
+		public void Flush()
+		{
+		}
+
+		public void Write(byte[] bytes, int tstatesPerSample)
+		{
+			// The tstates-per-sample argument replaces SampleRate, so the step count in Seek
+			// becomes ClockRate / tstatesPerSample / 8.
+			this.SampleRate = tstatesPerSample;
+			this.Bytes(bytes);
+			// A fresh generator is made on every Write, discarding any register state set earlier.
+			this.SetGenerator(new SoundChip());
+		}
+
+		public void Reset()
+		{
+			this.GetGenerator().a();
+		}
+
+		public void Seek(int portFFFD_data)
+		{
+			// Integer division: with 1773400 and 31200 this is 56 / 8 = 7 steps per sample.
+			this.GetGenerator().a(this.ClockRate / this.SampleRate / 8);
+
+			float a = (float)this.GetGenerator().A(0) * this.scalars[0];
+			float b = (float)this.GetGenerator().A(0) * this.scalars[1];
+			float c = (float)this.GetGenerator().A(1) * this.scalars[2];
+			float d = (float)this.GetGenerator().A(1) * this.scalars[3];
+			float e = (float)this.GetGenerator().A(2) * this.scalars[4];
+			float f = (float)this.GetGenerator().A(2) * this.scalars[5];
+
+			// Attach must run first or scalars is null and this throws.
+			int chanA = (int)(a + c + e);
+			int chanB = (int)(b + d + f);
+
+			// Only the high byte of each sum is kept, and the second byte goes at the next index,
+			// so the buffer needs two free bytes from the given position.
+			this.Bytes()[portFFFD_data++] = (byte)(chanA >> 8); // left
+			this.Bytes()[portFFFD_data] = (byte)(chanB >> 8); // right
+		}
+
+		public void WriteAt(int register, byte value)
+		{
+			this.GetGenerator().A((Register)register, value);
+		}
+
+		public byte ReadAt(int register)
+		{
+			return (byte)this.GetGenerator().A((Register)register);
+		}
+
+		public void Attach(ChannelId aySetting)
+		{
+			this.Channel = aySetting;
+			// The setting's integer value indexes panTables, so it must be 0, 1 or 2.
+			this.scalars = this.panTables[(int)aySetting];
+		}
+
+		public void SetSampleRate(int T_States)
+		{
+			this.SampleRate = T_States;
+		}
+
+		public SoundChip GetGenerator()
+		{
+			return this.generator;
+		}
+
+		public void SetGenerator(SoundChip value)
+		{
+			this.generator = value;
+		}
+
+		public byte[] Bytes()
+		{
+			return this.buffer;
+		}
+
+		public void Bytes(byte[] value)
+		{
+			this.buffer = value;
+		}
+	}
+}
