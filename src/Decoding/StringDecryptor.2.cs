@@ -1807,5 +1807,94 @@ namespace Decoding
 			// lookup runs before any decode, so CachedStrings also needs a slot at index 709.
 			return StringDecryptor.CachedStrings[709] ?? StringDecryptor.DecodeString(709, 6285, 5);
 		}
+	
+		public static string SettingsFileName()
+		{
+			return StringDecryptor.CachedStrings[710] ?? StringDecryptor.DecodeString(710, 6290, 12);
+		}
+
+		public static string WindowTitle()
+		{
+			return StringDecryptor.CachedStrings[711] ?? StringDecryptor.DecodeString(711, 6302, 16);
+		}
+
+		public static string VersionToken()
+		{
+			return StringDecryptor.CachedStrings[712] ?? StringDecryptor.DecodeString(712, 6318, 3);
+		}
+
+		public static string CreateWindowLog()
+		{
+			return StringDecryptor.CachedStrings[713] ?? StringDecryptor.DecodeString(713, 6321, 14);
+		}
+
+		public static string WindowCreatedLog()
+		{
+			return StringDecryptor.CachedStrings[714] ?? StringDecryptor.DecodeString(714, 6335, 14);
+		}
+
+		public static string DisplayInfoLog()
+		{
+			return StringDecryptor.CachedStrings[715] ?? StringDecryptor.DecodeString(715, 6349, 14);
+		}
+
+		public static string PS()
+		{
+			return StringDecryptor.CachedStrings[716] ?? StringDecryptor.DecodeString(716, 6363, 20);
+		}
+
+		public static string pS()
+		{
+			return StringDecryptor.CachedStrings[717] ?? StringDecryptor.DecodeString(717, 6383, 30);
+		}
+
+		public static string ps()
+		{
+			return StringDecryptor.CachedStrings[718] ?? StringDecryptor.DecodeString(718, 6413, 10);
+		}
+
+		public static string pA()
+		{
+			return StringDecryptor.CachedStrings[719] ?? StringDecryptor.DecodeString(719, 6423, 2);
+		}
+
+		public static string pa()
+		{
+			return StringDecryptor.CachedStrings[720] ?? StringDecryptor.DecodeString(720, 6425, 2);
+		}
+
+		public static string pB()
+		{
+			return StringDecryptor.CachedStrings[721] ?? StringDecryptor.DecodeString(721, 6427, 2);
+		}
+
+		public static string pT()
+		{
+			return StringDecryptor.CachedStrings[722] ?? StringDecryptor.DecodeString(722, 6429, 4);
+		}
+
+		public static string Qp()
+		{
+			return StringDecryptor.CachedStrings[723] ?? StringDecryptor.DecodeString(723, 6433, 20);
+		}
+
+		public static string QQ()
+		{
+			return StringDecryptor.CachedStrings[724] ?? StringDecryptor.DecodeString(724, 6453, 20);
+		}
+
+		/// <summary>
+		/// The store itself is not part of the sources: a blank placeholder of underscores, exactly
+		/// as long as the slices reach (6473 bytes), with one empty cache slot per accessor.
+		/// </summary>
+		static StringDecryptor()
+		{
+			StringDecryptor.EncodedData = new byte[6473];
+			for (int i = 0; i < StringDecryptor.EncodedData.Length; i++)
+			{
+				StringDecryptor.EncodedData[i] = (byte)'_';
+			}
+			StringDecryptor.CachedStrings = new string[725];
+		}
 	}
 }

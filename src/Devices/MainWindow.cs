@@ -1,3 +1,4 @@
+using MachineState = App.Core.AppState;
 using System;
 using System.Drawing;
 using System.IO;
@@ -148,6 +149,11 @@ namespace Devices
             }
         }
 
+        public new void ProcessEvents(bool retainEvents)
+        {
+            base.ProcessEvents(retainEvents);
+        }
+
         public void ToScreenPoint(int clientX, int clientY, out int screenX, out int screenY)
         {
             Point point = base.PointToScreen(new Point(clientX, clientY));
@@ -164,7 +170,7 @@ namespace Devices
         {
             // Losing or gaining focus releases the mouse capture and every held key, so no key
             // stays held on the emulated machine after the switch.
-            MachineState.MouseCaptured = false;
+            MachineState.mouseCaptured = false;
             InputDispatcher.ReleaseAll();
         }
 
@@ -181,15 +187,15 @@ namespace Devices
         {
             if (e.Button == OpenTK.Input.MouseButton.Left)
             {
-                MachineState.LeftButton = 0;
+                MachineState.MouseLeft = 0;
             }
             if (e.Button == OpenTK.Input.MouseButton.Right)
             {
-                MachineState.RightButton = 0;
+                MachineState.MouseRight = 0;
             }
             if (e.Button == OpenTK.Input.MouseButton.Middle)
             {
-                MachineState.MiddleButton = 0;
+                MachineState.MouseMiddle = 0;
             }
             // Clears only the released button's bit; other held buttons stay set.
             int mask = ~(int)e.Button;
@@ -203,17 +209,17 @@ namespace Devices
                 // A left click grabs the mouse unless capture has been turned off.
                 if (!MachineState.MouseCaptureDisabled)
                 {
-                    MachineState.MouseCaptured = true;
+                    MachineState.mouseCaptured = true;
                 }
-                MachineState.LeftButton = 1;
+                MachineState.MouseLeft = 1;
             }
             if (e.Button == OpenTK.Input.MouseButton.Right)
             {
-                MachineState.RightButton = 1;
+                MachineState.MouseRight = 1;
             }
             if (e.Button == OpenTK.Input.MouseButton.Middle)
             {
-                MachineState.MiddleButton = 1;
+                MachineState.MouseMiddle = 1;
             }
             // The mask bit is the button's enum value, not 1 << value, so it stays consistent with
             // the mask in HandleMouseUp.
@@ -637,7 +643,7 @@ namespace Devices
             }
             if (e.Key == Key.F4 && e.Alt)
             {
-                MachineState.ExitRequested = true;
+                MachineState.exit = true;
             }
         }
 

@@ -1,3 +1,4 @@
+using InputState = App.Core.AppState;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -28,24 +29,14 @@ namespace Devices
         private int vertexBuffer;
         private System.IntPtr vertexData;
         private int vertexDataSize;
-        public IWindowSurface Cursor
+        public IWindowSurface nativeHandle()
         {
-            get
-            {
-                return this.window;
-            }
+            return this.window;
         }
 
-        public VSyncMode VerticalSync
+        public void VSync(VSyncMode value)
         {
-            get
-            {
-                return this.window.VSync;
-            }
-            set
-            {
-                this.window.VSync = value;
-            }
+            this.window.VSync = value;
         }
 
         public string Title
@@ -56,43 +47,27 @@ namespace Devices
             }
         }
 
-        public int Width
+        public int ClientWidth()
         {
-            get
-            {
-                return this.window.ClientSize.Width;
-            }
+            return this.window.ClientSize.Width;
         }
 
-        public int Height
+        public int ClientHeight()
         {
-            get
-            {
-                return this.window.ClientSize.Height;
-            }
+            return this.window.ClientSize.Height;
         }
 
-        public bool Visible
+        public void SetVisible(bool value)
         {
-            get
-            {
-                return this.window.Visible;
-            }
-            set
-            {
-                this.window.Visible = value;
-            }
+            this.window.Visible = value;
         }
 
-        public bool IsFocused
+        public bool exit()
         {
-            get
-            {
-                return this.window.IsExiting;
-            }
+            return this.window.IsExiting;
         }
 
-        public void Show()
+        public void pushTextures()
         {
             this.window.ProcessEvents();
         }
@@ -158,9 +133,31 @@ namespace Devices
             }
         }
 
-        public void SetBorder(int mode = 0)
+        public void EnterFullScreen(int mode = 0)
         {
             this.window.SetWindowMode(mode);
+        }
+
+        public void FullScreenReset()
+        {
+            this.window.SetWindowMode(2);
+        }
+
+        /// <summary>
+        /// A BGRA texture of the given size, with nearest filtering, filled from pixels when given.
+        /// </summary>
+        public IFrameSource newTexture(int width, int height, uint[] pixels = null)
+        {
+            Texture texture = new Texture();
+            texture.TextureId = (uint)OpenTK.Graphics.OpenGL.GL.GenTexture();
+            texture.Width = width;
+            texture.Height = height;
+            OpenTK.Graphics.OpenGL.GL.BindTexture(OpenTK.Graphics.OpenGL.TextureTarget.Texture2D, texture.TextureId);
+            OpenTK.Graphics.OpenGL.GL.TexParameter(OpenTK.Graphics.OpenGL.TextureTarget.Texture2D, OpenTK.Graphics.OpenGL.TextureParameterName.TextureMinFilter, (int)OpenTK.Graphics.OpenGL.TextureMinFilter.Nearest);
+            OpenTK.Graphics.OpenGL.GL.TexParameter(OpenTK.Graphics.OpenGL.TextureTarget.Texture2D, OpenTK.Graphics.OpenGL.TextureParameterName.TextureMagFilter, (int)OpenTK.Graphics.OpenGL.TextureMagFilter.Nearest);
+            texture.Load(pixels);
+            this.textures.Add(texture);
+            return texture;
         }
         private  System.DateTime createdAt = System.DateTime.Now;
         private long lastFrameTicks = -1L;
@@ -170,7 +167,7 @@ namespace Devices
             this.textures = new List<Texture>();
         }
 
-        public void SetPosition(int width, int height)
+        public void Initialise(int width, int height)
         {
             int displayWidth = OpenTK.DisplayDevice.Default.Width;
             int displayHeight = OpenTK.DisplayDevice.Default.Height;
@@ -251,7 +248,7 @@ namespace Devices
             this.lastFrameTicks = this.frameTimer.ElapsedTicks;
         }
 
-        public void SetBackground(uint colour)
+        public void UsingTexture(uint colour)
         {
             // colour is packed as 0xAARRGGBB; 0xFF102030 clears to red 16/255, green 32/255, blue
             // 48/255, alpha 1.
@@ -333,7 +330,7 @@ namespace Devices
         /// A frameRate of zero or less skips frame pacing; a positive value throttles before the
         /// input and matrix setup.
         /// </summary>
-        public void SetOpacity(float frameRate)
+        public void UpdateVSync(float frameRate)
         {
             if (frameRate > 0f)
             {
@@ -345,7 +342,7 @@ namespace Devices
             float scaleY = (float)EmulatorHost.LayerHeight / 768f;
             int mouseX;
             int mouseY;
-            InputState.Mouse.GetPosition(out mouseX, out mouseY);
+            InputState.mouse.GetCursorPosition(out mouseX, out mouseY);
             // The global mouse position is made window-relative; Y also drops the title bar height
             // so 0 is the top of the client area.
             this.window.SetMouseX(mouseX - this.window.X);
@@ -361,15 +358,15 @@ namespace Devices
             InputState.MouseLeft = 0;
             InputState.MouseRight = 0;
             InputState.MouseMiddle = 0;
-            if ((InputState.Mouse.GetButtons() & SyncOptions.Wait) != 0)
+            if ((InputState.mouse.GetButtons() & SyncOptions.Wait) != 0)
             {
                 InputState.MouseLeft = 1;
             }
-            if ((InputState.Mouse.GetButtons() & SyncOptions.Flush) != 0)
+            if ((InputState.mouse.GetButtons() & SyncOptions.Flush) != 0)
             {
                 InputState.MouseRight = 1;
             }
-            if ((InputState.Mouse.GetButtons() & SyncOptions.Discard) != 0)
+            if ((InputState.mouse.GetButtons() & SyncOptions.Discard) != 0)
             {
                 InputState.MouseMiddle = 1;
             }
@@ -391,11 +388,11 @@ namespace Devices
             RenderWindow.SetMatrix(CursorShape.Crosshair, RenderWindow.ProjectionMatrix);
         }
 
-        public void Restore()
+        public void flushTextures()
         {
         }
 
-        public void Maximize()
+        public void Refresh()
         {
             try
             {
@@ -412,7 +409,7 @@ namespace Devices
         /// Draws one quad from a 20-float (80-byte) vertex block: five floats per corner for
         /// position, packed colour and texture coordinates.
         /// </summary>
-        public unsafe void DrawRect(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
+        public unsafe void DrawTexture(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
         {
             // The vertex array, buffer and unmanaged 80-byte block are created once on first use
             // and reused for later quads.
@@ -485,12 +482,12 @@ namespace Devices
             OpenTK.Graphics.OpenGL.GL.Flush();
         }
 
-        public void DrawRectOutline(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
+        public void DrawTextureCentered(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
         {
             // The first GetError drains errors from earlier calls so later checks only reflect
             // this draw.
             OpenTK.Graphics.OpenGL.ErrorCode errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
-            OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactor.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactor.OneMinusSrcAlpha);
+            OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
             OpenTK.Graphics.OpenGL.GL.BlendEquation(OpenTK.Graphics.OpenGL.BlendEquationMode.FuncAdd);
             OpenTK.Graphics.OpenGL.GL.Enable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
             errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
@@ -545,7 +542,7 @@ namespace Devices
         public void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = 4294967295u, int angle = 0)
         {
             OpenTK.Graphics.OpenGL.ErrorCode errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
-            OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactor.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactor.OneMinusSrcAlpha);
+            OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
             OpenTK.Graphics.OpenGL.GL.BlendEquation(OpenTK.Graphics.OpenGL.BlendEquationMode.FuncAdd);
             OpenTK.Graphics.OpenGL.GL.Enable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
             errorCode = OpenTK.Graphics.OpenGL.GL.GetError();

@@ -36,6 +36,16 @@ namespace Devices
             }
         }
 
+        /// <summary>
+        /// Binds this texture and uploads a whole Width x Height image of 0xAARRGGBB pixels, or
+        /// only allocates it when pixels is null.
+        /// </summary>
+        public void Load(uint[] pixels)
+        {
+            GL.BindTexture(TextureTarget.Texture2D, this.TextureId);
+            GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, this.Width, this.Height, 0, PixelFormat.Bgra, PixelType.UnsignedByte, pixels);
+        }
+
         public void Step(int unit = 0)
         {
             GL.Enable(EnableCap.Texture2D);

@@ -64,7 +64,9 @@ namespace App.Config
 
 	public interface IBufferSink
 	{
-		byte[] Bytes { get; set; }
+		byte[] Bytes();
+
+		void Bytes(byte[] value);
 
 		void Write(byte[] data, int length);
 
@@ -127,9 +129,9 @@ namespace App.Config
 
 	public interface IFrameSource
 	{
-		int FrameCount { get; }
+		int FrameCount();
 
-		int FrameIndex { get; }
+		int FrameIndex();
 
 		void Load(uint[] pixels);
 

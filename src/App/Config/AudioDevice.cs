@@ -41,5 +41,34 @@ namespace App.Config
 			this.Renderer = AL.Get(ALGetString.Renderer);
 			return true;
 		}
+	
+		public int Source;
+		private bool released = true;
+
+		public void Pause(bool paused)
+		{
+			if (paused)
+			{
+				AL.SourcePause(this.Source);
+			}
+			else
+			{
+				AL.SourcePlay(this.Source);
+			}
+		}
+
+		public void UnqueueBuffers()
+		{
+		}
+
+		public bool IsReleased()
+		{
+			return this.released;
+		}
+
+		public void Release()
+		{
+			this.released = true;
+		}
 	}
 }

@@ -4,7 +4,7 @@ namespace App.Config
 {
 	public class ChannelBank
 	{
-		private global::App.Core.H host;
+		private global::App.Core.Z80 host;
 		public const int ChannelCount = 4;
 		public const int ReferenceValue = 6203;
 		public int EnabledMask;
@@ -53,7 +53,7 @@ namespace App.Config
 			this.PendingMask &= value ^ 0xFF;
 		}
 
-		public ChannelBank(global::App.Core.H host)
+		public ChannelBank(global::App.Core.Z80 host)
 		{
 			this.host = host;
 			// Reset runs before the bank is used, so every array exists before any other member
@@ -211,7 +211,7 @@ namespace App.Config
 								{
 									// Interrupt sources for the four channels are 3 to 6 in the
 									// host's numbering.
-									this.host.a((global::App.Core.H.InterruptSource)(3 + channel));
+									this.host.RaiseInterrupt((global::App.Core.Z80.InterruptSource)(3 + channel));
 								}
 							}
 							else

@@ -344,14 +344,14 @@ namespace App.Config
                     AppState.loadSnapshot = true;
                     AppState.snapshotClearAfterLoad = false;
                     AppState.writeSnapShotAfterLoad = true;
-                    AppState.snapshotFile = Arg.Substring(StringDecryptor.Text73().Length);
+                    Emulator.breakpointFile = Arg.Substring(StringDecryptor.Text73().Length);
                 }
                 else if (Arg.StartsWith(StringDecryptor.Text74()))
                 {
                     AppState.loadSnapshot = true;
                     AppState.snapshotClearAfterLoad = true;
                     AppState.writeSnapShotAfterLoad = true;
-                    AppState.snapshotFile = Arg.Substring(StringDecryptor.Text74().Length);
+                    Emulator.breakpointFile = Arg.Substring(StringDecryptor.Text74().Length);
                 }
                 else if (Arg.StartsWith(StringDecryptor.Text75()))
                 {
@@ -551,7 +551,7 @@ namespace App.Config
             var Y = ws.Y;
             var H = ws.Height;
 
-            ws.ClientToScreen(W / 2, H / 2, out W, out H);
+            ws.ToScreenPoint(W / 2, H / 2, out W, out H);
 
             mouseCenterX = W;
             mouseCenterY = H;
@@ -961,7 +961,7 @@ namespace App.Config
             AppState.startPath = Environment.CurrentDirectory;
 
             InitDisplay();
-            AppState.exePath = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            Emulator.exePath = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
 
             Logger.WriteLine(StringDecryptor.Text113(), new object[0]);
 
@@ -1103,7 +1103,7 @@ namespace App.Config
             }
 
 
-            AppState.recordTable = new RecordTable();
+            Emulator.asmLabels = new RecordTable();
             if (AppState.loadSnapshot)
             {
                 Logger.WriteLine(StringDecryptor.Text123(), new object[0]);
@@ -1164,7 +1164,7 @@ namespace App.Config
 
             Logger.WriteLine(StringDecryptor.Text128(), new object[0]);
 
-            PluginManager.LoadDirectory(AppState.exePath);
+            PluginManager.LoadDirectory(Emulator.exePath);
 
             if (AppState.recordingEnabled)
             {
@@ -1232,7 +1232,7 @@ namespace App.Config
                 Logger.WriteLine(StringDecryptor.Text133(), new object[0]);
 
                 SetDisplayMode(true);
-                AppState.mainWindow.VSync(1);
+                AppState.mainWindow.VSync(VSyncMode.On);
             }
 
             AppState.started = true;
@@ -1311,7 +1311,7 @@ namespace App.Config
                     FrameCounter++;
                 }
 
-                if (AppState.mainWindow.nativeHandle().NeedsRedraw())
+                if (AppState.mainWindow.nativeHandle().HasMoved())
                 {
                     VideoMemory.RecycleBlocks();
                 }

@@ -1,3 +1,4 @@
+using Host = App.Core.Emulator;
 using System;
 using System.Collections.Generic;
 using OpenTK.Input;
@@ -54,8 +55,8 @@ namespace App.Config
             // The logical breakpoint tables cover the 64 KB address space. The physical table
             // covers 4194304 bytes of banked memory.
             Host.cpu.Fill(Host.breakpoints, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.readBreakpoints, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.writeBreakpoints, (byte)0, 0, 65536);
+            Host.cpu.Fill(Host.breakReads, (byte)0, 0, 65536);
+            Host.cpu.Fill(Host.breakWrites, (byte)0, 0, 65536);
             Host.cpu.Fill(Host.physicalBreakpoints, (byte)0, 0, 4194304);
             Host.command_line = StringDecryptor.Text69();
 
@@ -66,7 +67,7 @@ namespace App.Config
                 breakpointStates[i] = -1L;
             }
 
-            CurrentView = Host.recordTable;
+            CurrentView = Host.asmLabels;
             Console = Host.console = new CommandConsole();
 
             editKeys = new List<Key>
@@ -170,7 +171,7 @@ namespace App.Config
         {
             pendingFrames = 0;
             Host.running = true;
-            Host.debugging = false;
+            Host.IsDebug = false;
             // PC already sitting on a breakpoint is recorded as the break address before running
             // resumes. This lets execution leave that address instead of stopping on it at once.
             if (Host.breakpoints[Host.cpu.PC] != 0)
@@ -206,7 +207,7 @@ namespace App.Config
         public void StopExecution()
         {
             Host.running = false;
-            Host.debugging = true;
+            Host.IsDebug = true;
             lineCycles = 0;
             Host.cpu.frameDone = 0;
             Host.cursorAddress = -1;
@@ -281,7 +282,7 @@ namespace App.Config
             if (stride < 0) stride = VideoMemory.ViewWidth;
             // The bounds come from the display size while the index uses the stride, so the two
             // must agree for the check to keep writes inside the buffer.
-            if (x < 0 || x >= Host.display.GetWidth() || y < 0 || y >= Host.display.GetHeight())
+            if (x < 0 || x >= VideoMemory.ActiveOptions.FrameCount() || y < 0 || y >= VideoMemory.ActiveOptions.FrameIndex())
             {
                 return;
             }
@@ -448,16 +449,16 @@ namespace App.Config
             for (int digit = 1; digit <= 9; digit++)
             {
                 int index = (int)Key.Number0 + digit;
-                if (Host.testerKeys[index] != 0)
+                if (AppState.KeyStates[index] != 0)
                 {
                     slot = digit;
-                    Host.testerKeys[index] = 0;
+                    AppState.KeyStates[index] = 0;
                 }
             }
-            if (Host.testerKeys[(int)Key.Number0] != 0)
+            if (AppState.KeyStates[(int)Key.Number0] != 0)
             {
                 slot = 0;
-                Host.testerKeys[(int)Key.Number0] = 0;
+                AppState.KeyStates[(int)Key.Number0] = 0;
             }
             return slot;
         }
@@ -468,12 +469,12 @@ namespace App.Config
         {
 			char keyChar = key_char;
 			bool shifted = false;
-			if (Host.testerKeys[1] != 0 || Host.testerKeys[2] != 0)
+			if (AppState.KeyStates[1] != 0 || AppState.KeyStates[2] != 0)
 			{
 				shifted = true;
 			}
-			bool ctrled = (Host.testerKeys[3] != 0 || Host.testerKeys[4] != 0);
-			bool alted = (Host.testerKeys[5] != 0 || Host.testerKeys[6] != 0);
+			bool ctrled = (AppState.KeyStates[3] != 0 || AppState.KeyStates[4] != 0);
+			bool alted = (AppState.KeyStates[5] != 0 || AppState.KeyStates[6] != 0);
 
 			// Alt+number runs a saved command sequence
 			if (alted)
@@ -546,7 +547,7 @@ namespace App.Config
 				// editing.
 				if (keyChar == '\r')
 				{
-					Host.memoryViewer.isEditingHex = false;
+					Host.engine.isEditingHex = false;
 					return;
 				}
 				string hexDigits = StringDecryptor.Text76();
@@ -560,7 +561,7 @@ namespace App.Config
 						byte value;
 						if (Host.physicalDump)
 						{
-							value = Host.cpu.ram[editAddress];
+							value = Host.cpu.memory[editAddress];
 						}
 						else
 						{
@@ -580,7 +581,7 @@ namespace App.Config
 
 						if (Host.physicalDump)
 						{
-							Host.cpu.ram[editAddress] = value;
+							Host.cpu.memory[editAddress] = value;
 						}
 						else
 						{
@@ -702,7 +703,7 @@ namespace App.Config
 			}
 
 			// Shift+Enter moves PC to the cursor
-			if (shifted && Host.testerKeys[49] != 0)
+			if (shifted && AppState.KeyStates[49] != 0)
 			{
 				Host.cpu.PC = Host.cursorAddress;
 				return;
@@ -784,8 +785,8 @@ namespace App.Config
         private unsafe void LayoutPanels()
         {
             uint frameColour = 0xFF386FA0;
-            int width = VideoMemory.ActiveOptions.GetWidth();
-            int height = VideoMemory.ActiveOptions.GetHeight();
+            int width = VideoMemory.ActiveOptions.FrameCount();
+            int height = VideoMemory.ActiveOptions.FrameIndex();
 
             VideoMemory.ViewHeight = 330;
             VideoMemory.SpriteX = 82;
@@ -1138,18 +1139,18 @@ namespace App.Config
                 {
                     case 2:
                     case 10:
-                        address = Host.cpu.BC();
+                        address = Host.cpu.GetBC();
                         break;
                     case 18:
                     case 26:
-                        address = Host.cpu.DE();
+                        address = Host.cpu.GetDE();
                         break;
                     // A CB-prefixed operation touches memory only when its low three bits are 6,
                     // which selects (HL).
                     case 203:
                         if ((instruction.Values[1] & 7) == 6)
                         {
-                            address = Host.cpu.HL();
+                            address = Host.cpu.GetHL();
                         }
                         break;
                     case 221:
@@ -1159,7 +1160,7 @@ namespace App.Config
                             // The displacement is signed. For example, 0xFE with IX = 0x8000 gives
                             // 0x7FFE.
                             int displacement = (sbyte)instruction.Values[2];
-                            int index = opcode == 221 ? Host.cpu.IX() : Host.cpu.IY();
+                            int index = opcode == 221 ? Host.cpu.IXValue : Host.cpu.IYValue;
                             if (UsesHLIndirect(sub) || sub == 203)
                             {
                                 address = index + displacement;
@@ -1169,7 +1170,7 @@ namespace App.Config
                     default:
                         if (UsesHLIndirect(opcode))
                         {
-                            address = Host.cpu.HL();
+                            address = Host.cpu.GetHL();
                         }
                         break;
                 }
@@ -1196,7 +1197,7 @@ namespace App.Config
         {
             // On displays narrower than 710 pixels the narrow font is forced, whatever the caller
             // asked for.
-            if (Host.display.GetWidth() < 710)
+            if (VideoMemory.ActiveOptions.FrameCount() < 710)
             {
                 narrow = true;
             }
@@ -1508,7 +1509,7 @@ namespace App.Config
         public int FindIndexOfValue(uint key)
         {
             int value = 0;
-            if (Host.sourceLineAddresses.TryGetValue(key, out value))
+            if (Host.asmLabelsLines.TryGetValue(key, out value))
             {
                 return value;
             }
@@ -1704,10 +1705,10 @@ namespace App.Config
             int pcPhysical = ResolveAddress(Host.cpu.PC);
             // Source for the top address is used first, then source for PC. With neither, 32
             // disassembly rows are drawn instead.
-            Slot slot = Host.sourceSlots[physical];
+            Slot slot = Host.asmLines[physical];
             if (slot == null)
             {
-                slot = Host.sourceSlots[pcPhysical];
+                slot = Host.asmLines[pcPhysical];
                 if (slot == null)
                 {
                     for (int i = 0; i < 32; i++)
@@ -1720,19 +1721,19 @@ namespace App.Config
 
             int rows = 32;
             bool first = true;
-            address = slot.Address;
+            address = slot.address;
             // Source line keys hold the file index from bit 22 upward and the 1-based line number
             // below it. For example, file 2 line 10 is 0x00800000 | 10.
-            uint fileKey = (uint)(slot.FileIndex << 22);
-            string[] lines = Host.sourceFiles[slot.FileIndex];
-            int lineIndex = slot.LineNumber - 1;
+            uint fileKey = (uint)(slot.file << 22);
+            string[] lines = Host.breakpointtext[slot.file];
+            int lineIndex = slot.line - 1;
             // The window is recentred only when the file changes or the line falls outside the 32
             // rows shown. Otherwise the current top is kept.
             if (lines != currentSourceLines || lineIndex < sourceTopLine || lineIndex >= sourceTopLine + rows)
             {
                 currentSourceLines = lines;
                 Host.viewTop = lineIndex - 1;
-                currentSourceFile = slot.FileIndex;
+                currentSourceFile = slot.file;
             }
             else
             {
@@ -1932,17 +1933,17 @@ namespace App.Config
             // Memory at register pairs
             x = VideoMemory.Extra15 + 3;
             y = VideoMemory.Extra15Shadow + 3;
-            DrawAddressRow(x, y, StringDecryptor.Text301(), Host.cpu.HL(), 0);
-            DrawAddressRow(x, y + 8, StringDecryptor.Text302(), Host.cpu.DE(), 1);
-            DrawAddressRow(x, y + GlyphWidth, StringDecryptor.Text303(), Host.cpu.BC(), 0);
-            DrawAddressRow(x, y + 24, StringDecryptor.Text304(), Host.cpu.IX(), 1);
-            DrawAddressRow(x, y + 32, StringDecryptor.Text305(), Host.cpu.IY(), 0);
+            DrawAddressRow(x, y, StringDecryptor.Text301(), Host.cpu.GetHL(), 0);
+            DrawAddressRow(x, y + 8, StringDecryptor.Text302(), Host.cpu.GetDE(), 1);
+            DrawAddressRow(x, y + GlyphWidth, StringDecryptor.Text303(), Host.cpu.GetBC(), 0);
+            DrawAddressRow(x, y + 24, StringDecryptor.Text304(), Host.cpu.IXValue, 1);
+            DrawAddressRow(x, y + 32, StringDecryptor.Text305(), Host.cpu.IYValue, 0);
             DrawAddressRow(x, y + 40, StringDecryptor.Text306(), Host.cpu.HLShadow, 1);
             DrawAddressRow(x, y + 48, StringDecryptor.Text307(), Host.cpu.DEShadow, 0);
             DrawAddressRow(x, y + 56, StringDecryptor.Text308(), Host.cpu.BCShadow, 1);
 
             // Screen preview at half size
-            if (Host.display.GetHeight() >= 768)
+            if (VideoMemory.ActiveOptions.FrameIndex() >= 768)
             {
                 // The preview renders every line of the frame first, so it shows the current
                 // memory state rather than the last finished frame.
@@ -2041,11 +2042,11 @@ namespace App.Config
                 // Mouse hover and click selects a byte to edit
                 int bytesX = left + offset;
                 int bytesY = top + row * 8;
-                int mouseX = Host.mouseX - 8;
-                int mouseY = Host.mouseY;
+                int mouseX = AppState.MouseX - 8;
+                int mouseY = AppState.MouseY;
                 uint* pixels = VideoMemory.SpriteData;
-                int screenWidth = Host.display.GetWidth();
-                int screenHeight = Host.display.GetHeight();
+                int screenWidth = VideoMemory.ActiveOptions.FrameCount();
+                int screenHeight = VideoMemory.ActiveOptions.FrameIndex();
                 if (mouseY >= 0 && mouseY <= screenHeight && mouseX >= 0 && mouseX < screenWidth)
                 {
                     pixels[mouseY * VideoMemory.ViewWidth + mouseX] = 0xFFFFFFFF;
@@ -2054,11 +2055,11 @@ namespace App.Config
                 // first. A click outside the bytes while editing ends editing.
                 if (mouseX >= bytesX && mouseX <= bytesX + cellWidth * bytesPerRow && mouseY >= bytesY && mouseY <= bytesY + 8)
                 {
-                    if (Host.mouseClicked != 0)
+                    if (AppState.MouseLeft != 0)
                     {
                         isEditingHex = true;
                         isHighNibble = true;
-                        Host.mouseClicked = 0;
+                        AppState.MouseLeft = 0;
                         // The byte under the mouse is the row start plus the mouse offset divided
                         // by the 20-pixel cell width. For example, 45 pixels in gives the third
                         // byte.
@@ -2073,7 +2074,7 @@ namespace App.Config
                 {
                     editAddress = int.MaxValue;
                 }
-                else if (Host.mouseClicked != 0)
+                else if (AppState.MouseLeft != 0)
                 {
                     isEditingHex = false;
                 }
@@ -2089,7 +2090,7 @@ namespace App.Config
                         {
                             dumpAddress = 2097152;
                         }
-                        text = string.Format(StringDecryptor.Text270(), Host.cpu.ram[dumpAddress + col]);
+                        text = string.Format(StringDecryptor.Text270(), Host.cpu.memory[dumpAddress + col]);
                     }
                     else
                     {
@@ -2128,7 +2129,7 @@ namespace App.Config
                     int value;
                     if (Host.physicalDump)
                     {
-                        value = Host.cpu.ram[dumpAddress + col];
+                        value = Host.cpu.memory[dumpAddress + col];
                     }
                     else
                     {
@@ -2494,8 +2495,8 @@ namespace App.Config
         public unsafe void HandleHeldKeys()
         {
             Z80 cpu = Host.cpu;
-            bool shifted = Host.testerKeys[1] != 0 || Host.testerKeys[2] != 0;
-            bool ctrled = Host.testerKeys[3] != 0 || Host.testerKeys[4] != 0;
+            bool shifted = AppState.KeyStates[1] != 0 || AppState.KeyStates[2] != 0;
+            bool ctrled = AppState.KeyStates[3] != 0 || AppState.KeyStates[4] != 0;
 
             // The temporary breakpoint from a step-over or run-to-cursor is cleared first.
             // Otherwise it would stay set and stop execution there on a later run.

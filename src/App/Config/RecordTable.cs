@@ -125,7 +125,7 @@ namespace App.Config
 			int bpage   = (address >> 13) & 0x07;
 			int baddress = address & 0x1fff;
 		   
-			int bx = Emulator.Memory.currentpagingram[bpage];
+			int bx = Emulator.cpu.mmu[bpage];
 
 			// A slot value of 0xff falls back to bank 0 or 1 by the low bit of the slot, so slots
 			// 0..7 map to 0,1,0,1,...
@@ -365,7 +365,7 @@ namespace App.Config
 				catch
 				{
 					filelines    = new string[1];
-					filelines[0] = StringDecryptor.Text398();
+					filelines[0] = StringDecryptor.GetString398();
 				}
 				
 				// expand tabs to 4 column tab stops
@@ -510,7 +510,7 @@ namespace App.Config
 				}
 				else
 				{
-					if (name.StartsWith(StringDecryptor.Text399()) && name.EndsWith(StringDecryptor.Text400()))
+					if (name.StartsWith(StringDecryptor.GetString399()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
 						string[] sp = name.Split(new []{'_'});
 						string sssp3 = sp[3];
@@ -530,7 +530,7 @@ namespace App.Config
 							}
 						}
 					}
-					else if (name.StartsWith(StringDecryptor.Text401()) && name.EndsWith(StringDecryptor.Text400()))
+					else if (name.StartsWith(StringDecryptor.GetString401()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
 						string[] sq = name.Split(new[] {'_'});
 						string sssq = sq[3];
@@ -552,7 +552,7 @@ namespace App.Config
 							}
 						}
 					}
-					else if (name.StartsWith(StringDecryptor.Text402()) && name.EndsWith(StringDecryptor.Text400()))
+					else if (name.StartsWith(StringDecryptor.GetString402()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
 						Descriptor qs = new Descriptor();
 
@@ -615,7 +615,7 @@ namespace App.Config
 				long hexaddy = ParseHex(address);
 				long phyy    = hexaddy;
 
-				if (textpager.ToUpper().StartsWith(StringDecryptor.Text404()))
+				if (textpager.ToUpper().StartsWith(StringDecryptor.GetString404()))
 				{
 					string[] sp = textpager.Split(new []{'_'});
 					string sssp1 = sp[1];
@@ -634,7 +634,7 @@ namespace App.Config
 				}
 				else
 				{
-					string qqname = StringDecryptor.Text402() + textpager + StringDecryptor.Text400();
+					string qqname = StringDecryptor.GetString402() + textpager + StringDecryptor.GetString400();
 					Descriptor qel;
 					if (qqq.TryGetValue(qqname, out qel))
 					{
@@ -660,18 +660,18 @@ namespace App.Config
 					}
 				}
 
-				if (name.StartsWith(StringDecryptor.Text405()))
+				if (name.StartsWith(StringDecryptor.GetString405()))
 				{
 					name = name.Substring(1);
 				}
 
 				ResultCode lt = ResultCode.Failed;
-				if (symtype == StringDecryptor.Text406())
+				if (symtype == StringDecryptor.GetString406())
 				{
 					lt = ResultCode.Pending;
 				}
 
-				if (symtype == StringDecryptor.Text407())
+				if (symtype == StringDecryptor.GetString407())
 				{
 					lt = ResultCode.Success;
 				}
@@ -727,7 +727,7 @@ namespace App.Config
 			}
 			
 			
-			if (breaklines.Length == 0 || !breaklines[0].StartsWith(StringDecryptor.Text409()))
+			if (breaklines.Length == 0 || !breaklines[0].StartsWith(StringDecryptor.GetString409()))
 			{
 				// Old plain hex format
 				ReadHexRecords();
@@ -740,7 +740,7 @@ namespace App.Config
 			{
 				// The && binds only to the second test, so the first section header always clears
 				// the tables, while the other clears them only once.
-				if (breaklines[ib] == StringDecryptor.Text410() || breaklines[ib] == StringDecryptor.Text411() && !(cleared))
+				if (breaklines[ib] == StringDecryptor.GetString410() || breaklines[ib] == StringDecryptor.GetString411() && !(cleared))
 				{
 					cleared = true;
 					// 256 banks of 8K slots, one per physical address.
@@ -750,22 +750,22 @@ namespace App.Config
 					Emulator.breakpointtext = new List<string[]>();
 					Emulator.asmLabelsLines = new Dictionary<uint, int>();
 				}
-				if (breaklines[ib] == StringDecryptor.Text412())
+				if (breaklines[ib] == StringDecryptor.GetString412())
 				{
 					ib++;
 					ib = ReadEntryRows(breaklines, ib);
 				}
-				else if(breaklines[ib] == StringDecryptor.Text410())
+				else if(breaklines[ib] == StringDecryptor.GetString410())
 				{
 					ib++;
 					ib = LoadTextFiles(breaklines, ib);
 				}
-				else if(breaklines[ib] == StringDecryptor.Text411())
+				else if(breaklines[ib] == StringDecryptor.GetString411())
 				{
 					ib++;
 					ib = ReadSlotRows(breaklines, ib);
 				}
-				else if(breaklines[ib] == StringDecryptor.Text413())
+				else if(breaklines[ib] == StringDecryptor.GetString413())
 				{
 					break;
 				}

@@ -1,3 +1,4 @@
+using Host = App.Core.Emulator;
 using System;
 using App.Core;
 
@@ -109,7 +110,7 @@ namespace App.Config {
 		public void Advance(int delta, int match) {
 			// Convert bytes here to allow to run effectively at full speed
 			// but keeping track of real UART transmission speed
-			switch(Host.ULA_CLOCK) {
+			switch(Host.cpu.cpuSpeedMultiplier) {
 				case 1:
 					delta *= 8;
 					break;
@@ -208,7 +209,7 @@ namespace App.Config {
 					int g = (info) & 0xff;
 
 					// Put colour into debug view
-					Host.debugColours.Set(r, g, false, true);
+					Host.cpu.SetNextReg(r, g, false, true);
 				}
 
 				// Colour/status bytes now consumed

@@ -87,56 +87,109 @@ namespace App.Core
 
 	public interface IWindow
 	{
-		bool Visible { get; set; }
+		void SetVisible(bool visible);
 
-		bool IsFocused { get; }
+		bool exit();
 
-		int Width { get; }
+		int ClientWidth();
 
-		int Height { get; }
+		int ClientHeight();
 
-		IWindowSurface Cursor { get; }
+		IWindowSurface nativeHandle();
 
-		VSyncMode VerticalSync { get; set; }
+		void VSync(VSyncMode mode);
 
 		string Title { get; }
 
-		void Show();
+		void pushTextures();
 
 		void Hide();
 
 		void Close();
 
-		void SetPosition(int x, int y);
+		void Initialise(int width, int height);
 
-		void SetBorder(int border = 0);
+		void EnterFullScreen(int border = 0);
 
-		void SetBackground(uint colour);
+		void FullScreenReset();
 
-		void SetOpacity(float opacity);
+		void UsingTexture(uint colour);
 
-		void Restore();
+		void UpdateVSync(float frameRate);
 
-		void Maximize();
+		void flushTextures();
 
-		IFrameSource CreateBuffer(int width, int height, uint[] pixels = null);
+		void Refresh();
+
+		IFrameSource newTexture(int width, int height, uint[] pixels = null);
 
 		/// <summary>
 		/// The default colour uint.MaxValue has every bit set.
 		/// </summary>
-		void DrawRect(float x, float y, float width, float height, uint colour = uint.MaxValue, int layer = 0);
+		void DrawTexture(float x, float y, float width, float height, uint colour = uint.MaxValue, int layer = 0);
 
-		void DrawRectOutline(float x, float y, float width, float height, uint colour = uint.MaxValue, int layer = 0);
+		void DrawTextureCentered(float x, float y, float width, float height, uint colour = uint.MaxValue, int layer = 0);
 
 		void DrawQuad(float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4, uint colour = uint.MaxValue, int layer = 0);
 	}
+	/// <summary>
+	/// The OS window as Main and the mouse back ends see it.
+	/// </summary>
+	public interface IWindowSurface
+	{
+		int X { get; set; }
+
+		int Y { get; set; }
+
+		int Width { get; }
+
+		int Height { get; }
+
+		bool CursorVisible { get; set; }
+
+		bool Focused { get; }
+
+		string Title { get; set; }
+
+		void ToScreenPoint(int clientX, int clientY, out int screenX, out int screenY);
+
+		bool HasMoved();
+
+		void ProcessEvents(bool retainEvents);
+	}
+
+	/// <summary>
+	/// A host mouse; the buttons are SyncOptions Wait (left), Flush (right) and Discard (middle).
+	/// </summary>
+	public interface InputDevice
+	{
+		int Initialize();
+
+		void Shutdown();
+
+		void GetCursorPosition(out int x, out int y);
+
+		SyncOptions GetButtons();
+
+		bool IsCursorInWindow();
+
+		void SetCursorPosition(int x, int y);
+
+		int GetWheel();
+	}
+
+	public enum F : byte
+	{
+		None
+	}
+
 	public delegate void StatusHandler(int status);
 
 	public interface IJoystickSource
 	{
-		event JoystickChangedHandler JoystickConnected;
+		void JoystickConnected(JoystickChangedHandler handler);
 
-		event StatusHandler StatusChanged;
+		void StatusChanged(StatusHandler handler);
 
 		void Poll();
 

@@ -64,7 +64,7 @@ namespace App.Core
             try
             {
                 previousDirectory = Environment.CurrentDirectory;
-                Environment.CurrentDirectory = D.aic;
+                Environment.CurrentDirectory = Emulator.exePath;
             }
             catch (Exception ex)
             {

@@ -34,6 +34,24 @@ namespace App.Core
         }
 
         /// <summary>
+        /// A file or folder of the host tree being laid out.
+        /// </summary>
+        class FileEntry
+        {
+            public string fileName;
+            public fattribute attribute;
+            public List<FileEntry> files;
+            public long fileSize;
+            public FileAttributes creation;
+
+            public FileEntry(string name, fattribute attribute)
+            {
+                this.fileName = name;
+                this.attribute = attribute;
+            }
+        }
+
+        /// <summary>
         /// Builds the FAT and returns the LBA of its first sector. The pool hands out sectors in
         /// sequence, so the whole FAT occupies consecutive LBAs.
         /// </summary>

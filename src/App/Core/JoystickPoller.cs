@@ -156,8 +156,8 @@ namespace App.Core
             {
                 // Axis 0 is taken as horizontal and axis 1 as vertical. A positive y sets the same
                 // flag as hat down.
-                float x = state.GetAxis(i);
-                float y = state.GetAxis(i + 1);
+                float x = state.GetAxis((JoystickAxis)i);
+                float y = state.GetAxis((JoystickAxis)(i + 1));
                 // Left and right movement
                 if (x > POSITIVE_SENSITIVITY)
                 {
@@ -184,7 +184,7 @@ namespace App.Core
             for (int i = 0; i < limit; i++)
             {
                 // Only buttons 0 to 7 have flags. Pressing a higher button changes nothing.
-                if (state.GetButton(i) == ButtonState.Pressed)
+                if (state.GetButton((JoystickButton)i) == ButtonState.Pressed)
                 {
                     if (i == 0)
                     {

@@ -68,19 +68,19 @@ namespace App.Core
             }
         }
 
-        public int GetDeviceIndex()
+        public int Initialize()
         {
             return 0;
         }
 
-        public void Update()
+        public void Shutdown()
         {
         }
 
         /// <summary>
         /// Polls the device on each call, so the result does not depend on window events.
         /// </summary>
-        public SyncOptions GetButtonState()
+        public SyncOptions GetButtons()
         {
             MouseState state = Mouse.GetCursorState();
             SyncOptions result = SyncOptions.None;
@@ -102,7 +102,7 @@ namespace App.Core
         /// <summary>
         /// Mouse.GetCursorState returns the position in screen coordinates.
         /// </summary>
-        public void ReadCursorPosition(out int x, out int y)
+        public void GetCursorPosition(out int x, out int y)
         {
             MouseState state = Mouse.GetCursorState();
             x = state.X;
@@ -123,10 +123,10 @@ namespace App.Core
             Mouse.SetPosition((double)x, (double)y);
         }
 
-        public bool IsCursorOverWindow()
+        public bool IsCursorInWindow()
         {
             int x, y;
-            this.ReadCursorPosition(out x, out y);
+            this.GetCursorPosition(out x, out y);
             return this.window.IsPointInWindow(x, y);
         }
     }

@@ -71,7 +71,7 @@ namespace App.Core
             int screenY = 0;
             // This converts through MachineState.Display's window rather than this.window, and
             // treats the stored values as client coordinates.
-            MachineState.Display.GetWindow().ToScreenPoint(x, y, out screenX, out screenY);
+            AppState.mainWindow.nativeHandle().ToScreenPoint(x, y, out screenX, out screenY);
             x = screenX;
             y = screenY;
         }

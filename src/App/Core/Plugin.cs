@@ -226,7 +226,7 @@ namespace App.Core
 				return -1;
 
 			string f = path;
-			string appPath = Emulator.mmcImagePath;
+			string appPath = AppState.configFileSDCardFileName;
 			if (f.StartsWith(appPath))
 			{
 				f = f.Substring(appPath.Length, f.Length - appPath.Length);
@@ -438,7 +438,7 @@ namespace App.Core
 		{
 			//Strip path
 			string f = path;
-			string appPath = Emulator.mmcImagePath;
+			string appPath = AppState.configFileSDCardFileName;
 			if (f.StartsWith(appPath))
 			{
 				f = f.Substring(appPath.Length, f.Length - appPath.Length);
@@ -464,7 +464,7 @@ namespace App.Core
 		{
 			//Strip path
 			string f = path;
-			string appPath = Emulator.mmcImagePath;
+			string appPath = AppState.configFileSDCardFileName;
 			if (appPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				appPath = appPath.Substring(0, appPath.Length -1);
 			if (f.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -531,7 +531,7 @@ namespace App.Core
 	/// <summary>
 	/// iCSpect Interface
 	/// </summary>
-	public class EmulatorHost : iCSpect
+	public class PluginHost : iCSpect
 	{
 		/// <summary>
 		/// Plugin-facing access to emulator state. Every call goes straight to the shared Emulator
@@ -561,7 +561,7 @@ namespace App.Core
 		public void OutPort(UInt16 port, byte val)
 		{
 			// Only the low byte of the port is passed on.
-			Emulator.cpu.OutPort(port & 255, (int)val, 0, Z80Cpu.PortAccess.Normal);
+			Emulator.cpu.OutPort(port & 255, (int)val, 0, Z80.PortAccess.Normal);
 		}
 
 		public byte[] Peek(UInt16 addr, int num)
@@ -574,7 +574,7 @@ namespace App.Core
 			for (int i = 0; i < num; i++)
 			{
 				// The UInt16 address wraps from 0xFFFF to 0.
-				data[i] = Emulator.cpu.Peek(addr++);
+				data[i] = Emulator.cpu.ReadByte(addr++);
 			}
 			Emulator.DebugOn = saveDebug;
 			return data;
@@ -625,7 +625,7 @@ namespace App.Core
 			int l = values.Length;
 			for (int i = 0; i < l; i++)
 			{
-				Emulator.cpu.Poke(addr++, values[i]);
+				Emulator.cpu.WriteByte(addr++, values[i]);
 			}
 			Emulator.DebugOn = savedebug;
 		}
@@ -681,15 +681,15 @@ namespace App.Core
 			Emulator.cpu.Exx();
 			Emulator.cpu.ExAFAF();
 
-			regs.IX = (UInt16)Emulator.cpu.GetIX();
-			regs.IY = (UInt16)Emulator.cpu.GetIY();
+			regs.IX = (UInt16)Emulator.cpu.IXValue;
+			regs.IY = (UInt16)Emulator.cpu.IYValue;
 			regs.PC = (UInt16)Emulator.cpu.PC;
-			regs.SP = (UInt16)Emulator.cpu.GetSP();
-			regs.R = (byte)Emulator.cpu.GetR();
-			regs.I = (byte)Emulator.cpu.GetI();
-			regs.IFF1 = (bool)Emulator.cpu.GetIFF1();
-			regs.IFF2 = (bool)Emulator.cpu.GetIFF2();
-			regs.IM = (byte)Emulator.cpu.GetIM();
+			regs.SP = (UInt16)Emulator.cpu.SP;
+			regs.R = (byte)Emulator.cpu.RegR;
+			regs.I = (byte)Emulator.cpu.RegI;
+			regs.IFF1 = (bool)Emulator.cpu.IFF1();
+			regs.IFF2 = (bool)Emulator.cpu.IFF2();
+			regs.IM = (byte)Emulator.cpu.InterruptMode;
 			return regs;
 		}
 
@@ -711,15 +711,15 @@ namespace App.Core
 			Emulator.cpu.Exx();
 			Emulator.cpu.ExAFAF();
 
-			Emulator.cpu.SetIX((int)regs.IX);
-			Emulator.cpu.SetIY((int)regs.IY);
+			Emulator.cpu.IXValue = (int)regs.IX;
+			Emulator.cpu.IYValue = (int)regs.IY;
 			Emulator.cpu.PC = regs.PC;
-			Emulator.cpu.SetSP((int)regs.SP);
-			Emulator.cpu.SetR((int)regs.R);
-			Emulator.cpu.SetI((int)regs.I);
-			Emulator.cpu.SetIFF1(regs.IFF1);
-			Emulator.cpu.SetIFF2(regs.IFF2);
-			Emulator.cpu.SetIM((int)regs.IM);
+			Emulator.cpu.SP = (int)regs.SP;
+			Emulator.cpu.RegR = (int)regs.R;
+			Emulator.cpu.RegI = (int)regs.I;
+			Emulator.cpu.iff1 = regs.IFF1;
+			Emulator.cpu.iff2 = regs.IFF2;
+			Emulator.cpu.InterruptMode = (int)regs.IM;
 		}
 
 		public int Debugger(eDebugCommand command, int extra = 0)
@@ -743,14 +743,14 @@ namespace App.Core
 					return 0;
 
 				case eDebugCommand.STEP:  //Step instruction
-					Emulator.engine.CmdStep();
+					Emulator.engine.RunFrame(Emulator.cpu);
 					Emulator.IsForce = false;
 					break;
 
 				case eDebugCommand.AUTO:  //Run until break
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.CmdAuto();
+						Emulator.engine.ResumeExecution();
 						Emulator.IsForce = false;
 					}
 					break;
@@ -758,7 +758,7 @@ namespace App.Core
 				case eDebugCommand.STEP_INTO:  //Step into
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.CmdStepInto(Emulator.cpu);
+						Emulator.engine.RunFrame(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -766,7 +766,7 @@ namespace App.Core
 				case eDebugCommand.RUN_TO:  //Run To - sets one time breakpoint
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.CmdRunTo(Emulator.cpu);
+						Emulator.engine.ReturnFromCall(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -774,7 +774,7 @@ namespace App.Core
 				case eDebugCommand.STEP_OVER:  //Step to next instruction (skip over calls)
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.CmdStepOver(Emulator.cpu);
+						Emulator.engine.StepInstruction(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -862,7 +862,7 @@ namespace App.Core
 
 		public string LookUpSymbol(int addr)
 		{
-			return Emulator.engine.Tools.LookUpSymbol(addr, false);
+			return Emulator.engine.CurrentView.ResolveName(addr, false);
 		}
 
 		public SSprite GetSprite(int index)
@@ -878,17 +878,17 @@ namespace App.Core
 
 		public byte CopperRead(int idx)
 		{
-			return Emulator.tbblue.ReadCopper(idx);
+			return Emulator.tbblue.ReadByte(idx);
 		}
 
 		public void CopperWrite(int idx, byte bin)
 		{
-			Emulator.tbblue.WriteCopper(idx, bin);
+			Emulator.tbblue.WriteAt(idx, bin);
 		}
 
 		public bool CopperIsWritten(int idx)
 		{
-			return Emulator.tbblue.IsCopperWritten(idx);
+			return Emulator.tbblue.IsFlagged(idx);
 		}
 
 		public object GetGlobal(eGlobal global)
@@ -902,7 +902,7 @@ namespace App.Core
 					return Emulator.cpu.CliOptions[1].Value();
 
 				case eGlobal.SDHOSTROOT:
-					return Emulator.mmcImagePath;
+					return AppState.configFileSDCardFileName;
 
 				case eGlobal.UART_OVER_TCP_IP:
 					return Emulator.comFile;
@@ -963,7 +963,7 @@ namespace App.Core
 					return Emulator.clut8BitMode;
 
 				case eGlobal.CLUT_9BIT:
-					return Emulator.tcpLink.GetClient().IsConnected();
+					return Emulator.tcpLink.IsConnected();
 
 				case eGlobal.CLUT_AY:
 					return Emulator.clutAyStream;
@@ -1011,7 +1011,7 @@ namespace App.Core
 						return false;
 
 					case eGlobal.SDHOSTROOT:
-						Emulator.mmcImagePath = (string)value;
+						AppState.configFileSDCardFileName = (string)value;
 						break;
 					case eGlobal.UART_OVER_TCP_IP:
 						Emulator.comFile = (string)value;
@@ -1175,14 +1175,14 @@ namespace App.Core
 			// unreadable.
 			if (Emulator.storeUsingArchive)
 			{
-				var fullPath = Path.Combine(Emulator.exePath, Emulator.mmcImagePath);
+				var fullPath = Path.Combine(Emulator.exePath, AppState.configFileSDCardFileName);
 				var sdcard = SDCardAccess.SDCard.Open(fullPath);
 				data = sdcard.LoadFile(name);
 				sdcard.Close();
 			}
 			else
 			{
-				var fullPath = Path.Combine(Emulator.exePath, Emulator.mmcImagePath);
+				var fullPath = Path.Combine(Emulator.exePath, AppState.configFileSDCardFileName);
 				fullPath = Path.Combine(fullPath, name);
 				if(File.Exists(fullPath))
 				{

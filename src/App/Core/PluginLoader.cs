@@ -51,7 +51,7 @@ namespace App.Core
                 if (PluginInstance != null)
                 {
                     //Call Init passing in implementation of iCSpect for plugin to call back into
-                    iCSpect p = new EmulatorHost();
+                    iCSpect p = new PluginHost();
                     IoPorts = PluginInstance.Init(p);
                 }
             }
@@ -65,7 +65,7 @@ namespace App.Core
             PluginInstance = (iPlugin)o;
 
             //Call Init passing in implementation of iCSpect for plugin to call back into
-            iCSpect p = new EmulatorHost();
+            iCSpect p = new PluginHost();
             IoPorts = PluginInstance.Init(p);
 
             return true;

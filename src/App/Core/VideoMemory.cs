@@ -585,7 +585,7 @@ namespace App.Core
 		public static unsafe void ResetState()
 		{
 			WrapWidth = 312;
-			if (D.agv)
+			if (AppState.vSyncRefreshRate)
 			{
 				WrapWidth = 262;
 			}
@@ -1165,7 +1165,7 @@ namespace App.Core
 					// Only the latest request number is read. If several requests are pending at
 					// once, they all render the current NextRequest.
 					int request = (int)Interlocked.Read(ref NextRequest);
-					d.anb(request, true);
+					Emulation.RenderScanline(request, true);
 					Interlocked.Decrement(ref PendingRequests);
 				}
 			}

@@ -1,0 +1,87 @@
+using System;
+using OpenTK;
+using App.Config;
+using Decoding;
+using Devices;
+
+namespace App.Core
+{
+	/// <summary>
+	/// Settings and the state of the window, mouse, keys and joysticks. MainWindow and
+	/// NativeMouseSystem see it as MachineState, RenderWindow as InputState.
+	/// </summary>
+	public static class AppState
+	{
+		public class ColourMask
+		{
+			public int R = 255, G = 255, B = 255, A = 255;
+			public int RGBA1Mask = 255, RGBA2Mask = 255, RGBA3Mask = 255, RGBA4Mask = 255;
+		}
+
+		// command line and settings
+		public static string configQueued;
+		public static string configFileSDCardFileName;
+		public static bool configFileSDCardSpecified;
+		public static string configCoreFileSDCardFileName;
+		public static bool coreImageLoaded, configCoreFile, useCoreImage, RebootLog, logEnabled;
+		public static string rom0DefaultFile, rom1DefaultFile;
+		public static IInputDevice nexFile, nexFile2;
+		public static int nexCount;
+		public static bool loadSnapshot, snapshotClearAfterLoad, writeSnapShotAfterLoad;
+		public static bool soundEnabled, speedLimit, PSGCaptureMouseWarp, fadeEnabled;
+		public static int speedMultiplier, rateDivider, machineMode, displayMode, numericOption1, numericOption2;
+		public static bool fastMode, fasterMode, debugMode, traceEnabled, TimingTrace, autoContinue, autoReboot;
+		public static bool bootSnapShotFile, emuNextBoot, efficientLCDUpdatesInZ80Mode, F1HelpOnly;
+		public static bool useVSync, vSyncRefreshRate, rate0, fullscreen, fullscreenWindow, showFrameRate;
+		public static int scale;
+		public static bool exactCopyMode, UISteamProfile, UISteamProfileDisableImage;
+		public static int overlayMode;
+		public static bool reconfigureUI, reconfigureSdCardImageSize;
+		public static ColourMask audioVolumeTexture = new ColourMask();
+		public static int romVersion;
+		public static bool fastLoadTrap, loadOnStart, autoRun, started;
+		public static int frameCounter;
+		public static string startPath;
+		public static bool recordingEnabled;
+		public static string recordingFileName;
+		public static byte[] SPIBytes;
+		public static string[] Plugin1 = new string[10];
+
+		// window, mouse, keys and joysticks
+		public static RenderWindow mainWindow;
+		public static InputDevice mouse;
+		public static JoystickPoller joysticks;
+		public static bool mouseCaptured, MouseCaptureDisabled, mouseWindowFocus, cursorVisible = true;
+		public static int psgMouseDeltaX, psgMouseDeltaY;
+		public static int MouseX, MouseY, MouseScreenX, MouseScreenY;
+		public static int MouseLeft, MouseRight, MouseMiddle;
+		public static int[] KeyStates = new int[256];
+		public static volatile bool exit;
+		public static float refreshRate;
+		public static VSyncMode vSyncMode, vSyncProposed;
+
+		/// <summary>
+		/// The settings every start begins with, before the command line changes them.
+		/// </summary>
+		public static void Configure(bool defaults)
+		{
+			configQueued = StringDecryptor.Text69();
+			rom0DefaultFile = StringDecryptor.Text69();
+			rom1DefaultFile = StringDecryptor.Text69();
+			soundEnabled = true;
+			speedLimit = true;
+			PSGCaptureMouseWarp = true;
+			fadeEnabled = true;
+			speedMultiplier = 1;
+			rateDivider = 1;
+			scale = 2;
+			vSyncMode = vSyncProposed = VSyncMode.Off;
+			exit = false;
+		}
+
+		public static void EnableLog(bool enabled)
+		{
+			logEnabled = enabled;
+		}
+	}
+}

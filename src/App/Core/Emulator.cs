@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using App.Config;
+
+namespace App.Core
+{
+	/// <summary>
+	/// The emulated machine: its CPU, devices, debugger state and the frame loop. MemoryViewer and
+	/// StreamDecoder see it as Host.
+	/// </summary>
+	public static class Emulator
+	{
+		public static Z80 cpu;
+		public static MemoryViewer engine;
+		public static StreamDecoder tbblue;
+		public static AudioDevice audio;
+		public static ProtocolSession tcpLink;
+		public static Dma dma;
+
+		public static bool uiHasChanged;
+		public static bool uiCursorIsReset;
+		public static ReaderWriterLockSlim mainWindowMutex = new ReaderWriterLockSlim();
+		public static bool PagingAltered;
+		public static bool DebugOn = true;
+		public static bool DebugRequest;
+		public static bool IsDebug;
+		public static bool IsForce;
+
+		public static byte[] breakpoints = new byte[65536];
+		public static byte[] physicalBreakpoints = new byte[4194304];
+		public static byte[] breakReads = new byte[65536];
+		public static byte[] breakWrites = new byte[65536];
+
+		public static RecordTable asmLabels;
+		public static Slot[] asmLines = new Slot[0x200000];
+		public static Dictionary<uint, int> asmLabelsLines = new Dictionary<uint, int>();
+		public static string breakpointFile;
+		public static List<string> breakpointFiles = new List<string>();
+		public static List<string[]> breakpointtext = new List<string[]>();
+
+		public static string exePath;
+		public static bool storeUsingArchive;
+		public static string comFile;
+		public static bool Pause;
+		public static bool uartRawMode, uartRx, uartTx, udpLocalPortMode, udpRemotePortMode;
+		public static bool useDxgi, sdCardReadOnly, sdCardConsole, verticalScaling, horizontalScaling, hostOs, clut8BitMode;
+		public static int basePathMode, zColourMode;
+		public static FileStream clutAyStream;
+		public static string clutBrightPath;
+		public static int[] clut = new int[256];
+		public static int[] nxrgb = new int[512];
+		public static int[] ay = new int[16];
+
+		public static bool uartTcpConnected
+		{
+			get { return tcpLink != null && tcpLink.IsConnected(); }
+		}
+
+		// the debugger's view of the machine
+		public static bool running = true;
+		public static int breakAddress = -1;
+		public static int tempBreakAddress = -1;
+		public static bool singleStep, stepOver, stepOut, runToCursor;
+		public static bool keyUp, keyDown, keyPageUp, keyPageDown, toggleBreakpoint, toggleLogicalBreakpoint;
+		public static int cursorAddress = -1, viewTop = -1, viewBottom, listScroll;
+		public static int dumpAddress;
+		public static bool physicalDump;
+		public static string command_line = "";
+		public static int command_pos;
+		public static CommandConsole console;
+		public static string[] bp_saves = new string[10];
+		public static bool sourceMode, showLabels, smallFont;
+		public static int cyclesPerLine = 224;
+		public static int lineInterruptLine, lineInterruptControl;
+		public static bool lineInterruptActive, nmiPending;
+		public static int statusA, statusB, statusC, statusD;
+		public static bool rasterShow;
+		public static string stateLabel;
+		public static bool stateLabelDirty;
+
+		private static int lineCycles;
+		private static string loadedFile;
+
+		public static void Initialise(bool firstTime)
+		{
+			for (int i = 0; i < bp_saves.Length; i++)
+			{
+				bp_saves[i] = bp_saves[i] ?? "";
+			}
+			if (asmLabels == null)
+			{
+				asmLabels = new RecordTable();
+			}
+			VideoMemory.ResetState();
+			cpu = new Z80();
+			dma = new Dma();
+			tbblue = new StreamDecoder();
+			engine = new MemoryViewer();
+			if (AppState.soundEnabled)
+			{
+				audio = new AudioDevice();
+				AppState.soundEnabled = audio.Open();
+			}
+		}
+
+		/// <summary>
+		/// Runs one frame: WrapWidth lines of cyclesPerLine T-states at the CPU's speed, each line
+		/// rendered as it ends, then the frame interrupt; the frame goes to VideoMemory's blocks.
+		/// </summary>
+		public static unsafe void Update()
+		{
+			if (DebugRequest && !IsDebug)
+			{
+				engine.StopExecution();
+			}
+			DebugRequest = false;
+			if (IsDebug)
+			{
+				return;
+			}
+			mainWindowMutex.EnterReadLock();
+			IntPtr block = VideoMemory.AcquireBlock();
+			VideoMemory.SetActivePlane((uint*)block.ToPointer());
+			try
+			{
+				RunFrame();
+			}
+			finally
+			{
+				VideoMemory.SetActivePlane(null);
+				VideoMemory.ReleaseBlock(block);
+				mainWindowMutex.ExitReadLock();
+			}
+		}
+
+		private static void RunFrame()
+		{
+			while (!IsDebug)
+			{
+				int pending;
+				do
+				{
+					pending = dma.Step(4);
+				} while (pending != 0);
+				int line = VideoMemory.ScrollXShadow;
+				if (lineInterruptLine == line && (lineInterruptControl & 2) != 0)
+				{
+					lineInterruptControl |= 128;
+					if (!lineInterruptActive)
+					{
+						cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.LineInterrupt);
+					}
+					lineInterruptActive = true;
+				}
+				else
+				{
+					lineInterruptActive = false;
+					lineInterruptControl &= 127;
+				}
+				if (BreakpointHit())
+				{
+					BreakAt(cpu.PC);
+					return;
+				}
+				int before = cpu.cycles;
+				cpu.ExecuteInstruction();
+				int elapsed = cpu.cycles - before;
+				if (cpu.channels.AnyTriggered)
+				{
+					cpu.channels.Tick(elapsed * cpu.cpuSpeedMultiplier + pending);
+				}
+				lineCycles += elapsed;
+				while (lineCycles >= cyclesPerLine * cpu.cpuSpeedMultiplier)
+				{
+					lineCycles -= cyclesPerLine * cpu.cpuSpeedMultiplier;
+					Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
+					VideoMemory.ScrollXShadow++;
+					if (VideoMemory.ScrollXShadow >= VideoMemory.WrapWidth)
+					{
+						VideoMemory.ScrollXShadow = 0;
+						cpu.cycles = 0;
+						if ((lineInterruptControl & 4) == 0)
+						{
+							cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.FrameInterrupt);
+						}
+						VideoMemory.FrameCounter++;
+						return;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// An execute breakpoint at PC, by logical or physical address; the address the machine
+		/// last stopped at is let go once.
+		/// </summary>
+		private static bool BreakpointHit()
+		{
+			int pc = cpu.PC;
+			int physical = cpu.Physical(pc);
+			bool hit = breakpoints[pc] != 0 || (physical >= 0 && physicalBreakpoints[physical] != 0);
+			if (!hit || pc == breakAddress)
+			{
+				if (pc != breakAddress)
+				{
+					breakAddress = -1;
+				}
+				return false;
+			}
+			return true;
+		}
+
+		public static void BreakAt(int address)
+		{
+			breakAddress = cpu.PC;
+			engine.StopExecution();
+		}
+
+		public static void LoadFile(string path)
+		{
+			if (path != null)
+			{
+				loadedFile = path;
+			}
+		}
+
+		public static void ApplyChanges()
+		{
+		}
+
+		public static void Rebuild()
+		{
+			cpu.Reset();
+		}
+
+		public static void Shutdown()
+		{
+			if (AppState.mainWindow != null)
+			{
+				AppState.mainWindow.Hide();
+			}
+		}
+
+		public static byte[] HexBytes(string file)
+		{
+			return File.ReadAllBytes(file);
+		}
+
+		public static bool GetTurboMode()
+		{
+			return cpu.speedMode != 0;
+		}
+
+		public static void SetTurboMode(bool turbo)
+		{
+			cpu.SetNextReg(0x07, turbo ? 3 : 0, false, false);
+		}
+	}
+}

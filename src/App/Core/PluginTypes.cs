@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace App.Core
+{
+	internal partial class PluginLoader
+	{
+		/// <summary>
+		/// Full names of the concrete classes in the plug-in assembly that implement T.
+		/// </summary>
+		internal List<string> GetTypeNamesFromAssembly<T>()
+		{
+			return PluginAssembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && t.GetInterfaces().Any(i => i.FullName == typeof(T).FullName)).Select(t => t.FullName).ToList();
+		}
+	}
+
+	public static partial class PluginManager
+	{
+		/// <summary>
+		/// The methods of the instance's type that carry the attribute T.
+		/// </summary>
+		public static IEnumerable<MethodInfo> GetMethodsWithAttribute<T>(object instance) where T : Attribute
+		{
+			return instance.GetType().GetMethods().Where(m => m.CustomAttributes.Any(a => a.AttributeType == typeof(T)));
+		}
+	}
+}

@@ -1,0 +1,71 @@
+namespace App.Core
+{
+	/// <summary>
+	/// SD card command bytes as they arrive on the SPI port (0x40 | command index); A is the
+	/// idle state, which no command byte has.
+	/// </summary>
+	public enum p
+	{
+		A = 0,
+		a = 0x40,
+		B = 0x41,
+		b = 0x48,
+		C = 0x49,
+		D = 0x4C,
+		g = 0x4D,
+		E = 0x50,
+		e = 0x51,
+		f = 0x58,
+		h = 0x69,
+		d = 0x77,
+		H = 0x7A
+	}
+
+	/// <summary>
+	/// A six-byte SD command frame: the command, a 32-bit argument sent high byte first, the CRC.
+	/// </summary>
+	public class PacketHeader
+	{
+		public p Category;
+		public byte Byte3, Byte2, Byte1, Byte0;
+		public byte Checksum;
+
+		public uint Pack()
+		{
+			return (uint)(Byte3 << 24 | Byte2 << 16 | Byte1 << 8 | Byte0);
+		}
+	}
+
+	/// <summary>
+	/// The card behind a SessionChannel.
+	/// </summary>
+	public interface Q
+	{
+		p Command { get; set; }
+
+		void Close();
+
+		void DispatchCommand(PacketHeader header);
+
+		byte ReadNextByte();
+
+		void ReceiveByte(byte value);
+	}
+
+	/// <summary>
+	/// A 512-byte sector handed out by SectorPool: the chunk it lives in, its offset there and its
+	/// LBA.
+	/// </summary>
+	public class Frame
+	{
+		public byte[] Payload;
+		public int Length;
+		public int Kind;
+	}
+
+	public enum fattribute
+	{
+		normal = 0x20,
+		subdirectory = 0x10
+	}
+}
