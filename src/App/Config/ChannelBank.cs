@@ -235,6 +235,19 @@ namespace App.Config
 			}
 		}
 
+		/// <summary>
+		/// The CTC ports 0x183B to 0x1E3B, one per channel.
+		/// </summary>
+		public bool WritePort(int port, int value)
+		{
+			return false;
+		}
+
+		public bool ReadPort(int port, ref int value)
+		{
+			return false;
+		}
+
 		[Flags]
 		public enum ChannelFlags
 		{

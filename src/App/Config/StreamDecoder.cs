@@ -107,6 +107,17 @@ namespace App.Config {
 			WriteByte((byte)((val >> 8) & 0xff));
 		}
 
+		/// <summary>
+		/// The copper's Next registers 0x60 to 0x64.
+		/// </summary>
+		public bool WriteNextReg(int reg, int value) {
+			return false;
+		}
+
+		public bool ReadNextReg(int reg, ref int value) {
+			return false;
+		}
+
 		public void Advance(int delta, int match) {
 			// Convert bytes here to allow to run effectively at full speed
 			// but keeping track of real UART transmission speed

@@ -10,7 +10,7 @@ namespace App.Core
 	/// The emulated machine: its CPU, devices, debugger state and the frame loop. MemoryViewer and
 	/// StreamDecoder see it as Host.
 	/// </summary>
-	public static class Emulator
+	public static partial class Emulator
 	{
 		public static Z80 cpu;
 		public static MemoryViewer engine;
@@ -81,7 +81,6 @@ namespace App.Core
 		public static bool stateLabelDirty;
 
 		private static int lineCycles;
-		private static string loadedFile;
 
 		public static void Initialise(bool firstTime)
 		{
@@ -118,6 +117,7 @@ namespace App.Core
 			DebugRequest = false;
 			if (IsDebug)
 			{
+				DebugFrame();
 				return;
 			}
 			mainWindowMutex.EnterReadLock();
@@ -216,14 +216,6 @@ namespace App.Core
 		{
 			breakAddress = cpu.PC;
 			engine.StopExecution();
-		}
-
-		public static void LoadFile(string path)
-		{
-			if (path != null)
-			{
-				loadedFile = path;
-			}
 		}
 
 		public static void ApplyChanges()

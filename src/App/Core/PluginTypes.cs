@@ -25,5 +25,21 @@ namespace App.Core
 		{
 			return instance.GetType().GetMethods().Where(m => m.CustomAttributes.Any(a => a.AttributeType == typeof(T)));
 		}
+
+		/// <summary>
+		/// Asks the plug-ins hooked on a port, address or register for a read; true when one answered.
+		/// </summary>
+		public static bool Read(List<PluginInfo> hooks, int address, ref int value)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// Hands a write to the plug-ins hooked on it; true when one took it over.
+		/// </summary>
+		public static bool Write(List<PluginInfo> hooks, int address, byte value)
+		{
+			return false;
+		}
 	}
 }

@@ -68,4 +68,20 @@ namespace App.Core
 		normal = 0x20,
 		subdirectory = 0x10
 	}
+
+	/// <summary>
+	/// The SD card's SPI ports: 0xE7 selects the card, 0xEB moves a byte each way.
+	/// </summary>
+	public static class SdCardPorts
+	{
+		public static bool WritePort(int port, int value)
+		{
+			return false;
+		}
+
+		public static bool ReadPort(int port, bool live, ref int value)
+		{
+			return false;
+		}
+	}
 }

@@ -68,4 +68,20 @@ namespace App.Core
 		public void Reset() { }
 		public void Poll() { }
 	}
+
+	/// <summary>
+	/// The UART ports: 0x133B transmit and status, 0x143B receive, 0x153B select, 0x163B frame.
+	/// </summary>
+	public static class Uart
+	{
+		public static bool WritePort(int port, int value)
+		{
+			return false;
+		}
+
+		public static bool ReadPort(int port, bool live, ref int value)
+		{
+			return false;
+		}
+	}
 }

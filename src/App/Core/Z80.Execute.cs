@@ -204,7 +204,7 @@ namespace App.Core
             {
                 return 0;
             }
-            halted = false;
+            LeaveHalt();
             iff1 = false;
             iff2 = false;
             IrqState = 1;
@@ -224,7 +224,7 @@ namespace App.Core
 
         public void TriggerNmi()
         {
-            halted = false;
+            LeaveHalt();
             iff2 = iff1;
             iff1 = false;
             NmiState = 1;
@@ -234,6 +234,16 @@ namespace App.Core
             PC = 0x66;
             wz = PC;
             cycles += 11;
+        }
+
+        // HALT keeps PC on itself; an interrupt returns past it.
+        void LeaveHalt()
+        {
+            if (halted)
+            {
+                halted = false;
+                PC = (PC + 1) & 0xFFFF;
+            }
         }
 
         public void ExecuteInstruction()
@@ -456,6 +466,7 @@ namespace App.Core
                     if (op == 0x76)
                     {
                         halted = true;
+                        PC = (PC - 1) & 0xFFFF;
                         cycles += 4;
                     }
                     else if (src == 6)
@@ -879,6 +890,7 @@ namespace App.Core
                     if (op == 0x76)
                     {
                         halted = true;
+                        PC = (PC - 1) & 0xFFFF;
                         cycles += 8;
                     }
                     else if (src == 6)

@@ -59,6 +59,9 @@ namespace App.Core
 		public int nextRegSelect;
 		public int border;
 		public CliOption[] CliOptions;
+		public IBufferSink[] ay = new IBufferSink[] { SoundFactory.Create(), SoundFactory.Create(), SoundFactory.Create() };
+		public int aySelected;
+		public int ayRegister;
 
 		public Z80()
 		{
@@ -86,6 +89,11 @@ namespace App.Core
 			frameDone = 0;
 			callStack.Clear();
 			Array.Clear(nextRegs, 0, nextRegs.Length);
+			foreach (IBufferSink chip in ay)
+			{
+				chip.Write(new byte[2], 31200);
+				chip.Attach(ChannelId.ABC);
+			}
 			nextRegs[0] = 8;
 			nextRegs[1] = 0x32;
 			SetNextReg(0x07, 0, false, false);
@@ -147,6 +155,11 @@ namespace App.Core
 			{
 				Emulator.BreakAt(address);
 			}
+			int value = 0;
+			if (global::D.akx[address] != null && PluginManager.Read(global::D.akx[address], address, ref value))
+			{
+				return (byte)value;
+			}
 			return Fetch(address);
 		}
 
@@ -156,6 +169,10 @@ namespace App.Core
 			if (Emulator.DebugOn && Emulator.breakWrites[address] != 0)
 			{
 				Emulator.BreakAt(address);
+			}
+			if (global::D.akw[address] != null && PluginManager.Write(global::D.akw[address], address, value))
+			{
+				return;
 			}
 			int physical = Physical(address);
 			if (physical >= 0)
@@ -187,13 +204,27 @@ namespace App.Core
 		public int ReadPort(int port, bool live)
 		{
 			port &= 0xFFFF;
+			int value = 0xFF;
+			if (live && global::D.akv[port] != null && PluginManager.Read(global::D.akv[port], port, ref value))
+			{
+				return value & 0xFF;
+			}
 			if (port == 0x243B)
 			{
 				return nextRegSelect;
 			}
 			if (port == 0x253B)
 			{
-				return GetNextReg(nextRegSelect, false);
+				return GetNextReg(nextRegSelect, live);
+			}
+			if (port == 0xFFFD)
+			{
+				return ay[aySelected].ReadAt(ayRegister);
+			}
+			if (Emulation.ReadPort(port, live, ref value) || InputDispatcher.ReadPort(port, ref value) || SdCardPorts.ReadPort(port, live, ref value)
+				|| Uart.ReadPort(port, live, ref value) || channels.ReadPort(port, ref value) || Emulator.dma.ReadPort(port, live, ref value))
+			{
+				return value & 0xFF;
 			}
 			return 0xFF;
 		}
@@ -204,6 +235,10 @@ namespace App.Core
 			value &= 0xFF;
 			lastPort = port;
 			lastPortValue = value;
+			if (global::D.aku[port] != null && PluginManager.Write(global::D.aku[port], port, (byte)value))
+			{
+				return;
+			}
 			if (port == 0x243B)
 			{
 				nextRegSelect = value;
@@ -212,15 +247,47 @@ namespace App.Core
 			{
 				SetNextReg(nextRegSelect, value, false, false);
 			}
-			else if ((port & 1) == 0)
+			else if (port == 0xFFFD)
 			{
-				border = value & 7;
+				// 0xFF, 0xFE and 0xFD pick one of the three AYs, anything else is a register number
+				if (value >= 0xFD)
+				{
+					aySelected = 0xFF - value;
+				}
+				else
+				{
+					ayRegister = value & 0x0F;
+				}
+			}
+			else if (port == 0xBFFD)
+			{
+				ay[aySelected].WriteAt(ayRegister, (byte)value);
+			}
+			else if (port == 0x7FFD)
+			{
+				// 128K paging: bits 0-2 the 16K bank at 0xC000
+				mmu[6] = (value & 7) * 2;
+				mmu[7] = (value & 7) * 2 + 1;
+			}
+			else
+			{
+				if ((port & 1) == 0)
+				{
+					border = value & 7;
+				}
+				bool handled = Emulation.WritePort(port, value) || SdCardPorts.WritePort(port, value) || Uart.WritePort(port, value)
+					|| channels.WritePort(port, value) || Emulator.dma.WritePort(port, value);
 			}
 		}
 
 		public int GetNextReg(int reg, bool live)
 		{
 			reg &= 0xFF;
+			int value = 0;
+			if (live && global::D.akz[reg] != null && PluginManager.Read(global::D.akz[reg], reg, ref value))
+			{
+				return value & 0xFF;
+			}
 			if (reg == 0x22)
 			{
 				return Emulator.lineInterruptControl & 0x87;
@@ -229,6 +296,10 @@ namespace App.Core
 			{
 				return mmu[reg - 0x50];
 			}
+			if (Emulation.ReadNextReg(reg, ref value) || Emulator.tbblue.ReadNextReg(reg, ref value))
+			{
+				return value & 0xFF;
+			}
 			return nextRegs[reg];
 		}
 
@@ -236,12 +307,23 @@ namespace App.Core
 		{
 			reg &= 0xFF;
 			value &= 0xFF;
+			if (global::D.aky[reg] != null && PluginManager.Write(global::D.aky[reg], reg, (byte)value))
+			{
+				return;
+			}
 			nextRegs[reg] = (byte)value;
 			switch (reg)
 			{
 				case 0x07:
 					speedMode = value & 3;
 					cpuSpeedMultiplier = 1 << speedMode;
+					break;
+				case 0x08:
+					// bit 5: AY stereo ACB instead of ABC
+					foreach (IBufferSink chip in ay)
+					{
+						chip.Attach((value & 0x20) != 0 ? ChannelId.ACB : ChannelId.ABC);
+					}
 					break;
 				case 0x22:
 					Emulator.lineInterruptControl = (Emulator.lineInterruptControl & 0x80) | (value & 7);
@@ -259,6 +341,9 @@ namespace App.Core
 				case 0x56:
 				case 0x57:
 					mmu[reg - 0x50] = value;
+					break;
+				default:
+					bool handled = Emulation.WriteNextReg(reg, value) || Emulator.tbblue.WriteNextReg(reg, value);
 					break;
 			}
 		}
