@@ -19,6 +19,7 @@ namespace Program.Tests
 		public void Close() { AppState.exit = true; }
 	}
 
+	[Collection("Machine")]
 	public class StartTests
 	{
 		/// <summary>
