@@ -93,6 +93,7 @@ namespace App.Core
 				asmLabels = new RecordTable();
 			}
 			VideoMemory.ResetState();
+			lineCycles = 0;
 			cpu = new Z80();
 			dma = new Dma();
 			tbblue = new StreamDecoder();

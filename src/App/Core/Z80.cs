@@ -96,6 +96,7 @@ namespace App.Core
 			}
 			nextRegs[0] = 8;
 			nextRegs[1] = 0x32;
+			Emulator.lineInterruptControl = Emulator.lineInterruptLine = 0;
 			SetNextReg(0x07, 0, false, false);
 			for (int slot = 0; slot < 8; slot++)
 			{
@@ -308,6 +309,10 @@ namespace App.Core
 			reg &= 0xFF;
 			value &= 0xFF;
 			if (global::D.aky[reg] != null && PluginManager.Write(global::D.aky[reg], reg, (byte)value))
+			{
+				return;
+			}
+			if (reg < 0x02)
 			{
 				return;
 			}
