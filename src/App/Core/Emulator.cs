@@ -16,7 +16,6 @@ namespace App.Core
 		public static MemoryViewer engine;
 		public static StreamDecoder tbblue;
 		public static AudioDevice audio;
-		public static ProtocolSession tcpLink;
 		public static Dma dma;
 
 		public static bool uiHasChanged;
@@ -55,7 +54,7 @@ namespace App.Core
 
 		public static bool uartTcpConnected
 		{
-			get { return tcpLink != null && tcpLink.IsConnected(); }
+			get { return AppState.nexFile is ProtocolSession && AppState.nexFile.IsConnected(); }
 		}
 
 		// the debugger's view of the machine

@@ -963,7 +963,7 @@ namespace App.Core
 					return Emulator.clut8BitMode;
 
 				case eGlobal.CLUT_9BIT:
-					return Emulator.tcpLink.IsConnected();
+					return AppState.nexFile.IsConnected();
 
 				case eGlobal.CLUT_AY:
 					return Emulator.clutAyStream;

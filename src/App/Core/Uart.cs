@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO.Ports;
 using System.Net.Sockets;
 
@@ -17,70 +18,266 @@ namespace App.Core
 			this.name = name;
 		}
 
+		/// <summary>
+		/// Opens the port on first use; false when it cannot be opened.
+		/// </summary>
 		public bool IsConnected()
 		{
-			if (port != null && port.IsOpen)
+			if (port == null)
 			{
-				return true;
+				try
+				{
+					port = new SerialPort(name, 115200);
+					port.Open();
+				}
+				catch (Exception)
+				{
+					port = null;
+				}
 			}
-			try
-			{
-				port = new SerialPort(name, 115200);
-				port.Open();
-			}
-			catch (Exception)
-			{
-				port = null;
-			}
-			return port != null;
+			return port != null && port.IsOpen;
 		}
 
-		public int DeviceId() { return 0; }
-		public void Axis(byte index) { }
-		public void Label(string text) { }
-		public int ButtonCount() { return 0; }
-		public void Rumble(byte strength) { }
-		public void Reset() { }
-		public void Poll() { }
+		/// <summary>
+		/// The next received byte, 0 when none waits.
+		/// </summary>
+		public int DeviceId()
+		{
+			return ButtonCount() > 0 ? port.ReadByte() : 0;
+		}
+
+		/// <summary>
+		/// Sends a byte.
+		/// </summary>
+		public void Axis(byte value)
+		{
+			if (IsConnected())
+			{
+				port.Write(new byte[] { value }, 0, 1);
+			}
+		}
+
+		public void Label(string text)
+		{
+			if (IsConnected())
+			{
+				port.Write(text);
+			}
+		}
+
+		/// <summary>
+		/// How many received bytes wait.
+		/// </summary>
+		public int ButtonCount()
+		{
+			return IsConnected() ? port.BytesToRead : 0;
+		}
+
+		public void Rumble(byte value)
+		{
+		}
+
+		public void Reset()
+		{
+			if (IsConnected())
+			{
+				port.DiscardInBuffer();
+				port.DiscardOutBuffer();
+			}
+		}
+
+		public void Poll()
+		{
+		}
 	}
 
 	/// <summary>
-	/// A UART back-end over a TCP link to the host and port Emulator.comFile names.
+	/// A UART back-end over a TCP link to the "host:port" Emulator.comFile names.
 	/// </summary>
 	public class ProtocolSession : IInputDevice
 	{
 		private TcpClient client;
+		private NetworkStream stream;
+		private Queue<byte> received = new Queue<byte>();
+		private DateTime nextAttempt = DateTime.MinValue;
 
 		public void DeviceName(string name)
 		{
 		}
 
+		/// <summary>
+		/// Connects on first use (again at most once a second after a failure); false while there
+		/// is no link.
+		/// </summary>
 		public bool IsConnected()
 		{
-			return client != null && client.Connected;
+			if (client != null && client.Connected)
+			{
+				return true;
+			}
+			if (string.IsNullOrEmpty(Emulator.comFile) || DateTime.Now < nextAttempt)
+			{
+				return false;
+			}
+			nextAttempt = DateTime.Now.AddSeconds(1);
+			try
+			{
+				int colon = Emulator.comFile.LastIndexOf(':');
+				client = new TcpClient();
+				if (!client.ConnectAsync(Emulator.comFile.Substring(0, colon), int.Parse(Emulator.comFile.Substring(colon + 1))).Wait(500))
+				{
+					client.Close();
+					client = null;
+					return false;
+				}
+				client.NoDelay = true;
+				stream = client.GetStream();
+			}
+			catch (Exception)
+			{
+				client = null;
+			}
+			return client != null;
 		}
 
-		public int DeviceId() { return 0; }
-		public void Axis(byte index) { }
-		public void Label(string text) { }
-		public int ButtonCount() { return 0; }
-		public void Rumble(byte strength) { }
-		public void Reset() { }
-		public void Poll() { }
+		/// <summary>
+		/// The next received byte, 0 when none waits.
+		/// </summary>
+		public int DeviceId()
+		{
+			return ButtonCount() > 0 ? received.Dequeue() : 0;
+		}
+
+		/// <summary>
+		/// Sends a byte.
+		/// </summary>
+		public void Axis(byte value)
+		{
+			if (IsConnected())
+			{
+				stream.Write(new byte[] { value }, 0, 1);
+			}
+		}
+
+		public void Label(string text)
+		{
+			foreach (char c in text)
+			{
+				Axis((byte)c);
+			}
+		}
+
+		/// <summary>
+		/// How many received bytes wait.
+		/// </summary>
+		public int ButtonCount()
+		{
+			Poll();
+			return received.Count;
+		}
+
+		public void Rumble(byte value)
+		{
+		}
+
+		public void Reset()
+		{
+			received.Clear();
+		}
+
+		/// <summary>
+		/// Takes in what has arrived, without waiting.
+		/// </summary>
+		public void Poll()
+		{
+			if (IsConnected() && client.Available > 0)
+			{
+				byte[] data = new byte[client.Available];
+				int count = stream.Read(data, 0, data.Length);
+				for (int i = 0; i < count; i++)
+				{
+					received.Enqueue(data[i]);
+				}
+			}
+		}
 	}
 
 	/// <summary>
 	/// The UART ports: 0x133B transmit and status, 0x143B receive, 0x153B select, 0x163B frame.
+	/// UART 0 is AppState.nexFile, UART 1 AppState.nexFile2.
 	/// </summary>
 	public static class Uart
 	{
+		public static int selected;
+		public static int prescaler;
+		public static int frame;
+
+		private static IInputDevice Device
+		{
+			get { return selected == 0 ? AppState.nexFile : AppState.nexFile2; }
+		}
+
 		public static bool WritePort(int port, int value)
 		{
+			switch (port)
+			{
+				case 0x133B:
+					if (Device != null && !Emulator.Pause)
+					{
+						if (Emulator.uartTx)
+						{
+							Console.Write((char)value);
+						}
+						Device.Axis((byte)value);
+					}
+					return true;
+				case 0x143B:
+					prescaler = (value & 0x80) != 0 ? (prescaler & 0x7F) | (value & 0x7F) << 7 : (prescaler & ~0x7F) | (value & 0x7F);
+					return true;
+				case 0x153B:
+					selected = (value >> 6) & 1;
+					if ((value & 0x10) != 0)
+					{
+						prescaler = (prescaler & 0x3FFF) | (value & 7) << 14;
+					}
+					return true;
+				case 0x163B:
+					frame = value & 0x7F;
+					if ((value & 0x80) != 0 && Device != null)
+					{
+						Device.Reset();
+					}
+					return true;
+			}
 			return false;
 		}
 
 		public static bool ReadPort(int port, bool live, ref int value)
 		{
+			switch (port)
+			{
+				case 0x133B:
+					// bit 0: a received byte waits
+					value = Device != null && !Emulator.Pause && Device.ButtonCount() > 0 ? 1 : 0;
+					return true;
+				case 0x143B:
+					value = 0;
+					if (live && Device != null && !Emulator.Pause && Device.ButtonCount() > 0)
+					{
+						value = Device.DeviceId();
+						if (Emulator.uartRx)
+						{
+							Console.Write((char)value);
+						}
+					}
+					return true;
+				case 0x153B:
+					value = selected << 6 | (prescaler >> 14) & 7;
+					return true;
+				case 0x163B:
+					value = frame;
+					return true;
+			}
 			return false;
 		}
 	}
