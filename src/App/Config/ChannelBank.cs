@@ -240,12 +240,28 @@ namespace App.Config
 		/// </summary>
 		public bool WritePort(int port, int value)
 		{
-			return false;
+			int channel = (port >> 8) - 0x18;
+			if ((port & 0xFF) != 0x3B || channel < 0 || channel >= ChannelCount)
+			{
+				return false;
+			}
+			this.WriteControl(channel, value);
+			return true;
 		}
 
+		/// <summary>
+		/// A channel's port reads its down-counter.
+		/// </summary>
 		public bool ReadPort(int port, ref int value)
 		{
-			return false;
+			int channel = (port >> 8) - 0x18;
+			if ((port & 0xFF) != 0x3B || channel < 0 || channel >= ChannelCount)
+			{
+				return false;
+			}
+			int scale = (this.Flags[channel] & ChannelBank.ChannelFlags.Sweep) != 0 ? 1 : (this.Flags[channel] & ChannelBank.ChannelFlags.Wide) != 0 ? 256 : 16;
+			value = (this.Counters[channel] + scale - 1) / scale & 0xFF;
+			return true;
 		}
 
 		[Flags]

@@ -111,10 +111,30 @@ namespace App.Config {
 		/// The copper's Next registers 0x60 to 0x64.
 		/// </summary>
 		public bool WriteNextReg(int reg, int value) {
+			switch(reg) {
+				case 0x60:
+				case 0x63:
+					WriteByte((byte)value);
+					return true;
+				case 0x61:
+					WriteIndex = (WriteIndex & 0x700) | value;
+					return true;
+				case 0x62:
+					SetBank(value << 8 | (WriteIndex & 0xff));
+					return true;
+			}
 			return false;
 		}
 
 		public bool ReadNextReg(int reg, ref int value) {
+			switch(reg) {
+				case 0x61:
+					value = WriteIndex & 0xff;
+					return true;
+				case 0x62:
+					value = (int)Mode << 6 | (WriteIndex >> 8) & 7;
+					return true;
+			}
 			return false;
 		}
 

@@ -170,6 +170,7 @@ namespace App.Core
 				{
 					cpu.channels.Tick(elapsed * cpu.cpuSpeedMultiplier + pending);
 				}
+				tbblue.Advance(elapsed, 0);
 				lineCycles += elapsed;
 				while (lineCycles >= cyclesPerLine * cpu.cpuSpeedMultiplier)
 				{

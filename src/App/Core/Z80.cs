@@ -292,6 +292,10 @@ namespace App.Core
 			{
 				return Emulator.lineInterruptControl & 0x87;
 			}
+			if (reg == 0x1E || reg == 0x1F)
+			{
+				return reg == 0x1E ? VideoMemory.ScrollXShadow >> 8 : VideoMemory.ScrollXShadow & 0xFF;
+			}
 			if (reg >= 0x50 && reg <= 0x57)
 			{
 				return mmu[reg - 0x50];
