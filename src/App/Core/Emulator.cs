@@ -106,7 +106,7 @@ namespace App.Core
 
 		/// <summary>
 		/// Runs one frame: WrapWidth lines of cyclesPerLine T-states at the CPU's speed, each line
-		/// rendered as it ends, then the frame interrupt; the frame goes to VideoMemory's blocks.
+		/// rendered as it begins, then the frame interrupt; the frame goes to VideoMemory's blocks.
 		/// </summary>
 		public static unsafe void Update()
 		{
@@ -137,6 +137,10 @@ namespace App.Core
 
 		private static void RunFrame()
 		{
+			if (VideoMemory.ScrollXShadow == 0)
+			{
+				Emulation.RenderScanline(0, false);
+			}
 			while (!IsDebug)
 			{
 				int pending;
@@ -176,9 +180,12 @@ namespace App.Core
 				while (lineCycles >= cyclesPerLine * cpu.cpuSpeedMultiplier)
 				{
 					lineCycles -= cyclesPerLine * cpu.cpuSpeedMultiplier;
-					Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
 					VideoMemory.ScrollXShadow++;
-					if (VideoMemory.ScrollXShadow >= VideoMemory.WrapWidth)
+					if (VideoMemory.ScrollXShadow < VideoMemory.WrapWidth)
+					{
+						Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
+					}
+					else
 					{
 						VideoMemory.ScrollXShadow = 0;
 						cpu.cycles = 0;
