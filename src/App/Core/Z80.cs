@@ -250,10 +250,10 @@ namespace App.Core
 			}
 			else if (port == 0xFFFD)
 			{
-				// 0xFF, 0xFE and 0xFD pick one of the three AYs, anything else is a register number
-				if (value >= 0xFD)
+				// 1xx111nn picks AY 3 - nn (nn = 3, 2, 1), anything else is a register number
+				if ((value & 0x9C) == 0x9C && (value & 3) != 0)
 				{
-					aySelected = 0xFF - value;
+					aySelected = 3 - (value & 3);
 				}
 				else
 				{
