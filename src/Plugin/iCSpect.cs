@@ -43,8 +43,10 @@ namespace Plugin
 	}
 
 	/// <summary>
-	/// A plug-in: Init returns the ports, addresses, registers and keys it hooks; Read and Write
-	/// answer those hooks, KeyPressed the key ones.
+	/// A plug-in: Init returns the ports, addresses, registers and keys it hooks, each with an id
+	/// handed back on every call. Read answers a read hook when it sets isvalid; Write sees a write
+	/// hook (true takes the write over) or an execute hook (the opcode about to run); KeyPressed
+	/// the key ones (true takes the key).
 	/// </summary>
 	public interface iPlugin
 	{

@@ -164,6 +164,10 @@ namespace App.Core
 					BreakAt(cpu.PC);
 					return;
 				}
+				if (global::D.ala[cpu.PC] != null)
+				{
+					PluginManager.Write(global::D.ala[cpu.PC], cpu.PC, cpu.Fetch(cpu.PC));
+				}
 				int before = cpu.cycles;
 				cpu.ExecuteInstruction();
 				int elapsed = cpu.cycles - before;
@@ -225,6 +229,7 @@ namespace App.Core
 		public static void Rebuild()
 		{
 			cpu.Reset();
+			PluginManager.ResetPlugins();
 		}
 
 		public static void Shutdown()

@@ -560,8 +560,7 @@ namespace App.Core
 
 		public void OutPort(UInt16 port, byte val)
 		{
-			// Only the low byte of the port is passed on.
-			Emulator.cpu.OutPort(port & 255, (int)val, 0, Z80.PortAccess.Normal);
+			Emulator.cpu.OutPort((int)port, (int)val, 0, Z80.PortAccess.Normal);
 		}
 
 		public byte[] Peek(UInt16 addr, int num)

@@ -31,6 +31,16 @@ namespace App.Core
 		/// </summary>
 		public static bool Read(List<PluginInfo> hooks, int address, ref int value)
 		{
+			foreach (var hook in hooks)
+			{
+				bool isvalid;
+				byte b = hook.Instance.Read(hook.Access, address, hook.Priority, out isvalid);
+				if (isvalid)
+				{
+					value = b;
+					return true;
+				}
+			}
 			return false;
 		}
 
@@ -39,6 +49,33 @@ namespace App.Core
 		/// </summary>
 		public static bool Write(List<PluginInfo> hooks, int address, byte value)
 		{
+			foreach (var hook in hooks)
+			{
+				if (hook.Instance.Write(hook.Access, address, hook.Priority, value))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Hands a key command (such as "c-s-f") to the plug-ins hooked on it; true when one took it.
+		/// </summary>
+		public static bool KeyPressed(string command)
+		{
+			List<PluginInfo> hooks;
+			if (!global::D.alb.TryGetValue(NormalizeCommand(command), out hooks))
+			{
+				return false;
+			}
+			foreach (var hook in hooks)
+			{
+				if (hook.Instance.KeyPressed(hook.Priority))
+				{
+					return true;
+				}
+			}
 			return false;
 		}
 	}
