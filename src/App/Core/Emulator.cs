@@ -97,6 +97,7 @@ namespace App.Core
 			dma = new Dma();
 			tbblue = new StreamDecoder();
 			engine = new MemoryViewer();
+			DebugRequest = AppState.debugMode;
 			if (AppState.soundEnabled)
 			{
 				audio = new AudioDevice();
@@ -120,6 +121,7 @@ namespace App.Core
 				DebugFrame();
 				return;
 			}
+			AppState.UISteamProfile = false;
 			mainWindowMutex.EnterReadLock();
 			IntPtr block = VideoMemory.AcquireBlock();
 			VideoMemory.SetActivePlane((uint*)block.ToPointer());

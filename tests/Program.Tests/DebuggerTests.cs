@@ -1,0 +1,253 @@
+using System;
+using System.IO;
+using App.Config;
+using App.Core;
+using Decoding;
+using OpenTK.Input;
+using Xunit;
+
+namespace Program.Tests
+{
+	[Collection("Machine")]
+	public class DebuggerTests
+	{
+		/// <summary>
+		/// The window's 960x768 overlay texture, as Main creates it.
+		/// </summary>
+		private class Canvas : IFrameSource
+		{
+			public int FrameCount() { return 960; }
+			public int FrameIndex() { return 768; }
+			public void Load(uint[] pixels) { }
+			public void Seek(IntPtr position) { }
+			public void Step(int count = 0) { }
+			public void Dispose() { }
+		}
+
+		// 8000 LD A,1 / CALL 8020 / CALL 8020 / LD B,2 / 800A INC D / JR 800A;  8020 INC C / RET
+		private static readonly byte[] Program = { 0x3E, 0x01, 0xCD, 0x20, 0x80, 0xCD, 0x20, 0x80, 0x06, 0x02, 0x14, 0x18, 0xFD };
+
+		private static Z80 Start(bool debugAtStart = false)
+		{
+			AppState.debugMode = debugAtStart;
+			Emulator.singleStep = Emulator.stepOver = Emulator.stepOut = Emulator.runToCursor = false;
+			Emulator.tempBreakAddress = -1;
+			Emulator.command_pos = 0;
+			Z80 cpu = Machine.Fresh();
+			AppState.debugMode = false;
+			VideoMemory.ActiveOptions = new Canvas();
+			VideoMemory.BufferWidth = VideoMemory.ViewWidth = 960;
+			VideoMemory.BufferHeight = 768;
+			Machine.Load(0x8020, 0x0C, 0xC9);
+			Machine.Load(0x8000, Program);
+			cpu.SP = 0xC000;
+			return cpu;
+		}
+
+		/// <summary>
+		/// One pass of Main's loop over the machine.
+		/// </summary>
+		private static void Frame()
+		{
+			Emulator.Update();
+			VideoMemory.RecycleBlocks();
+		}
+
+		[Fact]
+		public void StopsAtABreakpointThenStepsStepsOutStepsOverAndRunsToTheCursor()
+		{
+			Z80 cpu = Start();
+			Emulator.breakpoints[0x8000] = 1;
+			Frame();
+			Assert.True(Emulator.IsDebug);
+			Assert.Equal(0x8000, cpu.PC);
+
+			Emulator.singleStep = true;
+			Frame();
+			Assert.Equal(0x8002, cpu.PC);
+			Assert.Equal(1, cpu.A);
+			Emulator.singleStep = true;
+			Frame();
+			Assert.Equal(0x8020, cpu.PC);
+			Assert.Single(cpu.callStack);
+
+			Emulator.stepOut = true;
+			Frame();
+			Assert.True(Emulator.IsDebug);
+			Assert.Equal(0x8005, cpu.PC);
+			Assert.Equal(0xC000, cpu.SP);
+			Assert.Empty(cpu.callStack);
+
+			Emulator.stepOver = true;
+			Frame();
+			Assert.False(Emulator.IsDebug);
+			Frame();
+			Assert.True(Emulator.IsDebug);
+			Assert.Equal(0x8008, cpu.PC);
+			Assert.Equal(1, cpu.C);
+
+			Emulator.cursorAddress = 0x800B;
+			Emulator.runToCursor = true;
+			Frame();
+			Frame();
+			Assert.True(Emulator.IsDebug);
+			Assert.Equal(0x800B, cpu.PC);
+			Assert.Equal(2, cpu.B);
+			Assert.Equal(1, cpu.D);
+
+			// The next debugger frame takes the temporary breakpoint away again
+			Frame();
+			Assert.Equal(0, Emulator.breakpoints[0x800B]);
+			Assert.Equal(0, Emulator.breakpoints[0x8008]);
+			Assert.Equal(1, Emulator.breakpoints[0x8000]);
+		}
+
+		[Fact]
+		public unsafe void TheStoppedMachineShowsTheDebuggerThroughTheOverlay()
+		{
+			// The debugger on at start stops the machine before its first instruction
+			Start(true);
+			Frame();
+			Assert.True(Emulator.IsDebug);
+			Emulator.Update();
+			Assert.True(AppState.UISteamProfile);
+			IntPtr overlay = VideoMemory.ReclaimRowBuffer();
+			Assert.NotEqual(IntPtr.Zero, overlay);
+			uint* pixels = (uint*)overlay.ToPointer();
+			Assert.Equal(0xFF182863u, pixels[0]);
+			int ink = 0;
+			for (int i = 0; i < 960 * 768; i++)
+			{
+				Assert.Equal(VideoMemory.SpriteData[i], pixels[i]);
+				if (pixels[i] == 0xFFC0C0C0u)
+				{
+					ink++;
+				}
+			}
+			// The text is drawn from the ROM's font
+			Assert.True(ink > 1000, ink.ToString());
+
+			Emulator.engine.ResumeExecution();
+			Frame();
+			Assert.False(Emulator.IsDebug);
+			Assert.False(AppState.UISteamProfile);
+		}
+
+		[Fact]
+		public void DisassemblesPlainPrefixedAndNextInstructions()
+		{
+			Start();
+			var cases = new[]
+			{
+				Tuple.Create(new byte[] { 0x3E, 0x01 }, "LD A,$01", 7, 0),
+				Tuple.Create(new byte[] { 0xCD, 0x20, 0x80 }, "CALL $8020", 17, 0),
+				Tuple.Create(new byte[] { 0x10, 0xFE }, "DJNZ $9000", 13, 8),
+				Tuple.Create(new byte[] { 0x3A, 0x34, 0x12 }, "LD A,($1234)", 13, 0),
+				Tuple.Create(new byte[] { 0xCB, 0x7E }, "BIT 7,(HL)", 12, 0),
+				Tuple.Create(new byte[] { 0xDD, 0x36, 0x05, 0x7F }, "LD (IX+$05),$7F", 19, 0),
+				Tuple.Create(new byte[] { 0xFD, 0xCB, 0xFE, 0x46 }, "BIT 0,(IY-$02)", 20, 0),
+				Tuple.Create(new byte[] { 0xDD, 0x66, 0x01 }, "LD H,(IX+$01)", 19, 0),
+				Tuple.Create(new byte[] { 0xED, 0xB0 }, "LDIR", 21, 16),
+				Tuple.Create(new byte[] { 0xED, 0x91, 0x07, 0x03 }, "NEXTREG $07,$03", 20, 0),
+				Tuple.Create(new byte[] { 0xED, 0x30 }, "MUL D,E", 8, 0),
+				Tuple.Create(new byte[] { 0xED, 0x8A, 0x12, 0x34 }, "PUSH $1234", 23, 0),
+				Tuple.Create(new byte[] { 0xED, 0x27, 0x55 }, "TEST $55", 11, 0),
+			};
+			foreach (var c in cases)
+			{
+				Machine.Load(0x9000, c.Item1);
+				ChannelState line = VoiceParams.Disassemble(0x9000, false);
+				Assert.Equal(c.Item2, line.Name);
+				Assert.Equal(c.Item1.Length, line.Index);
+				Assert.Equal(c.Item3, line.Offset);
+				Assert.Equal(c.Item4, line.Start);
+				Assert.Equal(c.Item1[c.Item1.Length - 1], line.Values[c.Item1.Length - 1]);
+			}
+			// A direct (nn) operand and memory through a register, as the listing's value preview reads them
+			Machine.Load(0x9000, 0x3A, 0x34, 0x12);
+			Assert.Equal(ModifierKeys.CapsLock | ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).Params.Flags);
+			Machine.Load(0x9000, 0x7E);
+			Assert.Equal(ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).Params.Flags);
+		}
+
+		[Fact]
+		public void TheCommandLineSetsBreakpointsViewsRegistersAndMacros()
+		{
+			Z80 cpu = Start();
+			Emulator.command_line = "BP 8005; BPW $C000 ;m 4000;HL=1234;a 7f;PC 800A;G 0x8020";
+			Emulator.engine.HandleKeyInput(Key.Enter, '\r');
+			Assert.Equal("", Emulator.command_line);
+			Assert.Equal(1, Emulator.breakpoints[0x8005]);
+			Assert.Equal(1, Emulator.breakWrites[0xC000]);
+			Assert.Equal(0x4000, Emulator.dumpAddress);
+			Assert.False(Emulator.physicalDump);
+			Assert.Equal(0x1234, cpu.GetHL());
+			Assert.Equal(0x7F, cpu.A);
+			Assert.Equal(0x800A, cpu.PC);
+			Assert.Equal(0x8020, Emulator.cursorAddress);
+
+			// A macro is stored whole, then Alt+digit runs its parts
+			Emulator.command_line = "MACRO 3 BPD 8005;MP 14000;DE $BEEF";
+			Emulator.console.Parse();
+			Assert.Equal("BPD 8005;MP 14000;DE $BEEF", Emulator.bp_saves[3]);
+			Assert.Equal(1, Emulator.breakpoints[0x8005]);
+			AppState.KeyStates[5] = 1;
+			AppState.KeyStates[(int)Key.Number3] = 1;
+			try
+			{
+				Emulator.engine.HandleKeyInput(Key.Number3, '3');
+			}
+			finally
+			{
+				AppState.KeyStates[5] = 0;
+			}
+			Assert.Equal(0, Emulator.breakpoints[0x8005]);
+			Assert.True(Emulator.physicalDump);
+			Assert.Equal(0x14000, Emulator.dumpAddress);
+			Assert.Equal(0xBEEF, cpu.GetDE());
+
+			// A wrong command changes nothing and says so
+			Emulator.command_line = "BP; ZZ 12";
+			Emulator.console.Parse();
+			Assert.True(Emulator.engine.pendingFrames > 0);
+			Emulator.command_line = "BPD";
+			Emulator.console.Parse();
+			Assert.Equal(0, Emulator.breakWrites[0xC000]);
+		}
+
+		[Fact]
+		public void ASymbolFileGivesLabelsToTheListingAndTheCommandLine()
+		{
+			string file = Path.GetTempFileName();
+			try
+			{
+				// Logical address, physical address, type, name; slot 4 holds bank 4 after reset
+				File.WriteAllText(file, "8000 8000 0 start\r\n8020 8020 0 Inc_C\n");
+				Emulator.asmLabels = new RecordTable();
+				Emulator.breakpointFile = file;
+				RecordTable.LoadData(false);
+				Start();
+				Assert.Same(Emulator.asmLabels, Emulator.engine.CurrentView);
+				Assert.Equal("START", Emulator.engine.CurrentView.ResolveName(0x8000, false));
+				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8001, false));
+				Assert.Equal("CALL INC_C", VoiceParams.Disassemble(0x8002, true).Name);
+				Assert.Equal("CALL $8020", VoiceParams.Disassemble(0x8002, false).Name);
+
+				Emulator.command_line = "G inc_c;BP START";
+				Emulator.console.Parse();
+				Assert.Equal(0x8020, Emulator.cursorAddress);
+				Assert.Equal(1, Emulator.breakpoints[0x8000]);
+
+				// Another bank in slot 4 has no label at 8000
+				Emulator.cpu.mmu[4] = 20;
+				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8000, false));
+			}
+			finally
+			{
+				File.Delete(file);
+				Emulator.breakpointFile = null;
+				Emulator.asmLabels = null;
+			}
+		}
+	}
+}
