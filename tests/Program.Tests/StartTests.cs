@@ -54,8 +54,8 @@ namespace Program.Tests
 				Thread.Sleep(20);
 			}
 			Assert.True(probe.Frames() >= 5, "the main loop did not run: " + failure);
-			Assert.Equal(640, probe.WindowWidth());
-			Assert.Equal(512, probe.WindowHeight());
+			Assert.Equal(960, probe.WindowWidth());
+			Assert.Equal(768, probe.WindowHeight());
 			int pc = probe.ProgramCounter();
 			Thread.Sleep(200);
 			Assert.NotEqual(pc, probe.ProgramCounter());

@@ -74,7 +74,7 @@ namespace App.Core
 			fadeEnabled = true;
 			speedMultiplier = 1;
 			rateDivider = 1;
-			scale = 2;
+			scale = 3;
 			vSyncMode = vSyncProposed = VSyncMode.Off;
 			exit = false;
 		}

@@ -5,6 +5,9 @@ namespace App.Core
 {
 	public static partial class Emulator
 	{
+		private static bool debuggerShown;
+		private static bool overlayOption;
+
 		/// <summary>
 		/// A frame while the machine is stopped in the debugger: the pending debugger actions, then
 		/// the debugger screen, copied into a row buffer for Main's overlay. The frame block stays
@@ -12,6 +15,11 @@ namespace App.Core
 		/// </summary>
 		private static unsafe void DebugFrame()
 		{
+			if (!debuggerShown)
+			{
+				overlayOption = AppState.UISteamProfile;
+				debuggerShown = true;
+			}
 			AppState.UISteamProfile = true;
 			mainWindowMutex.EnterReadLock();
 			IntPtr block = VideoMemory.AcquireBlock();

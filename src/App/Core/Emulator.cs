@@ -121,7 +121,11 @@ namespace App.Core
 				DebugFrame();
 				return;
 			}
-			AppState.UISteamProfile = false;
+			if (debuggerShown)
+			{
+				AppState.UISteamProfile = overlayOption;
+				debuggerShown = false;
+			}
 			mainWindowMutex.EnterReadLock();
 			IntPtr block = VideoMemory.AcquireBlock();
 			VideoMemory.SetActivePlane((uint*)block.ToPointer());
