@@ -140,6 +140,10 @@ namespace Devices
             base.KeyUp += new EventHandler<OpenTK.Input.KeyboardKeyEventArgs>(this.OnKeyUp);
             base.KeyPress += new EventHandler<KeyPressEventArgs>(this.OnKeyPress);
             base.FocusedChanged += new EventHandler<EventArgs>(this.HandleFocusChanged);
+            base.MouseDown += new EventHandler<MouseButtonEventArgs>(this.HandleMouseDown);
+            base.MouseUp += new EventHandler<MouseButtonEventArgs>(this.HandleMouseUp);
+            base.MouseMove += new EventHandler<MouseMoveEventArgs>(this.HandleMouseMove);
+            base.MouseWheel += new EventHandler<MouseWheelEventArgs>(this.HandleMouseWheel);
             // The icon is set only when EmulatorHost.Platform is 0; on other platforms the window
             // keeps its default icon.
             if (EmulatorHost.Platform == 0)

@@ -19,6 +19,10 @@ namespace App.Core
         public MouseTracker(IWindowSurface surface)
         {
             this.window = (MainWindow)surface;
+            this.window.MouseDown += this.HandleMouseDown;
+            this.window.MouseUp += this.HandleMouseUp;
+            this.window.MouseMove += this.HandleMouseMove;
+            this.window.MouseWheel += this.HandleMouseWheel;
         }
 
         private void HandleMouseWheel(object sender, MouseWheelEventArgs e)
