@@ -16,7 +16,6 @@ namespace App.Core
 		public static MemoryViewer engine;
 		public static StreamDecoder tbblue;
 		public static AudioDevice audio;
-		public static ProtocolSession tcpLink;
 		public static Dma dma;
 
 		public static bool uiHasChanged;
@@ -55,7 +54,7 @@ namespace App.Core
 
 		public static bool uartTcpConnected
 		{
-			get { return tcpLink != null && tcpLink.IsConnected(); }
+			get { return AppState.nexFile is ProtocolSession && AppState.nexFile.IsConnected(); }
 		}
 
 		// the debugger's view of the machine
@@ -93,6 +92,7 @@ namespace App.Core
 				asmLabels = new RecordTable();
 			}
 			VideoMemory.ResetState();
+			lineCycles = 0;
 			cpu = new Z80();
 			dma = new Dma();
 			tbblue = new StreamDecoder();
@@ -106,7 +106,7 @@ namespace App.Core
 
 		/// <summary>
 		/// Runs one frame: WrapWidth lines of cyclesPerLine T-states at the CPU's speed, each line
-		/// rendered as it ends, then the frame interrupt; the frame goes to VideoMemory's blocks.
+		/// rendered as it begins, then the frame interrupt; the frame goes to VideoMemory's blocks.
 		/// </summary>
 		public static unsafe void Update()
 		{
@@ -137,6 +137,10 @@ namespace App.Core
 
 		private static void RunFrame()
 		{
+			if (VideoMemory.ScrollXShadow == 0)
+			{
+				Emulation.RenderScanline(0, false);
+			}
 			while (!IsDebug)
 			{
 				int pending;
@@ -164,6 +168,10 @@ namespace App.Core
 					BreakAt(cpu.PC);
 					return;
 				}
+				if (global::D.ala[cpu.PC] != null)
+				{
+					PluginManager.Write(global::D.ala[cpu.PC], cpu.PC, cpu.Fetch(cpu.PC));
+				}
 				int before = cpu.cycles;
 				cpu.ExecuteInstruction();
 				int elapsed = cpu.cycles - before;
@@ -171,13 +179,17 @@ namespace App.Core
 				{
 					cpu.channels.Tick(elapsed * cpu.cpuSpeedMultiplier + pending);
 				}
+				tbblue.Advance(elapsed, 0);
 				lineCycles += elapsed;
 				while (lineCycles >= cyclesPerLine * cpu.cpuSpeedMultiplier)
 				{
 					lineCycles -= cyclesPerLine * cpu.cpuSpeedMultiplier;
-					Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
 					VideoMemory.ScrollXShadow++;
-					if (VideoMemory.ScrollXShadow >= VideoMemory.WrapWidth)
+					if (VideoMemory.ScrollXShadow < VideoMemory.WrapWidth)
+					{
+						Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
+					}
+					else
 					{
 						VideoMemory.ScrollXShadow = 0;
 						cpu.cycles = 0;
@@ -225,6 +237,7 @@ namespace App.Core
 		public static void Rebuild()
 		{
 			cpu.Reset();
+			PluginManager.ResetPlugins();
 		}
 
 		public static void Shutdown()

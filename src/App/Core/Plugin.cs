@@ -560,8 +560,7 @@ namespace App.Core
 
 		public void OutPort(UInt16 port, byte val)
 		{
-			// Only the low byte of the port is passed on.
-			Emulator.cpu.OutPort(port & 255, (int)val, 0, Z80.PortAccess.Normal);
+			Emulator.cpu.OutPort((int)port, (int)val, 0, Z80.PortAccess.Normal);
 		}
 
 		public byte[] Peek(UInt16 addr, int num)
@@ -963,7 +962,7 @@ namespace App.Core
 					return Emulator.clut8BitMode;
 
 				case eGlobal.CLUT_9BIT:
-					return Emulator.tcpLink.IsConnected();
+					return AppState.nexFile.IsConnected();
 
 				case eGlobal.CLUT_AY:
 					return Emulator.clutAyStream;

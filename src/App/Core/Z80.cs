@@ -96,6 +96,7 @@ namespace App.Core
 			}
 			nextRegs[0] = 8;
 			nextRegs[1] = 0x32;
+			Emulator.lineInterruptControl = Emulator.lineInterruptLine = 0;
 			SetNextReg(0x07, 0, false, false);
 			for (int slot = 0; slot < 8; slot++)
 			{
@@ -249,10 +250,10 @@ namespace App.Core
 			}
 			else if (port == 0xFFFD)
 			{
-				// 0xFF, 0xFE and 0xFD pick one of the three AYs, anything else is a register number
-				if (value >= 0xFD)
+				// 1xx111nn picks AY 3 - nn (nn = 3, 2, 1), anything else is a register number
+				if ((value & 0x9C) == 0x9C && (value & 3) != 0)
 				{
-					aySelected = 0xFF - value;
+					aySelected = 3 - (value & 3);
 				}
 				else
 				{
@@ -292,6 +293,10 @@ namespace App.Core
 			{
 				return Emulator.lineInterruptControl & 0x87;
 			}
+			if (reg == 0x1E || reg == 0x1F)
+			{
+				return reg == 0x1E ? VideoMemory.ScrollXShadow >> 8 : VideoMemory.ScrollXShadow & 0xFF;
+			}
 			if (reg >= 0x50 && reg <= 0x57)
 			{
 				return mmu[reg - 0x50];
@@ -308,6 +313,10 @@ namespace App.Core
 			reg &= 0xFF;
 			value &= 0xFF;
 			if (global::D.aky[reg] != null && PluginManager.Write(global::D.aky[reg], reg, (byte)value))
+			{
+				return;
+			}
+			if (reg < 0x02)
 			{
 				return;
 			}
