@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using App.Config;
 using App.Core;
+using Decoding;
 using Devices;
+using Plugin;
 using OpenTK.Input;
 using Xunit;
 
@@ -47,6 +50,19 @@ namespace Program.Tests
 			public bool IsCursorInWindow() { return false; }
 			public void SetCursorPosition(int x, int y) { }
 			public int GetWheel() { return 3; }
+		}
+
+		private class KeyHook : iPlugin
+		{
+			public int Pressed = -1;
+			public List<sIO> Init(iCSpect host) { return null; }
+			public void Tick() { }
+			public void OSTick() { }
+			public void Quit() { }
+			public void Reset() { }
+			public byte Read(eAccess type, int address, int id, out bool isvalid) { isvalid = false; return 0; }
+			public bool Write(eAccess type, int address, int id, byte value) { return false; }
+			public bool KeyPressed(int id) { Pressed = id; return true; }
 		}
 
 		[Fact]
@@ -136,6 +152,31 @@ namespace Program.Tests
 			AppState.joysticks = null;
 			Assert.Equal(0, In(0x1F));
 			Assert.Equal(0, In(0x37));
+		}
+
+		[Fact]
+		public void PluginKeyHooksTakeTheirKeys()
+		{
+			Machine.Fresh();
+			InputDispatcher.ReleaseAll();
+			KeyHook hook = new KeyHook();
+			global::D.alb[PluginManager.NormalizeCommand(StringDecryptor.pA() + "x")] = new List<PluginInfo> { new PluginInfo(eAccess.KeyPress, 0, "", hook, 7, 0) };
+			try
+			{
+				Press(Key.X, true);
+				Assert.Equal(-1, hook.Pressed);
+				Assert.Equal(0xFB, In(0xFEFE));
+				Press(Key.X, false);
+				Press(Key.ControlLeft, true, false, true);
+				Press(Key.X, true, false, true);
+				Assert.Equal(7, hook.Pressed);
+				Assert.Equal(0xFF, In(0xFEFE));
+			}
+			finally
+			{
+				global::D.alb.Clear();
+				InputDispatcher.ReleaseAll();
+			}
 		}
 	}
 }

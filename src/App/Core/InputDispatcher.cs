@@ -1,11 +1,12 @@
 using System;
 using OpenTK.Input;
 using App.Config;
+using Decoding;
 
 namespace App.Core
 {
 	/// <summary>
-	/// Routes host keys to the emulated keyboard and the debugger.
+	/// Routes host keys to the plug-ins' key hooks, the debugger and the emulated keyboard.
 	/// </summary>
 	public static class InputDispatcher
 	{
@@ -37,6 +38,10 @@ namespace App.Core
 
 		public static void KeyDown(Key key, char character, bool shift, bool ctrl, bool alt, KeySource source)
 		{
+			if (PluginManager.KeyPressed((ctrl ? StringDecryptor.pA() : "") + (shift ? StringDecryptor.pa() : "") + (alt ? StringDecryptor.pB() : "") + key))
+			{
+				return;
+			}
 			if (key == Key.F1)
 			{
 				if (Emulator.IsDebug)
