@@ -9,8 +9,9 @@ namespace Devices
 		public int SampleRate = 31200;
 		private float[][] panTables = new float[3][];
 		private float[] scalars;
-		private SoundChip generator;
+		private SoundChip generator = new SoundChip();
 		private byte[] buffer;
+		private int clockCarry;
 
 		public SoundMixer()
 		{
@@ -57,8 +58,6 @@ namespace Devices
 			// becomes ClockRate / tstatesPerSample / 8.
 			this.SampleRate = tstatesPerSample;
 			this.Bytes(bytes);
-			// A fresh generator is made on every Write, discarding any register state set earlier.
-			this.SetGenerator(new SoundChip());
 		}
 
 		public void Reset()
@@ -68,8 +67,11 @@ namespace Devices
 
 		public void Seek(int portFFFD_data)
 		{
-			// Integer division: with 1773400 and 31200 this is 56 / 8 = 7 steps per sample.
-			this.GetGenerator().a(this.ClockRate / this.SampleRate / 8);
+			// With 1773400 and 31200 a sample is 7.1 steps: the remainder carries to the next sample.
+			this.clockCarry += this.ClockRate;
+			int steps = this.clockCarry / (this.SampleRate * 8);
+			this.clockCarry -= steps * this.SampleRate * 8;
+			this.GetGenerator().a(steps);
 
 			float a = (float)this.GetGenerator().A(0) * this.scalars[0];
 			float b = (float)this.GetGenerator().A(0) * this.scalars[1];

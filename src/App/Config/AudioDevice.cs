@@ -1,4 +1,5 @@
 using System;
+using App.Core;
 using OpenTK;
 using OpenTK.Audio.OpenAL;
 
@@ -39,10 +40,20 @@ namespace App.Config
 			this.Version = AL.Get(ALGetString.Version);
 			this.Vendor = AL.Get(ALGetString.Vendor);
 			this.Renderer = AL.Get(ALGetString.Renderer);
+			this.Source = AL.GenSource();
+			this.buffers = AL.GenBuffers(4);
+			byte[] silence = new byte[VideoMemory.WrapWidth * 4];
+			foreach (int buffer in this.buffers)
+			{
+				AL.BufferData(buffer, ALFormat.Stereo8, silence, silence.Length, this.Rate());
+			}
+			AL.SourceQueueBuffers(this.Source, this.buffers.Length, this.buffers);
+			this.released = false;
 			return true;
 		}
 	
 		public int Source;
+		private int[] buffers;
 		private bool released = true;
 
 		public void Pause(bool paused)
@@ -57,8 +68,52 @@ namespace App.Config
 			}
 		}
 
+		/// <summary>
+		/// Each buffer OpenAL has played is filled with the next frame and queued again; the frames
+		/// are clocked by the playback.
+		/// </summary>
 		public void UnqueueBuffers()
 		{
+			int processed;
+			AL.GetSource(this.Source, ALGetSourcei.BuffersProcessed, out processed);
+			for (int i = 0; i < processed; i++)
+			{
+				int buffer = AL.SourceUnqueueBuffer(this.Source);
+				byte[] samples = this.Frame();
+				AL.BufferData(buffer, ALFormat.Stereo8, samples, samples.Length, this.Rate());
+				AL.SourceQueueBuffer(this.Source, buffer);
+			}
+			// an underrun stops the source
+			if (AL.GetSourceState(this.Source) == ALSourceState.Stopped)
+			{
+				AL.SourcePlay(this.Source);
+			}
+		}
+
+		/// <summary>
+		/// Runs the next frame and mixes its samples: the three AYs' and the beeper's, as unsigned
+		/// 8-bit left/right pairs; the AY buffers are cleared so a frame that runs no lines is silent.
+		/// </summary>
+		public byte[] Frame()
+		{
+			Emulator.Update();
+			byte[] samples = new byte[VideoMemory.WrapWidth * 4];
+			for (int i = 0; i < samples.Length; i++)
+			{
+				int sum = Emulator.beeperLevels[i >> 2];
+				foreach (IBufferSink chip in Emulator.cpu.ay)
+				{
+					sum += chip.Bytes()[i];
+					chip.Bytes()[i] = 0;
+				}
+				samples[i] = (byte)Math.Min(sum, 255);
+			}
+			return samples;
+		}
+
+		private int Rate()
+		{
+			return ((Devices.SoundMixer)Emulator.cpu.ay[0]).SampleRate;
 		}
 
 		public bool IsReleased()
@@ -68,6 +123,12 @@ namespace App.Config
 
 		public void Release()
 		{
+			AL.SourceStop(this.Source);
+			AL.DeleteSource(this.Source);
+			AL.DeleteBuffers(this.buffers);
+			Alc.MakeContextCurrent(ContextHandle.Zero);
+			Alc.DestroyContext(this.Context);
+			Alc.CloseDevice(this.Device);
 			this.released = true;
 		}
 	}

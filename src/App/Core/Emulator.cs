@@ -81,6 +81,7 @@ namespace App.Core
 		public static bool stateLabelDirty;
 
 		private static int lineCycles;
+		public static byte[] beeperLevels = new byte[312];
 
 		public static void Initialise(bool firstTime)
 		{
@@ -176,6 +177,7 @@ namespace App.Core
 				{
 					lineCycles -= cyclesPerLine * cpu.cpuSpeedMultiplier;
 					Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
+					Sound(VideoMemory.ScrollXShadow);
 					VideoMemory.ScrollXShadow++;
 					if (VideoMemory.ScrollXShadow >= VideoMemory.WrapWidth)
 					{
@@ -190,6 +192,19 @@ namespace App.Core
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Two samples of each AY into its frame buffer as a line ends, and the beeper's level.
+		/// </summary>
+		private static void Sound(int line)
+		{
+			foreach (IBufferSink chip in cpu.ay)
+			{
+				chip.Seek(line * 4);
+				chip.Seek(line * 4 + 2);
+			}
+			beeperLevels[line] = (byte)(cpu.beeper ? 64 : 0);
 		}
 
 		/// <summary>

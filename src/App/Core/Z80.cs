@@ -62,6 +62,7 @@ namespace App.Core
 		public IBufferSink[] ay = new IBufferSink[] { SoundFactory.Create(), SoundFactory.Create(), SoundFactory.Create() };
 		public int aySelected;
 		public int ayRegister;
+		public bool beeper;
 
 		public Z80()
 		{
@@ -91,8 +92,10 @@ namespace App.Core
 			Array.Clear(nextRegs, 0, nextRegs.Length);
 			foreach (IBufferSink chip in ay)
 			{
-				chip.Write(new byte[2], 31200);
+				// a frame's samples: two per line of the longest (312-line) frame
+				chip.Write(new byte[1248], 31200);
 				chip.Attach(ChannelId.ABC);
+				chip.Reset();
 			}
 			nextRegs[0] = 8;
 			nextRegs[1] = 0x32;
@@ -274,6 +277,7 @@ namespace App.Core
 				if ((port & 1) == 0)
 				{
 					border = value & 7;
+					beeper = (value & 0x10) != 0;
 				}
 				bool handled = Emulation.WritePort(port, value) || SdCardPorts.WritePort(port, value) || Uart.WritePort(port, value)
 					|| channels.WritePort(port, value) || Emulator.dma.WritePort(port, value);
