@@ -124,7 +124,7 @@ namespace App.Core
 			{
 				int colon = Emulator.comFile.LastIndexOf(':');
 				client = new TcpClient();
-				if (!client.ConnectAsync(Emulator.comFile.Substring(0, colon), int.Parse(Emulator.comFile.Substring(colon + 1))).Wait(500))
+				if (!client.ConnectAsync(Emulator.comFile.Substring(0, colon), int.Parse(Emulator.comFile.Substring(colon + 1))).Wait(2000))
 				{
 					client.Close();
 					client = null;
