@@ -222,9 +222,13 @@ namespace App.Core
 		{
 		}
 
+		/// <summary>
+		/// After a reset (LoadFile(null) resets the CPU and reloads): the DMA and copper start afresh.
+		/// </summary>
 		public static void Rebuild()
 		{
-			cpu.Reset();
+			dma = new Dma();
+			tbblue.Reset();
 		}
 
 		public static void Shutdown()
