@@ -21,6 +21,7 @@ namespace Program.Tests
 			Emulator.DebugRequest = false;
 			Emulator.breakAddress = -1;
 			Emulator.Initialise(false);
+			VideoMemory.RecycleBlocks();
 			return Emulator.cpu;
 		}
 
