@@ -82,9 +82,14 @@ namespace Devices
             this.wheel = value;
         }
 
+        /// <summary>
+        /// Whether the window moved since the last call.
+        /// </summary>
         public bool HasMoved()
         {
-            return this.hasMoved;
+            bool moved = this.hasMoved;
+            this.hasMoved = false;
+            return moved;
         }
 
         public void SetHasMoved(bool value)

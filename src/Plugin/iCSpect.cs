@@ -166,7 +166,9 @@ namespace Plugin
 
 	/// <summary>
 	/// One hardware sprite's attributes: position (9 bits), palette offset, mirror and rotate,
-	/// visibility, pattern, 4-bit or relative sprite bits and scaling.
+	/// visibility, pattern (name, N6), 4-bit patterns (H), unified anchor (T) and scaling (0-3
+	/// for 1x-8x), decoded from the attribute bytes attr0..attr4. A relative sprite (attr3 bit 6
+	/// and attr4 bits 7-6 = 01) holds signed x and y offsets from its anchor.
 	/// </summary>
 	public struct SSprite
 	{

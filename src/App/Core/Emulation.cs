@@ -1,53 +1,843 @@
 using System;
+using System.Threading;
 using OpenTK.Input;
+using Plugin;
 using App.Config;
 
 namespace App.Core
 {
 	/// <summary>
-	/// Draws the emulated display one raster line at a time into VideoMemory's active plane.
+	/// Draws the emulated display one raster line at a time into VideoMemory's active plane, and
+	/// keeps the video ports and Next registers in VideoMemory.
 	/// </summary>
 	public static class Emulation
 	{
-		public static readonly uint[] UlaColours = new uint[]
-		{
-			0xFF000000, 0xFF0000D7, 0xFFD70000, 0xFFD700D7, 0xFF00D700, 0xFF00D7D7, 0xFFD7D700, 0xFFD7D7D7,
-			0xFF000000, 0xFF0000FF, 0xFFFF0000, 0xFFFF00FF, 0xFF00FF00, 0xFF00FFFF, 0xFFFFFF00, 0xFFFFFFFF
-		};
-
 		public static bool WritePort(int port, int value)
 		{
+			if (port == 0x123B)
+			{
+				if ((value & 0x10) == 0)
+				{
+					VideoMemory.BankXShadow = value;
+				}
+				return true;
+			}
+			if (port == 0x303B)
+			{
+				VideoMemory.Extra3 = value & 127;
+				VideoMemory.Extra4 = 0;
+				VideoMemory.Extra4Shadow = (value & 63) << 8 | (value & 128);
+				return true;
+			}
+			if ((port & 0xFF) == 0x57)
+			{
+				WriteSpriteAttribute(VideoMemory.Extra3, VideoMemory.Extra4++, value);
+				if (VideoMemory.Extra4 == 5 || (VideoMemory.Extra4 == 4 && (VideoMemory.Sprites[VideoMemory.Extra3].attr3 & 0x40) == 0))
+				{
+					VideoMemory.Extra3 = (VideoMemory.Extra3 + 1) & 127;
+					VideoMemory.Extra4 = 0;
+				}
+				return true;
+			}
+			if ((port & 0xFF) == 0x5B)
+			{
+				unsafe
+				{
+					Emulator.cpu.memory[Z80.SpriteRam + VideoMemory.Extra4Shadow] = (byte)value;
+				}
+				VideoMemory.Extra4Shadow = (VideoMemory.Extra4Shadow + 1) & 0x3FFF;
+				return true;
+			}
 			return false;
 		}
 
 		public static bool ReadPort(int port, bool live, ref int value)
 		{
+			if (port == 0x123B)
+			{
+				value = VideoMemory.BankXShadow;
+				return true;
+			}
+			if (port == 0x303B)
+			{
+				value = 0;
+				return true;
+			}
 			return false;
 		}
 
-		public static bool WriteNextReg(int reg, int value)
+		public static unsafe bool WriteNextReg(int reg, int value)
 		{
-			return false;
+			switch (reg)
+			{
+				case 0x12:
+					VideoMemory.BankX = value & 127;
+					break;
+				case 0x13:
+					VideoMemory.BankY = value & 127;
+					break;
+				case 0x14:
+					VideoMemory.Limit3 = value << 1;
+					break;
+				case 0x15:
+					VideoMemory.PriorityB = value;
+					break;
+				case 0x16:
+					VideoMemory.Scroll2X = (VideoMemory.Scroll2X & 256) | value;
+					break;
+				case 0x71:
+					VideoMemory.Scroll2X = (VideoMemory.Scroll2X & 255) | (value & 1) << 8;
+					break;
+				case 0x17:
+					VideoMemory.Scroll2Y = value;
+					break;
+				case 0x18:
+				case 0x19:
+				case 0x1A:
+				case 0x1B:
+					ref int index = ref ClipIndex(reg - 0x18);
+					Clip(reg - 0x18, index) = value;
+					index = (index + 1) & 3;
+					break;
+				case 0x1C:
+					for (int window = 0; window < 4; window++)
+					{
+						if ((value >> window & 1) != 0)
+						{
+							ClipIndex(window) = 0;
+						}
+					}
+					break;
+				case 0x26:
+					VideoMemory.ScrollX = value;
+					break;
+				case 0x27:
+					VideoMemory.ScrollYShadow = value;
+					break;
+				case 0x2F:
+					VideoMemory.Scroll2XShadow = (VideoMemory.Scroll2XShadow & 255) | (value & 3) << 8;
+					break;
+				case 0x30:
+					VideoMemory.Scroll2XShadow = (VideoMemory.Scroll2XShadow & 768) | value;
+					break;
+				case 0x31:
+					VideoMemory.Scroll2YShadow = value;
+					break;
+				case 0x35:
+				case 0x36:
+				case 0x37:
+				case 0x38:
+				case 0x39:
+					WriteSpriteAttribute(Emulator.cpu.nextRegs[0x34] & 127, reg - 0x35, value);
+					break;
+				case 0x75:
+				case 0x76:
+				case 0x77:
+				case 0x78:
+				case 0x79:
+					WriteSpriteAttribute(Emulator.cpu.nextRegs[0x34] & 127, reg - 0x75, value);
+					Emulator.cpu.nextRegs[0x34] = (byte)((Emulator.cpu.nextRegs[0x34] + 1) & 127);
+					break;
+				case 0x40:
+					VideoMemory.ModeA = value;
+					VideoMemory.ModeFlag1 = false;
+					break;
+				case 0x41:
+					WritePalette((value << 1) | (value & 1) | (value >> 1 & 1), false);
+					break;
+				case 0x43:
+					VideoMemory.Extra1 = value;
+					VideoMemory.ModeFlag1 = false;
+					VideoMemory.SavedPlaneA = (value & 2) != 0 ? VideoMemory.PlaneB : VideoMemory.PlaneA;
+					VideoMemory.SavedIndexA = (value & 4) != 0 ? VideoMemory.IndexB : VideoMemory.IndexA;
+					VideoMemory.SavedFlagA = (value & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA;
+					VideoMemory.SavedIndexC = (value & 8) != 0 ? VideoMemory.IndexD : VideoMemory.IndexC;
+					break;
+				case 0x44:
+					if (!VideoMemory.ModeFlag1)
+					{
+						VideoMemory.Extra7 = value;
+						VideoMemory.ModeFlag1 = true;
+					}
+					else
+					{
+						VideoMemory.ModeFlag1 = false;
+						WritePalette(VideoMemory.Extra7 << 1 | (value & 1), (value & 128) != 0);
+					}
+					break;
+				case 0x4A:
+					VideoMemory.Limit5 = (value << 1) | (value & 1) | (value >> 1 & 1);
+					break;
+				case 0x4B:
+					VideoMemory.Limit4 = value;
+					break;
+				case 0x4C:
+					VideoMemory.Extra5Mask = value & 15;
+					break;
+				case 0x68:
+					VideoMemory.PriorityA = value;
+					break;
+				case 0x69:
+					VideoMemory.BankXShadow = (VideoMemory.BankXShadow & ~2) | (value >> 6 & 2);
+					break;
+				case 0x6B:
+					VideoMemory.Extra6 = value;
+					VideoMemory.SavedMaskA = (value & 16) != 0 ? VideoMemory.MaskB : VideoMemory.MaskA;
+					break;
+				case 0x6C:
+					VideoMemory.Extra5 = value;
+					break;
+				case 0x6E:
+					VideoMemory.Extra6Shadow = value;
+					break;
+				case 0x6F:
+					VideoMemory.BaseOffsetShadow = value;
+					break;
+				case 0x70:
+					VideoMemory.Extra2 = value;
+					break;
+				default:
+					return false;
+			}
+			return true;
 		}
 
-		public static bool ReadNextReg(int reg, ref int value)
+		/// <summary>
+		/// The registers whose value is not simply the last one written.
+		/// </summary>
+		public static unsafe bool ReadNextReg(int reg, ref int value)
 		{
-			return false;
+			switch (reg)
+			{
+				case 0x12:
+					value = VideoMemory.BankX;
+					break;
+				case 0x13:
+					value = VideoMemory.BankY;
+					break;
+				case 0x14:
+					value = VideoMemory.Limit3 >> 1;
+					break;
+				case 0x18:
+				case 0x19:
+				case 0x1A:
+				case 0x1B:
+					value = Clip(reg - 0x18, ClipIndex(reg - 0x18));
+					break;
+				case 0x1C:
+					value = VideoMemory.Extra11 | VideoMemory.Extra12 << 2 | VideoMemory.Extra13 << 4 | VideoMemory.Extra14 << 6;
+					break;
+				case 0x41:
+					value = (int)(VideoMemory.PaletteTable(VideoMemory.Extra1 >> 4)[VideoMemory.ModeA] >> 1);
+					break;
+				case 0x44:
+					int select = VideoMemory.Extra1 >> 4 & 7;
+					value = (int)(VideoMemory.PaletteTable(select)[VideoMemory.ModeA] & 1);
+					if ((select & 3) == 1 && ((select & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA)[VideoMemory.ModeA])
+					{
+						value |= 128;
+					}
+					break;
+				case 0x4A:
+					value = VideoMemory.Limit5 >> 1;
+					break;
+				case 0x4B:
+					value = VideoMemory.Limit4;
+					break;
+				case 0x4C:
+					value = VideoMemory.Extra5Mask;
+					break;
+				case 0x69:
+					value = (Emulator.cpu.nextRegs[0x69] & 127) | (VideoMemory.BankXShadow & 2) << 6;
+					break;
+				case 0x6E:
+					value = VideoMemory.Extra6Shadow;
+					break;
+				case 0x6F:
+					value = VideoMemory.BaseOffsetShadow;
+					break;
+				default:
+					return false;
+			}
+			return true;
 		}
 
+		/// <summary>
+		/// The physical address Layer 2 maps a CPU address to through port 0x123B (enable 1 for
+		/// writes, 4 for reads), or -1.
+		/// </summary>
+		public static int Layer2Physical(int address, int enable)
+		{
+			int flags = VideoMemory.BankXShadow;
+			if ((flags & enable) == 0)
+			{
+				return -1;
+			}
+			int segment = flags >> 6;
+			if (address >= (segment == 3 ? 0xC000 : 0x4000))
+			{
+				return -1;
+			}
+			int bank = (flags & 8) != 0 ? VideoMemory.BankY : VideoMemory.BankX;
+			return bank * 16384 + (segment == 3 ? 0 : segment * 16384) + address;
+		}
+
+		private static ref int ClipIndex(int window)
+		{
+			switch (window)
+			{
+				case 0:
+					return ref VideoMemory.Extra11;
+				case 1:
+					return ref VideoMemory.Extra12;
+				case 2:
+					return ref VideoMemory.Extra13;
+				default:
+					return ref VideoMemory.Extra14;
+			}
+		}
+
+		/// <summary>
+		/// One value of a clip window (0 Layer 2, 1 sprites, 2 ULA, 3 tilemap): X1, X2, Y1, Y2.
+		/// </summary>
+		private static ref int Clip(int window, int index)
+		{
+			switch (window << 2 | index)
+			{
+				case 0:
+					return ref VideoMemory.PanXMin;
+				case 1:
+					return ref VideoMemory.PanXMax;
+				case 2:
+					return ref VideoMemory.PanYMin;
+				case 3:
+					return ref VideoMemory.PanYMax;
+				case 4:
+					return ref VideoMemory.Clip0Left;
+				case 5:
+					return ref VideoMemory.Clip0Right;
+				case 6:
+					return ref VideoMemory.Clip0Top;
+				case 7:
+					return ref VideoMemory.Clip0Bottom;
+				case 8:
+					return ref VideoMemory.ViewYMin;
+				case 9:
+					return ref VideoMemory.ViewYMax;
+				case 10:
+					return ref VideoMemory.ScreenTop;
+				case 11:
+					return ref VideoMemory.ScreenBottom;
+				case 12:
+					return ref VideoMemory.Clip1Left;
+				case 13:
+					return ref VideoMemory.Clip1Right;
+				case 14:
+					return ref VideoMemory.Clip1Top;
+				default:
+					return ref VideoMemory.Clip1Bottom;
+			}
+		}
+
+		/// <summary>
+		/// Writes a 9-bit colour at the palette index into the palette reg 0x43 selects, with the
+		/// priority bit for a Layer 2 palette, and moves the index on unless that is turned off.
+		/// </summary>
+		private static unsafe void WritePalette(int colour, bool priority)
+		{
+			int select = VideoMemory.Extra1 >> 4 & 7;
+			VideoMemory.PaletteTable(select)[VideoMemory.ModeA] = (uint)colour;
+			if ((select & 3) == 1)
+			{
+				((select & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA)[VideoMemory.ModeA] = priority;
+			}
+			if ((VideoMemory.Extra1 & 128) == 0)
+			{
+				VideoMemory.ModeA = (VideoMemory.ModeA + 1) & 255;
+			}
+		}
+
+		/// <summary>
+		/// Stores one attribute byte of a sprite and decodes the five into its fields: an anchor
+		/// holds its position and pattern, a relative sprite (attribute 4 bits 7-6 = 01) its
+		/// offsets from the anchor before it. Attribute 3 without bit 6 clears attribute 4.
+		/// </summary>
+		private static void WriteSpriteAttribute(int slot, int index, int value)
+		{
+			ref SSprite s = ref VideoMemory.Sprites[slot];
+			switch (index)
+			{
+				case 0:
+					s.attr0 = (byte)value;
+					break;
+				case 1:
+					s.attr1 = (byte)value;
+					break;
+				case 2:
+					s.attr2 = (byte)value;
+					break;
+				case 3:
+					s.attr3 = (byte)value;
+					if ((value & 0x40) == 0)
+					{
+						s.attr4 = 0;
+					}
+					break;
+				default:
+					s.attr4 = (byte)value;
+					break;
+			}
+			bool relative = (s.attr3 & 0x40) != 0 && (s.attr4 & 0xC0) == 0x40;
+			s.x = relative ? (sbyte)s.attr0 : s.attr0 | (s.attr2 & 1) << 8;
+			s.y = relative ? (sbyte)s.attr1 : s.attr1 | (s.attr4 & 1) << 8;
+			s.paloff = (byte)(s.attr2 >> 4);
+			s.xmirror = (s.attr2 & 8) != 0;
+			s.ymirror = (s.attr2 & 4) != 0;
+			s.rotate = (s.attr2 & 2) != 0;
+			s.visible = (s.attr3 & 0x80) != 0;
+			s.name = (byte)(s.attr3 & 63);
+			s.H = !relative && (s.attr4 & 0x80) != 0;
+			s.N6 = relative ? (s.attr4 & 0x20) != 0 : (s.attr4 & 0xC0) == 0xC0;
+			s.T = (byte)(relative ? 0 : s.attr4 >> 5 & 1);
+			s.xscale = (byte)(s.attr4 >> 3 & 3);
+			s.yscale = (byte)(s.attr4 >> 1 & 3);
+		}
+
+		/// <summary>
+		/// Renders a raster line into the 640 × 256 plane: lines ScrollBase - 32 to ScrollBase + 223
+		/// (32 border lines, 192 display lines, 32 border lines), each 320 pixels wide drawn twice.
+		/// With the render thread on, a call from the frame loop (not threaded) waits for the
+		/// thread's last line and hands this one to it.
+		/// </summary>
 		public static unsafe void RenderScanline(int line, bool threaded)
 		{
+			if (!threaded && VideoMemory.ThreadEnabled)
+			{
+				VideoMemory.WaitForPending();
+				Interlocked.Exchange(ref VideoMemory.NextRequest, line);
+				Interlocked.Increment(ref VideoMemory.PendingRequests);
+				return;
+			}
 			uint* plane = VideoMemory.GetActivePlane();
-			int row = line - 32;
+			int row = line - VideoMemory.ScrollBase + 32;
 			if (plane == null || row < 0 || row >= 256)
 			{
 				return;
 			}
-			uint* pixels = plane + row * 640;
-			uint colour = UlaColours[Emulator.cpu.border];
-			for (int x = 0; x < 640; x++)
+			byte* memory = Emulator.cpu.memory;
+			DrawUla(row, memory);
+			bool layer2 = (VideoMemory.BankXShadow & 2) != 0;
+			if (layer2)
 			{
-				pixels[x] = colour;
+				DrawLayer2(row, memory);
+			}
+			bool tiles = (VideoMemory.Extra6 & 128) != 0;
+			if (tiles)
+			{
+				DrawTilemap(row, memory);
+			}
+			bool sprites = (VideoMemory.PriorityB & 1) != 0;
+			if (sprites)
+			{
+				DrawSprites(row, memory);
+			}
+			uint* ula = VideoMemory.TableOne;
+			uint* layer2Line = VideoMemory.TableThree;
+			uint* tileLine = VideoMemory.TableFour;
+			uint* spriteLine = VideoMemory.TableTwo;
+			uint* output = plane + row * 640;
+			uint fallback = VideoMemory.Palette[VideoMemory.Limit5];
+			int order = VideoMemory.PriorityB >> 2 & 7;
+			for (int i = 0; i < 640; i++)
+			{
+				// A tilemap pixel below the ULA carries alpha 0xFE, as does a Layer 2 pixel with
+				// the palette's priority bit, which goes above every layer.
+				uint u = ula[i];
+				if (tiles)
+				{
+					uint t = tileLine[i];
+					if (t != 0 && (u == 0 || t >= 0xFF000000u))
+					{
+						u = t;
+					}
+				}
+				uint l = layer2 ? layer2Line[i] : 0u;
+				uint s = sprites ? spriteLine[i >> 1] : 0u;
+				uint c;
+				if (l != 0 && l < 0xFF000000u)
+				{
+					c = l;
+				}
+				else
+				{
+					switch (order)
+					{
+						case 1:
+							c = l != 0 ? l : s != 0 ? s : u;
+							break;
+						case 2:
+							c = s != 0 ? s : u != 0 ? u : l;
+							break;
+						case 3:
+							c = l != 0 ? l : u != 0 ? u : s;
+							break;
+						case 4:
+							c = u != 0 ? u : s != 0 ? s : l;
+							break;
+						case 5:
+							c = u != 0 ? u : l != 0 ? l : s;
+							break;
+						default:
+							c = s != 0 ? s : l != 0 ? l : u;
+							break;
+					}
+				}
+				output[i] = c != 0 ? c | 0xFF000000u : fallback;
+			}
+		}
+
+		/// <summary>
+		/// The ARGB colour of a palette entry, or 0 when it is the global transparency colour.
+		/// </summary>
+		private static unsafe uint Colour(uint* palette, int index)
+		{
+			uint entry = palette[index];
+			return (entry & 510) == VideoMemory.Limit3 ? 0u : VideoMemory.Palette[entry];
+		}
+
+		private static unsafe void Fill(uint* line, int from, int to, uint colour)
+		{
+			for (int i = from; i < to; i++)
+			{
+				line[i] = colour;
+			}
+		}
+
+		/// <summary>
+		/// The border and the 256 × 192 screen in bank 5: bitmap, attributes (ink 0-15, paper
+		/// 16-31 of the ULA palette, the border as paper), flash every 16 frames, scroll and clip.
+		/// </summary>
+		private static unsafe void DrawUla(int row, byte* memory)
+		{
+			uint* line = VideoMemory.TableOne;
+			if ((VideoMemory.PriorityA & 128) != 0)
+			{
+				Fill(line, 0, 640, 0u);
+				return;
+			}
+			uint* palette = VideoMemory.SavedPlaneA;
+			uint border = Colour(palette, 16 + Emulator.cpu.border);
+			int y = row - 32;
+			if (y < 0 || y >= 192)
+			{
+				Fill(line, 0, 640, border);
+				return;
+			}
+			Fill(line, 0, 64, border);
+			Fill(line, 576, 640, border);
+			if (y < VideoMemory.ScreenTop || y > VideoMemory.ScreenBottom)
+			{
+				Fill(line, 64, 576, 0u);
+				return;
+			}
+			int sy = (y + VideoMemory.ScrollYShadow) % 192;
+			byte* bitmap = memory + 5 * 16384 + ((sy & 0xC0) << 5 | (sy & 7) << 8 | (sy & 0x38) << 2);
+			byte* attributes = memory + 5 * 16384 + 0x1800 + (sy >> 3) * 32;
+			bool flash = (VideoMemory.FrameCounter & 16) != 0;
+			for (int x = 0; x < 256; x++)
+			{
+				uint c = 0;
+				if (x >= VideoMemory.ViewYMin && x <= VideoMemory.ViewYMax)
+				{
+					int sx = (x + VideoMemory.ScrollX) & 255;
+					int attribute = attributes[sx >> 3];
+					bool ink = (bitmap[sx >> 3] << (sx & 7) & 128) != 0;
+					if (flash && (attribute & 128) != 0)
+					{
+						ink = !ink;
+					}
+					int bright = (attribute & 64) >> 3;
+					c = Colour(palette, ink ? (attribute & 7) | bright : 16 + ((attribute >> 3 & 7) | bright));
+				}
+				line[64 + 2 * x] = c;
+				line[65 + 2 * x] = c;
+			}
+		}
+
+		/// <summary>
+		/// Layer 2 from its bank: 256 × 192 at 8 bits, row by row, over the display area; 320 × 256
+		/// at 8 bits or 640 × 256 at 4 bits, column by column, over the whole frame.
+		/// </summary>
+		private static unsafe void DrawLayer2(int row, byte* memory)
+		{
+			uint* line = VideoMemory.TableThree;
+			Fill(line, 0, 640, 0u);
+			int mode = VideoMemory.Extra2 >> 4 & 3;
+			int offset = (VideoMemory.Extra2 & 15) << 4;
+			byte* bank = memory + VideoMemory.BankX * 16384;
+			if (mode == 0)
+			{
+				int y = row - 32;
+				if (y < 0 || y >= 192 || y < VideoMemory.PanYMin || y > VideoMemory.PanYMax)
+				{
+					return;
+				}
+				byte* pixels = bank + (y + VideoMemory.Scroll2Y) % 192 * 256;
+				int right = Math.Min(VideoMemory.PanXMax, 255);
+				for (int x = VideoMemory.PanXMin; x <= right; x++)
+				{
+					int index = (pixels[(x + VideoMemory.Scroll2X) & 255] + offset) & 255;
+					line[64 + 2 * x] = line[65 + 2 * x] = Layer2Colour(index);
+				}
+				return;
+			}
+			if (row < VideoMemory.PanYMin || row > VideoMemory.PanYMax)
+			{
+				return;
+			}
+			int sy = (row + VideoMemory.Scroll2Y) & 255;
+			int last = Math.Min(VideoMemory.PanXMax * 2 + 1, 319);
+			for (int x = VideoMemory.PanXMin * 2; x <= last; x++)
+			{
+				int pixel = bank[(x + VideoMemory.Scroll2X) % 320 * 256 + sy];
+				if (mode == 1)
+				{
+					line[2 * x] = line[2 * x + 1] = Layer2Colour((pixel + offset) & 255);
+				}
+				else
+				{
+					line[2 * x] = Layer2Colour((pixel >> 4) + offset & 255);
+					line[2 * x + 1] = Layer2Colour((pixel & 15) + offset & 255);
+				}
+			}
+		}
+
+		private static unsafe uint Layer2Colour(int index)
+		{
+			uint c = Colour(VideoMemory.SavedIndexA, index);
+			return c != 0 && VideoMemory.SavedFlagA[index] ? c & 0xFEFFFFFFu : c;
+		}
+
+		/// <summary>
+		/// The tilemap over the whole frame: 40 or 80 columns × 32 rows of 8 × 8 tiles from bank 5,
+		/// each entry a tile number and an attribute (palette offset, mirror, rotate, ULA over the
+		/// tile or 9th tile bit), tiles at 4 bits or, in text mode, 1 bit.
+		/// </summary>
+		private static unsafe void DrawTilemap(int row, byte* memory)
+		{
+			uint* line = VideoMemory.TableFour;
+			Fill(line, 0, 640, 0u);
+			if (row < VideoMemory.Clip1Top || row > VideoMemory.Clip1Bottom)
+			{
+				return;
+			}
+			int control = VideoMemory.Extra6;
+			bool wide = (control & 64) != 0;
+			bool attributes = (control & 32) == 0;
+			bool text = (control & 8) != 0;
+			bool tiles512 = (control & 2) != 0;
+			int columns = wide ? 80 : 40;
+			int width = columns * 8;
+			int scale = wide ? 1 : 2;
+			byte* map = memory + 5 * 16384 + ((VideoMemory.Extra6Shadow & 63) << 8);
+			byte* tileData = memory + 5 * 16384 + ((VideoMemory.BaseOffsetShadow & 63) << 8);
+			uint* palette = VideoMemory.SavedMaskA;
+			int sy = (row + VideoMemory.Scroll2YShadow) & 255;
+			byte* entries = map + (sy >> 3) * columns * (attributes ? 2 : 1);
+			int first = VideoMemory.Clip1Left * 4 / scale;
+			int last = Math.Min((VideoMemory.Clip1Right * 4 + 3) / scale, width - 1);
+			for (int x = first; x <= last; x++)
+			{
+				int tx = (x + VideoMemory.Scroll2XShadow) % width;
+				int entry = attributes ? (tx >> 3) * 2 : tx >> 3;
+				int tile = entries[entry];
+				int attribute = attributes ? entries[entry + 1] : VideoMemory.Extra5;
+				int px = tx & 7;
+				int py = sy & 7;
+				if (tiles512)
+				{
+					tile |= (attribute & 1) << 8;
+				}
+				uint c;
+				if (text)
+				{
+					int bit = tileData[tile * 8 + py] << px & 128;
+					c = Colour(palette, (attribute & 254) | bit >> 7);
+				}
+				else
+				{
+					Orient(ref px, ref py, 7, (attribute & 8) != 0, (attribute & 4) != 0, (attribute & 2) != 0);
+					int pair = tileData[tile * 32 + py * 4 + (px >> 1)];
+					int pixel = (px & 1) != 0 ? pair & 15 : pair >> 4;
+					c = pixel == VideoMemory.Extra5Mask ? 0u : Colour(palette, (attribute & 240) | pixel);
+				}
+				if (c != 0 && (control & 1) == 0 && !tiles512 && (attribute & 1) != 0)
+				{
+					c &= 0xFEFFFFFFu;
+				}
+				for (int i = 0; i < scale; i++)
+				{
+					line[x * scale + i] = c;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Turns a screen position inside a pattern (0..size) into the pattern's own position:
+		/// the pattern is rotated a quarter turn clockwise first, then mirrored.
+		/// </summary>
+		private static void Orient(ref int px, ref int py, int size, bool xmirror, bool ymirror, bool rotate)
+		{
+			if (xmirror)
+			{
+				px = size - px;
+			}
+			if (ymirror)
+			{
+				py = size - py;
+			}
+			if (rotate)
+			{
+				int t = px;
+				px = py;
+				py = size - t;
+			}
+		}
+
+		/// <summary>
+		/// The sprites on this line, in slot order so that a higher slot covers a lower one unless
+		/// sprite 0 is on top. Relative sprites take their position, visibility, palette offset
+		/// (PO, attribute 4 bit 0) and pattern (PR, attribute 2 bit 0) from their anchor; a unified
+		/// anchor (T) also turns, mirrors and scales them with it.
+		/// </summary>
+		private static unsafe void DrawSprites(int row, byte* memory)
+		{
+			uint* line = VideoMemory.TableTwo;
+			Fill(line, 0, 320, 0u);
+			int flags = VideoMemory.PriorityB;
+			int x1, x2, y1, y2;
+			if ((flags & 2) == 0)
+			{
+				x1 = Math.Max(VideoMemory.Clip0Left + 32, 32);
+				x2 = Math.Min(VideoMemory.Clip0Right + 32, 287);
+				y1 = Math.Max(VideoMemory.Clip0Top + 32, 32);
+				y2 = Math.Min(VideoMemory.Clip0Bottom + 32, 223);
+			}
+			else if ((flags & 32) != 0)
+			{
+				x1 = VideoMemory.Clip0Left * 2;
+				x2 = Math.Min(VideoMemory.Clip0Right * 2 + 1, 319);
+				y1 = VideoMemory.Clip0Top;
+				y2 = VideoMemory.Clip0Bottom;
+			}
+			else
+			{
+				x1 = 0;
+				x2 = 319;
+				y1 = 0;
+				y2 = 255;
+			}
+			if (row < y1 || row > y2)
+			{
+				return;
+			}
+			bool zeroOnTop = (flags & 64) != 0;
+			byte* patterns = memory + Z80.SpriteRam;
+			SSprite[] sprites = VideoMemory.Sprites;
+			SSprite anchor = default(SSprite);
+			for (int i = 0; i < 128; i++)
+			{
+				SSprite s = sprites[i];
+				if ((s.attr3 & 0x40) == 0 || (s.attr4 & 0xC0) != 0x40)
+				{
+					anchor = s;
+				}
+				else
+				{
+					int dx = s.x;
+					int dy = s.y;
+					if (anchor.T != 0)
+					{
+						if (anchor.rotate)
+						{
+							int t = dx;
+							dx = -dy;
+							dy = t;
+							bool m = s.xmirror;
+							s.xmirror = s.ymirror ^ s.rotate;
+							s.ymirror = m ^ s.rotate;
+							s.rotate = !s.rotate;
+						}
+						if (anchor.xmirror)
+						{
+							dx = -dx;
+						}
+						if (anchor.ymirror)
+						{
+							dy = -dy;
+						}
+						s.xmirror ^= anchor.xmirror;
+						s.ymirror ^= anchor.ymirror;
+						s.xscale = anchor.xscale;
+						s.yscale = anchor.yscale;
+						dx <<= s.xscale;
+						dy <<= s.yscale;
+					}
+					s.x = (anchor.x + dx) & 511;
+					s.y = (anchor.y + dy) & 511;
+					s.visible &= anchor.visible;
+					s.H = anchor.H;
+					if ((s.attr4 & 1) != 0)
+					{
+						s.paloff = (byte)((anchor.paloff + s.paloff) & 15);
+					}
+					if ((s.attr2 & 1) != 0)
+					{
+						int name = (anchor.name << 1 | (anchor.N6 ? 1 : 0)) + (s.name << 1 | (s.N6 ? 1 : 0));
+						s.name = (byte)(name >> 1 & 63);
+						s.N6 = (name & 1) != 0;
+					}
+				}
+				int height = 16 << s.yscale;
+				int ry = (row - s.y) & 511;
+				if (!s.visible || ry >= height)
+				{
+					continue;
+				}
+				int width = 16 << s.xscale;
+				int pattern = s.name << 8 | (s.H && s.N6 ? 128 : 0);
+				for (int c = 0; c < width; c++)
+				{
+					int fx = (s.x + c) & 511;
+					if (fx < x1 || fx > x2 || (zeroOnTop && line[fx] != 0))
+					{
+						continue;
+					}
+					int px = c >> s.xscale;
+					int py = ry >> s.yscale;
+					Orient(ref px, ref py, 15, s.xmirror, s.ymirror, s.rotate);
+					int index;
+					if (s.H)
+					{
+						int pair = patterns[pattern + py * 8 + (px >> 1)];
+						int pixel = (px & 1) != 0 ? pair & 15 : pair >> 4;
+						if (pixel == (VideoMemory.Limit4 & 15))
+						{
+							continue;
+						}
+						index = s.paloff << 4 | pixel;
+					}
+					else
+					{
+						int pixel = patterns[pattern + py * 16 + px];
+						if (pixel == VideoMemory.Limit4)
+						{
+							continue;
+						}
+						index = (pixel + (s.paloff << 4)) & 255;
+					}
+					line[fx] = VideoMemory.Palette[VideoMemory.SavedIndexC[index]];
+				}
 			}
 		}
 	}

@@ -129,6 +129,7 @@ namespace App.Core
 			}
 			finally
 			{
+				VideoMemory.WaitForPending();
 				VideoMemory.SetActivePlane(null);
 				VideoMemory.ReleaseBlock(block);
 				mainWindowMutex.ExitReadLock();

@@ -1117,43 +1117,16 @@ namespace App.Core
 			return true;
 		}
 
-		unsafe UInt32* getColourArray(int idx)
-		{
-			// Only the low three bits choose the table, so the default branch cannot run.
-			switch (idx & 7)
-			{
-				case 0:
-					return VideoMemory.PlaneA;
-				case 4:
-					return VideoMemory.PlaneB;
-				case 1:
-					return VideoMemory.IndexA;
-				case 5:
-					return VideoMemory.IndexB;
-				case 2:
-					return VideoMemory.IndexC;
-				case 6:
-					return VideoMemory.IndexD;
-				case 3:
-					return VideoMemory.MaskA;
-				case 7:
-					return VideoMemory.MaskB;
-				default:
-					return VideoMemory.PlaneA;  //Should never arrive as cannot be more than 7
-			}
-		}
-
-
 		public unsafe UInt32 GetColour(int colour, int offset)
 		{
-			var c = getColourArray(colour);
+			var c = VideoMemory.PaletteTable(colour);
 			// The offset is not range-checked against the table.
 			return c[offset];
 		}
 
 		public unsafe void SetColour(int colour, int offset, int argb)
 		{
-			var c = getColourArray(colour);
+			var c = VideoMemory.PaletteTable(colour);
 			// Only the low 9 bits of the value are stored.
 			int col = argb & 0x1ff;
 			c[offset]= (UInt32)col;

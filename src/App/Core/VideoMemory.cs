@@ -27,6 +27,9 @@ namespace App.Core
 
 		public static int GridStep = 32;
 
+		/// <summary>
+		/// Sprite clip window (reg 0x19): Clip0Left, Clip0Right, Clip0Top, Clip0Bottom.
+		/// </summary>
 		public static int Clip0Left = 0;
 
 		public static int Clip0Right = 319;
@@ -35,6 +38,10 @@ namespace App.Core
 
 		public static int Clip0Bottom = 255;
 
+		/// <summary>
+		/// Tilemap clip window (reg 0x1B, X in 2-pixel units): Clip1Left, Clip1Right, Clip1Top,
+		/// Clip1Bottom.
+		/// </summary>
 		public static int Clip1Left = 0;
 
 		public static int Clip1Right = 319;
@@ -51,6 +58,9 @@ namespace App.Core
 
 		public static int ViewXMax = 255;
 
+		/// <summary>
+		/// ULA clip window (reg 0x1A): X from ViewYMin to ViewYMax, Y from ScreenTop to ScreenBottom.
+		/// </summary>
 		public static int ViewYMin = 0;
 
 		public static int ViewYMax = 255;
@@ -79,6 +89,9 @@ namespace App.Core
 
 		public static bool LayerEnabled8 = true;
 
+		/// <summary>
+		/// Layer 2 clip window (reg 0x18, X in 2-pixel units in the 320 and 640 wide modes).
+		/// </summary>
 		public static int PanXMin = 0;
 
 		public static int PanXMax = 255;
@@ -103,16 +116,28 @@ namespace App.Core
 
 		public static bool LatchedFlag = false;
 
+		/// <summary>
+		/// ULA X scroll (reg 0x26); ScrollYShadow is the ULA Y scroll (reg 0x27).
+		/// </summary>
 		public static int ScrollX = 0;
 
+		/// <summary>
+		/// The raster line being run, 0..WrapWidth-1.
+		/// </summary>
 		public static int ScrollXShadow = 0;
 
 		public static int ScrollY = 0;
 
 		public static int ScrollYShadow = 0;
 
+		/// <summary>
+		/// Layer 2 X scroll (regs 0x16 and 0x71, 9 bits); Scroll2Y is its Y scroll (reg 0x17).
+		/// </summary>
 		public static int Scroll2X = 0;
 
+		/// <summary>
+		/// Tilemap X scroll (regs 0x2F and 0x30, 10 bits); Scroll2YShadow is its Y scroll (reg 0x31).
+		/// </summary>
 		public static int Scroll2XShadow = 0;
 
 		public static int Scroll2Y = 0;
@@ -121,18 +146,28 @@ namespace App.Core
 
 		public static long TickCount = 0L;
 
-		public static int BankX = 0;
+		/// <summary>
+		/// Layer 2 16K bank (reg 0x12); BankY is its shadow bank (reg 0x13).
+		/// </summary>
+		public static int BankX = 8;
 
+		/// <summary>
+		/// Layer 2 port 0x123B: bit 0 write mapping, 1 visible, 2 read mapping, 3 map the shadow bank,
+		/// 7-6 segment.
+		/// </summary>
 		public static int BankXShadow = 0;
 
 		public static bool BankLatch = false;
 
 		public static bool BankLatch2 = false;
 
-		public static int BankY = 0;
+		public static int BankY = 11;
 
 		public static int BankYShadow = 0;
 
+		/// <summary>
+		/// Palette index (reg 0x40).
+		/// </summary>
 		public static int ModeA = 0;
 
 		public static int ModeAMask = 15;
@@ -143,10 +178,17 @@ namespace App.Core
 
 		public static int ModeBShadow = 0;
 
+		/// <summary>
+		/// ULA control (reg 0x68): bit 7 turns the ULA off.
+		/// </summary>
 		public static int PriorityA = 0;
 
 		public static int PriorityAShadow = 0;
 
+		/// <summary>
+		/// Sprite and layer control (reg 0x15): bit 0 sprites on, 1 over the border, 4-2 layer order, 5
+		/// clip over the border, 6 sprite 0 on top.
+		/// </summary>
 		public static int PriorityB = 0;
 
 		public static int PriorityBShadow = 0;
@@ -155,6 +197,10 @@ namespace App.Core
 
 		public static int Extra0Shadow = 0;
 
+		/// <summary>
+		/// Palette control (reg 0x43): bit 7 no auto-increment, 6-4 palette written, 3-1 second sprite,
+		/// Layer 2 and ULA palettes.
+		/// </summary>
 		public static int Extra1 = 0;
 
 		public static bool FlagA1 = false;
@@ -165,28 +211,53 @@ namespace App.Core
 
 		public static int Extra1Shadow = 0;
 
+		/// <summary>
+		/// Layer 2 control (reg 0x70): bits 5-4 resolution, 3-0 palette offset.
+		/// </summary>
 		public static int Extra2 = 0;
 
 		public static int Extra2Shadow = 0;
 
+		/// <summary>
+		/// Sprite attribute slot (port 0x303B); Extra4 is the attribute byte next written through port
+		/// 0x57.
+		/// </summary>
 		public static int Extra3 = 0;
 
+		/// <summary>
+		/// Global transparency colour (reg 0x14) shifted to 9 bits.
+		/// </summary>
 		public static int Limit3 = 227;
 
+		/// <summary>
+		/// Sprite transparency index (reg 0x4B).
+		/// </summary>
 		public static int Limit4 = 227;
 
+		/// <summary>
+		/// Fallback colour (reg 0x4A) as a 9-bit palette value.
+		/// </summary>
 		public static int Limit5 = 0;
 
 		public static int Extra4 = 0;
 
+		/// <summary>
+		/// Sprite pattern address written through port 0x5B.
+		/// </summary>
 		public static int Extra4Shadow = 0;
 
+		/// <summary>
+		/// Default tilemap attribute (reg 0x6C).
+		/// </summary>
 		public static int Extra5 = 0;
 
 		public static bool LatchB1 = false;
 
 		public static bool LatchB2 = false;
 
+		/// <summary>
+		/// Tilemap transparency index (reg 0x4C).
+		/// </summary>
 		public static int Extra5Mask = 15;
 
 		public static bool FlagB1 = false;
@@ -197,14 +268,25 @@ namespace App.Core
 
 		public static bool FlagB4 = false;
 
+		/// <summary>
+		/// Tilemap control (reg 0x6B): bit 7 on, 6 80 columns, 5 no attributes, 4 second palette, 3
+		/// text mode, 1 512 tiles, 0 tilemap over the ULA.
+		/// </summary>
 		public static int Extra6 = 0;
 
-		public static int Extra6Shadow = 0;
+		/// <summary>
+		/// Tilemap base (reg 0x6E) and tile definitions base (reg 0x6F, BaseOffsetShadow), high bytes
+		/// in bank 5.
+		/// </summary>
+		public static int Extra6Shadow = 108;
 
 		public static int BaseOffset = 14336;
 
-		public static int BaseOffsetShadow = 0;
+		public static int BaseOffsetShadow = 76;
 
+		/// <summary>
+		/// First byte of a 9-bit colour (reg 0x44), waiting while ModeFlag1 is set.
+		/// </summary>
 		public static int Extra7 = 0;
 
 		public static bool ReadyFlag = true;
@@ -223,6 +305,9 @@ namespace App.Core
 
 		public static DateTime StartTime = DateTime.Now;
 
+		/// <summary>
+		/// Clip window indexes of Layer 2, sprites, ULA and tilemap: Extra11 to Extra14.
+		/// </summary>
 		public static int Extra11 = 0;
 
 		public static int Extra12 = 0;
@@ -379,6 +464,10 @@ namespace App.Core
 
 		public static unsafe int* ShiftTableB;
 
+		/// <summary>
+		/// The palettes in use: ULA, Layer 2 (with SavedFlagA, its priority bits), sprites
+		/// (SavedIndexC), tilemap (SavedMaskA).
+		/// </summary>
 		public static unsafe uint* SavedPlaneA;
 
 		public static unsafe uint* SpareBufferA;
@@ -433,6 +522,10 @@ namespace App.Core
 
 		public static IntPtr TableOneAlloc;
 
+		/// <summary>
+		/// Line buffers of one raster line: ULA (TableOne), Layer 2 (TableThree), tilemap (TableFour),
+		/// 640 pixels each; sprites (TableTwo), 320 pixels.
+		/// </summary>
 		public static unsafe uint* TableOne;
 
 		public static IntPtr TableTwoAlloc;
@@ -563,7 +656,7 @@ namespace App.Core
 				MaskA[i] = value;
 				MaskB[i] = value;
 				ShiftTable[i] = i << 1;
-				ShiftTable[i] = i << 1;
+				ShiftTableB[i] = i << 1;
 			}
 			// Builds a 9-bit RGB index as 3 bits per channel, red in the top bits. Each channel
 			// value 0..7 maps through channelLookup to 0..255, and alpha is forced to 0xFF.
@@ -575,6 +668,33 @@ namespace App.Core
 				uint blue = (uint)channelLookup[i & 7];
 				uint color = 4278190080u | red | green | blue;
 				Palette[i] = color;
+			}
+		}
+
+		/// <summary>
+		/// The palette a palette control selection (reg 0x43 bits 6-4) names: ULA, Layer 2,
+		/// sprites, tilemap; 4 and up the second palette of each.
+		/// </summary>
+		public static unsafe uint* PaletteTable(int select)
+		{
+			switch (select & 7)
+			{
+				case 0:
+					return PlaneA;
+				case 4:
+					return PlaneB;
+				case 1:
+					return IndexA;
+				case 5:
+					return IndexB;
+				case 2:
+					return IndexC;
+				case 6:
+					return IndexD;
+				case 3:
+					return MaskA;
+				default:
+					return MaskB;
 			}
 		}
 
@@ -629,11 +749,11 @@ namespace App.Core
 			Scroll2Y = 0;
 			Scroll2YShadow = 0;
 			TickCount = 0L;
-			BankX = 0;
+			BankX = 8;
 			BankXShadow = 0;
 			BankLatch = false;
 			BankLatch2 = false;
-			BankY = 0;
+			BankY = 11;
 			BankYShadow = 0;
 			ModeA = 0;
 			ModeAMask = 15;
@@ -664,9 +784,9 @@ namespace App.Core
 			FlagB3 = false;
 			FlagB4 = false;
 			Extra6 = 0;
-			Extra6Shadow = 0;
+			Extra6Shadow = 108;
 			BaseOffset = 14336;
-			BaseOffsetShadow = 0;
+			BaseOffsetShadow = 76;
 			Extra7 = 0;
 			ReadyFlag = true;
 			ModeFlag1 = false;
@@ -702,7 +822,7 @@ namespace App.Core
 			Scroll2X = 0;
 			BankLatch = false;
 			BankLatch2 = false;
-			BankY = 0;
+			BankY = 11;
 			ModeAMask = 15;
 			ModeB = 4;
 			ModeBShadow = 0;
@@ -727,12 +847,6 @@ namespace App.Core
 			LatchB2 = false;
 			Extra13 = 0;
 			Extra14 = 0;
-			SavedPlaneA = PlaneA;
-			SavedIndexA = IndexA;
-			SavedFlagA = FlagA;
-			SavedIndexC = IndexC;
-			SavedMaskA = MaskA;
-			SavedShiftTable = ShiftTable;
 			BlockLock.EnterWriteLock();
 			// Allocation happens only the first time, or after BlockList was emptied, so repeated
 			// resets keep the same buffers. The write lock is released on both branches before the
@@ -802,10 +916,6 @@ namespace App.Core
 				SpriteDataAlloc = D.A(2957312);
 				SpriteData = (uint*)SpriteDataAlloc.ToPointer();
 				Sprites = new SSprite[128];
-				for (int j = 0; j < 128; j++)
-				{
-					Sprites[j] = default(SSprite);
-				}
 				// FillTables needs the pools and tables above to exist, so it must run after they
 				// are allocated.
 				FillTables();
@@ -819,6 +929,16 @@ namespace App.Core
 			// This runs on every reset, after allocation, so that a reset restores the default
 			// tables.
 			InitLookupTables();
+			for (int j = 0; j < 128; j++)
+			{
+				Sprites[j] = default(SSprite);
+			}
+			SavedPlaneA = PlaneA;
+			SavedIndexA = IndexA;
+			SavedFlagA = FlagA;
+			SavedIndexC = IndexC;
+			SavedMaskA = MaskA;
+			SavedShiftTable = ShiftTable;
 		}
 
 		public static void FreeAllocations()
@@ -920,7 +1040,7 @@ namespace App.Core
 			BlockLock.EnterWriteLock();
 			if (FreeBlocks.Count == 0)
 			{
-				FreeBlocks.Add(Marshal.AllocHGlobal(655360));
+				FreeBlocks.Add(D.A(663552));
 			}
 			IntPtr intPtr = FreeBlocks[0];
 			FreeBlocks.RemoveAt(0);
@@ -1029,11 +1149,13 @@ namespace App.Core
 		/// </summary>
 		public static void RebuildRowBuffers()
 		{
+			BlockLock.EnterWriteLock();
 			foreach (IntPtr current in RowBufferList)
 			{
 				D.A(current);
 			}
 			FreeRowBuffers.Clear();
+			ReleasedRowBuffers.Clear();
 			RowBufferList.Clear();
 			for (int i = 0; i < 8; i++)
 			{
@@ -1041,6 +1163,7 @@ namespace App.Core
 				FreeRowBuffers.Add(intPtr);
 				RowBufferList.Add(intPtr);
 			}
+			BlockLock.ExitWriteLock();
 		}
 
 		/// <summary>

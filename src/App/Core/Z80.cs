@@ -144,7 +144,11 @@ namespace App.Core
 
 		public byte Fetch(int address)
 		{
-			int physical = Physical(address & 0xFFFF);
+			int physical = Emulation.Layer2Physical(address & 0xFFFF, 4);
+			if (physical < 0)
+			{
+				physical = Physical(address & 0xFFFF);
+			}
 			return physical < 0 ? Bootstrap.Rom[address & 0x3FFF] : memory[physical];
 		}
 
@@ -174,7 +178,11 @@ namespace App.Core
 			{
 				return;
 			}
-			int physical = Physical(address);
+			int physical = Emulation.Layer2Physical(address, 1);
+			if (physical < 0)
+			{
+				physical = Physical(address);
+			}
 			if (physical >= 0)
 			{
 				memory[physical] = value;
