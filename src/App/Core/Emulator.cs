@@ -136,6 +136,7 @@ namespace App.Core
 			}
 			finally
 			{
+				VideoMemory.WaitForPending();
 				VideoMemory.SetActivePlane(null);
 				VideoMemory.ReleaseBlock(block);
 				mainWindowMutex.ExitReadLock();
