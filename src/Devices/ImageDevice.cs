@@ -465,9 +465,12 @@ namespace Devices
                         }
 
                         // Flushing before queuing the reply puts the sector in the file before the
-                        // host sees 0x05.
-                        fs.Write(data, 0, sectorSize);
-                        fs.Flush();
+                        // host sees 0x05. A read-only card takes the block and drops it.
+                        if (!Emulator.sdCardReadOnly)
+                        {
+                            fs.Write(data, 0, sectorSize);
+                            fs.Flush();
+                        }
                         // ResetResponse also zeroes readPointer, which ends its use as a byte
                         // counter.
                         ResetResponse();

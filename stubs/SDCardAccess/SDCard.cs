@@ -3,6 +3,8 @@
 using System;
 using System.IO;
 using DiscUtils.Fat;
+using DiscUtils.Raw;
+using DiscUtils.Streams;
 
 namespace SDCardAccess
 {
@@ -20,7 +22,15 @@ namespace SDCardAccess
 			try
 			{
 				stream = File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-				FatFileSystem fileSystem = new FatFileSystem(stream);
+				// A card image holds a partition table; the file system is on its first partition.
+				Disk disk = new Disk(stream, Ownership.None);
+				Stream volume = disk.IsPartitioned ? disk.Partitions[0].Open() : stream;
+				if (!FatFileSystem.Detect(volume))
+				{
+					stream.Dispose();
+					return null;
+				}
+				FatFileSystem fileSystem = new FatFileSystem(volume);
 				return new SDCard { stream = stream, fileSystem = fileSystem };
 			}
 			catch (Exception)

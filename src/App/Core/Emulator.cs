@@ -93,6 +93,7 @@ namespace App.Core
 				asmLabels = new RecordTable();
 			}
 			VideoMemory.ResetState();
+			SdCardPorts.Close();
 			cpu = new Z80();
 			dma = new Dma();
 			tbblue = new StreamDecoder();

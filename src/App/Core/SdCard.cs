@@ -70,18 +70,61 @@ namespace App.Core
 	}
 
 	/// <summary>
-	/// The SD card's SPI ports: 0xE7 selects the card, 0xEB moves a byte each way.
+	/// The SD card's SPI ports: 0xE7 selects the card, 0xEB moves a byte each way. Card 0 is the
+	/// card image; its channel opens the first time the card is selected. Card 1 has no image and
+	/// answers 0xFF.
 	/// </summary>
 	public static class SdCardPorts
 	{
+		static SessionChannel[] cards = new SessionChannel[2];
+		static int selected = -1;
+
 		public static bool WritePort(int port, int value)
 		{
+			switch (port & 0xFF)
+			{
+				case 0xE7:
+					// Chip selects are active low: bit 0 card 0, bit 1 card 1.
+					selected = (value & 1) == 0 ? 0 : (value & 2) == 0 ? 1 : -1;
+					if (selected >= 0 && cards[selected] == null)
+					{
+						cards[selected] = new SessionChannel(selected, selected == 0 ? AppState.configFileSDCardFileName : null);
+					}
+					return true;
+				case 0xEB:
+					if (selected >= 0)
+					{
+						cards[selected].Feed((byte)value);
+					}
+					return true;
+			}
 			return false;
 		}
 
 		public static bool ReadPort(int port, bool live, ref int value)
 		{
-			return false;
+			if ((port & 0xFF) != 0xEB)
+			{
+				return false;
+			}
+			value = live && selected >= 0 ? cards[selected].NextByte() : 0xFF;
+			return true;
+		}
+
+		/// <summary>
+		/// Takes the cards out, closing their images; the next select opens them again.
+		/// </summary>
+		public static void Close()
+		{
+			for (int i = 0; i < cards.Length; i++)
+			{
+				if (cards[i] != null)
+				{
+					cards[i].Close();
+					cards[i] = null;
+				}
+			}
+			selected = -1;
 		}
 	}
 }
