@@ -94,6 +94,7 @@ namespace App.Core
 			}
 			VideoMemory.ResetState();
 			lineCycles = 0;
+			SdCardPorts.Close();
 			cpu = new Z80();
 			dma = new Dma();
 			tbblue = new StreamDecoder();
