@@ -12,6 +12,8 @@ namespace Program.Tests
 	[Collection("Machine")]
 	public unsafe class LoadTests : IDisposable
 	{
+		static readonly uint[] UlaColours = { 0xFF000000, 0xFF0000B6, 0xFFB60000, 0xFFB600B6, 0xFF00B600, 0xFF00B6B6, 0xFFB6B600, 0xFFB6B6B6 };
+
 		/// <summary>LD A,2 : OUT (0xFE),A : JR $</summary>
 		static readonly byte[] BorderTwo = { 0x3E, 0x02, 0xD3, 0xFE, 0x18, 0xFE };
 
@@ -139,7 +141,7 @@ namespace Program.Tests
 			Assert.Equal(3, Bank(cpu, 2, 100));
 			Assert.Equal(112, Bank(cpu, 111, 16383));
 			Assert.Equal(0x3E, cpu.Fetch(0xC000));
-			Assert.Equal(Emulation.UlaColours[2], BorderAfterFrame());
+			Assert.Equal(UlaColours[2], BorderAfterFrame());
 		}
 
 		[Fact]
@@ -162,7 +164,7 @@ namespace Program.Tests
 				{
 					Assert.Equal(new byte[] { 1, 2, 5, 7, 8 }, new[] { Bank(cpu, 0, 0), Bank(cpu, 1, 0), Bank(cpu, 4, 0), Bank(cpu, 6, 0), Bank(cpu, 7, 16383) });
 				}
-				Assert.Equal(Emulation.UlaColours[2], BorderAfterFrame());
+				Assert.Equal(UlaColours[2], BorderAfterFrame());
 			}
 		}
 
@@ -201,7 +203,7 @@ namespace Program.Tests
 			Assert.False(Emulator.uiHasChanged);
 			Assert.Equal(new[] { 0xC000, 0xBFF0, 3, 15 }, new[] { cpu.PC, cpu.SP, cpu.border, cpu.mmu[7] });
 			Assert.Equal(3, cpu.Fetch(0x8000));
-			Assert.Equal(Emulation.UlaColours[2], BorderAfterFrame());
+			Assert.Equal(UlaColours[2], BorderAfterFrame());
 		}
 
 		/// <summary>
