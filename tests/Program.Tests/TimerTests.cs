@@ -20,6 +20,22 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public unsafe void ACopperListChangesARegisterFromItsLine()
+		{
+			Machine.Fresh();
+			// stop the copper at index 0; WAIT line 100; MOVE 0x40,16 (border's palette entry); MOVE 0x41,0xE0 (red); start
+			Machine.Load(0x8000, 0xED, 0x91, 0x61, 0x00, 0xED, 0x91, 0x62, 0x00,
+				0xED, 0x91, 0x60, 0x80, 0xED, 0x91, 0x60, 0x64, 0xED, 0x91, 0x60, 0x40, 0xED, 0x91, 0x60, 0x10,
+				0xED, 0x91, 0x60, 0x41, 0xED, 0x91, 0x60, 0xE0, 0xED, 0x91, 0x62, 0x40, 0x76);
+			Emulator.Update();
+			uint* frame = (uint*)VideoMemory.ReclaimBlock().ToPointer();
+			uint above = frame[(32 + 99) * 640], from = frame[(32 + 100) * 640], below = frame[255 * 640];
+			Assert.Equal(0xFF000000u, above);
+			Assert.Equal(0xFFFF0000u, from);
+			Assert.Equal(from, below);
+		}
+
+		[Fact]
 		public void ACtcChannelInterruptsAtItsPeriod()
 		{
 			Machine.Fresh();
