@@ -286,6 +286,9 @@ namespace Program.Tests
 			AppState.fastMode = true;
 			Assert.Equal(true, host.GetGlobal(eGlobal.FASTFORWARD_MODE));
 			AppState.fastMode = false;
+			AppState.speedMultiplier = 4;
+			Emulator.ApplyChanges();
+			Assert.Equal(4, cpu.cpuSpeedMultiplier);
 		}
 
 		[Fact]

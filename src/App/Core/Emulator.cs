@@ -100,6 +100,7 @@ namespace App.Core
 			tbblue = new StreamDecoder();
 			engine = new MemoryViewer();
 			DebugRequest = AppState.debugMode;
+			ApplyChanges();
 			if (AppState.soundEnabled)
 			{
 				audio = new AudioDevice();
@@ -253,8 +254,12 @@ namespace App.Core
 			engine.StopExecution();
 		}
 
+		/// <summary>
+		/// Settings the machine takes from AppState: the CPU speed (1, 2, 4 or 8 times).
+		/// </summary>
 		public static void ApplyChanges()
 		{
+			cpu.SetNextReg(0x07, Math.Max(0, Array.IndexOf(new[] { 1, 2, 4, 8 }, AppState.speedMultiplier)), false, false);
 		}
 
 		/// <summary>
@@ -269,6 +274,7 @@ namespace App.Core
 
 		public static void Shutdown()
 		{
+			SdCardPorts.Close();
 			if (AppState.mainWindow != null)
 			{
 				AppState.mainWindow.Hide();
