@@ -11,19 +11,6 @@ namespace Program.Tests
 	[Collection("Machine")]
 	public class DebuggerTests
 	{
-		/// <summary>
-		/// The window's 960x768 overlay texture, as Main creates it.
-		/// </summary>
-		private class Canvas : IFrameSource
-		{
-			public int FrameCount() { return 960; }
-			public int FrameIndex() { return 768; }
-			public void Load(uint[] pixels) { }
-			public void Seek(IntPtr position) { }
-			public void Step(int count = 0) { }
-			public void Dispose() { }
-		}
-
 		// 8000 LD A,1 / CALL 8020 / CALL 8020 / LD B,2 / 800A INC D / JR 800A;  8020 INC C / RET
 		private static readonly byte[] Program = { 0x3E, 0x01, 0xCD, 0x20, 0x80, 0xCD, 0x20, 0x80, 0x06, 0x02, 0x14, 0x18, 0xFD };
 
@@ -35,7 +22,6 @@ namespace Program.Tests
 			Emulator.command_pos = 0;
 			Z80 cpu = Machine.Fresh();
 			AppState.debugMode = false;
-			VideoMemory.ActiveOptions = new Canvas();
 			VideoMemory.BufferWidth = VideoMemory.ViewWidth = 960;
 			VideoMemory.BufferHeight = 768;
 			Machine.Load(0x8020, 0x0C, 0xC9);

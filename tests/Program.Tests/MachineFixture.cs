@@ -9,7 +9,8 @@ namespace Program.Tests
 	}
 
 	/// <summary>
-	/// A freshly started machine, as Main builds it, without the window.
+	/// A freshly started machine, as Main builds it, without the window (its 960x768 overlay texture
+	/// only gives its size).
 	/// </summary>
 	public static class Machine
 	{
@@ -22,6 +23,7 @@ namespace Program.Tests
 			Emulator.breakAddress = -1;
 			Emulator.Initialise(false);
 			VideoMemory.RecycleBlocks();
+			VideoMemory.ActiveOptions = new Devices.Texture { Width = 960, Height = 768 };
 			return Emulator.cpu;
 		}
 
