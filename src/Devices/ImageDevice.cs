@@ -134,9 +134,18 @@ namespace Devices
             fs = null;
             try
             {
+                FileOptions options = FileOptions.None;
+                if (Directory.Exists(path))
+                {
+                    // A host folder is served as the FAT volume built from it, in a temporary
+                    // image that goes when the card closes.
+                    vhdpath = Path.GetTempFileName();
+                    new FatFormatter().WriteImage(path, vhdpath);
+                    options = FileOptions.DeleteOnClose;
+                }
                 // Shared read/write access lets other handles open the image while the card holds
                 // it.
-                fs = File.Open(vhdpath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+                fs = new FileStream(vhdpath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 4096, options);
             }
             catch (Exception ee)
             {

@@ -258,6 +258,52 @@ namespace Program.Tests
 		}
 
 		/// <summary>
+		/// A card named by a host folder is the FAT volume built from it: DiscUtils reads the
+		/// folder's files from the built image, and the SPI ports serve that volume's sectors.
+		/// </summary>
+		[Fact]
+		public void HostFolderCardIsTheFatVolumeBuiltFromIt()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			string image = Path.GetTempFileName();
+			Directory.CreateDirectory(Path.Combine(folder, "Dir"));
+			File.WriteAllBytes(Path.Combine(folder, "top.bin"), Contents);
+			byte[] big = Enumerable.Range(0, 70000).Select(i => (byte)(i / 3)).ToArray();
+			File.WriteAllBytes(Path.Combine(folder, "Dir", "big.dat"), big);
+			try
+			{
+				new FatFormatter().WriteImage(folder, image);
+				using (FileStream stream = File.OpenRead(image))
+				using (FatFileSystem fat = new FatFileSystem(new Disk(stream, Ownership.None).Partitions[0].Open()))
+				{
+					Assert.Equal(new[] { "DIR" }, fat.GetDirectories("").Select(Path.GetFileName));
+					Assert.Equal(new[] { "TOP.BIN" }, fat.GetFiles("").Select(Path.GetFileName));
+					Assert.Equal(Contents, new BinaryReader(fat.OpenFile("TOP.BIN", FileMode.Open)).ReadBytes(99999));
+					Assert.Equal(big, new BinaryReader(fat.OpenFile("DIR\\BIG.DAT", FileMode.Open)).ReadBytes(99999));
+				}
+
+				Machine.Fresh();
+				AppState.configFileSDCardFileName = folder;
+				SdProbe probe = new SdProbe();
+				byte[] mbr = probe.ReadSector(0, 0);
+				Assert.Equal(new byte[] { 0x0C, 0x55, 0xAA }, new[] { mbr[450], mbr[510], mbr[511] });
+				int start = BitConverter.ToInt32(mbr, 454);
+				byte[] boot = probe.ReadSector(0, start);
+				int data = start + BitConverter.ToUInt16(boot, 14) + boot[16] * BitConverter.ToInt32(boot, 36);
+				byte[] root = probe.ReadSector(0, data + (BitConverter.ToInt32(boot, 44) - 2) * boot[13]);
+				int entry = Enumerable.Range(0, 16).First(e => System.Text.Encoding.ASCII.GetString(root, e * 32, 11) == "TOP     BIN") * 32;
+				int cluster = BitConverter.ToUInt16(root, entry + 26) | BitConverter.ToUInt16(root, entry + 20) << 16;
+				Assert.Equal(Contents.Take(512), probe.ReadSector(0, data + (cluster - 2) * boot[13]));
+			}
+			finally
+			{
+				SdCardPorts.Close();
+				File.Delete(image);
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>
 		/// Main with the image as its one argument: the card it mounts answers on the SPI ports.
 		/// </summary>
 		[Fact]

@@ -6,8 +6,8 @@ namespace App.Core
 {
     /// <summary>
     /// Builds a FAT32 layout in memory from pool sectors. sectorDictionary finds any sector by LBA,
-    /// and sectorListM keeps the FAT sectors in order, so index i is FAT sector i. sectorPool,
-    /// sectorDictionary and sectorListM must be set before any builder runs.
+    /// and sectorListM keeps the FAT sectors in order, so index i is FAT sector i. WriteImage runs
+    /// the builders in turn.
     /// </summary>
     class FatFormatter
     {
@@ -15,6 +15,7 @@ namespace App.Core
         public const long MaxImageBytes = 0x400000000L;
         public const long SmallImageBytes = 0x2000000L;
         public const long UnitLength = 0x01L;
+        public const int ClusterSectors = 64;
 
         Frame sectorMBR;
         Frame sectorBR1;
@@ -31,6 +32,29 @@ namespace App.Core
 
         public FatFormatter()
         {
+            sectorPool = new SectorPool();
+            sectorDictionary = new Dictionary<int, Frame>();
+            sectorListM = new List<Frame>();
+        }
+
+        /// <summary>
+        /// Lays out the volume for folder (MBR, boot record, FAT, directories and file data) and
+        /// writes it to imagePath as a card image as long as the partition.
+        /// </summary>
+        public void WriteImage(string folder, string imagePath)
+        {
+            files = AddFilesToDir(folder);
+            WriteMasterBootRecord();
+            AddBootSector2();
+            using (FileStream image = File.Create(imagePath))
+            {
+                // A sector's LBA is its allocation order, so the chunks in turn are the image.
+                foreach (byte[] chunk in sectorPool.Chunks)
+                {
+                    image.Write(chunk, 0, chunk.Length);
+                }
+                image.SetLength((sectorBR1.Kind + 0x02000000L) * SectorSize);
+            }
         }
 
         /// <summary>
@@ -114,9 +138,9 @@ namespace App.Core
             data[s + 12] = 0x02;
             // 64 × 512 = 32 KiB per cluster.
             data[s + 13] = 0x40;     //  sec per clust.
-            // Little-endian 0x0234 = 564.
-            data[s + 14] = 0x34;     //  reserved sec.
-            data[s + 15] = 0x02;
+            // The boot sector is the only reserved sector: the FAT follows it.
+            data[s + 14] = 0x01;     //  reserved sec.
+            data[s + 15] = 0x00;
             data[s + 16] = 0x01;     //  fat's
             data[s + 17] = 0x00;     //  root dirs.
             data[s + 17] = 0x00;
@@ -217,10 +241,10 @@ namespace App.Core
             data[s + 446 + 10] = (byte)((mptIndex >> 16) & 0xff);
             data[s + 446 + 11] = (byte)((mptIndex >> 24) & 0xff);
 
-            data[s + 446 + 8] = 0x00;  // low sector in dword
-            data[s + 446 + 9] = 0x00;
-            data[s + 446 + 10] = 0x00;
-            data[s + 446 + 11] = 0x02;
+            data[s + 446 + 12] = 0x00;  // sectors in dword, as the boot record's total
+            data[s + 446 + 13] = 0x00;
+            data[s + 446 + 14] = 0x00;
+            data[s + 446 + 15] = 0x02;
             data[s + 510] = 0x55; // MBR signature
             data[s + 511] = 0xAA; // MBR signature
         }
@@ -255,7 +279,7 @@ namespace App.Core
 
         /// <summary>
         /// A directory sector holds 512 / 32 = 16 entries. A slot counts as free while its first
-        /// byte is 0.
+        /// byte is 0; a full sector moves the search on to the next sector of the cluster.
         /// </summary>
         Frame CreateSubDir(Frame s, out int index)
         {
@@ -275,6 +299,7 @@ namespace App.Core
                         return ns;
                     }
                 }
+                si++;
             }
         }
 
@@ -320,8 +345,8 @@ namespace App.Core
                 string name = f.fileName;
                 int offset = -1;
                 Frame ns = CreateSubDir(s, out offset);
-                string n = Path.GetFileNameWithoutExtension(name);
-                string ext = Path.GetExtension(name);
+                string n = Path.GetFileNameWithoutExtension(name).ToUpperInvariant();
+                string ext = Path.GetExtension(name).TrimStart('.').ToUpperInvariant();
                 AddDirStats(ns, offset);
                 byte[] sdata = ns.Payload;
                 int s1 = ns.Length;
@@ -334,17 +359,107 @@ namespace App.Core
                 for (int i = 0; i < l; i++)
                     sdata[s1 + dirOff + i] = (byte)(n[i]);
                 l = ext.Length;
-                if (l > 8)
+                if (l > 3)
                     l = 0;
                 for (int i = 0; i < l; i++)
-                    sdata[s1 + dirOff + i] = (byte)(ext[i]);
+                    sdata[s1 + dirOff + 8 + i] = (byte)(ext[i]);
+
+                int cluster = 0;
+                if (f.attribute == fattribute.subdirectory)
+                {
+                    Frame sub = AllocateCluster();
+                    cluster = ClusterOf(sub);
+                    AddDirStats(sub, 0);
+                    sub.Payload[sub.Length] = (byte)'.';
+                    SetEntry(sub, 0, fattribute.subdirectory, cluster, 0);
+                    AddDirStats(sub, 1);
+                    sub.Payload[sub.Length + 32] = sub.Payload[sub.Length + 33] = (byte)'.';
+                    // The root directory is cluster 0 to "..".
+                    SetEntry(sub, 1, fattribute.subdirectory, s == sectorBR2 ? 0 : ClusterOf(s), 0);
+                    AddFilesIntoDirectorySectors(sub, f.files);
+                }
+                else
+                {
+                    cluster = AddFileData(f.fileName);
+                }
+                SetEntry(ns, offset, f.attribute, cluster, f.fileSize);
             }
         }
 
         /// <summary>
+        /// Sets an entry's attribute, first cluster (high word at 20, low word at 26) and size.
+        /// </summary>
+        void SetEntry(Frame ns, int offset, fattribute attribute, int cluster, long size)
+        {
+            byte[] sdata = ns.Payload;
+            int e = ns.Length + offset * 32;
+            sdata[e + 11] = (byte)attribute;
+            sdata[e + 20] = (byte)((cluster >> 16) & 0xff);
+            sdata[e + 21] = (byte)((cluster >> 24) & 0xff);
+            sdata[e + 26] = (byte)(cluster & 0xff);
+            sdata[e + 27] = (byte)((cluster >> 8) & 0xff);
+            sdata[e + 28] = (byte)(size & 0xff);
+            sdata[e + 29] = (byte)((size >> 8) & 0xff);
+            sdata[e + 30] = (byte)((size >> 16) & 0xff);
+            sdata[e + 31] = (byte)((size >> 24) & 0xff);
+        }
+
+        /// <summary>
+        /// Takes the next cluster's sectors from the pool and marks it end-of-chain; returns its
+        /// first sector.
+        /// </summary>
+        Frame AllocateCluster()
+        {
+            Frame first = null;
+            for (int i = 0; i < ClusterSectors; i++)
+            {
+                Frame nsd = sectorPool.AllocateSector(true);
+                sectorDictionary.Add(nsd.Kind, nsd);
+                if (first == null)
+                    first = nsd;
+            }
+            AddBootSectorToFat(ClusterOf(first), -1);
+            return first;
+        }
+
+        /// <summary>
+        /// Cluster 2 is the first sector after the FAT.
+        /// </summary>
+        int ClusterOf(Frame ns)
+        {
+            return (ns.Kind - sectorListM[0].Kind - sectorListM.Count) / ClusterSectors + 2;
+        }
+
+        /// <summary>
+        /// Copies a host file into consecutive clusters chained in the FAT; returns the first
+        /// cluster, 0 for an empty file.
+        /// </summary>
+        int AddFileData(string name)
+        {
+            byte[] bytes = File.ReadAllBytes(name);
+            int first = 0;
+            int lba = 0;
+            for (int i = 0; i < bytes.Length; i += SectorSize)
+            {
+                if (i % (ClusterSectors * SectorSize) == 0)
+                {
+                    Frame c = AllocateCluster();
+                    if (first == 0)
+                        first = ClusterOf(c);
+                    else
+                        AddBootSectorToFat(ClusterOf(c) - 1, ClusterOf(c));
+                    lba = c.Kind;
+                }
+                Frame ns = sectorDictionary[lba++];
+                Array.Copy(bytes, i, ns.Payload, ns.Length, Math.Min(SectorSize, bytes.Length - i));
+            }
+            return first;
+        }
+
+        /// <summary>
         /// offset is a FAT entry index, and 128 indexes per sector select the sector in
-        /// sectorListM. For example, offset 300 gives sector 2 with remainder 44. The four bytes
-        /// become FF FF FF FF, an end-of-chain value.
+        /// sectorListM. For example, offset 300 gives sector 2, entry 44 at bytes 176..179. The four
+        /// bytes become FF FF FF FF, an end-of-chain value, or nextCluster when it is above 0.
         /// </summary>
         void AddBootSectorToFat(int offset, int nextCluster)
         {
@@ -353,7 +468,7 @@ namespace App.Core
             // for each sector in the FAT partition we need to update four bytes 
             // with the lba data
             int dsect = offset / hex512sect;
-            int doff = offset - dsect * hex512sect;
+            int doff = (offset - dsect * hex512sect) * 4;
             Frame ns = sectorListM[dsect];
             byte[] sdata = ns.Payload;
             int s = ns.Length;
@@ -363,37 +478,31 @@ namespace App.Core
             sdata[s + doff + 3] = 0xff;
             if (nextCluster > 0)
             {
-                int nsect = nextCluster / hex512sect;
-                int noff = nextCluster - dsect * hex512sect;
-                Frame nd = sectorListM[nsect];
-                byte[] ndata = nd.Payload;
-                int n = nd.Length;
-                sdata[s + doff + 0] = (byte)(offset & 0xff);
-                sdata[s + doff + 1] = (byte)((offset >> 8) & 0xff);
-                sdata[s + doff + 2] = (byte)((offset >> 16) & 0xff);
-                sdata[s + doff + 3] = (byte)((offset >> 8) & 0x3F);
+                sdata[s + doff + 0] = (byte)(nextCluster & 0xff);
+                sdata[s + doff + 1] = (byte)((nextCluster >> 8) & 0xff);
+                sdata[s + doff + 2] = (byte)((nextCluster >> 16) & 0xff);
+                sdata[s + doff + 3] = (byte)((nextCluster >> 24) & 0x0F);
             }
         }
 
         /// <summary>
-        /// Needs sectorBR1 from CreateBR1 and files from AddFilesToDir. The new sector's LBA serves
-        /// as its FAT index and is marked end-of-chain before the file entries go in.
+        /// Needs sectorBR1 from CreateBR1 and files from AddFilesToDir. The root directory takes
+        /// the first cluster after the FAT, which the boot record names as the root cluster, before
+        /// the file entries go in.
         /// </summary>
         void AddBootSector2()
         {
-            Frame nsd = sectorPool.AllocateSector(true);
-            sectorDictionary.Add(nsd.Kind, nsd);
+            Frame nsd = AllocateCluster();
             sectorBR2 = nsd;
-            int lba = nsd.Kind;
-            int sector = nsd.Length;
-            AddBootSectorToFat(lba, -1);
+            int cluster = ClusterOf(nsd);
+            int sector = sectorBR1.Length;
 
             byte[] sdata = sectorBR1.Payload;
 
-            sdata[sector + 44] = (byte)((lba) & 0xff);  // low sector in dword
-            sdata[sector + 45] = (byte)((lba >> 8) & 0xff);
-            sdata[sector + 46] = (byte)((lba >> 16) & 0xff);
-            sdata[sector + 47] = (byte)((lba >> 24) & 0xff);
+            sdata[sector + 44] = (byte)((cluster) & 0xff);  // root cluster in dword
+            sdata[sector + 45] = (byte)((cluster >> 8) & 0xff);
+            sdata[sector + 46] = (byte)((cluster >> 16) & 0xff);
+            sdata[sector + 47] = (byte)((cluster >> 24) & 0xff);
             AddFilesIntoDirectorySectors(nsd, files);
         }
     }
