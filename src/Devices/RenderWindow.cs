@@ -13,6 +13,7 @@ namespace Devices
     public class RenderWindow : IWindow
     {
         public const int SaveFormatVersion = 2;
+        public const string ShaderLabel = "Screen";
         public MainWindow window;
         private List<Texture> textures;
         public static Matrix4 ProjectionMatrix;
@@ -215,6 +216,14 @@ namespace Devices
             RenderWindow.SetMatrix(CursorShape.Arrow, RenderWindow.matrices[0]);
             RenderWindow.SetMatrix(CursorShape.Text, RenderWindow.matrices[1]);
             RenderWindow.SetMatrix(CursorShape.Crosshair, RenderWindow.matrices[2]);
+            // The exact-copy program; without its file the window starts with no shader.
+            try
+            {
+                RenderWindow.ActiveShader = ShaderLoader.LoadProgram(RenderWindow.ShaderLabel);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         /// <summary>
@@ -536,7 +545,7 @@ namespace Devices
         }
 
         /// <summary>
-        /// Like DrawRectOutline but with a caller-given texture sub-rectangle: left/right are U
+        /// Like DrawTextureCentered but with a caller-given texture sub-rectangle: left/right are U
         /// bounds and top/bottom V bounds, rotated by angle in 90 steps.
         /// </summary>
         public void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = 4294967295u, int angle = 0)

@@ -464,11 +464,19 @@ namespace App.Config
             }
 
 
+            if (AppState.exactCopyMode && RenderWindow.ActiveShader != null)
+            {
+                RenderWindow.ActiveShader.Use();
+            }
             _Texture.Step(0);
 
             if (AppState.exactCopyMode)
             {
                 AppState.mainWindow.DrawTexture(x1, yy, y1 - x1 - 1, xx - yy - 1, rgbmask, angle);
+                if (RenderWindow.ActiveShader != null)
+                {
+                    RenderWindow.ActiveShader.Unuse();
+                }
             }
             else
             {

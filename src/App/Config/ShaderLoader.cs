@@ -24,7 +24,9 @@ namespace App.Config
         private static bool CompileShader(ShaderType type, string source, out int shader)
         {
             shader = OpenTK.Graphics.OpenGL.GL.CreateShader(type);
-            OpenTK.Graphics.OpenGL.GL.ShaderSource(shader, source);
+            // The vertex and fragment suffixes read the same, so one file serves both stages: each
+            // is compiled with its stage's name defined, and the file has no #version line.
+            OpenTK.Graphics.OpenGL.GL.ShaderSource(shader, "#define " + type + "\n" + source);
             OpenTK.Graphics.OpenGL.GL.CompileShader(shader);
             int status = 0;
             OpenTK.Graphics.OpenGL.GL.GetShader(shader, ShaderParameter.CompileStatus, out status);
@@ -91,7 +93,7 @@ namespace App.Config
             OpenTK.Graphics.OpenGL.GL.AttachShader(program, fragmentShader);
             errorCode = GlErrorChecker.GetLastError();
             // Attribute locations 0, 2 and 3 must be bound before linking to take effect; they
-            // match the layout DrawRect sets up.
+            // match the layout DrawTexture sets up.
             OpenTK.Graphics.OpenGL.GL.BindAttribLocation(program, 0, StringDecryptor.Text11());
             OpenTK.Graphics.OpenGL.GL.BindAttribLocation(program, 2, StringDecryptor.Text12());
             OpenTK.Graphics.OpenGL.GL.BindAttribLocation(program, 3, StringDecryptor.Text13());
