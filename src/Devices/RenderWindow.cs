@@ -224,6 +224,8 @@ namespace Devices
             catch (IOException)
             {
             }
+            // The place and size saved at the last exit (Hide), if any.
+            this.Close();
         }
 
         /// <summary>

@@ -63,6 +63,9 @@ namespace Program.Tests
 			Assert.True(thread.Join(30000), "Main did not return");
 			Assert.Null(failure);
 			Assert.Equal(0, result);
+			int[] layout = new int[6];
+			Buffer.BlockCopy(File.ReadAllBytes(Decoding.StringDecryptor.SettingsFileName()), 0, layout, 0, 24);
+			Assert.Equal(new[] { 2, 960, 768 }, new[] { layout[0], layout[4], layout[5] });
 		}
 	}
 }
