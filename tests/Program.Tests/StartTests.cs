@@ -30,6 +30,7 @@ namespace Program.Tests
 		[Fact]
 		public void MainOpensTheWindowPresentsFramesAndExits()
 		{
+			File.Delete(Decoding.StringDecryptor.SettingsFileName());
 			string exe = new Uri(typeof(EmulatorHost).Assembly.CodeBase).LocalPath;
 			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) };
 			AppDomain domain = AppDomain.CreateDomain("started", null, setup);
