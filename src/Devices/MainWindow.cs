@@ -245,6 +245,16 @@ namespace Devices
         }
 
         /// <summary>
+        /// The close button ends the main loop as Alt+F4 does; the window itself stays until the
+        /// shutdown after the loop has used it.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            MachineState.exit = true;
+        }
+
+        /// <summary>
         /// Does not call the base method; it only marks the window as moved.
         /// </summary>
         protected override void OnMove(EventArgs e)

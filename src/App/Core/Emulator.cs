@@ -278,6 +278,8 @@ namespace App.Core
 			if (AppState.mainWindow != null)
 			{
 				AppState.mainWindow.Hide();
+				// OpenTK's input thread holds the process open until its toolkit is released
+				OpenTK.Toolkit.Init().Dispose();
 			}
 		}
 
