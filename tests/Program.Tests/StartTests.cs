@@ -16,7 +16,7 @@ namespace Program.Tests
 		public int WindowWidth() { return AppState.mainWindow.ClientWidth(); }
 		public int WindowHeight() { return AppState.mainWindow.ClientHeight(); }
 		public int ProgramCounter() { return Emulator.cpu.PC; }
-		public void Close() { AppState.exit = true; }
+		public void Close() { ((Devices.MainWindow)AppState.mainWindow.nativeHandle()).Close(); }
 	}
 
 	[Collection("Machine")]
@@ -24,7 +24,7 @@ namespace Program.Tests
 	{
 		/// <summary>
 		/// Main as the program runs it, as the entry point of its own domain: settings, window,
-		/// textures, machine, the loop presenting frames until the window is asked to close, then
+		/// textures, machine, the loop presenting frames until the window is closed, then
 		/// the shutdown.
 		/// </summary>
 		[Fact]
