@@ -16,11 +16,9 @@ namespace Program.Tests
 	/// <summary>
 	/// Talks to the SD card over the SPI ports from inside the started program's domain.
 	/// </summary>
-	public class SdProbe : MarshalByRefObject
+	public class SdProbe : StartProbe
 	{
-		public int Frames() { return AppState.frameCounter; }
 		public string CardFile() { return AppState.configFileSDCardFileName; }
-		public void Close() { AppState.exit = true; }
 
 		/// <summary>
 		/// Selects card, then CMD17 for the sector; the 512 bytes after the 0xFE token.
