@@ -227,6 +227,10 @@ namespace Program.Tests
 				// Another bank in slot 4 has no label at 8000
 				Emulator.cpu.mmu[4] = 20;
 				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8000, false));
+
+				// A sectioned file: a line that is no section header is passed over up to the end mark
+				File.WriteAllLines(file, new[] { StringDecryptor.GetString409() + "x", StringDecryptor.GetString413() });
+				Assert.True(System.Threading.Tasks.Task.Run(() => RecordTable.LoadData(false)).Wait(10000));
 			}
 			finally
 			{

@@ -769,6 +769,10 @@ namespace App.Config
 				{
 					break;
 				}
+				else
+				{
+					ib++;
+				}
 			}
 
 			// finally populate the blanks
