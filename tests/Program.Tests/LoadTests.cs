@@ -213,19 +213,10 @@ namespace Program.Tests
 		public void MainRunsTheFileOnItsCommandLine()
 		{
 			string nex = Write("main", StringDecryptor.Text87(), Nex(BorderTwo));
-			string exe = new Uri(typeof(EmulatorHost).Assembly.CodeBase).LocalPath;
-			AppDomain domain = AppDomain.CreateDomain("loaded", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
-			StartProbe probe = (StartProbe)domain.CreateInstanceFromAndUnwrap(new Uri(typeof(StartProbe).Assembly.CodeBase).LocalPath, typeof(StartProbe).FullName);
-			Thread thread = new Thread(() => domain.ExecuteAssembly(exe, new[] { nex }));
-			thread.Start();
-			DateTime limit = DateTime.Now.AddSeconds(60);
-			while (thread.IsAlive && DateTime.Now < limit && probe.Frames() < 5)
-			{
-				Thread.Sleep(20);
-			}
-			int pc = probe.ProgramCounter();
-			probe.Close();
-			Assert.True(thread.Join(30000), "Main did not return");
+			StartedProgram<StartProbe> started = new StartedProgram<StartProbe>(nex);
+			started.WaitForFrames(5);
+			int pc = started.Probe.ProgramCounter();
+			Assert.True(started.Close(), "Main did not return");
 			Assert.Equal(0xC004, pc);
 		}
 	}

@@ -308,26 +308,16 @@ namespace Program.Tests
 		public void ProgramStartedWithAnImageMountsIt()
 		{
 			string image = MakeImage();
-			string exe = new Uri(typeof(EmulatorHost).Assembly.CodeBase).LocalPath;
-			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) };
-			AppDomain domain = AppDomain.CreateDomain("card", null, setup);
-			SdProbe probe = (SdProbe)domain.CreateInstanceFromAndUnwrap(new Uri(typeof(SdProbe).Assembly.CodeBase).LocalPath, typeof(SdProbe).FullName);
-			Thread thread = new Thread(() => domain.ExecuteAssembly(exe, new[] { image }));
-			thread.Start();
+			StartedProgram<SdProbe> started = new StartedProgram<SdProbe>(image);
 			try
 			{
-				DateTime limit = DateTime.Now.AddSeconds(60);
-				while (thread.IsAlive && DateTime.Now < limit && probe.Frames() < 2)
-				{
-					Thread.Sleep(20);
-				}
-				Assert.Equal(image, probe.CardFile());
-				Assert.Equal(File.ReadAllBytes(image).Take(512), probe.ReadSector(0, 0));
+				started.WaitForFrames(2);
+				Assert.Equal(image, started.Probe.CardFile());
+				Assert.Equal(File.ReadAllBytes(image).Take(512), started.Probe.ReadSector(0, 0));
 			}
 			finally
 			{
-				probe.Close();
-				thread.Join(30000);
+				started.Close();
 				File.Delete(image);
 			}
 		}

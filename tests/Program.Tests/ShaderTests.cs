@@ -57,32 +57,15 @@ namespace Program.Tests
 		/// </summary>
 		int[] Present(bool exactCopy)
 		{
-			string exe = new Uri(typeof(EmulatorHost).Assembly.CodeBase).LocalPath;
-			AppDomain domain = AppDomain.CreateDomain("shader", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
-			ShaderProbe probe = (ShaderProbe)domain.CreateInstanceFromAndUnwrap(new Uri(typeof(ShaderProbe).Assembly.CodeBase).LocalPath, typeof(ShaderProbe).FullName);
-			if (exactCopy)
+			StartedProgram<ShaderProbe> started = new StartedProgram<ShaderProbe>(Snapshot, probe =>
 			{
-				probe.ExactCopy();
-			}
-			Exception failure = null;
-			Thread thread = new Thread(() =>
-			{
-				try
+				if (exactCopy)
 				{
-					domain.ExecuteAssembly(exe, new[] { Snapshot });
-				}
-				catch (Exception e)
-				{
-					failure = e;
+					probe.ExactCopy();
 				}
 			});
-			thread.Start();
-			DateTime limit = DateTime.Now.AddSeconds(60);
-			while (thread.IsAlive && DateTime.Now < limit && probe.Frames() < 10)
-			{
-				Thread.Sleep(20);
-			}
-			Assert.True(probe.Frames() >= 10, "the main loop did not run: " + failure);
+			started.WaitForFrames(10);
+			ShaderProbe probe = started.Probe;
 			Point origin = probe.WindowOrigin();
 			int[] seen = { probe.ProjectionLocation(), 0, 0, 0, 0 };
 			Point[] at = { new Point(48, 48), new Point(288, 192), new Point(672, 192), new Point(288, 480) };
@@ -95,9 +78,8 @@ namespace Program.Tests
 					seen[i + 1] = pixel.GetPixel(0, 0).ToArgb();
 				}
 			}
-			probe.Close();
-			Assert.True(thread.Join(30000), "Main did not return");
-			Assert.Null(failure);
+			Assert.True(started.Close(), "Main did not return");
+			Assert.Null(started.Failure);
 			return seen;
 		}
 

@@ -19,6 +19,60 @@ namespace Program.Tests
 		public void Close() { ((Devices.MainWindow)AppState.mainWindow.nativeHandle()).Close(); }
 	}
 
+	/// <summary>
+	/// Main started with one argument as the entry point of its own domain, on a thread of its
+	/// own, with a probe of type T inside that domain.
+	/// </summary>
+	public class StartedProgram<T> where T : StartProbe
+	{
+		private readonly Thread thread;
+		public readonly T Probe;
+		public int Result = -1;
+		public Exception Failure;
+
+		public StartedProgram(string argument, Action<T> beforeStart = null)
+		{
+			string exe = new Uri(typeof(EmulatorHost).Assembly.CodeBase).LocalPath;
+			AppDomain domain = AppDomain.CreateDomain("started", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
+			Probe = (T)domain.CreateInstanceFromAndUnwrap(new Uri(typeof(T).Assembly.CodeBase).LocalPath, typeof(T).FullName);
+			beforeStart?.Invoke(Probe);
+			thread = new Thread(() =>
+			{
+				try
+				{
+					Result = domain.ExecuteAssembly(exe, new[] { argument });
+				}
+				catch (Exception e)
+				{
+					Failure = e;
+				}
+			});
+			thread.Start();
+		}
+
+		/// <summary>
+		/// Waits, a minute at most, until the main loop has run this many times.
+		/// </summary>
+		public void WaitForFrames(int frames)
+		{
+			DateTime limit = DateTime.Now.AddSeconds(60);
+			while (thread.IsAlive && DateTime.Now < limit && Probe.Frames() < frames)
+			{
+				Thread.Sleep(20);
+			}
+			Assert.True(Probe.Frames() >= frames, "the main loop did not run: " + Failure);
+		}
+
+		/// <summary>
+		/// Closes the window; true when Main has returned.
+		/// </summary>
+		public bool Close()
+		{
+			Probe.Close();
+			return thread.Join(30000);
+		}
+	}
+
 	[Collection("Machine")]
 	public class StartTests
 	{
@@ -31,39 +85,17 @@ namespace Program.Tests
 		public void MainOpensTheWindowPresentsFramesAndExits()
 		{
 			File.Delete(Decoding.StringDecryptor.SettingsFileName());
-			string exe = new Uri(typeof(EmulatorHost).Assembly.CodeBase).LocalPath;
-			AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) };
-			AppDomain domain = AppDomain.CreateDomain("started", null, setup);
-			StartProbe probe = (StartProbe)domain.CreateInstanceFromAndUnwrap(new Uri(typeof(StartProbe).Assembly.CodeBase).LocalPath, typeof(StartProbe).FullName);
-			int result = -1;
-			Exception failure = null;
-			Thread thread = new Thread(() =>
-			{
-				try
-				{
-					result = domain.ExecuteAssembly(exe, new[] { "no-such-file.nex" });
-				}
-				catch (Exception e)
-				{
-					failure = e;
-				}
-			});
-			thread.Start();
-			DateTime limit = DateTime.Now.AddSeconds(60);
-			while (thread.IsAlive && DateTime.Now < limit && probe.Frames() < 5)
-			{
-				Thread.Sleep(20);
-			}
-			Assert.True(probe.Frames() >= 5, "the main loop did not run: " + failure);
+			StartedProgram<StartProbe> started = new StartedProgram<StartProbe>("no-such-file.nex");
+			started.WaitForFrames(5);
+			StartProbe probe = started.Probe;
 			Assert.Equal(960, probe.WindowWidth());
 			Assert.Equal(768, probe.WindowHeight());
 			int pc = probe.ProgramCounter();
 			Thread.Sleep(200);
 			Assert.NotEqual(pc, probe.ProgramCounter());
-			probe.Close();
-			Assert.True(thread.Join(30000), "Main did not return");
-			Assert.Null(failure);
-			Assert.Equal(0, result);
+			Assert.True(started.Close(), "Main did not return");
+			Assert.Null(started.Failure);
+			Assert.Equal(0, started.Result);
 			int[] layout = new int[6];
 			Buffer.BlockCopy(File.ReadAllBytes(Decoding.StringDecryptor.SettingsFileName()), 0, layout, 0, 24);
 			Assert.Equal(new[] { 2, 960, 768 }, new[] { layout[0], layout[4], layout[5] });
