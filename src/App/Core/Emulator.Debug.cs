@@ -10,8 +10,8 @@ namespace App.Core
 
 		/// <summary>
 		/// A frame while the machine is stopped in the debugger: the pending debugger actions, then
-		/// the debugger screen, copied into a row buffer for Main's overlay. The frame block stays
-		/// the active plane meanwhile, so stepping and the screen preview still render into it.
+		/// the debugger screen, copied into a row buffer for Main's overlay. Update keeps a frame
+		/// block as the active plane meanwhile, so stepping and the screen preview render into it.
 		/// </summary>
 		private static unsafe void DebugFrame()
 		{
@@ -21,31 +21,19 @@ namespace App.Core
 				debuggerShown = true;
 			}
 			AppState.UISteamProfile = true;
-			mainWindowMutex.EnterReadLock();
-			IntPtr block = VideoMemory.AcquireBlock();
-			VideoMemory.SetActivePlane((uint*)block.ToPointer());
-			try
+			engine.HandleHeldKeys();
+			engine.RenderFrame();
+			IntPtr buffer = VideoMemory.AcquireRowBuffer();
+			uint* target = (uint*)buffer.ToPointer();
+			for (int y = 0; y < VideoMemory.BufferHeight; y++)
 			{
-				engine.HandleHeldKeys();
-				engine.RenderFrame();
-				IntPtr buffer = VideoMemory.AcquireRowBuffer();
-				uint* target = (uint*)buffer.ToPointer();
-				for (int y = 0; y < VideoMemory.BufferHeight; y++)
+				uint* source = VideoMemory.SpriteData + y * VideoMemory.ViewWidth;
+				for (int x = 0; x < VideoMemory.BufferWidth; x++)
 				{
-					uint* source = VideoMemory.SpriteData + y * VideoMemory.ViewWidth;
-					for (int x = 0; x < VideoMemory.BufferWidth; x++)
-					{
-						*target++ = source[x];
-					}
+					*target++ = source[x];
 				}
-				VideoMemory.ReleaseRowBuffer(buffer);
 			}
-			finally
-			{
-				VideoMemory.SetActivePlane(null);
-				VideoMemory.ReleaseBlock(block);
-				mainWindowMutex.ExitReadLock();
-			}
+			VideoMemory.ReleaseRowBuffer(buffer);
 		}
 	}
 }

@@ -119,12 +119,7 @@ namespace App.Core
 				engine.StopExecution();
 			}
 			DebugRequest = false;
-			if (IsDebug)
-			{
-				DebugFrame();
-				return;
-			}
-			if (debuggerShown)
+			if (!IsDebug && debuggerShown)
 			{
 				AppState.UISteamProfile = overlayOption;
 				debuggerShown = false;
@@ -134,7 +129,14 @@ namespace App.Core
 			VideoMemory.SetActivePlane((uint*)block.ToPointer());
 			try
 			{
-				RunFrame();
+				if (IsDebug)
+				{
+					DebugFrame();
+				}
+				else
+				{
+					RunFrame();
+				}
 			}
 			finally
 			{
@@ -175,7 +177,7 @@ namespace App.Core
 				}
 				if (BreakpointHit())
 				{
-					BreakAt(cpu.PC);
+					BreakAt();
 					return;
 				}
 				if (global::D.ala[cpu.PC] != null)
@@ -248,7 +250,10 @@ namespace App.Core
 			return true;
 		}
 
-		public static void BreakAt(int address)
+		/// <summary>
+		/// Stops the machine in the debugger, with the PC it stopped at let go once on resuming.
+		/// </summary>
+		public static void BreakAt()
 		{
 			breakAddress = cpu.PC;
 			engine.StopExecution();

@@ -146,13 +146,19 @@ namespace App.Core
 			return bank == 255 ? -1 : bank * 8192 + (address & 8191);
 		}
 
+		/// <summary>
+		/// Where a CPU access lands: Layer 2's mapping (enable 4 for reads, 1 for writes) before
+		/// the MMU; -1 for the ROM.
+		/// </summary>
+		private int Mapped(int address, int layer2Enable)
+		{
+			int physical = Emulation.Layer2Physical(address, layer2Enable);
+			return physical < 0 ? Physical(address) : physical;
+		}
+
 		public byte Fetch(int address)
 		{
-			int physical = Emulation.Layer2Physical(address & 0xFFFF, 4);
-			if (physical < 0)
-			{
-				physical = Physical(address & 0xFFFF);
-			}
+			int physical = Mapped(address & 0xFFFF, 4);
 			return physical < 0 ? Bootstrap.Rom[address & 0x3FFF] : memory[physical];
 		}
 
@@ -161,7 +167,7 @@ namespace App.Core
 			address &= 0xFFFF;
 			if (Emulator.DebugOn && Emulator.breakReads[address] != 0)
 			{
-				Emulator.BreakAt(address);
+				Emulator.BreakAt();
 			}
 			int value = 0;
 			if (global::D.akx[address] != null && PluginManager.Read(global::D.akx[address], address, ref value))
@@ -176,17 +182,13 @@ namespace App.Core
 			address &= 0xFFFF;
 			if (Emulator.DebugOn && Emulator.breakWrites[address] != 0)
 			{
-				Emulator.BreakAt(address);
+				Emulator.BreakAt();
 			}
 			if (global::D.akw[address] != null && PluginManager.Write(global::D.akw[address], address, value))
 			{
 				return;
 			}
-			int physical = Emulation.Layer2Physical(address, 1);
-			if (physical < 0)
-			{
-				physical = Physical(address);
-			}
+			int physical = Mapped(address, 1);
 			if (physical >= 0)
 			{
 				memory[physical] = value;
