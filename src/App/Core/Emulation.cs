@@ -143,7 +143,7 @@ namespace App.Core
 					VideoMemory.ModeFlag1 = false;
 					break;
 				case 0x41:
-					WritePalette((value << 1) | (value & 1) | (value >> 1 & 1), false);
+					WritePalette(NineBit(value), false);
 					break;
 				case 0x43:
 					VideoMemory.Extra1 = value;
@@ -166,7 +166,7 @@ namespace App.Core
 					}
 					break;
 				case 0x4A:
-					VideoMemory.Limit5 = (value << 1) | (value & 1) | (value >> 1 & 1);
+					VideoMemory.Limit5 = NineBit(value);
 					break;
 				case 0x4B:
 					VideoMemory.Limit4 = value;
@@ -337,6 +337,14 @@ namespace App.Core
 				default:
 					return ref VideoMemory.Clip1Bottom;
 			}
+		}
+
+		/// <summary>
+		/// An 8-bit RRRGGGBB colour as 9 bits: the low blue bit is the OR of the other two.
+		/// </summary>
+		private static int NineBit(int value)
+		{
+			return (value << 1) | (value & 1) | (value >> 1 & 1);
 		}
 
 		/// <summary>
