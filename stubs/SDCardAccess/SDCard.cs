@@ -22,9 +22,10 @@ namespace SDCardAccess
 			try
 			{
 				stream = File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-				// A card image holds a partition table; the file system is on its first partition.
+				// A card image holds a partition table and the file system is on its first
+				// partition; with no partition listed the volume is the whole image.
 				Disk disk = new Disk(stream, Ownership.None);
-				Stream volume = disk.IsPartitioned ? disk.Partitions[0].Open() : stream;
+				Stream volume = disk.IsPartitioned && disk.Partitions.Count > 0 ? disk.Partitions[0].Open() : stream;
 				if (!FatFileSystem.Detect(volume))
 				{
 					stream.Dispose();

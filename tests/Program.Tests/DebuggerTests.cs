@@ -91,12 +91,21 @@ namespace Program.Tests
 		[Fact]
 		public unsafe void TheStoppedMachineShowsTheDebuggerThroughTheOverlay()
 		{
-			// The debugger on at start stops the machine before its first instruction
-			Start(true);
+			// The debugger on at start stops the machine before its first instruction; the mouse
+			// captured before is let go, and the debugger's own reads pass a read breakpoint in view
+			AppState.mouseCaptured = true;
+			Z80 cpu = Start(true);
+			Emulator.breakReads[0x8001] = 1;
+			Emulator.dumpAddress = 0x8000;
+			Emulator.physicalDump = false;
 			Frame();
 			Assert.True(Emulator.IsDebug);
+			Emulator.cursorAddress = 0x8005;
 			Emulator.Update();
+			Assert.Equal(0x8005, Emulator.cursorAddress);
 			Assert.True(AppState.UISteamProfile);
+			Assert.True(AppState.MouseCaptureDisabled);
+			Assert.False(AppState.mouseCaptured);
 			IntPtr overlay = VideoMemory.ReclaimRowBuffer();
 			Assert.NotEqual(IntPtr.Zero, overlay);
 			uint* pixels = (uint*)overlay.ToPointer();
@@ -113,10 +122,16 @@ namespace Program.Tests
 			// The text is drawn from the ROM's font
 			Assert.True(ink > 1000, ink.ToString());
 
+			// Run on, the read breakpoint stops the instruction that reads
 			Emulator.engine.ResumeExecution();
 			Frame();
 			Assert.False(Emulator.IsDebug);
 			Assert.False(AppState.UISteamProfile);
+			Assert.False(AppState.MouseCaptureDisabled);
+			Machine.Load(0x9000, 0x3A, 0x01, 0x80, 0x18, 0xFE);
+			Frame();
+			Assert.True(Emulator.IsDebug);
+			Assert.Equal(0x9003, cpu.PC);
 		}
 
 		[Fact]

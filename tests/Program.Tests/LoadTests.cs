@@ -115,11 +115,14 @@ namespace Program.Tests
 			return cpu;
 		}
 
-		static uint BorderAfterFrame()
+		/// <summary>
+		/// The frame's first pixel, on the border, or the one at the given offset.
+		/// </summary>
+		static uint BorderAfterFrame(int pixel = 0)
 		{
 			VideoMemory.ReclaimBlock();
 			Emulator.Update();
-			return *(uint*)VideoMemory.ReclaimBlock().ToPointer();
+			return ((uint*)VideoMemory.ReclaimBlock().ToPointer())[pixel];
 		}
 
 		static byte Bank(Z80 cpu, int bank, int offset)
@@ -198,12 +201,22 @@ namespace Program.Tests
 			BorderAfterFrame();
 			cpu.WriteByte(0x8000, 0x99);
 			cpu.SetNextReg(0x57, 40, false, false);
+			// Layer 2 on over the screen's red ink at (0, 0), red changed in the ULA palette
+			cpu.OutPort(0x123B, 0x02, 0, Z80.PortAccess.Normal);
+			foreach (int index in new[] { 2, 18 })
+			{
+				cpu.SetNextReg(0x40, index, false, false);
+				cpu.SetNextReg(0x41, 0xFF, false, false);
+			}
+			Assert.NotEqual(UlaColours[2], BorderAfterFrame(32 * 640 + 64));
+			Assert.NotEqual(UlaColours[2], BorderAfterFrame());
 			Emulator.uiHasChanged = true;
 			EmulatorHost.ResetMachine();
 			Assert.False(Emulator.uiHasChanged);
 			Assert.Equal(new[] { 0xC000, 0xBFF0, 3, 15 }, new[] { cpu.PC, cpu.SP, cpu.border, cpu.mmu[7] });
 			Assert.Equal(3, cpu.Fetch(0x8000));
 			Assert.Equal(UlaColours[2], BorderAfterFrame());
+			Assert.Equal(UlaColours[2], BorderAfterFrame(32 * 640 + 64));
 		}
 
 		/// <summary>

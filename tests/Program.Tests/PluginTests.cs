@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.IO;
+using System.Linq;
 using App.Core;
 using Decoding;
 using Microsoft.CSharp;
@@ -9,6 +10,12 @@ using Xunit;
 
 namespace Program.Tests
 {
+	public class PluginProbe : StartProbe
+	{
+		public string Log() { return (string)PluginManager.InvokeFunction("log"); }
+		public int EmulatedFrames() { return (int)VideoMemory.FrameCounter; }
+	}
+
 	[Collection("Machine")]
 	public class PluginTests : IDisposable
 	{
@@ -79,13 +86,15 @@ public class Hooks : iPlugin
 		/// <summary>
 		/// Compiles the source against the plug-in API into the folder under the file name the loader looks for.
 		/// </summary>
-		void Compile(string source)
+		string Compile(string source, string folder = null)
 		{
 			CompilerParameters options = new CompilerParameters(new[] { "System.dll", typeof(iPlugin).Assembly.Location });
 			options.OutputAssembly = Path.Combine(dir, "p" + Guid.NewGuid().ToString("N") + ".dll");
 			CompilerResults result = new CSharpCodeProvider().CompileAssemblyFromSource(options, source);
 			Assert.False(result.Errors.HasErrors, result.Errors.Count > 0 ? result.Errors[0].ToString() : "");
-			File.Move(options.OutputAssembly, Path.Combine(dir, StringDecryptor.ps()));
+			string plugin = Path.Combine(folder ?? dir, StringDecryptor.ps());
+			File.Move(options.OutputAssembly, plugin);
+			return plugin;
 		}
 
 		[Fact]
@@ -109,7 +118,7 @@ public class Hooks : iPlugin
 			Assert.False(PluginManager.KeyPressed("y"));
 			Emulator.Rebuild();
 			PluginManager.UpdatePlugins();
-			Assert.Equal("IOMemory_EXE:8000=F3;Memory_Write:9000=5A;Memory_Write:9001=5A;K6RQ", host.Execute("log"));
+			Assert.Equal("IOMemory_EXE:8000=F3;Memory_Write:9000=5A;Memory_Write:9001=5A;TK6RQ", host.Execute("log"));
 
 			cpu.SetHL(0x1111);
 			cpu.Exx();
@@ -130,6 +139,34 @@ public class Hooks : iPlugin
 			FileStore store = new FileStore(Path.Combine(dir, "store"));
 			PluginManager.InvokeFunction(StringDecryptor.Text131(), new object[] { store });
 			Assert.Equal(new byte[] { 1, 2, 3 }, store.FindEntry("rec").Data);
+		}
+
+		/// <summary>
+		/// The program started with only the recording option: its plug-in ticks once per emulated
+		/// frame and writes the archive through the FileStore it is handed.
+		/// </summary>
+		[Fact]
+		public void StartedProgramTicksItsPluginAndRecordsThroughIt()
+		{
+			string plugin = Compile(Source.Replace("REC", StringDecryptor.Text131()), Path.GetDirectoryName(new Uri(typeof(PluginHost).Assembly.CodeBase).LocalPath));
+			string name = "rec" + Guid.NewGuid().ToString("N");
+			string archive = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), StringDecryptor.Text86(), name);
+			try
+			{
+				StartedProgram<PluginProbe> started = new StartedProgram<PluginProbe>(StringDecryptor.Text24() + name);
+				started.WaitForFrames(20);
+				int before = started.Probe.EmulatedFrames();
+				int ticks = started.Probe.Log().Count(c => c == 'T');
+				Assert.InRange(ticks, Math.Max(before, 10), started.Probe.EmulatedFrames());
+				Assert.True(started.Close(), "Main did not return");
+				Assert.Null(started.Failure);
+				Assert.Equal(new byte[] { 1, 2, 3 }, new FileStore(archive).FindEntry("rec").Data);
+			}
+			finally
+			{
+				File.Delete(plugin);
+				File.Delete(archive);
+			}
 		}
 
 		[Fact]

@@ -51,16 +51,22 @@ namespace Program.Tests
 		static readonly byte[] Contents = Enumerable.Range(0, 1024).Select(i => (byte)(i * 7 + 3)).ToArray();
 
 		/// <summary>
-		/// An 8 MiB card image, an MBR with one FAT partition holding DIR\FILE.BIN.
+		/// An 8 MiB card image, an MBR with one FAT partition holding DIR\FILE.BIN; or the FAT
+		/// volume alone, with no partition table.
 		/// </summary>
-		static string MakeImage()
+		static string MakeImage(bool partitioned = true)
 		{
 			string path = Path.GetTempFileName();
 			using (FileStream stream = File.Create(path))
 			{
 				Disk disk = Disk.Initialize(stream, Ownership.None, 8 * 1024 * 1024);
-				BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsFat);
-				using (FatFileSystem fat = FatFileSystem.FormatPartition(disk, 0, null))
+				if (partitioned)
+				{
+					BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsFat);
+				}
+				stream.Position = 0;
+				using (FatFileSystem fat = partitioned ? FatFileSystem.FormatPartition(disk, 0, null)
+					: FatFileSystem.FormatPartition(stream, null, disk.Geometry.Value, 0, 16384, 0))
 				{
 					fat.CreateDirectory("DIR");
 					using (Stream file = fat.OpenFile("DIR\\FILE.BIN", FileMode.Create))
@@ -187,6 +193,7 @@ namespace Program.Tests
 		public void IsSdCardImageAcceptsACardImageAndRefusesOtherFiles()
 		{
 			string image = MakeImage();
+			string whole = MakeImage(false);
 			string plain = Path.GetTempFileName();
 			string zip = Path.GetTempFileName();
 			File.WriteAllBytes(plain, Contents);
@@ -215,10 +222,12 @@ namespace Program.Tests
 				Assert.Null(AppState.configFileSDCardFileName);
 				Assert.True(EmulatorHost.IsSdCardImage(image));
 				Assert.Equal(image, AppState.configFileSDCardFileName);
+				Assert.True(EmulatorHost.IsSdCardImage(whole));
 			}
 			finally
 			{
 				File.Delete(image);
+				File.Delete(whole);
 				File.Delete(plain);
 				File.Delete(zip);
 			}
@@ -228,6 +237,7 @@ namespace Program.Tests
 		public void LoadFileReadsFromTheCardImageOrTheHostFolder()
 		{
 			string image = MakeImage();
+			string whole = MakeImage(false);
 			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(Path.Combine(folder, "DIR"));
 			File.WriteAllBytes(Path.Combine(folder, "DIR", "HOST.BIN"), Contents.Skip(1).ToArray());
@@ -241,6 +251,8 @@ namespace Program.Tests
 				AppState.configFileSDCardFileName = image;
 				Assert.Equal(Contents, host.LoadFile("DIR/FILE.BIN"));
 				Assert.Null(host.LoadFile("DIR/NONE.BIN"));
+				AppState.configFileSDCardFileName = whole;
+				Assert.Equal(Contents, host.LoadFile("DIR/FILE.BIN"));
 
 				Emulator.storeUsingArchive = false;
 				AppState.configFileSDCardFileName = folder;
@@ -251,6 +263,7 @@ namespace Program.Tests
 			{
 				Emulator.storeUsingArchive = false;
 				File.Delete(image);
+				File.Delete(whole);
 				Directory.Delete(folder, true);
 			}
 		}

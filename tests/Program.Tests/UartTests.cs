@@ -54,6 +54,31 @@ namespace Program.Tests
 			Assert.Equal((byte)'O', cpu.ReadByte(0x9000));
 			Assert.Equal((byte)'K', cpu.ReadByte(0x9001));
 			Assert.True(Emulator.uartTcpConnected);
+
+			// The peer has gone: sending goes on with no link, then reaches a new listener on the port
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			Machine.Load(0x8000, 0x01, 0x3B, 0x13, 0x1E, 0x00, 0x3E, 0x58, 0xED, 0x79,  // send 'X' 256 times,
+				0x16, 0x00, 0x15, 0x20, 0xFD, 0x1D, 0x20, 0xF4, 0xED, 0x78, 0x76);      // a while apart; status
+			cpu.halted = false;
+			RunToHalt(cpu, 20000000);
+			Assert.True(cpu.halted);
+			Assert.False(AppState.nexFile.IsConnected());
+			listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+			listener.Start();
+			Task<int> second = Task.Run(() =>
+			{
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					return client.GetStream().ReadByte();
+				}
+			});
+			System.Threading.Thread.Sleep(1100);
+			Machine.Load(0x8000, 0x01, 0x3B, 0x13, 0x3E, 0x5A, 0xED, 0x79, 0x76);
+			cpu.halted = false;
+			RunToHalt(cpu, 100);
+			Assert.Equal('Z', second.Result);
 			listener.Stop();
 			Emulator.comFile = null;
 		}

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using App.Core;
 using OpenTK;
 using OpenTK.Audio.OpenAL;
@@ -43,6 +45,10 @@ namespace App.Config
 			this.Source = AL.GenSource();
 			this.buffers = AL.GenBuffers(4);
 			byte[] silence = new byte[VideoMemory.WrapWidth * 4];
+			for (int i = 0; i < silence.Length; i++)
+			{
+				silence[i] = 128;
+			}
 			foreach (int buffer in this.buffers)
 			{
 				AL.BufferData(buffer, ALFormat.Stereo8, silence, silence.Length, this.Rate());
@@ -74,25 +80,45 @@ namespace App.Config
 		/// </summary>
 		public void UnqueueBuffers()
 		{
+			List<int> filled = new List<int>();
 			int processed;
 			AL.GetSource(this.Source, ALGetSourcei.BuffersProcessed, out processed);
 			for (int i = 0; i < processed; i++)
 			{
 				int buffer = AL.SourceUnqueueBuffer(this.Source);
-				byte[] samples = this.Frame();
-				AL.BufferData(buffer, ALFormat.Stereo8, samples, samples.Length, this.Rate());
-				AL.SourceQueueBuffer(this.Source, buffer);
+				this.Fill(buffer);
+				filled.Add(buffer);
 			}
-			// an underrun stops the source
+			// An underrun stops the source, and playing it again starts its queue over: the
+			// buffers it finished meanwhile are taken off, the ones filled above go back first and
+			// the others follow with new frames.
 			if (AL.GetSourceState(this.Source) == ALSourceState.Stopped)
 			{
+				AL.GetSource(this.Source, ALGetSourcei.BuffersProcessed, out processed);
+				int[] finished = AL.SourceUnqueueBuffers(this.Source, processed);
+				foreach (int buffer in finished.Where(filled.Contains))
+				{
+					AL.SourceQueueBuffer(this.Source, buffer);
+				}
+				foreach (int buffer in finished.Where(b => !filled.Contains(b)))
+				{
+					this.Fill(buffer);
+				}
 				AL.SourcePlay(this.Source);
 			}
 		}
 
+		private void Fill(int buffer)
+		{
+			byte[] samples = this.Frame();
+			AL.BufferData(buffer, ALFormat.Stereo8, samples, samples.Length, this.Rate());
+			AL.SourceQueueBuffer(this.Source, buffer);
+		}
+
 		/// <summary>
 		/// Runs the next frame and mixes its samples: the three AYs' and the beeper's, as unsigned
-		/// 8-bit left/right pairs; the AY buffers are cleared so a frame that runs no lines is silent.
+		/// 8-bit left/right pairs around the silence at 128, at half their levels; the AY buffers
+		/// are cleared so a frame that runs no lines is silent.
 		/// </summary>
 		public byte[] Frame()
 		{
@@ -106,7 +132,7 @@ namespace App.Config
 					sum += chip.Bytes()[i];
 					chip.Bytes()[i] = 0;
 				}
-				samples[i] = (byte)Math.Min(sum, 255);
+				samples[i] = (byte)Math.Min(128 + sum / 2, 255);
 			}
 			return samples;
 		}

@@ -20,7 +20,7 @@ namespace App.Core
 
 		// command line and settings
 		public static string configQueued;
-		public static string configFileSDCardFileName;
+		public static string configFileSDCardFileName = StringDecryptor.Text69();
 		public static bool configFileSDCardSpecified;
 		public static string configCoreFileSDCardFileName;
 		public static bool coreImageLoaded, configCoreFile, useCoreImage, RebootLog, logEnabled;

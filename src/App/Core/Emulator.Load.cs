@@ -17,13 +17,14 @@ namespace App.Core
 
 		/// <summary>
 		/// Loads a NEX file or a 48K/128K snapshot into the machine and starts it; null resets the
-		/// machine and loads again what was last loaded. A file IsNextImage refuses, or one shorter
-		/// than its header says, leaves the machine as it was.
+		/// video state and the machine and loads again what was last loaded. A file IsNextImage
+		/// refuses, or one shorter than its header says, leaves the machine as it was.
 		/// </summary>
 		public static void LoadFile(string path)
 		{
 			if (path == null)
 			{
+				VideoMemory.ResetState();
 				cpu.Reset();
 				path = loadedFile;
 			}

@@ -110,7 +110,8 @@ namespace App.Core
 
 		/// <summary>
 		/// Runs one frame: WrapWidth lines of cyclesPerLine T-states at the CPU's speed, each line
-		/// rendered as it begins, then the frame interrupt; the frame goes to VideoMemory's blocks.
+		/// rendered as it begins, then the frame interrupt and the plug-ins' Tick; the frame goes to
+		/// VideoMemory's blocks.
 		/// </summary>
 		public static unsafe void Update()
 		{
@@ -122,6 +123,8 @@ namespace App.Core
 			if (!IsDebug && debuggerShown)
 			{
 				AppState.UISteamProfile = overlayOption;
+				AppState.MouseCaptureDisabled = captureOption;
+				DebugOn = debugOption;
 				debuggerShown = false;
 			}
 			mainWindowMutex.EnterReadLock();
@@ -211,6 +214,7 @@ namespace App.Core
 							cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.FrameInterrupt);
 						}
 						VideoMemory.FrameCounter++;
+						PluginManager.StopPlugins();
 						return;
 					}
 				}

@@ -155,8 +155,24 @@ namespace App.Core
 		{
 			if (IsConnected())
 			{
-				stream.Write(new byte[] { value }, 0, 1);
+				try
+				{
+					stream.Write(new byte[] { value }, 0, 1);
+				}
+				catch (Exception)
+				{
+					Disconnect();
+				}
 			}
+		}
+
+		/// <summary>
+		/// A lost link is no link: the next IsConnected connects again.
+		/// </summary>
+		private void Disconnect()
+		{
+			client.Close();
+			client = null;
 		}
 
 		public void Label(string text)
@@ -186,14 +202,26 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Takes in what has arrived, without waiting.
+		/// Takes in what has arrived, without waiting; the link readable with nothing to read has
+		/// been closed by the peer.
 		/// </summary>
 		public void Poll()
 		{
-			if (IsConnected() && client.Available > 0)
+			if (IsConnected() && client.Client.Poll(0, SelectMode.SelectRead))
 			{
-				byte[] data = new byte[client.Available];
-				int count = stream.Read(data, 0, data.Length);
+				int count = 0;
+				byte[] data = new byte[Math.Max(client.Available, 1)];
+				try
+				{
+					count = stream.Read(data, 0, data.Length);
+				}
+				catch (Exception)
+				{
+				}
+				if (count == 0)
+				{
+					Disconnect();
+				}
 				for (int i = 0; i < count; i++)
 				{
 					received.Enqueue(data[i]);

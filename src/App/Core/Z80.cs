@@ -107,18 +107,21 @@ namespace App.Core
 			}
 		}
 
+		private bool debugOnBeforeStep;
+
 		/// <summary>
 		/// A debugger step runs with the memory breakpoints off, so the step itself cannot stop
-		/// on them again.
+		/// on them again; EndStep puts back what was set before.
 		/// </summary>
 		public void BeginStep()
 		{
+			debugOnBeforeStep = Emulator.DebugOn;
 			Emulator.DebugOn = false;
 		}
 
 		public void EndStep()
 		{
-			Emulator.DebugOn = true;
+			Emulator.DebugOn = debugOnBeforeStep;
 		}
 
 		public void Fill(byte[] a, byte v, int start, int count)
