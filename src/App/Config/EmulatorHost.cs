@@ -1251,6 +1251,9 @@ namespace App.Config
             {
                 Logger.WriteLine(StringDecryptor.Text134(), new object[0]);
 
+                // OpenTK makes its input driver on first use without a lock; made here first, the
+                // audio thread's polls cannot make a second one that outlives the shutdown
+                AppState.joysticks.Poll();
                 AudioThread = new Thread(RunAudioLoop);
                 AudioThread.Start();
             }

@@ -217,6 +217,7 @@ namespace App.Core
 				}
 				catch (Exception)
 				{
+					// a failed read is a lost link, as a read of nothing is
 				}
 				if (count == 0)
 				{
