@@ -2345,22 +2345,7 @@ namespace App.Config
             // A line interrupt fires once when the current line matches the programmed line and
             // bit 1 of the control is set. lineInterruptActive stops it from being raised again on
             // every instruction of the same line.
-            if (Host.lineInterruptLine == VideoMemory.ScrollXShadow && (Host.lineInterruptControl & 2) != 0)
-            {
-                // Bit 7 of the control records that the line interrupt condition is met. It is
-                // cleared again once the line no longer matches.
-                Host.lineInterruptControl |= 128;
-                if (!Host.lineInterruptActive)
-                {
-                    cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.LineInterrupt);
-                }
-                Host.lineInterruptActive = true;
-            }
-            else
-            {
-                Host.lineInterruptActive = false;
-                Host.lineInterruptControl &= 127;
-            }
+            Host.CheckLineInterrupt();
 
             // lastCycleCount is taken before the instruction runs, so the line counter can measure
             // how many cycles this instruction added.

@@ -163,21 +163,7 @@ namespace App.Core
 				{
 					pending = dma.Step(4);
 				} while (pending != 0);
-				int line = VideoMemory.ScrollXShadow;
-				if (lineInterruptLine == line && (lineInterruptControl & 2) != 0)
-				{
-					lineInterruptControl |= 128;
-					if (!lineInterruptActive)
-					{
-						cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.LineInterrupt);
-					}
-					lineInterruptActive = true;
-				}
-				else
-				{
-					lineInterruptActive = false;
-					lineInterruptControl &= 127;
-				}
+				CheckLineInterrupt();
 				if (BreakpointHit())
 				{
 					BreakAt();
@@ -218,6 +204,28 @@ namespace App.Core
 						return;
 					}
 				}
+			}
+		}
+
+		/// <summary>
+		/// The line interrupt fires once when the current line is the programmed one and bit 1 of
+		/// the control is set; bit 7 of the control records the match until the line moves on.
+		/// </summary>
+		public static void CheckLineInterrupt()
+		{
+			if (lineInterruptLine == VideoMemory.ScrollXShadow && (lineInterruptControl & 2) != 0)
+			{
+				lineInterruptControl |= 128;
+				if (!lineInterruptActive)
+				{
+					cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.LineInterrupt);
+				}
+				lineInterruptActive = true;
+			}
+			else
+			{
+				lineInterruptActive = false;
+				lineInterruptControl &= 127;
 			}
 		}
 
