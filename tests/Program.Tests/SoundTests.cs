@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using App.Config;
 using App.Core;
+using OpenTK;
+using OpenTK.Audio.OpenAL;
 using Xunit;
 
 namespace Program.Tests
@@ -32,13 +36,46 @@ namespace Program.Tests
 			return samples.ToArray();
 		}
 
+		/// <summary>
+		/// Gives each frame its number as its level on both sides, and runs Underrun while the
+		/// second frame is made.
+		/// </summary>
+		private class FrameNumbers : Devices.SoundMixer, IBufferSink
+		{
+			public int Frame;
+			public Action Underrun;
+
+			public new void Seek(int position)
+			{
+				if (position == 0)
+				{
+					this.Frame++;
+					for (int i = 0; i < this.Bytes().Length; i++)
+					{
+						this.Bytes()[i] = (byte)(2 * this.Frame);
+					}
+					if (this.Frame == 2)
+					{
+						this.Underrun();
+					}
+				}
+			}
+		}
+
+		// OpenAL Soft's loopback device: it plays only as far as the test renders
+		[DllImport("libopenal.so.1")]
+		private static extern IntPtr alcLoopbackOpenDeviceSOFT(string name);
+
+		[DllImport("libopenal.so.1")]
+		private static extern void alcRenderSamplesSOFT(IntPtr device, float[] buffer, int samples);
+
 		private static int[] Side(byte[] samples, int side)
 		{
 			return samples.Where((s, i) => (i & 1) == side).Select(s => (int)s).ToArray();
 		}
 
 		[Fact]
-		public void ToneOnChannelAPlaysAtItsPeriodOnTheLeft()
+		public void ToneOnChannelAPlaysAtItsPeriodOnTheLeftAndTheQueueNeverStepsBack()
 		{
 			// period 111: 1773400 / (16 * 111) = 998.5 Hz, 31.247 samples at 31200 Hz
 			byte[] samples = Play(10, 0xFFFD, 0, 0xBFFD, 111, 0xFFFD, 1, 0xBFFD, 0, 0xFFFD, 7, 0xBFFD, 0x3E, 0xFFFD, 8, 0xBFFD, 15);
@@ -50,6 +87,53 @@ namespace Program.Tests
 			Assert.Equal(128 + 63, left.Max());
 			Assert.All(Side(samples, 1), s => Assert.Equal(128, s));
 			Assert.Equal(15, Emulator.cpu.InPort(0xFFFD));
+
+			// Through OpenAL's queue as the audio thread runs it, with the source running dry while
+			// a refill makes its second frame and some silence after: a frame is heard at most once,
+			// in order.
+			Play(0);
+			IntPtr device = alcLoopbackOpenDeviceSOFT(null);
+			ContextHandle context = Alc.CreateContext(device, new[] { 0x1990, 0x1501, 0x1991, 0x1406, 0x1007, 31200, 0 });
+			Alc.MakeContextCurrent(context);
+			AudioDevice audio = new AudioDevice { Source = AL.GenSource() };
+			foreach (int buffer in AL.GenBuffers(4))
+			{
+				AL.BufferData(buffer, ALFormat.Stereo8, Enumerable.Repeat((byte)128, 1248).ToArray(), 1248, 31200);
+				AL.SourceQueueBuffer(audio.Source, buffer);
+			}
+			AL.SourcePlay(audio.Source);
+			List<float> heard = new List<float>();
+			Action render = () =>
+			{
+				float[] chunk = new float[1248];
+				alcRenderSamplesSOFT(device, chunk, 624);
+				heard.AddRange(chunk);
+			};
+			FrameNumbers numbers = new FrameNumbers();
+			numbers.Underrun = () =>
+			{
+				while (AL.GetSourceState(audio.Source) != ALSourceState.Stopped)
+				{
+					render();
+				}
+				render();
+			};
+			numbers.Bytes(new byte[1248]);
+			Emulator.cpu.ay[2] = numbers;
+			render();
+			render();
+			for (int i = 0; i < 8; i++)
+			{
+				audio.UnqueueBuffers();
+				render();
+			}
+			Alc.MakeContextCurrent(ContextHandle.Zero);
+			Alc.DestroyContext(context);
+			Alc.CloseDevice(device);
+			int[] levels = heard.Where((s, i) => (i & 1) == 0).Select(s => (int)Math.Round(s * 128)).ToArray();
+			int[] frames = levels.Where((level, i) => level != 0 && (i == 0 || levels[i - 1] != level)).ToArray();
+			// the second frame, queued after the source stopped, is passed over
+			Assert.Equal(new[] { 1, 3, 4, 5, 6, 7, 8, 9 }, frames);
 		}
 
 		[Fact]

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using App.Core;
 using OpenTK;
 using OpenTK.Audio.OpenAL;
@@ -76,34 +74,21 @@ namespace App.Config
 
 		/// <summary>
 		/// Each buffer OpenAL has played is filled with the next frame and queued again; the frames
-		/// are clocked by the playback.
+		/// are clocked by the playback. A source found stopped has played its whole queue, so every
+		/// buffer gets a new frame and it plays again; a buffer queued on a playing source is never
+		/// queued again without a new frame, so an underrun leaves silence but never steps back.
 		/// </summary>
 		public void UnqueueBuffers()
 		{
-			List<int> filled = new List<int>();
+			bool stopped = AL.GetSourceState(this.Source) == ALSourceState.Stopped;
 			int processed;
 			AL.GetSource(this.Source, ALGetSourcei.BuffersProcessed, out processed);
 			for (int i = 0; i < processed; i++)
 			{
-				int buffer = AL.SourceUnqueueBuffer(this.Source);
-				this.Fill(buffer);
-				filled.Add(buffer);
+				this.Fill(AL.SourceUnqueueBuffer(this.Source));
 			}
-			// An underrun stops the source, and playing it again starts its queue over: the
-			// buffers it finished meanwhile are taken off, the ones filled above go back first and
-			// the others follow with new frames.
-			if (AL.GetSourceState(this.Source) == ALSourceState.Stopped)
+			if (stopped)
 			{
-				AL.GetSource(this.Source, ALGetSourcei.BuffersProcessed, out processed);
-				int[] finished = AL.SourceUnqueueBuffers(this.Source, processed);
-				foreach (int buffer in finished.Where(filled.Contains))
-				{
-					AL.SourceQueueBuffer(this.Source, buffer);
-				}
-				foreach (int buffer in finished.Where(b => !filled.Contains(b)))
-				{
-					this.Fill(buffer);
-				}
 				AL.SourcePlay(this.Source);
 			}
 		}
