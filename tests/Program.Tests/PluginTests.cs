@@ -169,6 +169,24 @@ public class Hooks : iPlugin
 			}
 		}
 
+		/// <summary>
+		/// New files a plug-in makes with Create or Append under a card root with no closing
+		/// separator are listed in the root and in a folder that exists only in the archive.
+		/// </summary>
+		[Fact]
+		public void PluginFilesAreCreatedAndListedInTheirFolders()
+		{
+			string root = AppState.configFileSDCardFileName = Path.Combine(dir, "sd");
+			Directory.CreateDirectory(root);
+			FileStore store = new FileStore(Path.Combine(dir, "store"));
+			string a = Path.Combine(root, "a"), b = Path.Combine(root, "sub", "b");
+			Assert.True(store.Close(store.Open(a, FileMode.Create, FileAccess.Write, FileShare.None)));
+			Assert.True(store.Close(store.Open(a, FileMode.Create, FileAccess.Write, FileShare.None)));
+			Assert.True(store.Close(store.Open(b, FileMode.Append, FileAccess.Write, FileShare.None)));
+			Assert.Equal(new[] { a }, store.GetFiles(root));
+			Assert.Equal(new[] { b }, store.GetFiles(Path.GetDirectoryName(b)));
+		}
+
 		[Fact]
 		public void FilesThatAreNotPluginsAreSkipped()
 		{

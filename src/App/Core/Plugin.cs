@@ -254,6 +254,7 @@ namespace App.Core
 						// Truncate starts an empty 16 KB buffer and marks the entry dirty at once,
 						// before anything is written.
 						case FileMode.Truncate: //Truncate the file
+						case FileMode.Create: //Truncate the file
 							fs = new SeekableBuffer();
 							fs.Data = new byte[16 * 1024];  //Assume a length
 							fs.Name = file.Name;
@@ -314,6 +315,8 @@ namespace App.Core
 							break;
 						case FileMode.CreateNew: //Create the file as it doesn't exist yet
 						case FileMode.Truncate: //Create the file as it doesn't exist yet
+						case FileMode.Create: //Create the file as it doesn't exist yet
+						case FileMode.Append: //Create the file as it doesn't exist yet
 							file = new FileEntry(path, 0);
 							fs = new SeekableBuffer();
 							fs.Data = new byte[16 * 1024];  //Assume a length
@@ -326,8 +329,7 @@ namespace App.Core
 							break;
 					}
 				}
-				// Any mode not handled above leaves fs null, yet the handle is still stored and
-				// returned.
+				// Every mode is handled above, so the stored handle always has a buffer.
 				phandles[h] = fs;
 				return h;
 			}
@@ -457,8 +459,9 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Trailing separators are removed from both paths so the relative directory matches what
-		/// Path.GetDirectoryName returns for entry names.
+		/// Trailing separators are removed from both paths, and leading ones from both sides of the
+		/// compare, so the relative directory matches what Path.GetDirectoryName returns for entry
+		/// names whether or not the root ends with a separator.
 		/// </summary>
 		public string[] GetFiles(string path)
 		{
@@ -481,14 +484,15 @@ namespace App.Core
 			{
 				var ff = entry as FileEntry;
 				string d = Path.GetDirectoryName(ff.Name);
-				if (d == f)
+				if (d.TrimStart(Path.DirectorySeparatorChar) == f.TrimStart(Path.DirectorySeparatorChar))
 				{
-					ret.Add(Path.Combine(appPath, ff.Name));
+					ret.Add(Path.Combine(path, Path.GetFileName(ff.Name)));
 				}
 			}
 
 			//then find files in the hard disk
-			ret.AddRange(Directory.GetFiles(path));
+			if (Directory.Exists(path))
+				ret.AddRange(Directory.GetFiles(path));
 
 			return ret.ToArray();
 		}
