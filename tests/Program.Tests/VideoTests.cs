@@ -217,6 +217,10 @@ namespace Program.Tests
 			try
 			{
 				Assert.Equal(direct, Frames(2));
+				VideoMemory.StopRenderThread();
+				VideoMemory.StartRenderThread();
+				Assert.False(VideoMemory.RenderThread.Join(200));
+				Assert.Equal(direct, Frames(2));
 			}
 			finally
 			{

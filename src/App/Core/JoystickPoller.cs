@@ -88,7 +88,7 @@ namespace App.Core
                             // Initialize joystick
                             caps[i] = Joystick.GetCapabilities(i);
                             // Call events
-                            joystickAdded(i, caps[i]);
+                            joystickAdded?.Invoke(i, caps[i]);
                             // Replace player 1 with the first
                             // joystick if player 1 is not registered
                             if (caps[i].ButtonCount > 0)
@@ -123,7 +123,7 @@ namespace App.Core
                             }
 
                             // Call events
-                            joystickRemoved(i);
+                            joystickRemoved?.Invoke(i);
                         }
                     }
                     // The stored state is what ReadDirections later reads, so directions only

@@ -1266,7 +1266,7 @@ namespace App.Core
 				{
 					failedTable = 6;
 				}
-				if (failedTable > 0)
+				if (failedTable >= 0)
 				{
 					int marker = 12;
 				}
@@ -1324,6 +1324,7 @@ namespace App.Core
 				return;
 			}
 			Logger.WriteLine(StringDecryptor.PS(), new object[0]);
+			Interlocked.Exchange(ref StopSignal, 0L);
 			RenderThread = new Thread(new ThreadStart(RenderLoop));
 			RenderThread.Start();
 		}
