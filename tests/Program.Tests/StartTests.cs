@@ -100,5 +100,33 @@ namespace Program.Tests
 			Buffer.BlockCopy(File.ReadAllBytes(Decoding.StringDecryptor.SettingsFileName()), 0, layout, 0, 24);
 			Assert.Equal(new[] { 2, 960, 768 }, new[] { layout[0], layout[4], layout[5] });
 		}
+
+		[Fact]
+		public void APortCommandArgumentReachesItsPort()
+		{
+			Machine.Fresh();
+			EmulatorHost.ParseArguments(new[] { Decoding.StringDecryptor.Text78() + "3cmd" });
+			Assert.Equal("cmd", AppState.Plugin1[3]);
+		}
+
+		[Fact]
+		public void AFailedDownloadAndALongerTrustedFileAreNoMatch()
+		{
+			string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Assert.False(EmulatorHost.DownloadFile(new Uri(missing).AbsoluteUri, missing + "_"));
+
+			string trusted = Path.GetFullPath(Decoding.StringDecryptor.Text111() + "trusted.bin");
+			File.WriteAllBytes(missing, new byte[] { 1, 2 });
+			File.WriteAllBytes(trusted, new byte[] { 1, 2, 3 });
+			try
+			{
+				Assert.False(EmulatorHost.VerifyFileMatches(missing, "trusted.bin", false));
+			}
+			finally
+			{
+				File.Delete(missing);
+				File.Delete(trusted);
+			}
+		}
 	}
 }

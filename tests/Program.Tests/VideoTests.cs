@@ -1,5 +1,9 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
+using App.Config;
 using App.Core;
 using Xunit;
 
@@ -226,6 +230,27 @@ namespace Program.Tests
 			{
 				VideoMemory.StopRenderThread();
 				VideoMemory.ThreadEnabled = false;
+			}
+		}
+
+		[Fact]
+		public void AnIndexedImageFileReadsAsItsColours()
+		{
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bmp");
+			using (Bitmap image = new Bitmap(5, 1, PixelFormat.Format8bppIndexed))
+			{
+				ColorPalette palette = image.Palette;
+				palette.Entries[0] = Color.Red;
+				image.Palette = palette;
+				image.Save(file, ImageFormat.Bmp);
+			}
+			try
+			{
+				Assert.Equal(Enumerable.Repeat(0xFFFF0000u, 5), new PixelGrid(file).Pixels);
+			}
+			finally
+			{
+				File.Delete(file);
 			}
 		}
 	}

@@ -32,6 +32,8 @@ namespace App.Config
 
 			if (!result)
 			{
+				Alc.DestroyContext(this.Context);
+				Alc.CloseDevice(this.Device);
 				return false;
 			}
 

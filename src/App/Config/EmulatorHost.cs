@@ -383,7 +383,7 @@ namespace App.Config
                 {
                     VideoMemory.ThreadEnabled = true;
                 }
-                else if (Arg == StringDecryptor.Text78())
+                else if (Arg.StartsWith(StringDecryptor.Text78()))
                 {
                     var chr = Arg[4];
                     if ((chr >= '0') && (chr <= '9'))
@@ -399,6 +399,10 @@ namespace App.Config
                 }
                 else if ((!Arg.StartsWith(StringDecryptor.Text82())) && (!Arg.StartsWith(StringDecryptor.Text83())))
                 {
+                    if (AppState.configQueued != StringDecryptor.Text69())
+                    {
+                        AppState.configQueued += " ";
+                    }
                     AppState.configQueued += Arg;
                 }
             }
@@ -666,7 +670,7 @@ namespace App.Config
 
                 if (AppState.mainWindow.exit())
                 {
-                    return;
+                    break;
                 }
 
                 if (AppState.exit)
@@ -681,7 +685,7 @@ namespace App.Config
                     als.UnqueueBuffers();
                 }
 
-                FrameCounter += position;
+                Interlocked.Add(ref FrameCounter, position);
             }
             Interlocked.Decrement(ref ActiveThreads);
         }
@@ -850,7 +854,8 @@ namespace App.Config
                 client.Headers.Add(StringDecryptor.Text95(), StringDecryptor.Text96());
             }
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
-            client.DownloadFileCompleted += (sender, e) => downloadProgress = 100;
+            var failed = false;
+            client.DownloadFileCompleted += (sender, e) => { failed = e.Error != null || e.Cancelled; downloadProgress = 100; };
             client.DownloadFileAsync(new Uri(_githubLatestURL), _tempfile);
 
             // Block whilst the download is in progress
@@ -860,7 +865,7 @@ namespace App.Config
             }
             client.Dispose();
 
-            return true;
+            return !failed;
         }
         private static volatile float downloadProgress = 0;
         private static void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -927,6 +932,10 @@ namespace App.Config
                 var trustedFileToCompareAgainst = Path.GetFullPath(StringDecryptor.Text111() + _otherFile);
 
                 var x = File.ReadAllBytes(trustedFileToCompareAgainst);
+                if (originalFile.Length != x.Length)
+                {
+                    return false;
+                }
 
                 for (var i=0;i< originalFile.Length;i++)
                 {
@@ -1397,7 +1406,7 @@ namespace App.Config
                         var window = AppState.mainWindow.nativeHandle();
                         window.Title = StringDecryptor.Text135() + (FrameCounter / 2).ToString();
                     }
-                    FrameCounter = 0;
+                    Interlocked.Exchange(ref FrameCounter, 0);
                 }
                 AppState.mainWindow.nativeHandle().ProcessEvents(false);
             }
@@ -1426,6 +1435,7 @@ namespace App.Config
 
             if (Emulator.audio != null && AppState.soundEnabled && !Emulator.audio.IsReleased())
             {
+                AudioThread.Join();
                 Emulator.audio.Release();
             }
         }

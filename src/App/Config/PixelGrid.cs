@@ -49,7 +49,7 @@ namespace App.Config
 			this.Pixels = new uint[bitmap.Width * bitmap.Height];
 			this.Width = bitmap.Width;
 			this.Height = bitmap.Height;
-			BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
+			BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadOnly, bitmap.PixelFormat == PixelFormat.Format24bppRgb ? PixelFormat.Format24bppRgb : PixelFormat.Format32bppArgb);
 			byte* ptr = (byte*)(void*)bitmapData.Scan0;
 			int index = 0;
 
@@ -71,7 +71,7 @@ namespace App.Config
 					}
 					else
 					{
-						// Any format other than 24-bit is read as four bytes per pixel.
+						// Any format other than 24-bit is locked and read as 32-bit ARGB.
 						offset += j * 4;
 						pixel = ((uint)ptr[offset] + ((uint)ptr[offset + 1] << 8) + ((uint)ptr[offset + 2] << 16) + ((uint)ptr[offset + 3] << 24));
 					}
@@ -81,6 +81,7 @@ namespace App.Config
 			}
 
 			bitmap.UnlockBits(bitmapData);
+			bitmap.Dispose();
 		}
 
 		public override string ToString()

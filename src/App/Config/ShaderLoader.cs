@@ -132,14 +132,14 @@ namespace App.Config
                 ActiveAttribType activeAttribType;
                 int size;
                 string attributeName = OpenTK.Graphics.OpenGL.GL.GetActiveAttrib(program, i, out size, out activeAttribType);
-                shaderProgram.AddAttribute(attributeName, i, size, activeAttribType);
+                shaderProgram.AddAttribute(attributeName, size, i, activeAttribType);
             }
             for (int j = 0; j < uniformCount; j++)
             {
                 ActiveUniformType activeUniformType;
                 int size;
                 string uniformName = OpenTK.Graphics.OpenGL.GL.GetActiveUniform(program, j, out size, out activeUniformType);
-                shaderProgram.AddUniform(uniformName, j, size, activeUniformType);
+                shaderProgram.AddUniform(uniformName, size, j, activeUniformType);
             }
             // After a successful link the shaders are detached and deleted; the program keeps
             // working without them.
