@@ -135,6 +135,32 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public unsafe void TheSourceListingMarksEachBreakpointLine()
+		{
+			Start(true);
+			// Lines 2, 3 and 5 hold 8000, 8002 and 8008; line 4 has no address
+			Emulator.breakpointtext = new System.Collections.Generic.List<string[]> { new[] { "", "ld a,1", "call 8020", "", "ld b,2" } };
+			Emulator.asmLabelsLines = new System.Collections.Generic.Dictionary<uint, int> { { 2, 0x8000 }, { 3, 0x8002 }, { 5, 0x8008 } };
+			Emulator.asmLines[0x8000] = new Slot { address = 0x8000, line = 2 };
+			Emulator.physicalBreakpoints[0x8002] = Emulator.physicalBreakpoints[0x8008] = 1;
+			Emulator.sourceMode = true;
+			try
+			{
+				Frame();
+				Assert.True(Emulator.IsDebug);
+				Assert.Equal(0xFFB60000u, VideoMemory.SpriteData[(8 + 16 + 8) * 960 + 600]);
+				Assert.NotEqual(0xFFB60000u, VideoMemory.SpriteData[(8 + 32 + 8) * 960 + 600]);
+				Assert.Equal(0xFFB60000u, VideoMemory.SpriteData[(8 + 48 + 8) * 960 + 600]);
+			}
+			finally
+			{
+				Emulator.sourceMode = false;
+				Emulator.asmLines[0x8000] = null;
+				Emulator.physicalBreakpoints[0x8002] = Emulator.physicalBreakpoints[0x8008] = 0;
+			}
+		}
+
+		[Fact]
 		public void DisassemblesPlainPrefixedAndNextInstructions()
 		{
 			Start();
@@ -175,7 +201,11 @@ namespace Program.Tests
 		public void TheCommandLineSetsBreakpointsViewsRegistersAndMacros()
 		{
 			Z80 cpu = Start();
-			Emulator.command_line = "BP 8005; BPW $C000 ;m 4000;HL=1234;a 7f;PC 800A;G 0x8020";
+			// A character typed after the cursor moved left goes in at the cursor
+			Emulator.command_line = "BP 805; BPW $C000 ;m 4000;HL=1234;a 7f;PC 800A;G 0x8020";
+			Emulator.command_pos = 6;
+			Emulator.engine.HandleKeyInput(Key.Left, ' ');
+			Emulator.engine.HandleKeyInput(Key.Number0, '0');
 			Emulator.engine.HandleKeyInput(Key.Enter, '\r');
 			Assert.Equal("", Emulator.command_line);
 			Assert.Equal(1, Emulator.breakpoints[0x8005]);

@@ -765,9 +765,8 @@ namespace App.Config
             }
             else
             {
-                // Typed characters are always appended at the end, while the cursor position just
-                // moves forward by one.
-                Host.command_line += keyChar.ToString();
+                // A typed character goes in at the cursor, which moves on past it.
+                Host.command_line = Host.command_line.Insert(Host.command_pos, keyChar.ToString());
                 Host.command_pos++;
             }
         }
@@ -895,7 +894,7 @@ namespace App.Config
                 VideoMemory.Extra20 = dumpX;
                 VideoMemory.Extra20Shadow = dumpY;
                 VideoMemory.Extra21 = dumpRight - dumpX;
-                VideoMemory.Extra21Shadow = commandY - 2 - dumpX;
+                VideoMemory.Extra21Shadow = commandY - 2 - dumpY;
                 DrawFrame(dumpX, dumpY, dumpRight, commandY - 2, frameColour);
 
                 // Code listing
@@ -1025,7 +1024,7 @@ namespace App.Config
             FillRect(left, top, right, bottom, 0xFF182863);
             DrawFrame(left + 1, top + 1, right - 1, bottom - 1, 0xFFFFFFFF);
 
-            int innerWidth = right - left;
+            int innerWidth = right - left - GlyphWidth * 2;
             left += GlyphWidth;
             top += GlyphWidth;
             foreach (string line in lines)
@@ -1586,11 +1585,11 @@ namespace App.Config
                 }
                 if ((token == StringDecryptor.Text278() && next == 'x') || next == 'X')
                 {
-                    pos++;
+                    token = token + line[pos++].ToString();
                 }
                 while (pos < line.Length)
                 {
-                    if (line[pos] >= '0' && line[pos] >= '9')
+                    if (line[pos] >= '0' && line[pos] <= '9')
                     {
                         token = token + line[pos].ToString();
                     }
@@ -1733,11 +1732,12 @@ namespace App.Config
             {
                 currentSourceLines = lines;
                 Host.viewTop = lineIndex - 1;
+                sourceTopLine = lineIndex;
                 currentSourceFile = slot.file;
             }
             else
             {
-                lineIndex = Host.viewTop;
+                lineIndex = sourceTopLine;
             }
 
             while (row < rows)
@@ -1755,6 +1755,7 @@ namespace App.Config
                         Host.viewTop = lineAddress;
                     }
                     address = lineAddress;
+                    physical = lineAddress;
                 }
                 else
                 {
