@@ -415,8 +415,8 @@ namespace Devices
         /// A block write runs in three phases. The tick call stores the target sector and queues FF
         /// FF 00. Reading those out ends in p.A, which the tail of this method turns back into p.f
         /// with readPointer at 0, so SessionChannel keeps forwarding host bytes. Received bytes
-        /// then fill data. Once the sector is written, blockWritten routes reads to the 05 FF FF FE
-        /// reply, whose last byte ends the exchange.
+        /// then fill data. Once the sector is written, blockWritten routes reads to the 05 (0D on a
+        /// failed seek) FF FF FE reply, whose last byte ends the exchange.
         /// </summary>
         public byte ExchangeWriteBlock(PacketHeader e, bool tick, bool write, byte dat)
         {
@@ -464,6 +464,7 @@ namespace Devices
                     readPointer++;
                     if (readPointer >= sectorSize + 3)
                     {
+                        bool seekFailed = false;
                         try
                         {
                             fs.Seek(receivedPointer * (long)sectorSize, SeekOrigin.Begin);
@@ -471,11 +472,13 @@ namespace Devices
                         catch (Exception ee)
                         {
                             Console.WriteLine(StringDecryptor.QQ() + ee.Message);
+                            seekFailed = true;
                         }
 
                         // Flushing before queuing the reply puts the sector in the file before the
-                        // host sees 0x05. A read-only card takes the block and drops it.
-                        if (!Emulator.sdCardReadOnly)
+                        // host sees 0x05. A read-only card takes the block and drops it; a failed
+                        // seek writes nothing and answers 0x0D, the write error token.
+                        if (!Emulator.sdCardReadOnly && !seekFailed)
                         {
                             fs.Write(data, 0, sectorSize);
                             fs.Flush();
@@ -483,7 +486,7 @@ namespace Devices
                         // ResetResponse also zeroes readPointer, which ends its use as a byte
                         // counter.
                         ResetResponse();
-                        Respond(0x05);
+                        Respond(seekFailed ? (byte)0x0D : (byte)0x05);
                         Respond(0xff);
                         Respond(0xff);
                         Respond(0xfe);

@@ -207,7 +207,7 @@ namespace Devices
                 MachineState.MouseMiddle = 0;
             }
             // Clears only the released button's bit; other held buttons stay set.
-            int mask = ~(int)e.Button;
+            int mask = ~(1 << (int)e.Button);
             this.SetMouseButtons(this.GetMouseButtons() & mask);
         }
 
@@ -230,9 +230,8 @@ namespace Devices
             {
                 MachineState.MouseMiddle = 1;
             }
-            // The mask bit is the button's enum value, not 1 << value, so it stays consistent with
-            // the mask in HandleMouseUp.
-            this.SetMouseButtons(this.GetMouseButtons() | (int)e.Button);
+            // The mask bit is 1 << the button's enum value, the same as the mask in HandleMouseUp.
+            this.SetMouseButtons(this.GetMouseButtons() | 1 << (int)e.Button);
         }
 
         protected override void OnRenderFrame(FrameEventArgs e)
@@ -276,10 +275,9 @@ namespace Devices
         {
             base.OnResize(e);
             GL.Viewport(base.ClientRectangle.X, base.ClientRectangle.Y, base.ClientRectangle.Width, base.ClientRectangle.Height);
-            // This uses the cached Width and Height, which still hold the old size until the lines
-            // below run. A zero height, such as a minimised window, makes the aspect ratio
-            // infinite or NaN.
-            Matrix4 perspectiveMatrix = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)Width / Height, 1f, 64f);
+            // This uses the new client size; a zero height, such as a minimised window, makes the
+            // aspect ratio infinite or NaN.
+            Matrix4 perspectiveMatrix = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)base.ClientRectangle.Width / base.ClientRectangle.Height, 1f, 64f);
             GL.MatrixMode(MatrixMode.Projection);
             GL.LoadMatrix(ref perspectiveMatrix);
             this.ClientWidth = base.ClientRectangle.Width;
@@ -540,6 +538,11 @@ namespace Devices
                 case Key.Minus:
                     {
                         c = ((!shift) ? '-' : '_');
+                        break;
+                    }
+                case Key.Plus:
+                    {
+                        c = ((!shift) ? '=' : '+');
                         break;
                     }
                 case Key.KeypadSubtract:

@@ -92,6 +92,9 @@ namespace Program.Tests
 			Assert.Equal(0xFE, In(0xDFFE));
 			Assert.Equal(0xFF, In(0xFEFE));
 			Press(Key.Number2, false, true);
+			Press(Key.Plus, true, true);
+			Assert.Equal(0xFB, In(0xBFFE));
+			Press(Key.Plus, false, true);
 			Press(Key.ShiftLeft, false);
 
 			// the Next's extra keys: cursor up is CAPS SHIFT + 7, backspace CAPS SHIFT + 0

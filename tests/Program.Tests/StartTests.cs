@@ -17,6 +17,17 @@ namespace Program.Tests
 		public int WindowHeight() { return AppState.mainWindow.ClientHeight(); }
 		public int ProgramCounter() { return Emulator.cpu.PC; }
 		public void Close() { ((Devices.MainWindow)AppState.mainWindow.nativeHandle()).Close(); }
+
+		/// <summary>
+		/// The window's mouse button mask after the window raises a left button press.
+		/// </summary>
+		public int LeftPress()
+		{
+			Devices.MainWindow window = (Devices.MainWindow)AppState.mainWindow.nativeHandle();
+			typeof(OpenTK.NativeWindow).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(window, new object[] { new OpenTK.Input.MouseButtonEventArgs(0, 0, OpenTK.Input.MouseButton.Left, true) });
+			return window.GetMouseButtons();
+		}
 	}
 
 	/// <summary>
@@ -93,6 +104,7 @@ namespace Program.Tests
 			int pc = probe.ProgramCounter();
 			Thread.Sleep(200);
 			Assert.NotEqual(pc, probe.ProgramCounter());
+			Assert.Equal(1, probe.LeftPress());
 			Assert.True(started.Close(), "Main did not return");
 			Assert.Null(started.Failure);
 			Assert.Equal(0, started.Result);
