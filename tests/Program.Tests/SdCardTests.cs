@@ -269,18 +269,24 @@ namespace Program.Tests
 		}
 
 		/// <summary>
-		/// A card named by a host folder is the FAT volume built from it: DiscUtils reads the
-		/// folder's files from the built image, and the SPI ports serve that volume's sectors.
+		/// A card named by a host folder (here a relative one) is the FAT volume built from it:
+		/// DiscUtils reads the folder's files from the built image, and the SPI ports serve that
+		/// volume's sectors.
 		/// </summary>
 		[Fact]
 		public void HostFolderCardIsTheFatVolumeBuiltFromIt()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			string folder = Path.GetRandomFileName();
 			string image = Path.GetTempFileName();
 			Directory.CreateDirectory(Path.Combine(folder, "Dir"));
 			File.WriteAllBytes(Path.Combine(folder, "top.bin"), Contents);
 			byte[] big = Enumerable.Range(0, 70000).Select(i => (byte)(i / 3)).ToArray();
 			File.WriteAllBytes(Path.Combine(folder, "Dir", "big.dat"), big);
+			// More entries than one directory cluster holds.
+			for (int i = 0; i < 1030; i++)
+			{
+				File.WriteAllBytes(Path.Combine(folder, "Dir", i + ".e"), new byte[0]);
+			}
 			try
 			{
 				new FatFormatter().WriteImage(folder, image);
@@ -291,6 +297,7 @@ namespace Program.Tests
 					Assert.Equal(new[] { "TOP.BIN" }, fat.GetFiles("").Select(Path.GetFileName));
 					Assert.Equal(Contents, new BinaryReader(fat.OpenFile("TOP.BIN", FileMode.Open)).ReadBytes(99999));
 					Assert.Equal(big, new BinaryReader(fat.OpenFile("DIR\\BIG.DAT", FileMode.Open)).ReadBytes(99999));
+					Assert.Equal(1031, fat.GetFiles("DIR").Count());
 				}
 
 				Machine.Fresh();

@@ -89,7 +89,7 @@ namespace App.Core
             byte[] data = nsd.Payload;
             int s = nsd.Length;
             // These fill the first two 32-bit FAT entries, which are reserved.
-            data[s] = 0xF0;
+            data[s] = 0xF8;
             data[s + 1] = 0xff;
             data[s + 2] = 0xff;
             data[s + 3] = 0x0f;
@@ -260,7 +260,7 @@ namespace App.Core
             foreach (string f in files1)
             {
                 FileEntry rd = new FileEntry(f, fattribute.subdirectory);
-                rd.files = AddFilesToDir(Path.Combine(dir, f));
+                rd.files = AddFilesToDir(f);
                 nf.Add(rd);
                 totalDirs++;
             }
@@ -279,7 +279,8 @@ namespace App.Core
 
         /// <summary>
         /// A directory sector holds 512 / 32 = 16 entries. A slot counts as free while its first
-        /// byte is 0; a full sector moves the search on to the next sector of the cluster.
+        /// byte is 0; a full sector moves the search on to the next sector of the cluster, and a
+        /// full cluster to the directory's next cluster.
         /// </summary>
         Frame CreateSubDir(Frame s, out int index)
         {
@@ -300,6 +301,20 @@ namespace App.Core
                     }
                 }
                 si++;
+                // A full cluster goes on in the directory's next cluster, one chained on here when
+                // the FAT ends the chain.
+                if ((si - sectorListM[0].Kind - sectorListM.Count) % ClusterSectors == 0)
+                {
+                    int c = ClusterOf(ns);
+                    Frame fat = sectorListM[c / 128];
+                    int next = BitConverter.ToInt32(fat.Payload, fat.Length + c % 128 * 4);
+                    if (next == -1)
+                    {
+                        next = ClusterOf(AllocateCluster());
+                        AddBootSectorToFat(c, next);
+                    }
+                    si = sectorListM[0].Kind + sectorListM.Count + (next - 2) * ClusterSectors;
+                }
             }
         }
 
