@@ -194,8 +194,20 @@ public class Hooks : iPlugin
 			Compile("public class NotAPlugin { [Plugin.Function(\"skipped\", \"\", \"\")] public int F() { return 1; } }");
 			PluginManager.LoadDirectory(dir);
 			File.WriteAllBytes(Path.Combine(dir, StringDecryptor.ps()), new byte[8]);
+			Assert.False(new PluginLoader().LoadAssembly(Path.Combine(dir, StringDecryptor.ps())));
 			PluginManager.LoadDirectory(dir);
 			Assert.Null(new PluginHost().Execute("skipped"));
+		}
+
+		/// <summary>
+		/// A plug-in file buffer reads from its start with no Seek, and a string read from a
+		/// stream ends where the stream does.
+		/// </summary>
+		[Fact]
+		public void FileBufferReadsFromItsStartAndStopsAtTheStreamEnd()
+		{
+			Assert.Equal(7, new SeekableBuffer { Data = new byte[] { 7, 8 }, Length = 2 }.ReadByte());
+			Assert.Equal("AB", new SeekableBuffer { BaseStream = new MemoryStream(new byte[] { 65, 66 }), Length = 2 }.ReadString());
 		}
 	}
 }

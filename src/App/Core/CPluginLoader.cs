@@ -87,8 +87,9 @@ namespace App.Core
                         RegisterFunctions(loader.PluginInstance);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Logger.WriteLine(file + ": " + ex.Message);
                     Logger.Flush();
                 }
             }

@@ -97,7 +97,9 @@ namespace App.Core
             byte[] raw_assembly = File.ReadAllBytes(fileName);
 
             //PE header allows us to look at the .Net meta data in the byte[] containing the dll
-            int offset = BitConverter.ToInt32(raw_assembly, 0x3c);
+            int offset = raw_assembly.Length < 0x40 ? -1 : BitConverter.ToInt32(raw_assembly, 0x3c);
+            if (offset < 0 || offset > raw_assembly.Length - 4)
+                return false;
 
             int magic = BitConverter.ToInt32(raw_assembly, offset);
             if (magic != 0x00004550)

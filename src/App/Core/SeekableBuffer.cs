@@ -22,7 +22,7 @@ namespace App.Core
 		public SeekableBuffer()
 		{
 			Name = string.Empty;
-			Position = -1L;
+			Position = 0L;
 			Length = 0L;
 		}
 
@@ -98,8 +98,8 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Reads up to a 0 byte or Length, mapping each byte to the char of the same value. The 0
-		/// is consumed, not returned.
+		/// Reads up to a 0 byte, Length or the end of the stream, mapping each byte to the char of
+		/// the same value. The 0 is consumed, not returned.
 		/// </summary>
 		public string ReadString()
 		{
@@ -107,7 +107,10 @@ namespace App.Core
 			string text = string.Empty;
 			while (Position < Length)
 			{
-				ReadBytes(bytes, 0, 1);
+				if (ReadBytes(bytes, 0, 1) == 0)
+				{
+					break;
+				}
 				byte c = bytes[0];
 				if (c == 0)
 				{
