@@ -171,7 +171,8 @@ public class Hooks : iPlugin
 
 		/// <summary>
 		/// New files a plug-in makes with Create or Append under a card root with no closing
-		/// separator are listed in the root and in a folder that exists only in the archive.
+		/// separator are listed in the root and in a folder that exists only in the archive; a file
+		/// opened from disk has its length and seeks in it.
 		/// </summary>
 		[Fact]
 		public void PluginFilesAreCreatedAndListedInTheirFolders()
@@ -185,6 +186,12 @@ public class Hooks : iPlugin
 			Assert.True(store.Close(store.Open(b, FileMode.Append, FileAccess.Write, FileShare.None)));
 			Assert.Equal(new[] { a }, store.GetFiles(root));
 			Assert.Equal(new[] { b }, store.GetFiles(Path.GetDirectoryName(b)));
+			string disk = Path.Combine(dir, "disk.bin");
+			File.WriteAllBytes(disk, new byte[] { 1, 2, 3 });
+			int h = store.Open(disk, FileMode.Open, FileAccess.Read, FileShare.Read);
+			Assert.Equal(3, store.GetLength(h));
+			Assert.Equal(2, store.Seek(h, 2, SeekOrigin.Begin));
+			Assert.True(store.Close(h));
 		}
 
 		[Fact]

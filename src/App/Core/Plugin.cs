@@ -281,6 +281,7 @@ namespace App.Core
 								var fsd = File.Open(path, fm, fa, share);
 								fs = new SeekableBuffer();
 								fs.BaseStream = fsd;
+								fs.Length = fsd.Length;
 								fs.Name = path;
 								fs.Tag = null;
 							}
@@ -305,6 +306,7 @@ namespace App.Core
 								var fsd = File.Open(path, fm, fa, share);
 								fs = new SeekableBuffer();
 								fs.BaseStream = fsd;
+								fs.Length = fsd.Length;
 								fs.Name = f;
 								fs.Tag = null;
 							}
