@@ -96,6 +96,9 @@ namespace Program.Tests
 			Assert.Equal(0xFB, In(0xBFFE));
 			Press(Key.Plus, false, true);
 			Press(Key.ShiftLeft, false);
+			Press(Key.Plus, true);
+			Assert.Equal(0xFD, In(0xBFFE));
+			Press(Key.Plus, false);
 
 			// the Next's extra keys: cursor up is CAPS SHIFT + 7, backspace CAPS SHIFT + 0
 			Press(Key.Up, true);

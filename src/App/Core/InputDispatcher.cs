@@ -25,8 +25,8 @@ namespace App.Core
 		/// <summary>
 		/// Characters typed with SYMBOL SHIFT, and the key each goes with.
 		/// </summary>
-		private const string Symbols = "!\"£$%^&*(),<.>/?;:'@#-_+";
-		private const string SymbolKeys = "1px45h6b89nrmtvcoz723j0k";
+		private const string Symbols = "!\"£$%^&*(),<.>/?;:'@#-_+=";
+		private const string SymbolKeys = "1px45h6b89nrmtvcoz723j0kl";
 
 		private const long CapsShift = 1L, SymbolShift = 1L << 36;
 
