@@ -1838,47 +1838,47 @@ namespace Decoding
 			return StringDecryptor.CachedStrings[715] ?? StringDecryptor.DecodeString(715, 6349, 14);
 		}
 
-		public static string PS()
+		public static string RenderThreadStartLog()
 		{
 			return StringDecryptor.CachedStrings[716] ?? StringDecryptor.DecodeString(716, 6363, 20);
 		}
 
-		public static string pS()
+		public static string CurrentDirectoryErrorLog()
 		{
 			return StringDecryptor.CachedStrings[717] ?? StringDecryptor.DecodeString(717, 6383, 30);
 		}
 
-		public static string ps()
+		public static string PluginFilePattern()
 		{
 			return StringDecryptor.CachedStrings[718] ?? StringDecryptor.DecodeString(718, 6413, 10);
 		}
 
-		public static string pA()
+		public static string CtrlPrefix()
 		{
 			return StringDecryptor.CachedStrings[719] ?? StringDecryptor.DecodeString(719, 6423, 2);
 		}
 
-		public static string pa()
+		public static string ShiftPrefix()
 		{
 			return StringDecryptor.CachedStrings[720] ?? StringDecryptor.DecodeString(720, 6425, 2);
 		}
 
-		public static string pB()
+		public static string AltPrefix()
 		{
 			return StringDecryptor.CachedStrings[721] ?? StringDecryptor.DecodeString(721, 6427, 2);
 		}
 
-		public static string pT()
+		public static string VoidTypeName()
 		{
 			return StringDecryptor.CachedStrings[722] ?? StringDecryptor.DecodeString(722, 6429, 4);
 		}
 
-		public static string Qp()
+		public static string ImageOpenErrorMessage()
 		{
 			return StringDecryptor.CachedStrings[723] ?? StringDecryptor.DecodeString(723, 6433, 20);
 		}
 
-		public static string QQ()
+		public static string ImageSeekErrorLog()
 		{
 			return StringDecryptor.CachedStrings[724] ?? StringDecryptor.DecodeString(724, 6453, 20);
 		}

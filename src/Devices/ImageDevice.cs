@@ -150,7 +150,7 @@ namespace Devices
             catch (Exception ee)
             {
                 fs = null;
-                MessageBox.Show(StringDecryptor.Qp() + ee.Message);
+                MessageBox.Show(StringDecryptor.ImageOpenErrorMessage() + ee.Message);
                 // Returning here leaves fs null, which every exchange checks first. In that case
                 // response is never allocated.
                 return;
@@ -471,7 +471,7 @@ namespace Devices
                         }
                         catch (Exception ee)
                         {
-                            Console.WriteLine(StringDecryptor.QQ() + ee.Message);
+                            Console.WriteLine(StringDecryptor.ImageSeekErrorLog() + ee.Message);
                             seekFailed = true;
                         }
 

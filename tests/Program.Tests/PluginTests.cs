@@ -78,7 +78,7 @@ public class Hooks : iPlugin
 				Array.Clear(table, 0, table.Length);
 			}
 			global::D.alb.Clear();
-			File.Delete(Path.Combine(dir, StringDecryptor.ps()));
+			File.Delete(Path.Combine(dir, StringDecryptor.PluginFilePattern()));
 			PluginManager.LoadDirectory(dir);
 			Directory.Delete(dir, true);
 		}
@@ -92,7 +92,7 @@ public class Hooks : iPlugin
 			options.OutputAssembly = Path.Combine(dir, "p" + Guid.NewGuid().ToString("N") + ".dll");
 			CompilerResults result = new CSharpCodeProvider().CompileAssemblyFromSource(options, source);
 			Assert.False(result.Errors.HasErrors, result.Errors.Count > 0 ? result.Errors[0].ToString() : "");
-			string plugin = Path.Combine(folder ?? dir, StringDecryptor.ps());
+			string plugin = Path.Combine(folder ?? dir, StringDecryptor.PluginFilePattern());
 			File.Move(options.OutputAssembly, plugin);
 			return plugin;
 		}
@@ -200,8 +200,8 @@ public class Hooks : iPlugin
 			Machine.Fresh();
 			Compile("public class NotAPlugin { [Plugin.Function(\"skipped\", \"\", \"\")] public int F() { return 1; } }");
 			PluginManager.LoadDirectory(dir);
-			File.WriteAllBytes(Path.Combine(dir, StringDecryptor.ps()), new byte[8]);
-			Assert.False(new PluginLoader().LoadAssembly(Path.Combine(dir, StringDecryptor.ps())));
+			File.WriteAllBytes(Path.Combine(dir, StringDecryptor.PluginFilePattern()), new byte[8]);
+			Assert.False(new PluginLoader().LoadAssembly(Path.Combine(dir, StringDecryptor.PluginFilePattern())));
 			PluginManager.LoadDirectory(dir);
 			Assert.Null(new PluginHost().Execute("skipped"));
 		}

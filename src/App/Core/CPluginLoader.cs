@@ -68,12 +68,12 @@ namespace App.Core
             }
             catch (Exception ex)
             {
-                Logger.WriteLine(StringDecryptor.pS() + ex.Message);
+                Logger.WriteLine(StringDecryptor.CurrentDirectoryErrorLog() + ex.Message);
                 Logger.Flush();
             }
             // Only files matching the search pattern are tried. A file that fails to load, or
             // whose loader reports false, is skipped so the rest can still load.
-            var files = System.IO.Directory.GetFiles(path, StringDecryptor.ps());
+            var files = System.IO.Directory.GetFiles(path, StringDecryptor.PluginFilePattern());
             foreach (var file in files)
             {
                 try
@@ -120,22 +120,22 @@ namespace App.Core
             string ctrl = StringDecryptor.Text69();
             string shift = StringDecryptor.Text69();
             string alt = StringDecryptor.Text69();
-            int index = command.IndexOf(StringDecryptor.pA());
+            int index = command.IndexOf(StringDecryptor.CtrlPrefix());
             if (index >= 0) //ctrl found
             {
-                ctrl = StringDecryptor.pA();
+                ctrl = StringDecryptor.CtrlPrefix();
                 command = command.Remove(index, ctrl.Length);
             }
-            index = command.IndexOf(StringDecryptor.pa());
+            index = command.IndexOf(StringDecryptor.ShiftPrefix());
             if (index >= 0) // shift found
             {
-                shift = StringDecryptor.pa();
+                shift = StringDecryptor.ShiftPrefix();
                 command = command.Remove(index, shift.Length);
             }
-            index = command.IndexOf(StringDecryptor.pB());
+            index = command.IndexOf(StringDecryptor.AltPrefix());
             if (index >= 0) // alt found
             {
-                alt = StringDecryptor.pB();
+                alt = StringDecryptor.AltPrefix();
                 command = command.Remove(index, alt.Length);
             }
 
@@ -355,7 +355,7 @@ namespace App.Core
                 if (entry.Name == name)
                 {
                     // This compares the short type name only, not the full type.
-                    if (entry.Method.ReturnType.Name == StringDecryptor.pT())
+                    if (entry.Method.ReturnType.Name == StringDecryptor.VoidTypeName())
                     {
                         entry.Method.Invoke(entry.Target, args);
                         return null;

@@ -38,7 +38,7 @@ namespace App.Core
 
 		public static void KeyDown(Key key, char character, bool shift, bool ctrl, bool alt, KeySource source)
 		{
-			if (PluginManager.KeyPressed((ctrl ? StringDecryptor.pA() : "") + (shift ? StringDecryptor.pa() : "") + (alt ? StringDecryptor.pB() : "") + key))
+			if (PluginManager.KeyPressed((ctrl ? StringDecryptor.CtrlPrefix() : "") + (shift ? StringDecryptor.ShiftPrefix() : "") + (alt ? StringDecryptor.AltPrefix() : "") + key))
 			{
 				return;
 			}

@@ -1323,7 +1323,7 @@ namespace App.Core
 			{
 				return;
 			}
-			Logger.WriteLine(StringDecryptor.PS(), new object[0]);
+			Logger.WriteLine(StringDecryptor.RenderThreadStartLog(), new object[0]);
 			Interlocked.Exchange(ref StopSignal, 0L);
 			RenderThread = new Thread(new ThreadStart(RenderLoop));
 			RenderThread.Start();
