@@ -1,20 +1,17 @@
-using System.Text;
-using System.Runtime.InteropServices;
 namespace Decoding
 {
-    [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
     internal partial class StringDecryptor
     {
         /// <summary>
         /// Shared block of UTF-8 bytes that every fragment is read from. It must be assigned before
-        /// any TextN method runs, and it must hold at least 3710 bytes, because the last fragment
-        /// (Text355) ends at 3706 + 4. A shorter array makes Encoding.GetString throw
+        /// any accessor runs, and it must reach the end of the last slice (the GetString part's
+        /// static constructor sizes it). A shorter array makes Encoding.GetString throw
         /// ArgumentOutOfRangeException for any fragment that reaches past its end.
         /// </summary>
         internal static byte[] EncodedData;
         /// <summary>
         /// One cache slot per fragment, indexed by the fragment number. It must be assigned before
-        /// first use with at least 356 entries (indices 0 to 355), all starting as null. A null
+        /// first use with one entry per accessor, all starting as null. A null
         /// slot means "not read yet". Any non-null value, including the empty string, is returned
         /// as is and never read again.
         /// </summary>
@@ -805,8 +802,7 @@ namespace Decoding
         public static string Text354() => CachedStrings[354] ?? DecodeString(354, 3676, 30);
 
         /// <summary>
-        /// The last fragment: 3706 + 4 = 3710 bytes. This is the minimum size of EncodedData, and
-        /// 355 is the highest index CachedStrings must hold.
+        /// The last fragment of this part: 3706 + 4 = 3710, where GetString356 starts.
         /// </summary>
         public static string Text355() => CachedStrings[355] ?? DecodeString(355, 3706, 4);
     }
