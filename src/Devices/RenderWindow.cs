@@ -75,13 +75,13 @@ namespace Devices
 
         public void Hide()
         {
-            // Saved layout is six 32-bit ints: format version, the VideoMemory.Extra10 value,
+            // Saved layout is six 32-bit ints: format version, the VideoMemory.ScreenRotation value,
             // window X, window Y, client width, client height; Close reads them back in this same
             // order.
             int[] state = new int[]
             {
                 RenderWindow.SaveFormatVersion,
-                VideoMemory.Extra10,
+                VideoMemory.ScreenRotation,
                 this.window.X,
                 this.window.Y,
                 this.window.ClientWidth,
@@ -115,9 +115,9 @@ namespace Devices
                     return;
                 }
                 int memoryVersion = state[1];
-                // Layouts are also tied to the VideoMemory.Extra10 value they were saved with; a
+                // Layouts are also tied to the VideoMemory.ScreenRotation value they were saved with; a
                 // mismatch discards the saved place and size.
-                if (memoryVersion != VideoMemory.Extra10)
+                if (memoryVersion != VideoMemory.ScreenRotation)
                 {
                     return;
                 }

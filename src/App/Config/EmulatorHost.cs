@@ -79,15 +79,15 @@ namespace App.Config
 
                 if (Arg == StringDecryptor.Text18())
                 {
-                    VideoMemory.Extra10 = 90;
+                    VideoMemory.ScreenRotation = 90;
                 }
                 else if (Arg == StringDecryptor.Text19())
                 {
-                    VideoMemory.Extra10 = 180;
+                    VideoMemory.ScreenRotation = 180;
                 }
                 else if (Arg == StringDecryptor.Text20())
                 {
-                    VideoMemory.Extra10 = 270;
+                    VideoMemory.ScreenRotation = 270;
                 }
                 else if (Arg == StringDecryptor.Text21())
                 {
@@ -1134,7 +1134,7 @@ namespace App.Config
             var height = 256 * AppState.scale;
             var width = 320 * AppState.scale;
 
-            if ((VideoMemory.Extra10 == 90) || (VideoMemory.Extra10 == 270))
+            if ((VideoMemory.ScreenRotation == 90) || (VideoMemory.ScreenRotation == 270))
             {
                 var temp = width;
                 width = height;
@@ -1368,21 +1368,21 @@ namespace App.Config
 
                 if (previousDebug != IntPtr.Zero)
                 {
-                    DrawScaled(ThirdLayer, 1, 2, uint.MaxValue, VideoMemory.Extra10);
-                    DrawScaled(MainLayer, 1, 2, 2164260863, VideoMemory.Extra10);
+                    DrawScaled(ThirdLayer, 1, 2, uint.MaxValue, VideoMemory.ScreenRotation);
+                    DrawScaled(MainLayer, 1, 2, 2164260863, VideoMemory.ScreenRotation);
                     previousDebug = IntPtr.Zero;
                 }
                 else if (previousScreen != IntPtr.Zero)
                 {
-                    DrawScaled(MainLayer, 1, 2, uint.MaxValue, VideoMemory.Extra10);
-                    DrawScaled(SecondLayer, 1, 2, 2164260863, VideoMemory.Extra10);
+                    DrawScaled(MainLayer, 1, 2, uint.MaxValue, VideoMemory.ScreenRotation);
+                    DrawScaled(SecondLayer, 1, 2, 2164260863, VideoMemory.ScreenRotation);
 
                     ThirdLayer.Seek(previousScreen);
                     previousDebug = previousScreen;
                 }
                 else
                 {
-                    DrawScaled(MainLayer, 1, 2, uint.MaxValue, VideoMemory.Extra10);
+                    DrawScaled(MainLayer, 1, 2, uint.MaxValue, VideoMemory.ScreenRotation);
                 }
 
                 if ((AppState.UISteamProfile) && (!AppState.UISteamProfileDisableImage) && (AppState.overlayMode == 0) )
@@ -1392,7 +1392,7 @@ namespace App.Config
                         VideoMemory.ActiveOptions.Seek(previousOverlay);
                     }
 
-                    DrawScaled(VideoMemory.ActiveOptions, 1, 1, uint.MaxValue, VideoMemory.Extra10);
+                    DrawScaled(VideoMemory.ActiveOptions, 1, 1, uint.MaxValue, VideoMemory.ScreenRotation);
                 }
                 AppState.mainWindow.Refresh();
                 AppState.mainWindow.flushTextures();

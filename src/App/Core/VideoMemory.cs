@@ -301,7 +301,7 @@ namespace App.Core
 
 		public static int Extra9 = 0;
 
-		public static int Extra10 = 0;
+		public static int ScreenRotation = 0;
 
 		public static DateTime StartTime = DateTime.Now;
 
