@@ -787,126 +787,126 @@ namespace App.Config
             int width = VideoMemory.ActiveOptions.FrameCount();
             int height = VideoMemory.ActiveOptions.FrameIndex();
 
-            VideoMemory.ViewHeight = 330;
-            VideoMemory.SpriteX = 82;
-            VideoMemory.SpriteY = 161;
-            VideoMemory.Sprite0Count = 3;
-            VideoMemory.WindowW = 243;
-            VideoMemory.WindowH = 121;
-            VideoMemory.LayerIndex = 3;
-            VideoMemory.WindowW2 = 243;
-            VideoMemory.Sprite1Count = 38;
-            VideoMemory.SpriteW = 126;
-            VideoMemory.Sprite2Y = 327;
-            VideoMemory.Sprite2H = 184;
-            VideoMemory.Sprite2X = 166;
-            VideoMemory.Sprite3Y = 327;
-            VideoMemory.Sprite3H = 69;
+            VideoMemory.RightColumnWidth = 330;
+            VideoMemory.StackPanelWidth = 82;
+            VideoMemory.StackPanelHeight = 161;
+            VideoMemory.StackPanelTop = 3;
+            VideoMemory.RegistersPanelWidth = 243;
+            VideoMemory.RegistersPanelHeight = 121;
+            VideoMemory.RegistersPanelTop = 3;
+            VideoMemory.FlagsPanelWidth = 243;
+            VideoMemory.FlagsPanelHeight = 38;
+            VideoMemory.FlagsPanelTop = 126;
+            VideoMemory.SystemPanelWidth = 327;
+            VideoMemory.SystemPanelHeight = 184;
+            VideoMemory.SystemPanelTop = 166;
+            VideoMemory.PairsPanelWidth = 327;
+            VideoMemory.PairsPanelHeight = 69;
             VideoMemory.Sprite4W = 416;
-            VideoMemory.Sprite5Y = 327;
-            VideoMemory.Sprite5H = 262;
+            VideoMemory.ScreenPanelWidth = 327;
+            VideoMemory.ScreenPanelHeight = 262;
             VideoMemory.Sprite5X = 345;
-            VideoMemory.Extra18Scale = 29;
-            VideoMemory.Extra19 = 3;
-            VideoMemory.Extra19Scale = 32;
-            VideoMemory.Extra22 = 3;
-            VideoMemory.Extra22Scale = 194;
-            VideoMemory.Extra25 = 3;
-            VideoMemory.Extra25Shadow = 3;
+            VideoMemory.CommandPanelHeight = 29;
+            VideoMemory.CommandPanelMargin = 3;
+            VideoMemory.CommandPanelFromBottom = 32;
+            VideoMemory.DumpPanelLeft = 3;
+            VideoMemory.DumpPanelFromBottom = 194;
+            VideoMemory.CodePanelMargin = 3;
+            VideoMemory.CodePanelTop = 3;
 
             // When the screen width is known, panels are placed from the right edge using the
             // sizes above. Otherwise a fixed layout for a 960-wide screen is drawn.
             if (width != -1)
             {
                 // Stack
-                int stackX = width - VideoMemory.ViewHeight;
-                int stackY = VideoMemory.Sprite0Count;
-                VideoMemory.OriginX = stackX;
-                VideoMemory.OriginXShadow = stackY;
-                DrawFrame(stackX, stackY, stackX + VideoMemory.SpriteX, stackY + VideoMemory.SpriteY, frameColour);
+                int stackX = width - VideoMemory.RightColumnWidth;
+                int stackY = VideoMemory.StackPanelTop;
+                VideoMemory.StackPanelX = stackX;
+                VideoMemory.StackPanelY = stackY;
+                DrawFrame(stackX, stackY, stackX + VideoMemory.StackPanelWidth, stackY + VideoMemory.StackPanelHeight, frameColour);
                 DrawLabel(stackX, stackY, headerLabels[0]);
 
                 // Registers
-                int regsX = stackX + VideoMemory.SpriteX + 2;
-                int regsY = VideoMemory.LayerIndex;
-                VideoMemory.SpareCounter = regsX;
-                VideoMemory.OriginY = regsY;
-                DrawFrame(regsX, regsY, regsX + VideoMemory.WindowW, regsY + VideoMemory.WindowH, frameColour);
+                int regsX = stackX + VideoMemory.StackPanelWidth + 2;
+                int regsY = VideoMemory.RegistersPanelTop;
+                VideoMemory.RegistersPanelX = regsX;
+                VideoMemory.RegistersPanelY = regsY;
+                DrawFrame(regsX, regsY, regsX + VideoMemory.RegistersPanelWidth, regsY + VideoMemory.RegistersPanelHeight, frameColour);
                 DrawLabel(regsX, regsY, headerLabels[1]);
 
                 // Flags
-                int flagsX = stackX + VideoMemory.SpriteX + 2;
-                int flagsY = VideoMemory.SpriteW;
-                VideoMemory.Layer2 = flagsX;
-                VideoMemory.Layer2Shadow = flagsY;
-                DrawFrame(flagsX, flagsY, flagsX + VideoMemory.WindowW2, flagsY + VideoMemory.Sprite1Count, frameColour);
+                int flagsX = stackX + VideoMemory.StackPanelWidth + 2;
+                int flagsY = VideoMemory.FlagsPanelTop;
+                VideoMemory.FlagsPanelX = flagsX;
+                VideoMemory.FlagsPanelY = flagsY;
+                DrawFrame(flagsX, flagsY, flagsX + VideoMemory.FlagsPanelWidth, flagsY + VideoMemory.FlagsPanelHeight, frameColour);
                 DrawLabel(flagsX, flagsY, headerLabels[2]);
 
                 // System state
-                int systemX = width - VideoMemory.ViewHeight;
-                int systemY = VideoMemory.Sprite2X;
-                VideoMemory.SpriteWShadow = systemX;
-                VideoMemory.Spare2 = systemY;
-                DrawFrame(systemX, systemY, systemX + VideoMemory.Sprite2Y, systemY + VideoMemory.Sprite2H, frameColour);
+                int systemX = width - VideoMemory.RightColumnWidth;
+                int systemY = VideoMemory.SystemPanelTop;
+                VideoMemory.SystemPanelX = systemX;
+                VideoMemory.SystemPanelY = systemY;
+                DrawFrame(systemX, systemY, systemX + VideoMemory.SystemPanelWidth, systemY + VideoMemory.SystemPanelHeight, frameColour);
                 DrawLabel(systemX, systemY, headerLabels[3]);
 
                 // With room for the preview, it sits above the command line and the register-pair
                 // panel goes above it.
-                int screenY = height - (VideoMemory.Sprite5H + VideoMemory.Extra19Scale);
+                int screenY = height - (VideoMemory.ScreenPanelHeight + VideoMemory.CommandPanelFromBottom);
                 // Below 768 pixels of height there is no room for the screen preview, so the
                 // register-pair panel moves down to just above the command line.
                 if (height < 768)
                 {
-                    screenY = height - VideoMemory.Extra19Scale;
+                    screenY = height - VideoMemory.CommandPanelFromBottom;
                 }
 
                 // Memory at register pairs
-                int pairsY = screenY - (VideoMemory.Sprite3H + 2);
-                int pairsX = width - VideoMemory.ViewHeight;
-                VideoMemory.Extra15 = pairsX;
-                VideoMemory.Extra15Shadow = pairsY;
-                DrawFrame(pairsX, pairsY, pairsX + VideoMemory.Sprite3Y, pairsY + VideoMemory.Sprite3H, frameColour);
+                int pairsY = screenY - (VideoMemory.PairsPanelHeight + 2);
+                int pairsX = width - VideoMemory.RightColumnWidth;
+                VideoMemory.PairsPanelX = pairsX;
+                VideoMemory.PairsPanelY = pairsY;
+                DrawFrame(pairsX, pairsY, pairsX + VideoMemory.PairsPanelWidth, pairsY + VideoMemory.PairsPanelHeight, frameColour);
 
                 // Screen preview, only when there is room
                 if (height >= 768)
                 {
-                    int screenX = width - VideoMemory.ViewHeight;
-                    VideoMemory.Sprite4WShadow = screenX;
-                    VideoMemory.Extra16 = screenY;
-                    DrawFrame(screenX, screenY, screenX + VideoMemory.Sprite5Y, screenY + VideoMemory.Sprite5H, frameColour);
+                    int screenX = width - VideoMemory.RightColumnWidth;
+                    VideoMemory.ScreenPanelX = screenX;
+                    VideoMemory.ScreenPanelY = screenY;
+                    DrawFrame(screenX, screenY, screenX + VideoMemory.ScreenPanelWidth, screenY + VideoMemory.ScreenPanelHeight, frameColour);
                     DrawLabel(screenX, screenY - 1, headerLabels[4]);
                 }
 
                 // Command line
-                int commandX = VideoMemory.Extra19;
-                int commandY = height - VideoMemory.Extra19Scale;
-                VideoMemory.Extra17 = commandX;
-                VideoMemory.Extra17Shadow = commandY;
-                VideoMemory.Extra18 = width - (VideoMemory.Extra19 - commandX + 6);
-                DrawFrame(commandX, commandY, commandX + width - VideoMemory.Extra19 * 2, commandY + VideoMemory.Extra18Scale, frameColour);
+                int commandX = VideoMemory.CommandPanelMargin;
+                int commandY = height - VideoMemory.CommandPanelFromBottom;
+                VideoMemory.CommandPanelX = commandX;
+                VideoMemory.CommandPanelY = commandY;
+                VideoMemory.CommandPanelWidth = width - (VideoMemory.CommandPanelMargin - commandX + 6);
+                DrawFrame(commandX, commandY, commandX + width - VideoMemory.CommandPanelMargin * 2, commandY + VideoMemory.CommandPanelHeight, frameColour);
 
                 // Memory dump
-                int dumpX = VideoMemory.Extra22;
-                int dumpY = height - VideoMemory.Extra22Scale;
+                int dumpX = VideoMemory.DumpPanelLeft;
+                int dumpY = height - VideoMemory.DumpPanelFromBottom;
                 // The dump and code panels end where the stack panel begins, so they share the
                 // left part of the screen.
-                int dumpRight = stackX + 1 - VideoMemory.Extra25;
-                VideoMemory.Extra20 = dumpX;
-                VideoMemory.Extra20Shadow = dumpY;
-                VideoMemory.Extra21 = dumpRight - dumpX;
-                VideoMemory.Extra21Shadow = commandY - 2 - dumpY;
+                int dumpRight = stackX + 1 - VideoMemory.CodePanelMargin;
+                VideoMemory.DumpPanelX = dumpX;
+                VideoMemory.DumpPanelY = dumpY;
+                VideoMemory.DumpPanelWidth = dumpRight - dumpX;
+                VideoMemory.DumpPanelHeight = commandY - 2 - dumpY;
                 DrawFrame(dumpX, dumpY, dumpRight, commandY - 2, frameColour);
 
                 // Code listing
-                int codeX = VideoMemory.Extra25;
-                int codeY = VideoMemory.Extra25Shadow;
-                int codeRight = stackX + 1 - VideoMemory.Extra25;
+                int codeX = VideoMemory.CodePanelMargin;
+                int codeY = VideoMemory.CodePanelTop;
+                int codeRight = stackX + 1 - VideoMemory.CodePanelMargin;
                 int codeBottom = dumpY - 2;
-                VideoMemory.Extra23 = codeX;
-                VideoMemory.Extra23Shadow = codeY;
-                VideoMemory.Extra24 = codeRight;
-                VideoMemory.Extra24Shadow = codeBottom;
-                FillRect(VideoMemory.Extra23 + 2, VideoMemory.Extra23Shadow + 2, VideoMemory.Extra24 - 2, VideoMemory.Extra24Shadow - 2, 0xFF272822);
+                VideoMemory.CodePanelX = codeX;
+                VideoMemory.CodePanelY = codeY;
+                VideoMemory.CodePanelRight = codeRight;
+                VideoMemory.CodePanelBottom = codeBottom;
+                FillRect(VideoMemory.CodePanelX + 2, VideoMemory.CodePanelY + 2, VideoMemory.CodePanelRight - 2, VideoMemory.CodePanelBottom - 2, 0xFF272822);
                 DrawFrame(codeX, codeY, codeRight, codeBottom, frameColour);
 
                 // The code panel title depends on source mode: entry Seven of headerLabels in
@@ -1340,7 +1340,7 @@ namespace App.Config
         // Draw one disassembled line and advance the address past it
         private unsafe void DrawDisassemblyLine(ref int address, uint ink, int x, int y)
         {
-            int panelWidth = VideoMemory.Extra24 - VideoMemory.Extra23;
+            int panelWidth = VideoMemory.CodePanelRight - VideoMemory.CodePanelX;
             int quarter = panelWidth / 4;
             int charWidth = GlyphWidth;
             if (Host.smallFont)
@@ -1354,14 +1354,14 @@ namespace App.Config
             uint textInk = ink;
             if (address == Host.cursorAddress)
             {
-                FillRect(drawX, drawY, VideoMemory.Extra24 - 3, drawY + 15, 0xFF00B7B7);
+                FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFF00B7B7);
                 textInk = 0xFF000000;
             }
 
             bool hasBreakpoint = false;
             if (Host.breakpoints[address] != 0)
             {
-                FillRect(drawX, drawY, VideoMemory.Extra24 - 3, drawY + 15, 0xFFFF6000);
+                FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFFFF6000);
                 hasBreakpoint = true;
             }
             // A line is highlighted for a physical breakpoint on the bank the address maps to now.
@@ -1373,7 +1373,7 @@ namespace App.Config
                 int physical = bank * 8192 + (address & 8191);
                 if (Host.physicalBreakpoints[physical] != 0)
                 {
-                    FillRect(drawX, drawY, VideoMemory.Extra24 - 3, drawY + 15, 0xFFB60000);
+                    FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFFB60000);
                     hasBreakpoint = true;
                 }
             }
@@ -1381,7 +1381,7 @@ namespace App.Config
             // the same line.
             if (address == Host.cpu.PC)
             {
-                FillRect(drawX, drawY, VideoMemory.Extra24 - 3, drawY + 15, 0xFF247A00);
+                FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFF247A00);
             }
 
             // Disassembly decides how far the address moves for the next line. An instruction of
@@ -1457,7 +1457,7 @@ namespace App.Config
             }
 
             // Source line number
-            drawX = (VideoMemory.Extra24 - VideoMemory.Extra23) / 3;
+            drawX = (VideoMemory.CodePanelRight - VideoMemory.CodePanelX) / 3;
             // The line-number column sits at a third of the panel width, but never further right
             // than 25 characters.
             if (drawX > 25 * charWidth)
@@ -1801,7 +1801,7 @@ namespace App.Config
             }
             int rowHeight = GlyphWidth;
             // Disassembly fills as many 16-pixel rows as fit in the code panel.
-            int rows = (VideoMemory.Extra24Shadow - VideoMemory.Extra23Shadow) / rowHeight;
+            int rows = (VideoMemory.CodePanelBottom - VideoMemory.CodePanelY) / rowHeight;
             for (int row = 0; row < rows; row++)
             {
                 DrawDisassemblyLine(ref address, ink, x, y + row * rowHeight);
@@ -1842,8 +1842,8 @@ namespace App.Config
             DrawCodeView(ref address, ink, x, y);
 
             // Stack
-            x = VideoMemory.OriginX + 9;
-            y = VideoMemory.OriginXShadow + 5;
+            x = VideoMemory.StackPanelX + 9;
+            y = VideoMemory.StackPanelY + 5;
             int sp = Host.cpu.SP;
             string text;
             for (int i = 0; i < 9; i++)
@@ -1858,8 +1858,8 @@ namespace App.Config
             }
 
             // Registers
-            x = VideoMemory.SpareCounter + 2;
-            y = VideoMemory.OriginY + 5;
+            x = VideoMemory.RegistersPanelX + 2;
+            y = VideoMemory.RegistersPanelY + 5;
             text = string.Format(StringDecryptor.Text279(), Host.cpu.GetAF(), Host.cpu.AFShadow);
             DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text280(), Host.cpu.GetBC(), Host.cpu.BCShadow);
@@ -1878,8 +1878,8 @@ namespace App.Config
             DrawTextWrapped(x, y + 96, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // Flags
-            x = VideoMemory.Layer2 + 19;
-            y = VideoMemory.Layer2Shadow + 4;
+            x = VideoMemory.FlagsPanelX + 19;
+            y = VideoMemory.FlagsPanelY + 4;
             text = string.Format(StringDecryptor.Text286());
             DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
             int flags = Host.cpu.GetFlags();
@@ -1888,8 +1888,8 @@ namespace App.Config
             DrawTextWrapped(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // System state
-            x = VideoMemory.SpriteWShadow + 3;
-            y = VideoMemory.Spare2 + 7;
+            x = VideoMemory.SystemPanelX + 3;
+            y = VideoMemory.SystemPanelY + 7;
             int lineHeight = 9;
             text = string.Format(StringDecryptor.Text288(), VideoMemory.ScrollXShadow);
             DrawTextSpaced(x, y, text, ink);
@@ -1932,8 +1932,8 @@ namespace App.Config
             DrawTextSpaced(x, y + lineHeight * 7, text, ink);
 
             // Memory at register pairs
-            x = VideoMemory.Extra15 + 3;
-            y = VideoMemory.Extra15Shadow + 3;
+            x = VideoMemory.PairsPanelX + 3;
+            y = VideoMemory.PairsPanelY + 3;
             DrawAddressRow(x, y, StringDecryptor.Text301(), Host.cpu.GetHL(), 0);
             DrawAddressRow(x, y + 8, StringDecryptor.Text302(), Host.cpu.GetDE(), 1);
             DrawAddressRow(x, y + GlyphWidth, StringDecryptor.Text303(), Host.cpu.GetBC(), 0);
@@ -1952,8 +1952,8 @@ namespace App.Config
                 {
                     Emulation.RenderScanline(line, false);
                 }
-                x = VideoMemory.Sprite4WShadow + 4;
-                y = VideoMemory.Extra16 + 4;
+                x = VideoMemory.ScreenPanelX + 4;
+                y = VideoMemory.ScreenPanelY + 4;
                 int stride = VideoMemory.ViewWidth;
                 uint* target = VideoMemory.SpriteData;
                 uint* source = VideoMemory.GetActivePlane();
@@ -1974,8 +1974,8 @@ namespace App.Config
             }
 
             // Memory dump
-            x = VideoMemory.Extra20 + 3;
-            y = VideoMemory.Extra20Shadow + 3;
+            x = VideoMemory.DumpPanelX + 3;
+            y = VideoMemory.DumpPanelY + 3;
             uint[] dumpColours = new uint[] { 0xFFFFFFFF, 0xFFC0C0C0, 0xFF808080, 0xFFE0E0E0, 0xFFA0A0A0, 0xFF606060 };
             int charWidth = 8;
             int cellWidth = 20;
@@ -1985,7 +1985,7 @@ namespace App.Config
             // Space left after the address columns and a 16-character text column, divided between
             // 20-pixel hex cells and 8-pixel characters. For example, 452 available pixels give
             // 452 / 28 = 16 bytes per row.
-            int available = VideoMemory.Extra21 - (8 + charWidth * 2) - GlyphWidth * charWidth;
+            int available = VideoMemory.DumpPanelWidth - (8 + charWidth * 2) - GlyphWidth * charWidth;
             int bytesPerRow = available / (cellWidth + charWidth);
             for (int row = 0; row < 19; row++)
             {
@@ -2156,7 +2156,7 @@ namespace App.Config
             }
 
             // Command line with cursor
-            int commandWidth = VideoMemory.Extra18;
+            int commandWidth = VideoMemory.CommandPanelWidth;
             // The command line is cut to the panel width, and the cursor is a one-pixel bar at
             // command_pos.
             int maxChars = commandWidth / GlyphWidth - 1;
@@ -2165,8 +2165,8 @@ namespace App.Config
             {
                 command = command.Substring(0, maxChars);
             }
-            DrawTextWrapped(VideoMemory.Extra17 + 3, VideoMemory.Extra17Shadow + 7, command, ink, 0u, null, -1, GlyphWidth, false);
-            FillRect(VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7, VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7 + GlyphWidth, ink, null, -1);
+            DrawTextWrapped(VideoMemory.CommandPanelX + 3, VideoMemory.CommandPanelY + 7, command, ink, 0u, null, -1, GlyphWidth, false);
+            FillRect(VideoMemory.CommandPanelX + 3 + Host.command_pos * GlyphWidth, VideoMemory.CommandPanelY + 7, VideoMemory.CommandPanelX + 3 + Host.command_pos * GlyphWidth, VideoMemory.CommandPanelY + 7 + GlyphWidth, ink, null, -1);
 
             if (pendingFrames > 0)
             {

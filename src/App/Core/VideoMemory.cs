@@ -324,103 +324,103 @@ namespace App.Core
 
 		public static int ViewWidth = 960;
 
-		public static int ViewHeight = 330;
+		public static int RightColumnWidth = 330;
 
-		public static int OriginX = 0;
+		public static int StackPanelX = 0;
 
-		public static int OriginXShadow = 0;
+		public static int StackPanelY = 0;
 
-		public static int SpriteX = 82;
+		public static int StackPanelWidth = 82;
 
-		public static int SpriteY = 161;
+		public static int StackPanelHeight = 161;
 
-		public static int Sprite0Count = 3;
+		public static int StackPanelTop = 3;
 
-		public static int SpareCounter = 0;
+		public static int RegistersPanelX = 0;
 
-		public static int OriginY = 0;
+		public static int RegistersPanelY = 0;
 
-		public static int WindowW = 243;
+		public static int RegistersPanelWidth = 243;
 
-		public static int WindowH = 121;
+		public static int RegistersPanelHeight = 121;
 
-		public static int LayerIndex = 3;
+		public static int RegistersPanelTop = 3;
 
-		public static int Layer2 = 0;
+		public static int FlagsPanelX = 0;
 
-		public static int Layer2Shadow = 0;
+		public static int FlagsPanelY = 0;
 
-		public static int WindowW2 = 243;
+		public static int FlagsPanelWidth = 243;
 
-		public static int Sprite1Count = 38;
+		public static int FlagsPanelHeight = 38;
 
-		public static int SpriteW = 126;
+		public static int FlagsPanelTop = 126;
 
-		public static int SpriteWShadow = 0;
+		public static int SystemPanelX = 0;
 
-		public static int Spare2 = 0;
+		public static int SystemPanelY = 0;
 
-		public static int Sprite2Y = 327;
+		public static int SystemPanelWidth = 327;
 
-		public static int Sprite2H = 184;
+		public static int SystemPanelHeight = 184;
 
-		public static int Sprite2X = 166;
+		public static int SystemPanelTop = 166;
 
-		public static int Extra15 = 0;
+		public static int PairsPanelX = 0;
 
-		public static int Extra15Shadow = 0;
+		public static int PairsPanelY = 0;
 
-		public static int Sprite3Y = 327;
+		public static int PairsPanelWidth = 327;
 
-		public static int Sprite3H = 69;
+		public static int PairsPanelHeight = 69;
 
 		public static int Sprite4W = 416;
 
-		public static int Sprite4WShadow = 0;
+		public static int ScreenPanelX = 0;
 
-		public static int Extra16 = 0;
+		public static int ScreenPanelY = 0;
 
-		public static int Sprite5Y = 327;
+		public static int ScreenPanelWidth = 327;
 
-		public static int Sprite5H = 262;
+		public static int ScreenPanelHeight = 262;
 
 		public static int Sprite5X = 345;
 
-		public static int Extra17 = 0;
+		public static int CommandPanelX = 0;
 
-		public static int Extra17Shadow = 0;
+		public static int CommandPanelY = 0;
 
-		public static int Extra18 = 0;
+		public static int CommandPanelWidth = 0;
 
-		public static int Extra18Scale = 29;
+		public static int CommandPanelHeight = 29;
 
-		public static int Extra19 = 3;
+		public static int CommandPanelMargin = 3;
 
-		public static int Extra19Scale = 81;
+		public static int CommandPanelFromBottom = 81;
 
-		public static int Extra20 = 0;
+		public static int DumpPanelX = 0;
 
-		public static int Extra20Shadow = 0;
+		public static int DumpPanelY = 0;
 
-		public static int Extra21 = 0;
+		public static int DumpPanelWidth = 0;
 
-		public static int Extra21Shadow = 0;
+		public static int DumpPanelHeight = 0;
 
-		public static int Extra22 = 3;
+		public static int DumpPanelLeft = 3;
 
-		public static int Extra22Scale = 239;
+		public static int DumpPanelFromBottom = 239;
 
-		public static int Extra23 = 0;
+		public static int CodePanelX = 0;
 
-		public static int Extra23Shadow = 0;
+		public static int CodePanelY = 0;
 
-		public static int Extra24 = 0;
+		public static int CodePanelRight = 0;
 
-		public static int Extra24Shadow = 0;
+		public static int CodePanelBottom = 0;
 
-		public static int Extra25 = 3;
+		public static int CodePanelMargin = 3;
 
-		public static int Extra25Shadow = 3;
+		public static int CodePanelTop = 3;
 
 		public static string Version;
 
