@@ -225,7 +225,7 @@ namespace App.Core
 					value = Clip(reg - 0x18, ClipIndex(reg - 0x18));
 					break;
 				case 0x1C:
-					value = VideoMemory.Extra11 | VideoMemory.Extra12 << 2 | VideoMemory.Extra13 << 4 | VideoMemory.Extra14 << 6;
+					value = VideoMemory.Layer2ClipIndex | VideoMemory.SpriteClipIndex << 2 | VideoMemory.UlaClipIndex << 4 | VideoMemory.TilemapClipIndex << 6;
 					break;
 				case 0x41:
 					value = (int)(VideoMemory.PaletteTable(VideoMemory.Extra1 >> 4)[VideoMemory.ModeA] >> 1);
@@ -287,13 +287,13 @@ namespace App.Core
 			switch (window)
 			{
 				case 0:
-					return ref VideoMemory.Extra11;
+					return ref VideoMemory.Layer2ClipIndex;
 				case 1:
-					return ref VideoMemory.Extra12;
+					return ref VideoMemory.SpriteClipIndex;
 				case 2:
-					return ref VideoMemory.Extra13;
+					return ref VideoMemory.UlaClipIndex;
 				default:
-					return ref VideoMemory.Extra14;
+					return ref VideoMemory.TilemapClipIndex;
 			}
 		}
 
@@ -305,37 +305,37 @@ namespace App.Core
 			switch (window << 2 | index)
 			{
 				case 0:
-					return ref VideoMemory.PanXMin;
+					return ref VideoMemory.Layer2ClipLeft;
 				case 1:
-					return ref VideoMemory.PanXMax;
+					return ref VideoMemory.Layer2ClipRight;
 				case 2:
-					return ref VideoMemory.PanYMin;
+					return ref VideoMemory.Layer2ClipTop;
 				case 3:
-					return ref VideoMemory.PanYMax;
+					return ref VideoMemory.Layer2ClipBottom;
 				case 4:
-					return ref VideoMemory.Clip0Left;
+					return ref VideoMemory.SpriteClipLeft;
 				case 5:
-					return ref VideoMemory.Clip0Right;
+					return ref VideoMemory.SpriteClipRight;
 				case 6:
-					return ref VideoMemory.Clip0Top;
+					return ref VideoMemory.SpriteClipTop;
 				case 7:
-					return ref VideoMemory.Clip0Bottom;
+					return ref VideoMemory.SpriteClipBottom;
 				case 8:
-					return ref VideoMemory.ViewYMin;
+					return ref VideoMemory.UlaClipLeft;
 				case 9:
-					return ref VideoMemory.ViewYMax;
+					return ref VideoMemory.UlaClipRight;
 				case 10:
-					return ref VideoMemory.ScreenTop;
+					return ref VideoMemory.UlaClipTop;
 				case 11:
-					return ref VideoMemory.ScreenBottom;
+					return ref VideoMemory.UlaClipBottom;
 				case 12:
-					return ref VideoMemory.Clip1Left;
+					return ref VideoMemory.TilemapClipLeft;
 				case 13:
-					return ref VideoMemory.Clip1Right;
+					return ref VideoMemory.TilemapClipRight;
 				case 14:
-					return ref VideoMemory.Clip1Top;
+					return ref VideoMemory.TilemapClipTop;
 				default:
-					return ref VideoMemory.Clip1Bottom;
+					return ref VideoMemory.TilemapClipBottom;
 			}
 		}
 
@@ -543,7 +543,7 @@ namespace App.Core
 			}
 			Fill(line, 0, 64, border);
 			Fill(line, 576, 640, border);
-			if (y < VideoMemory.ScreenTop || y > VideoMemory.ScreenBottom)
+			if (y < VideoMemory.UlaClipTop || y > VideoMemory.UlaClipBottom)
 			{
 				Fill(line, 64, 576, 0u);
 				return;
@@ -555,7 +555,7 @@ namespace App.Core
 			for (int x = 0; x < 256; x++)
 			{
 				uint c = 0;
-				if (x >= VideoMemory.ViewYMin && x <= VideoMemory.ViewYMax)
+				if (x >= VideoMemory.UlaClipLeft && x <= VideoMemory.UlaClipRight)
 				{
 					int sx = (x + VideoMemory.ScrollX) & 255;
 					int attribute = attributes[sx >> 3];
@@ -586,26 +586,26 @@ namespace App.Core
 			if (mode == 0)
 			{
 				int y = row - 32;
-				if (y < 0 || y >= 192 || y < VideoMemory.PanYMin || y > VideoMemory.PanYMax)
+				if (y < 0 || y >= 192 || y < VideoMemory.Layer2ClipTop || y > VideoMemory.Layer2ClipBottom)
 				{
 					return;
 				}
 				byte* pixels = bank + (y + VideoMemory.Scroll2Y) % 192 * 256;
-				int right = Math.Min(VideoMemory.PanXMax, 255);
-				for (int x = VideoMemory.PanXMin; x <= right; x++)
+				int right = Math.Min(VideoMemory.Layer2ClipRight, 255);
+				for (int x = VideoMemory.Layer2ClipLeft; x <= right; x++)
 				{
 					int index = (pixels[(x + VideoMemory.Scroll2X) & 255] + offset) & 255;
 					line[64 + 2 * x] = line[65 + 2 * x] = Layer2Colour(index);
 				}
 				return;
 			}
-			if (row < VideoMemory.PanYMin || row > VideoMemory.PanYMax)
+			if (row < VideoMemory.Layer2ClipTop || row > VideoMemory.Layer2ClipBottom)
 			{
 				return;
 			}
 			int sy = (row + VideoMemory.Scroll2Y) & 255;
-			int last = Math.Min(VideoMemory.PanXMax * 2 + 1, 319);
-			for (int x = VideoMemory.PanXMin * 2; x <= last; x++)
+			int last = Math.Min(VideoMemory.Layer2ClipRight * 2 + 1, 319);
+			for (int x = VideoMemory.Layer2ClipLeft * 2; x <= last; x++)
 			{
 				int pixel = bank[(x + VideoMemory.Scroll2X) % 320 * 256 + sy];
 				if (mode == 1)
@@ -635,7 +635,7 @@ namespace App.Core
 		{
 			uint* line = VideoMemory.TableFour;
 			Fill(line, 0, 640, 0u);
-			if (row < VideoMemory.Clip1Top || row > VideoMemory.Clip1Bottom)
+			if (row < VideoMemory.TilemapClipTop || row > VideoMemory.TilemapClipBottom)
 			{
 				return;
 			}
@@ -652,8 +652,8 @@ namespace App.Core
 			uint* palette = VideoMemory.SavedMaskA;
 			int sy = (row + VideoMemory.Scroll2YShadow) & 255;
 			byte* entries = map + (sy >> 3) * columns * (attributes ? 2 : 1);
-			int first = VideoMemory.Clip1Left * 4 / scale;
-			int last = Math.Min((VideoMemory.Clip1Right * 4 + 3) / scale, width - 1);
+			int first = VideoMemory.TilemapClipLeft * 4 / scale;
+			int last = Math.Min((VideoMemory.TilemapClipRight * 4 + 3) / scale, width - 1);
 			for (int x = first; x <= last; x++)
 			{
 				int tx = (x + VideoMemory.Scroll2XShadow) % width;
@@ -726,17 +726,17 @@ namespace App.Core
 			int x1, x2, y1, y2;
 			if ((flags & 2) == 0)
 			{
-				x1 = Math.Max(VideoMemory.Clip0Left + 32, 32);
-				x2 = Math.Min(VideoMemory.Clip0Right + 32, 287);
-				y1 = Math.Max(VideoMemory.Clip0Top + 32, 32);
-				y2 = Math.Min(VideoMemory.Clip0Bottom + 32, 223);
+				x1 = Math.Max(VideoMemory.SpriteClipLeft + 32, 32);
+				x2 = Math.Min(VideoMemory.SpriteClipRight + 32, 287);
+				y1 = Math.Max(VideoMemory.SpriteClipTop + 32, 32);
+				y2 = Math.Min(VideoMemory.SpriteClipBottom + 32, 223);
 			}
 			else if ((flags & 32) != 0)
 			{
-				x1 = VideoMemory.Clip0Left * 2;
-				x2 = Math.Min(VideoMemory.Clip0Right * 2 + 1, 319);
-				y1 = VideoMemory.Clip0Top;
-				y2 = VideoMemory.Clip0Bottom;
+				x1 = VideoMemory.SpriteClipLeft * 2;
+				x2 = Math.Min(VideoMemory.SpriteClipRight * 2 + 1, 319);
+				y1 = VideoMemory.SpriteClipTop;
+				y2 = VideoMemory.SpriteClipBottom;
 			}
 			else
 			{

@@ -28,27 +28,26 @@ namespace App.Core
 		public static int GridStep = 32;
 
 		/// <summary>
-		/// Sprite clip window (reg 0x19): Clip0Left, Clip0Right, Clip0Top, Clip0Bottom.
+		/// Sprite clip window (reg 0x19).
 		/// </summary>
-		public static int Clip0Left = 0;
+		public static int SpriteClipLeft = 0;
 
-		public static int Clip0Right = 319;
+		public static int SpriteClipRight = 319;
 
-		public static int Clip0Top = 0;
+		public static int SpriteClipTop = 0;
 
-		public static int Clip0Bottom = 255;
+		public static int SpriteClipBottom = 255;
 
 		/// <summary>
-		/// Tilemap clip window (reg 0x1B, X in 2-pixel units): Clip1Left, Clip1Right, Clip1Top,
-		/// Clip1Bottom.
+		/// Tilemap clip window (reg 0x1B, X in 2-pixel units).
 		/// </summary>
-		public static int Clip1Left = 0;
+		public static int TilemapClipLeft = 0;
 
-		public static int Clip1Right = 319;
+		public static int TilemapClipRight = 319;
 
-		public static int Clip1Top = 0;
+		public static int TilemapClipTop = 0;
 
-		public static int Clip1Bottom = 255;
+		public static int TilemapClipBottom = 255;
 
 		public static int Clip2Left = 0;
 
@@ -59,15 +58,15 @@ namespace App.Core
 		public static int ViewXMax = 255;
 
 		/// <summary>
-		/// ULA clip window (reg 0x1A): X from ViewYMin to ViewYMax, Y from ScreenTop to ScreenBottom.
+		/// ULA clip window (reg 0x1A).
 		/// </summary>
-		public static int ViewYMin = 0;
+		public static int UlaClipLeft = 0;
 
-		public static int ViewYMax = 255;
+		public static int UlaClipRight = 255;
 
-		public static int ScreenTop = 0;
+		public static int UlaClipTop = 0;
 
-		public static int ScreenBottom = 191;
+		public static int UlaClipBottom = 191;
 
 		public static uint FrameCounter = 0u;
 
@@ -92,13 +91,13 @@ namespace App.Core
 		/// <summary>
 		/// Layer 2 clip window (reg 0x18, X in 2-pixel units in the 320 and 640 wide modes).
 		/// </summary>
-		public static int PanXMin = 0;
+		public static int Layer2ClipLeft = 0;
 
-		public static int PanXMax = 255;
+		public static int Layer2ClipRight = 255;
 
-		public static int PanYMin = 0;
+		public static int Layer2ClipTop = 0;
 
-		public static int PanYMax = 191;
+		public static int Layer2ClipBottom = 191;
 
 		public static int ScrollMin = 0;
 
@@ -306,15 +305,15 @@ namespace App.Core
 		public static DateTime StartTime = DateTime.Now;
 
 		/// <summary>
-		/// Clip window indexes of Layer 2, sprites, ULA and tilemap: Extra11 to Extra14.
+		/// Which of X1, X2, Y1, Y2 of each clip window regs 0x18 to 0x1B write next.
 		/// </summary>
-		public static int Extra11 = 0;
+		public static int Layer2ClipIndex = 0;
 
-		public static int Extra12 = 0;
+		public static int SpriteClipIndex = 0;
 
-		public static int Extra13 = 0;
+		public static int UlaClipIndex = 0;
 
-		public static int Extra14 = 0;
+		public static int TilemapClipIndex = 0;
 
 		public static ReaderWriterLockSlim BlockLock = new ReaderWriterLockSlim();
 
@@ -713,27 +712,27 @@ namespace App.Core
 			ScrollBase = 64;
 			TileSize = 32;
 			GridStep = 32;
-			Clip0Left = 0;
-			Clip0Right = 319;
-			Clip0Top = 0;
-			Clip0Bottom = 255;
-			Clip1Left = 0;
-			Clip1Right = 319;
-			Clip1Top = 0;
-			Clip1Bottom = 255;
+			SpriteClipLeft = 0;
+			SpriteClipRight = 319;
+			SpriteClipTop = 0;
+			SpriteClipBottom = 255;
+			TilemapClipLeft = 0;
+			TilemapClipRight = 319;
+			TilemapClipTop = 0;
+			TilemapClipBottom = 255;
 			Clip2Left = 0;
 			Clip2Right = 319;
 			ViewXMin = 0;
 			ViewXMax = 255;
-			ViewYMin = 0;
-			ViewYMax = 255;
-			ScreenTop = 0;
-			ScreenBottom = 191;
+			UlaClipLeft = 0;
+			UlaClipRight = 255;
+			UlaClipTop = 0;
+			UlaClipBottom = 191;
 			FrameCounter = 0u;
-			PanXMin = 0;
-			PanXMax = 255;
-			PanYMin = 0;
-			PanYMax = 191;
+			Layer2ClipLeft = 0;
+			Layer2ClipRight = 255;
+			Layer2ClipTop = 0;
+			Layer2ClipBottom = 191;
 			ScrollMin = 0;
 			ScrollMax = 319;
 			ZoomMin = 0;
@@ -795,22 +794,22 @@ namespace App.Core
 			Mask2 = 15;
 			Version = StringDecryptor.Text69();
 			StartTime = DateTime.Now;
-			Extra11 = 0;
-			Extra12 = 0;
-			Extra13 = 0;
-			Extra14 = 0;
-			Clip1Left = 0;
-			Clip1Right = 319;
-			Clip1Top = 0;
-			Clip1Bottom = 255;
-			ViewYMin = 0;
-			ViewYMax = 255;
-			ScreenTop = 0;
-			ScreenBottom = 191;
-			PanXMin = 0;
-			PanXMax = 255;
-			PanYMin = 0;
-			PanYMax = 191;
+			Layer2ClipIndex = 0;
+			SpriteClipIndex = 0;
+			UlaClipIndex = 0;
+			TilemapClipIndex = 0;
+			TilemapClipLeft = 0;
+			TilemapClipRight = 319;
+			TilemapClipTop = 0;
+			TilemapClipBottom = 255;
+			UlaClipLeft = 0;
+			UlaClipRight = 255;
+			UlaClipTop = 0;
+			UlaClipBottom = 191;
+			Layer2ClipLeft = 0;
+			Layer2ClipRight = 255;
+			Layer2ClipTop = 0;
+			Layer2ClipBottom = 191;
 			LatchOn = false;
 			LatchedFlag = false;
 			ScrollX = 0;
@@ -842,11 +841,11 @@ namespace App.Core
 			Extra4 = 0;
 			Extra8 = 0;
 			Mask2 = 15;
-			Extra11 = 0;
-			Extra12 = 0;
+			Layer2ClipIndex = 0;
+			SpriteClipIndex = 0;
 			LatchB2 = false;
-			Extra13 = 0;
-			Extra14 = 0;
+			UlaClipIndex = 0;
+			TilemapClipIndex = 0;
 			BlockLock.EnterWriteLock();
 			// Allocation happens only the first time, or after BlockList was emptied, so repeated
 			// resets keep the same buffers. The write lock is released on both branches before the
