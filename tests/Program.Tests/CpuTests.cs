@@ -250,7 +250,7 @@ namespace Program.Tests
 			Emulator.breakpoints[0xA000] = 1;
 			Emulator.Update();
 			Assert.True(Emulator.IsDebug);
-			Assert.Equal(100, VideoMemory.ScrollXShadow);
+			Assert.Equal(100, VideoMemory.RasterLine);
 			Assert.Equal(0x86, cpu.GetNextReg(0x22, false));
 			Emulator.breakpoints[0xA000] = 0;
 			Emulator.engine.ResumeExecution();

@@ -44,7 +44,7 @@ namespace App.Config
 			this.Renderer = AL.Get(ALGetString.Renderer);
 			this.Source = AL.GenSource();
 			this.buffers = AL.GenBuffers(4);
-			byte[] silence = new byte[VideoMemory.WrapWidth * 4];
+			byte[] silence = new byte[VideoMemory.LinesPerFrame * 4];
 			for (int i = 0; i < silence.Length; i++)
 			{
 				silence[i] = 128;
@@ -110,7 +110,7 @@ namespace App.Config
 		public byte[] Frame()
 		{
 			Emulator.Update();
-			byte[] samples = new byte[VideoMemory.WrapWidth * 4];
+			byte[] samples = new byte[VideoMemory.LinesPerFrame * 4];
 			for (int i = 0; i < samples.Length; i++)
 			{
 				int sum = Emulator.beeperLevels[i >> 2];

@@ -1891,7 +1891,7 @@ namespace App.Config
             x = VideoMemory.SystemPanelX + 3;
             y = VideoMemory.SystemPanelY + 7;
             int lineHeight = 9;
-            text = string.Format(StringDecryptor.Text288(), VideoMemory.ScrollXShadow);
+            text = string.Format(StringDecryptor.Text288(), VideoMemory.RasterLine);
             DrawTextSpaced(x, y, text, ink);
             text = string.Format(StringDecryptor.Text289(), Host.cyclesPerLine, lineCycles);
             DrawTextSpaced(x, y + lineHeight, text, ink);
@@ -2284,11 +2284,11 @@ namespace App.Config
                             pending = Host.dma.Step(4);
                         } while (pending != 0);
 
-                        if (VideoMemory.ScrollXShadow == 0)
+                        if (VideoMemory.RasterLine == 0)
                         {
                             halts++;
                         }
-                        if (Host.lineInterruptLine == VideoMemory.ScrollXShadow && (Host.lineInterruptControl & 2) != 0)
+                        if (Host.lineInterruptLine == VideoMemory.RasterLine && (Host.lineInterruptControl & 2) != 0)
                         {
                             Host.lineInterruptControl |= 128;
                             if (!Host.lineInterruptActive)
@@ -2361,7 +2361,7 @@ namespace App.Config
 
             if (cpu.frameDone != 0)
             {
-                VideoMemory.ScrollXShadow = 0;
+                VideoMemory.RasterLine = 0;
                 cpu.cycles = 0;
             }
             else
@@ -2388,10 +2388,10 @@ namespace App.Config
                     {
                         lineCycles = 0;
                     }
-                    VideoMemory.ScrollXShadow++;
-                    // Reaching WrapWidth lines marks the frame as done. The rest of the frame is
+                    VideoMemory.RasterLine++;
+                    // Reaching LinesPerFrame lines marks the frame as done. The rest of the frame is
                     // then finished below.
-                    if (VideoMemory.ScrollXShadow >= VideoMemory.WrapWidth)
+                    if (VideoMemory.RasterLine >= VideoMemory.LinesPerFrame)
                     {
                         cpu.frameDone = 1;
                     }
@@ -2404,9 +2404,9 @@ namespace App.Config
                 bool interrupted = false;
                 // The remaining lines are rendered one by one. The loop stops early at a due line
                 // interrupt, and that leaves the frame open.
-                while (VideoMemory.ScrollXShadow < VideoMemory.WrapWidth)
+                while (VideoMemory.RasterLine < VideoMemory.LinesPerFrame)
                 {
-                    if (Host.lineInterruptLine == VideoMemory.ScrollXShadow && (Host.lineInterruptControl & 2) != 0)
+                    if (Host.lineInterruptLine == VideoMemory.RasterLine && (Host.lineInterruptControl & 2) != 0)
                     {
                         Host.lineInterruptControl |= 128;
                         if (!Host.lineInterruptActive)
@@ -2420,8 +2420,8 @@ namespace App.Config
                     }
                     Host.lineInterruptActive = false;
                     Host.lineInterruptControl &= 127;
-                    Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
-                    VideoMemory.ScrollXShadow++;
+                    Emulation.RenderScanline(VideoMemory.RasterLine, false);
+                    VideoMemory.RasterLine++;
                 }
                 // The frame interrupt and the reset to line 0 happen only when no line interrupt
                 // stopped the frame and bit 2 of the control is clear.
@@ -2430,7 +2430,7 @@ namespace App.Config
                     cpu.cycles = 0;
                     cpu.RaiseInterrupt(Z80.InterruptSource.FrameInterrupt);
                     lineCycles = 0;
-                    VideoMemory.ScrollXShadow = 0;
+                    VideoMemory.RasterLine = 0;
                 }
                 cpu.frameDone = 0;
             }

@@ -172,12 +172,12 @@ namespace App.Config {
 
 
 			// Work out scaled raster line of debug message
-			int raster = VideoMemory.ScrollXShadow - (VideoMemory.ScrollBase - 1) + VideoMemory.ScrollY;
+			int raster = VideoMemory.RasterLine - (VideoMemory.FirstDisplayLine - 1) + VideoMemory.ScrollY;
 			while(raster < 0) {
-				raster += VideoMemory.WrapWidth;
+				raster += VideoMemory.LinesPerFrame;
 			}
-			while(raster > VideoMemory.WrapWidth) {
-				raster -= VideoMemory.WrapWidth;
+			while(raster > VideoMemory.LinesPerFrame) {
+				raster -= VideoMemory.LinesPerFrame;
 			}
 
 			// The raster going backwards in UartTime means a new frame, so playback restarts at

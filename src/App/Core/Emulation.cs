@@ -83,13 +83,13 @@ namespace App.Core
 					VideoMemory.PriorityB = value;
 					break;
 				case 0x16:
-					VideoMemory.Scroll2X = (VideoMemory.Scroll2X & 256) | value;
+					VideoMemory.Layer2ScrollX = (VideoMemory.Layer2ScrollX & 256) | value;
 					break;
 				case 0x71:
-					VideoMemory.Scroll2X = (VideoMemory.Scroll2X & 255) | (value & 1) << 8;
+					VideoMemory.Layer2ScrollX = (VideoMemory.Layer2ScrollX & 255) | (value & 1) << 8;
 					break;
 				case 0x17:
-					VideoMemory.Scroll2Y = value;
+					VideoMemory.Layer2ScrollY = value;
 					break;
 				case 0x18:
 				case 0x19:
@@ -109,19 +109,19 @@ namespace App.Core
 					}
 					break;
 				case 0x26:
-					VideoMemory.ScrollX = value;
+					VideoMemory.UlaScrollX = value;
 					break;
 				case 0x27:
-					VideoMemory.ScrollYShadow = value;
+					VideoMemory.UlaScrollY = value;
 					break;
 				case 0x2F:
-					VideoMemory.Scroll2XShadow = (VideoMemory.Scroll2XShadow & 255) | (value & 3) << 8;
+					VideoMemory.TilemapScrollX = (VideoMemory.TilemapScrollX & 255) | (value & 3) << 8;
 					break;
 				case 0x30:
-					VideoMemory.Scroll2XShadow = (VideoMemory.Scroll2XShadow & 768) | value;
+					VideoMemory.TilemapScrollX = (VideoMemory.TilemapScrollX & 768) | value;
 					break;
 				case 0x31:
-					VideoMemory.Scroll2YShadow = value;
+					VideoMemory.TilemapScrollY = value;
 					break;
 				case 0x35:
 				case 0x36:
@@ -412,8 +412,9 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Renders a raster line into the 640 × 256 plane: lines ScrollBase - 32 to ScrollBase + 223
-		/// (32 border lines, 192 display lines, 32 border lines), each 320 pixels wide drawn twice.
+		/// Renders a raster line into the 640 × 256 plane: lines FirstDisplayLine - 32 to
+		/// FirstDisplayLine + 223 (32 border lines, 192 display lines, 32 border lines), each 320
+		/// pixels wide drawn twice.
 		/// With the render thread on, a call from the frame loop (not threaded) waits for the
 		/// thread's last line and hands this one to it.
 		/// </summary>
@@ -427,7 +428,7 @@ namespace App.Core
 				return;
 			}
 			uint* plane = VideoMemory.GetActivePlane();
-			int row = line - VideoMemory.ScrollBase + 32;
+			int row = line - VideoMemory.FirstDisplayLine + 32;
 			if (plane == null || row < 0 || row >= 256)
 			{
 				return;
@@ -548,7 +549,7 @@ namespace App.Core
 				Fill(line, 64, 576, 0u);
 				return;
 			}
-			int sy = (y + VideoMemory.ScrollYShadow) % 192;
+			int sy = (y + VideoMemory.UlaScrollY) % 192;
 			byte* bitmap = memory + 5 * 16384 + ((sy & 0xC0) << 5 | (sy & 7) << 8 | (sy & 0x38) << 2);
 			byte* attributes = memory + 5 * 16384 + 0x1800 + (sy >> 3) * 32;
 			bool flash = (VideoMemory.FrameCounter & 16) != 0;
@@ -557,7 +558,7 @@ namespace App.Core
 				uint c = 0;
 				if (x >= VideoMemory.UlaClipLeft && x <= VideoMemory.UlaClipRight)
 				{
-					int sx = (x + VideoMemory.ScrollX) & 255;
+					int sx = (x + VideoMemory.UlaScrollX) & 255;
 					int attribute = attributes[sx >> 3];
 					bool ink = (bitmap[sx >> 3] << (sx & 7) & 128) != 0;
 					if (flash && (attribute & 128) != 0)
@@ -590,11 +591,11 @@ namespace App.Core
 				{
 					return;
 				}
-				byte* pixels = bank + (y + VideoMemory.Scroll2Y) % 192 * 256;
+				byte* pixels = bank + (y + VideoMemory.Layer2ScrollY) % 192 * 256;
 				int right = Math.Min(VideoMemory.Layer2ClipRight, 255);
 				for (int x = VideoMemory.Layer2ClipLeft; x <= right; x++)
 				{
-					int index = (pixels[(x + VideoMemory.Scroll2X) & 255] + offset) & 255;
+					int index = (pixels[(x + VideoMemory.Layer2ScrollX) & 255] + offset) & 255;
 					line[64 + 2 * x] = line[65 + 2 * x] = Layer2Colour(index);
 				}
 				return;
@@ -603,11 +604,11 @@ namespace App.Core
 			{
 				return;
 			}
-			int sy = (row + VideoMemory.Scroll2Y) & 255;
+			int sy = (row + VideoMemory.Layer2ScrollY) & 255;
 			int last = Math.Min(VideoMemory.Layer2ClipRight * 2 + 1, 319);
 			for (int x = VideoMemory.Layer2ClipLeft * 2; x <= last; x++)
 			{
-				int pixel = bank[(x + VideoMemory.Scroll2X) % 320 * 256 + sy];
+				int pixel = bank[(x + VideoMemory.Layer2ScrollX) % 320 * 256 + sy];
 				if (mode == 1)
 				{
 					line[2 * x] = line[2 * x + 1] = Layer2Colour((pixel + offset) & 255);
@@ -650,13 +651,13 @@ namespace App.Core
 			byte* map = memory + 5 * 16384 + ((VideoMemory.Extra6Shadow & 63) << 8);
 			byte* tileData = memory + 5 * 16384 + ((VideoMemory.BaseOffsetShadow & 63) << 8);
 			uint* palette = VideoMemory.SavedMaskA;
-			int sy = (row + VideoMemory.Scroll2YShadow) & 255;
+			int sy = (row + VideoMemory.TilemapScrollY) & 255;
 			byte* entries = map + (sy >> 3) * columns * (attributes ? 2 : 1);
 			int first = VideoMemory.TilemapClipLeft * 4 / scale;
 			int last = Math.Min((VideoMemory.TilemapClipRight * 4 + 3) / scale, width - 1);
 			for (int x = first; x <= last; x++)
 			{
-				int tx = (x + VideoMemory.Scroll2XShadow) % width;
+				int tx = (x + VideoMemory.TilemapScrollX) % width;
 				int entry = attributes ? (tx >> 3) * 2 : tx >> 3;
 				int tile = entries[entry];
 				int attribute = attributes ? entries[entry + 1] : VideoMemory.Extra5;

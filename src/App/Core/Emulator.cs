@@ -109,7 +109,7 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Runs one frame: WrapWidth lines of cyclesPerLine T-states at the CPU's speed, each line
+		/// Runs one frame: LinesPerFrame lines of cyclesPerLine T-states at the CPU's speed, each line
 		/// rendered as it begins, then the frame interrupt and the plug-ins' Tick; the frame goes to
 		/// VideoMemory's blocks.
 		/// </summary>
@@ -152,7 +152,7 @@ namespace App.Core
 
 		private static void RunFrame()
 		{
-			if (VideoMemory.ScrollXShadow == 0)
+			if (VideoMemory.RasterLine == 0)
 			{
 				Emulation.RenderScanline(0, false);
 			}
@@ -185,15 +185,15 @@ namespace App.Core
 				while (lineCycles >= cyclesPerLine * cpu.cpuSpeedMultiplier)
 				{
 					lineCycles -= cyclesPerLine * cpu.cpuSpeedMultiplier;
-					Sound(VideoMemory.ScrollXShadow);
-					VideoMemory.ScrollXShadow++;
-					if (VideoMemory.ScrollXShadow < VideoMemory.WrapWidth)
+					Sound(VideoMemory.RasterLine);
+					VideoMemory.RasterLine++;
+					if (VideoMemory.RasterLine < VideoMemory.LinesPerFrame)
 					{
-						Emulation.RenderScanline(VideoMemory.ScrollXShadow, false);
+						Emulation.RenderScanline(VideoMemory.RasterLine, false);
 					}
 					else
 					{
-						VideoMemory.ScrollXShadow = 0;
+						VideoMemory.RasterLine = 0;
 						cpu.cycles = 0;
 						if ((lineInterruptControl & 4) == 0)
 						{
@@ -213,7 +213,7 @@ namespace App.Core
 		/// </summary>
 		public static void CheckLineInterrupt()
 		{
-			if (lineInterruptLine == VideoMemory.ScrollXShadow && (lineInterruptControl & 2) != 0)
+			if (lineInterruptLine == VideoMemory.RasterLine && (lineInterruptControl & 2) != 0)
 			{
 				lineInterruptControl |= 128;
 				if (!lineInterruptActive)

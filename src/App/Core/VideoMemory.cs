@@ -17,11 +17,11 @@ namespace App.Core
 
 		public const int SpriteIndexMask = 127;
 
-		public static int WrapWidth = 312;
+		public static int LinesPerFrame = 312;
 
 		public static int RowCount = 224;
 
-		public static int ScrollBase = 64;
+		public static int FirstDisplayLine = 64;
 
 		public static int TileSize;
 
@@ -116,32 +116,32 @@ namespace App.Core
 		public static bool LatchedFlag = false;
 
 		/// <summary>
-		/// ULA X scroll (reg 0x26); ScrollYShadow is the ULA Y scroll (reg 0x27).
+		/// ULA X scroll (reg 0x26); UlaScrollY is the ULA Y scroll (reg 0x27).
 		/// </summary>
-		public static int ScrollX = 0;
+		public static int UlaScrollX = 0;
 
 		/// <summary>
-		/// The raster line being run, 0..WrapWidth-1.
+		/// The raster line being run, 0..LinesPerFrame-1.
 		/// </summary>
-		public static int ScrollXShadow = 0;
+		public static int RasterLine = 0;
 
 		public static int ScrollY = 0;
 
-		public static int ScrollYShadow = 0;
+		public static int UlaScrollY = 0;
 
 		/// <summary>
-		/// Layer 2 X scroll (regs 0x16 and 0x71, 9 bits); Scroll2Y is its Y scroll (reg 0x17).
+		/// Layer 2 X scroll (regs 0x16 and 0x71, 9 bits); Layer2ScrollY is its Y scroll (reg 0x17).
 		/// </summary>
-		public static int Scroll2X = 0;
+		public static int Layer2ScrollX = 0;
 
 		/// <summary>
-		/// Tilemap X scroll (regs 0x2F and 0x30, 10 bits); Scroll2YShadow is its Y scroll (reg 0x31).
+		/// Tilemap X scroll (regs 0x2F and 0x30, 10 bits); TilemapScrollY is its Y scroll (reg 0x31).
 		/// </summary>
-		public static int Scroll2XShadow = 0;
+		public static int TilemapScrollX = 0;
 
-		public static int Scroll2Y = 0;
+		public static int Layer2ScrollY = 0;
 
-		public static int Scroll2YShadow = 0;
+		public static int TilemapScrollY = 0;
 
 		public static long TickCount = 0L;
 
@@ -600,21 +600,21 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Applies at most one wrap, so the result stays inside 0..WrapWidth-1 only when the raw
-		/// sum lies in -WrapWidth..2*WrapWidth-1. Example: ScrollXShadow 10, ScrollBase 64, ScrollY
-		/// 0 gives -54 + 312 = 258.
+		/// Applies at most one wrap, so the result stays inside 0..LinesPerFrame-1 only when the
+		/// raw sum lies in -LinesPerFrame..2*LinesPerFrame-1. Example: RasterLine 10,
+		/// FirstDisplayLine 64, ScrollY 0 gives -54 + 312 = 258.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static int ComputeWrapOffset()
 		{
-			int offset = ScrollXShadow - ScrollBase + ScrollY;
+			int offset = RasterLine - FirstDisplayLine + ScrollY;
 			if (offset < 0)
 			{
-				offset += WrapWidth;
+				offset += LinesPerFrame;
 			}
-			else if (offset >= WrapWidth)
+			else if (offset >= LinesPerFrame)
 			{
-				offset -= WrapWidth;
+				offset -= LinesPerFrame;
 			}
 			return offset;
 		}
@@ -703,13 +703,13 @@ namespace App.Core
 		/// </summary>
 		public static unsafe void ResetState()
 		{
-			WrapWidth = 312;
+			LinesPerFrame = 312;
 			if (AppState.vSyncRefreshRate)
 			{
-				WrapWidth = 262;
+				LinesPerFrame = 262;
 			}
 			RowCount = 224;
-			ScrollBase = 64;
+			FirstDisplayLine = 64;
 			TileSize = 32;
 			GridStep = 32;
 			SpriteClipLeft = 0;
@@ -739,14 +739,14 @@ namespace App.Core
 			ZoomMax = 255;
 			LatchOn = false;
 			LatchedFlag = false;
-			ScrollX = 0;
-			ScrollXShadow = 0;
+			UlaScrollX = 0;
+			RasterLine = 0;
 			ScrollY = 0;
-			ScrollYShadow = 0;
-			Scroll2X = 0;
-			Scroll2XShadow = 0;
-			Scroll2Y = 0;
-			Scroll2YShadow = 0;
+			UlaScrollY = 0;
+			Layer2ScrollX = 0;
+			TilemapScrollX = 0;
+			Layer2ScrollY = 0;
+			TilemapScrollY = 0;
 			TickCount = 0L;
 			BankX = 8;
 			BankXShadow = 0;
@@ -812,13 +812,13 @@ namespace App.Core
 			Layer2ClipBottom = 191;
 			LatchOn = false;
 			LatchedFlag = false;
-			ScrollX = 0;
-			ScrollXShadow = 0;
+			UlaScrollX = 0;
+			RasterLine = 0;
 			ScrollY = 0;
-			Scroll2XShadow = 0;
-			Scroll2Y = 0;
-			ScrollYShadow = 0;
-			Scroll2X = 0;
+			TilemapScrollX = 0;
+			Layer2ScrollY = 0;
+			UlaScrollY = 0;
+			Layer2ScrollX = 0;
 			BankLatch = false;
 			BankLatch2 = false;
 			BankY = 11;

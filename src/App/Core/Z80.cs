@@ -312,7 +312,7 @@ namespace App.Core
 			}
 			if (reg == 0x1E || reg == 0x1F)
 			{
-				return reg == 0x1E ? VideoMemory.ScrollXShadow >> 8 : VideoMemory.ScrollXShadow & 0xFF;
+				return reg == 0x1E ? VideoMemory.RasterLine >> 8 : VideoMemory.RasterLine & 0xFF;
 			}
 			if (reg >= 0x50 && reg <= 0x57)
 			{
