@@ -18,7 +18,7 @@ namespace App.Core
 			{
 				if ((value & 0x10) == 0)
 				{
-					VideoMemory.BankXShadow = value;
+					VideoMemory.Layer2Access = value;
 				}
 				return true;
 			}
@@ -55,7 +55,7 @@ namespace App.Core
 		{
 			if (port == 0x123B)
 			{
-				value = VideoMemory.BankXShadow;
+				value = VideoMemory.Layer2Access;
 				return true;
 			}
 			if (port == 0x303B)
@@ -71,16 +71,16 @@ namespace App.Core
 			switch (reg)
 			{
 				case 0x12:
-					VideoMemory.BankX = value & 127;
+					VideoMemory.Layer2Bank = value & 127;
 					break;
 				case 0x13:
-					VideoMemory.BankY = value & 127;
+					VideoMemory.Layer2ShadowBank = value & 127;
 					break;
 				case 0x14:
-					VideoMemory.Limit3 = value << 1;
+					VideoMemory.TransparentColour = value << 1;
 					break;
 				case 0x15:
-					VideoMemory.PriorityB = value;
+					VideoMemory.SpriteLayerControl = value;
 					break;
 				case 0x16:
 					VideoMemory.Layer2ScrollX = (VideoMemory.Layer2ScrollX & 256) | value;
@@ -146,7 +146,7 @@ namespace App.Core
 					WritePalette(NineBit(value), false);
 					break;
 				case 0x43:
-					VideoMemory.Extra1 = value;
+					VideoMemory.PaletteControl = value;
 					VideoMemory.ModeFlag1 = false;
 					VideoMemory.SavedPlaneA = (value & 2) != 0 ? VideoMemory.PlaneB : VideoMemory.PlaneA;
 					VideoMemory.SavedIndexA = (value & 4) != 0 ? VideoMemory.IndexB : VideoMemory.IndexA;
@@ -166,35 +166,35 @@ namespace App.Core
 					}
 					break;
 				case 0x4A:
-					VideoMemory.Limit5 = NineBit(value);
+					VideoMemory.FallbackColour = NineBit(value);
 					break;
 				case 0x4B:
-					VideoMemory.Limit4 = value;
+					VideoMemory.SpriteTransparentIndex = value;
 					break;
 				case 0x4C:
-					VideoMemory.Extra5Mask = value & 15;
+					VideoMemory.TilemapTransparentIndex = value & 15;
 					break;
 				case 0x68:
-					VideoMemory.PriorityA = value;
+					VideoMemory.UlaControl = value;
 					break;
 				case 0x69:
-					VideoMemory.BankXShadow = (VideoMemory.BankXShadow & ~2) | (value >> 6 & 2);
+					VideoMemory.Layer2Access = (VideoMemory.Layer2Access & ~2) | (value >> 6 & 2);
 					break;
 				case 0x6B:
-					VideoMemory.Extra6 = value;
+					VideoMemory.TilemapControl = value;
 					VideoMemory.SavedMaskA = (value & 16) != 0 ? VideoMemory.MaskB : VideoMemory.MaskA;
 					break;
 				case 0x6C:
-					VideoMemory.Extra5 = value;
+					VideoMemory.TilemapDefaultAttribute = value;
 					break;
 				case 0x6E:
-					VideoMemory.Extra6Shadow = value;
+					VideoMemory.TilemapBase = value;
 					break;
 				case 0x6F:
-					VideoMemory.BaseOffsetShadow = value;
+					VideoMemory.TileDefinitionsBase = value;
 					break;
 				case 0x70:
-					VideoMemory.Extra2 = value;
+					VideoMemory.Layer2Control = value;
 					break;
 				default:
 					return false;
@@ -210,13 +210,13 @@ namespace App.Core
 			switch (reg)
 			{
 				case 0x12:
-					value = VideoMemory.BankX;
+					value = VideoMemory.Layer2Bank;
 					break;
 				case 0x13:
-					value = VideoMemory.BankY;
+					value = VideoMemory.Layer2ShadowBank;
 					break;
 				case 0x14:
-					value = VideoMemory.Limit3 >> 1;
+					value = VideoMemory.TransparentColour >> 1;
 					break;
 				case 0x18:
 				case 0x19:
@@ -228,10 +228,10 @@ namespace App.Core
 					value = VideoMemory.Layer2ClipIndex | VideoMemory.SpriteClipIndex << 2 | VideoMemory.UlaClipIndex << 4 | VideoMemory.TilemapClipIndex << 6;
 					break;
 				case 0x41:
-					value = (int)(VideoMemory.PaletteTable(VideoMemory.Extra1 >> 4)[VideoMemory.ModeA] >> 1);
+					value = (int)(VideoMemory.PaletteTable(VideoMemory.PaletteControl >> 4)[VideoMemory.ModeA] >> 1);
 					break;
 				case 0x44:
-					int select = VideoMemory.Extra1 >> 4 & 7;
+					int select = VideoMemory.PaletteControl >> 4 & 7;
 					value = (int)(VideoMemory.PaletteTable(select)[VideoMemory.ModeA] & 1);
 					if ((select & 3) == 1 && ((select & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA)[VideoMemory.ModeA])
 					{
@@ -239,22 +239,22 @@ namespace App.Core
 					}
 					break;
 				case 0x4A:
-					value = VideoMemory.Limit5 >> 1;
+					value = VideoMemory.FallbackColour >> 1;
 					break;
 				case 0x4B:
-					value = VideoMemory.Limit4;
+					value = VideoMemory.SpriteTransparentIndex;
 					break;
 				case 0x4C:
-					value = VideoMemory.Extra5Mask;
+					value = VideoMemory.TilemapTransparentIndex;
 					break;
 				case 0x69:
-					value = (Emulator.cpu.nextRegs[0x69] & 127) | (VideoMemory.BankXShadow & 2) << 6;
+					value = (Emulator.cpu.nextRegs[0x69] & 127) | (VideoMemory.Layer2Access & 2) << 6;
 					break;
 				case 0x6E:
-					value = VideoMemory.Extra6Shadow;
+					value = VideoMemory.TilemapBase;
 					break;
 				case 0x6F:
-					value = VideoMemory.BaseOffsetShadow;
+					value = VideoMemory.TileDefinitionsBase;
 					break;
 				default:
 					return false;
@@ -268,7 +268,7 @@ namespace App.Core
 		/// </summary>
 		public static int Layer2Physical(int address, int enable)
 		{
-			int flags = VideoMemory.BankXShadow;
+			int flags = VideoMemory.Layer2Access;
 			if ((flags & enable) == 0)
 			{
 				return -1;
@@ -278,7 +278,7 @@ namespace App.Core
 			{
 				return -1;
 			}
-			int bank = (flags & 8) != 0 ? VideoMemory.BankY : VideoMemory.BankX;
+			int bank = (flags & 8) != 0 ? VideoMemory.Layer2ShadowBank : VideoMemory.Layer2Bank;
 			return bank * 16384 + (segment == 3 ? 0 : segment * 16384) + address;
 		}
 
@@ -353,13 +353,13 @@ namespace App.Core
 		/// </summary>
 		private static unsafe void WritePalette(int colour, bool priority)
 		{
-			int select = VideoMemory.Extra1 >> 4 & 7;
+			int select = VideoMemory.PaletteControl >> 4 & 7;
 			VideoMemory.PaletteTable(select)[VideoMemory.ModeA] = (uint)colour;
 			if ((select & 3) == 1)
 			{
 				((select & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA)[VideoMemory.ModeA] = priority;
 			}
-			if ((VideoMemory.Extra1 & 128) == 0)
+			if ((VideoMemory.PaletteControl & 128) == 0)
 			{
 				VideoMemory.ModeA = (VideoMemory.ModeA + 1) & 255;
 			}
@@ -435,17 +435,17 @@ namespace App.Core
 			}
 			byte* memory = Emulator.cpu.memory;
 			DrawUla(row, memory);
-			bool layer2 = (VideoMemory.BankXShadow & 2) != 0;
+			bool layer2 = (VideoMemory.Layer2Access & 2) != 0;
 			if (layer2)
 			{
 				DrawLayer2(row, memory);
 			}
-			bool tiles = (VideoMemory.Extra6 & 128) != 0;
+			bool tiles = (VideoMemory.TilemapControl & 128) != 0;
 			if (tiles)
 			{
 				DrawTilemap(row, memory);
 			}
-			bool sprites = (VideoMemory.PriorityB & 1) != 0;
+			bool sprites = (VideoMemory.SpriteLayerControl & 1) != 0;
 			if (sprites)
 			{
 				DrawSprites(row, memory);
@@ -455,8 +455,8 @@ namespace App.Core
 			uint* tileLine = VideoMemory.TableFour;
 			uint* spriteLine = VideoMemory.TableTwo;
 			uint* output = plane + row * 640;
-			uint fallback = VideoMemory.Palette[VideoMemory.Limit5];
-			int order = VideoMemory.PriorityB >> 2 & 7;
+			uint fallback = VideoMemory.Palette[VideoMemory.FallbackColour];
+			int order = VideoMemory.SpriteLayerControl >> 2 & 7;
 			for (int i = 0; i < 640; i++)
 			{
 				// A tilemap pixel below the ULA carries alpha 0xFE, as does a Layer 2 pixel with
@@ -511,7 +511,7 @@ namespace App.Core
 		private static unsafe uint Colour(uint* palette, int index)
 		{
 			uint entry = palette[index];
-			return (entry & 510) == VideoMemory.Limit3 ? 0u : VideoMemory.Palette[entry];
+			return (entry & 510) == VideoMemory.TransparentColour ? 0u : VideoMemory.Palette[entry];
 		}
 
 		private static unsafe void Fill(uint* line, int from, int to, uint colour)
@@ -529,7 +529,7 @@ namespace App.Core
 		private static unsafe void DrawUla(int row, byte* memory)
 		{
 			uint* line = VideoMemory.TableOne;
-			if ((VideoMemory.PriorityA & 128) != 0)
+			if ((VideoMemory.UlaControl & 128) != 0)
 			{
 				Fill(line, 0, 640, 0u);
 				return;
@@ -581,9 +581,9 @@ namespace App.Core
 		{
 			uint* line = VideoMemory.TableThree;
 			Fill(line, 0, 640, 0u);
-			int mode = VideoMemory.Extra2 >> 4 & 3;
-			int offset = (VideoMemory.Extra2 & 15) << 4;
-			byte* bank = memory + VideoMemory.BankX * 16384;
+			int mode = VideoMemory.Layer2Control >> 4 & 3;
+			int offset = (VideoMemory.Layer2Control & 15) << 4;
+			byte* bank = memory + VideoMemory.Layer2Bank * 16384;
 			if (mode == 0)
 			{
 				int y = row - 32;
@@ -640,7 +640,7 @@ namespace App.Core
 			{
 				return;
 			}
-			int control = VideoMemory.Extra6;
+			int control = VideoMemory.TilemapControl;
 			bool wide = (control & 64) != 0;
 			bool attributes = (control & 32) == 0;
 			bool text = (control & 8) != 0;
@@ -648,8 +648,8 @@ namespace App.Core
 			int columns = wide ? 80 : 40;
 			int width = columns * 8;
 			int scale = wide ? 1 : 2;
-			byte* map = memory + 5 * 16384 + ((VideoMemory.Extra6Shadow & 63) << 8);
-			byte* tileData = memory + 5 * 16384 + ((VideoMemory.BaseOffsetShadow & 63) << 8);
+			byte* map = memory + 5 * 16384 + ((VideoMemory.TilemapBase & 63) << 8);
+			byte* tileData = memory + 5 * 16384 + ((VideoMemory.TileDefinitionsBase & 63) << 8);
 			uint* palette = VideoMemory.SavedMaskA;
 			int sy = (row + VideoMemory.TilemapScrollY) & 255;
 			byte* entries = map + (sy >> 3) * columns * (attributes ? 2 : 1);
@@ -660,7 +660,7 @@ namespace App.Core
 				int tx = (x + VideoMemory.TilemapScrollX) % width;
 				int entry = attributes ? (tx >> 3) * 2 : tx >> 3;
 				int tile = entries[entry];
-				int attribute = attributes ? entries[entry + 1] : VideoMemory.Extra5;
+				int attribute = attributes ? entries[entry + 1] : VideoMemory.TilemapDefaultAttribute;
 				int px = tx & 7;
 				int py = sy & 7;
 				if (tiles512)
@@ -678,7 +678,7 @@ namespace App.Core
 					Orient(ref px, ref py, 7, (attribute & 8) != 0, (attribute & 4) != 0, (attribute & 2) != 0);
 					int pair = tileData[tile * 32 + py * 4 + (px >> 1)];
 					int pixel = (px & 1) != 0 ? pair & 15 : pair >> 4;
-					c = pixel == VideoMemory.Extra5Mask ? 0u : Colour(palette, (attribute & 240) | pixel);
+					c = pixel == VideoMemory.TilemapTransparentIndex ? 0u : Colour(palette, (attribute & 240) | pixel);
 				}
 				if (c != 0 && (control & 1) == 0 && !tiles512 && (attribute & 1) != 0)
 				{
@@ -723,7 +723,7 @@ namespace App.Core
 		{
 			uint* line = VideoMemory.TableTwo;
 			Fill(line, 0, 320, 0u);
-			int flags = VideoMemory.PriorityB;
+			int flags = VideoMemory.SpriteLayerControl;
 			int x1, x2, y1, y2;
 			if ((flags & 2) == 0)
 			{
@@ -830,7 +830,7 @@ namespace App.Core
 					{
 						int pair = patterns[pattern + py * 8 + (px >> 1)];
 						int pixel = (px & 1) != 0 ? pair & 15 : pair >> 4;
-						if (pixel == (VideoMemory.Limit4 & 15))
+						if (pixel == (VideoMemory.SpriteTransparentIndex & 15))
 						{
 							continue;
 						}
@@ -839,7 +839,7 @@ namespace App.Core
 					else
 					{
 						int pixel = patterns[pattern + py * 16 + px];
-						if (pixel == VideoMemory.Limit4)
+						if (pixel == VideoMemory.SpriteTransparentIndex)
 						{
 							continue;
 						}

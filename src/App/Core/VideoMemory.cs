@@ -146,21 +146,21 @@ namespace App.Core
 		public static long TickCount = 0L;
 
 		/// <summary>
-		/// Layer 2 16K bank (reg 0x12); BankY is its shadow bank (reg 0x13).
+		/// Layer 2 16K bank (reg 0x12); Layer2ShadowBank is its shadow bank (reg 0x13).
 		/// </summary>
-		public static int BankX = 8;
+		public static int Layer2Bank = 8;
 
 		/// <summary>
 		/// Layer 2 port 0x123B: bit 0 write mapping, 1 visible, 2 read mapping, 3 map the shadow bank,
 		/// 7-6 segment.
 		/// </summary>
-		public static int BankXShadow = 0;
+		public static int Layer2Access = 0;
 
 		public static bool BankLatch = false;
 
 		public static bool BankLatch2 = false;
 
-		public static int BankY = 11;
+		public static int Layer2ShadowBank = 11;
 
 		public static int BankYShadow = 0;
 
@@ -180,7 +180,7 @@ namespace App.Core
 		/// <summary>
 		/// ULA control (reg 0x68): bit 7 turns the ULA off.
 		/// </summary>
-		public static int PriorityA = 0;
+		public static int UlaControl = 0;
 
 		public static int PriorityAShadow = 0;
 
@@ -188,7 +188,7 @@ namespace App.Core
 		/// Sprite and layer control (reg 0x15): bit 0 sprites on, 1 over the border, 4-2 layer order, 5
 		/// clip over the border, 6 sprite 0 on top.
 		/// </summary>
-		public static int PriorityB = 0;
+		public static int SpriteLayerControl = 0;
 
 		public static int PriorityBShadow = 0;
 
@@ -200,7 +200,7 @@ namespace App.Core
 		/// Palette control (reg 0x43): bit 7 no auto-increment, 6-4 palette written, 3-1 second sprite,
 		/// Layer 2 and ULA palettes.
 		/// </summary>
-		public static int Extra1 = 0;
+		public static int PaletteControl = 0;
 
 		public static bool FlagA1 = false;
 
@@ -213,7 +213,7 @@ namespace App.Core
 		/// <summary>
 		/// Layer 2 control (reg 0x70): bits 5-4 resolution, 3-0 palette offset.
 		/// </summary>
-		public static int Extra2 = 0;
+		public static int Layer2Control = 0;
 
 		public static int Extra2Shadow = 0;
 
@@ -226,17 +226,17 @@ namespace App.Core
 		/// <summary>
 		/// Global transparency colour (reg 0x14) shifted to 9 bits.
 		/// </summary>
-		public static int Limit3 = 227;
+		public static int TransparentColour = 227;
 
 		/// <summary>
 		/// Sprite transparency index (reg 0x4B).
 		/// </summary>
-		public static int Limit4 = 227;
+		public static int SpriteTransparentIndex = 227;
 
 		/// <summary>
 		/// Fallback colour (reg 0x4A) as a 9-bit palette value.
 		/// </summary>
-		public static int Limit5 = 0;
+		public static int FallbackColour = 0;
 
 		public static int Extra4 = 0;
 
@@ -248,7 +248,7 @@ namespace App.Core
 		/// <summary>
 		/// Default tilemap attribute (reg 0x6C).
 		/// </summary>
-		public static int Extra5 = 0;
+		public static int TilemapDefaultAttribute = 0;
 
 		public static bool LatchB1 = false;
 
@@ -257,7 +257,7 @@ namespace App.Core
 		/// <summary>
 		/// Tilemap transparency index (reg 0x4C).
 		/// </summary>
-		public static int Extra5Mask = 15;
+		public static int TilemapTransparentIndex = 15;
 
 		public static bool FlagB1 = false;
 
@@ -271,17 +271,17 @@ namespace App.Core
 		/// Tilemap control (reg 0x6B): bit 7 on, 6 80 columns, 5 no attributes, 4 second palette, 3
 		/// text mode, 1 512 tiles, 0 tilemap over the ULA.
 		/// </summary>
-		public static int Extra6 = 0;
+		public static int TilemapControl = 0;
 
 		/// <summary>
-		/// Tilemap base (reg 0x6E) and tile definitions base (reg 0x6F, BaseOffsetShadow), high bytes
-		/// in bank 5.
+		/// Tilemap base (reg 0x6E) and tile definitions base (reg 0x6F, TileDefinitionsBase), high
+		/// bytes in bank 5.
 		/// </summary>
-		public static int Extra6Shadow = 108;
+		public static int TilemapBase = 108;
 
 		public static int BaseOffset = 14336;
 
-		public static int BaseOffsetShadow = 76;
+		public static int TileDefinitionsBase = 76;
 
 		/// <summary>
 		/// First byte of a 9-bit colour (reg 0x44), waiting while ModeFlag1 is set.
@@ -699,7 +699,7 @@ namespace App.Core
 
 		/// <summary>
 		/// Restores every register to its power-on value. Some fields are set twice, and the later
-		/// value wins: Limit3 ends at 454 and Limit5 at 455, not 227 and 0.
+		/// value wins: TransparentColour ends at 454 and FallbackColour at 455, not 227 and 0.
 		/// </summary>
 		public static unsafe void ResetState()
 		{
@@ -748,44 +748,44 @@ namespace App.Core
 			Layer2ScrollY = 0;
 			TilemapScrollY = 0;
 			TickCount = 0L;
-			BankX = 8;
-			BankXShadow = 0;
+			Layer2Bank = 8;
+			Layer2Access = 0;
 			BankLatch = false;
 			BankLatch2 = false;
-			BankY = 11;
+			Layer2ShadowBank = 11;
 			BankYShadow = 0;
 			ModeA = 0;
 			ModeAMask = 15;
 			ModeB = 4;
 			ModeBShadow = 0;
-			PriorityA = 0;
+			UlaControl = 0;
 			PriorityAShadow = 0;
-			PriorityB = 0;
+			SpriteLayerControl = 0;
 			PriorityBShadow = 0;
 			Extra0 = 0;
 			Extra0Shadow = 0;
-			Extra1 = 0;
+			PaletteControl = 0;
 			Extra1Shadow = 0;
-			Extra2 = 0;
+			Layer2Control = 0;
 			Extra2Shadow = 0;
 			Extra3 = 0;
-			Limit3 = 227;
-			Limit4 = 227;
-			Limit5 = 0;
+			TransparentColour = 227;
+			SpriteTransparentIndex = 227;
+			FallbackColour = 0;
 			Extra4 = 0;
 			Extra4Shadow = 0;
-			Extra5 = 0;
+			TilemapDefaultAttribute = 0;
 			LatchB1 = false;
 			LatchB2 = false;
-			Extra5Mask = 15;
+			TilemapTransparentIndex = 15;
 			FlagB1 = false;
 			FlagB2 = false;
 			FlagB3 = false;
 			FlagB4 = false;
-			Extra6 = 0;
-			Extra6Shadow = 108;
+			TilemapControl = 0;
+			TilemapBase = 108;
 			BaseOffset = 14336;
-			BaseOffsetShadow = 76;
+			TileDefinitionsBase = 76;
 			Extra7 = 0;
 			ReadyFlag = true;
 			ModeFlag1 = false;
@@ -821,23 +821,23 @@ namespace App.Core
 			Layer2ScrollX = 0;
 			BankLatch = false;
 			BankLatch2 = false;
-			BankY = 11;
+			Layer2ShadowBank = 11;
 			ModeAMask = 15;
 			ModeB = 4;
 			ModeBShadow = 0;
-			PriorityA = 0;
+			UlaControl = 0;
 			PriorityAShadow = 0;
-			PriorityB = 0;
+			SpriteLayerControl = 0;
 			PriorityBShadow = 0;
 			Extra0 = 0;
 			Extra0Shadow = 0;
 			Extra1Shadow = 0;
-			Extra2 = 0;
+			Layer2Control = 0;
 			Extra2Shadow = 0;
 			Extra3 = 0;
-			Limit3 = 454;
-			Limit4 = 227;
-			Limit5 = 455;
+			TransparentColour = 454;
+			SpriteTransparentIndex = 227;
+			FallbackColour = 455;
 			Extra4 = 0;
 			Extra8 = 0;
 			Mask2 = 15;
