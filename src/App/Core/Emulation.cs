@@ -139,30 +139,30 @@ namespace App.Core
 					Emulator.cpu.nextRegs[0x34] = (byte)((Emulator.cpu.nextRegs[0x34] + 1) & 127);
 					break;
 				case 0x40:
-					VideoMemory.ModeA = value;
-					VideoMemory.ModeFlag1 = false;
+					VideoMemory.PaletteIndex = value;
+					VideoMemory.PaletteFirstByteHeld = false;
 					break;
 				case 0x41:
 					WritePalette(NineBit(value), false);
 					break;
 				case 0x43:
 					VideoMemory.PaletteControl = value;
-					VideoMemory.ModeFlag1 = false;
-					VideoMemory.SavedPlaneA = (value & 2) != 0 ? VideoMemory.PlaneB : VideoMemory.PlaneA;
-					VideoMemory.SavedIndexA = (value & 4) != 0 ? VideoMemory.IndexB : VideoMemory.IndexA;
-					VideoMemory.SavedFlagA = (value & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA;
-					VideoMemory.SavedIndexC = (value & 8) != 0 ? VideoMemory.IndexD : VideoMemory.IndexC;
+					VideoMemory.PaletteFirstByteHeld = false;
+					VideoMemory.ActiveUlaPalette = (value & 2) != 0 ? VideoMemory.UlaPalette2 : VideoMemory.UlaPalette1;
+					VideoMemory.ActiveLayer2Palette = (value & 4) != 0 ? VideoMemory.Layer2Palette2 : VideoMemory.Layer2Palette1;
+					VideoMemory.ActiveLayer2Priority = (value & 4) != 0 ? VideoMemory.Layer2Priority2 : VideoMemory.Layer2Priority1;
+					VideoMemory.ActiveSpritePalette = (value & 8) != 0 ? VideoMemory.SpritePalette2 : VideoMemory.SpritePalette1;
 					break;
 				case 0x44:
-					if (!VideoMemory.ModeFlag1)
+					if (!VideoMemory.PaletteFirstByteHeld)
 					{
-						VideoMemory.Extra7 = value;
-						VideoMemory.ModeFlag1 = true;
+						VideoMemory.PaletteFirstByte = value;
+						VideoMemory.PaletteFirstByteHeld = true;
 					}
 					else
 					{
-						VideoMemory.ModeFlag1 = false;
-						WritePalette(VideoMemory.Extra7 << 1 | (value & 1), (value & 128) != 0);
+						VideoMemory.PaletteFirstByteHeld = false;
+						WritePalette(VideoMemory.PaletteFirstByte << 1 | (value & 1), (value & 128) != 0);
 					}
 					break;
 				case 0x4A:
@@ -182,7 +182,7 @@ namespace App.Core
 					break;
 				case 0x6B:
 					VideoMemory.TilemapControl = value;
-					VideoMemory.SavedMaskA = (value & 16) != 0 ? VideoMemory.MaskB : VideoMemory.MaskA;
+					VideoMemory.ActiveTilemapPalette = (value & 16) != 0 ? VideoMemory.TilemapPalette2 : VideoMemory.TilemapPalette1;
 					break;
 				case 0x6C:
 					VideoMemory.TilemapDefaultAttribute = value;
@@ -228,12 +228,12 @@ namespace App.Core
 					value = VideoMemory.Layer2ClipIndex | VideoMemory.SpriteClipIndex << 2 | VideoMemory.UlaClipIndex << 4 | VideoMemory.TilemapClipIndex << 6;
 					break;
 				case 0x41:
-					value = (int)(VideoMemory.PaletteTable(VideoMemory.PaletteControl >> 4)[VideoMemory.ModeA] >> 1);
+					value = (int)(VideoMemory.PaletteTable(VideoMemory.PaletteControl >> 4)[VideoMemory.PaletteIndex] >> 1);
 					break;
 				case 0x44:
 					int select = VideoMemory.PaletteControl >> 4 & 7;
-					value = (int)(VideoMemory.PaletteTable(select)[VideoMemory.ModeA] & 1);
-					if ((select & 3) == 1 && ((select & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA)[VideoMemory.ModeA])
+					value = (int)(VideoMemory.PaletteTable(select)[VideoMemory.PaletteIndex] & 1);
+					if ((select & 3) == 1 && ((select & 4) != 0 ? VideoMemory.Layer2Priority2 : VideoMemory.Layer2Priority1)[VideoMemory.PaletteIndex])
 					{
 						value |= 128;
 					}
@@ -354,14 +354,14 @@ namespace App.Core
 		private static unsafe void WritePalette(int colour, bool priority)
 		{
 			int select = VideoMemory.PaletteControl >> 4 & 7;
-			VideoMemory.PaletteTable(select)[VideoMemory.ModeA] = (uint)colour;
+			VideoMemory.PaletteTable(select)[VideoMemory.PaletteIndex] = (uint)colour;
 			if ((select & 3) == 1)
 			{
-				((select & 4) != 0 ? VideoMemory.FlagB : VideoMemory.FlagA)[VideoMemory.ModeA] = priority;
+				((select & 4) != 0 ? VideoMemory.Layer2Priority2 : VideoMemory.Layer2Priority1)[VideoMemory.PaletteIndex] = priority;
 			}
 			if ((VideoMemory.PaletteControl & 128) == 0)
 			{
-				VideoMemory.ModeA = (VideoMemory.ModeA + 1) & 255;
+				VideoMemory.PaletteIndex = (VideoMemory.PaletteIndex + 1) & 255;
 			}
 		}
 
@@ -534,7 +534,7 @@ namespace App.Core
 				Fill(line, 0, 640, 0u);
 				return;
 			}
-			uint* palette = VideoMemory.SavedPlaneA;
+			uint* palette = VideoMemory.ActiveUlaPalette;
 			uint border = Colour(palette, 16 + Emulator.cpu.border);
 			int y = row - 32;
 			if (y < 0 || y >= 192)
@@ -623,8 +623,8 @@ namespace App.Core
 
 		private static unsafe uint Layer2Colour(int index)
 		{
-			uint c = Colour(VideoMemory.SavedIndexA, index);
-			return c != 0 && VideoMemory.SavedFlagA[index] ? c & 0xFEFFFFFFu : c;
+			uint c = Colour(VideoMemory.ActiveLayer2Palette, index);
+			return c != 0 && VideoMemory.ActiveLayer2Priority[index] ? c & 0xFEFFFFFFu : c;
 		}
 
 		/// <summary>
@@ -650,7 +650,7 @@ namespace App.Core
 			int scale = wide ? 1 : 2;
 			byte* map = memory + 5 * 16384 + ((VideoMemory.TilemapBase & 63) << 8);
 			byte* tileData = memory + 5 * 16384 + ((VideoMemory.TileDefinitionsBase & 63) << 8);
-			uint* palette = VideoMemory.SavedMaskA;
+			uint* palette = VideoMemory.ActiveTilemapPalette;
 			int sy = (row + VideoMemory.TilemapScrollY) & 255;
 			byte* entries = map + (sy >> 3) * columns * (attributes ? 2 : 1);
 			int first = VideoMemory.TilemapClipLeft * 4 / scale;
@@ -845,7 +845,7 @@ namespace App.Core
 						}
 						index = (pixel + (s.paloff << 4)) & 255;
 					}
-					line[fx] = VideoMemory.Palette[VideoMemory.SavedIndexC[index]];
+					line[fx] = VideoMemory.Palette[VideoMemory.ActiveSpritePalette[index]];
 				}
 			}
 		}

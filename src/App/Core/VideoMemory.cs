@@ -167,7 +167,7 @@ namespace App.Core
 		/// <summary>
 		/// Palette index (reg 0x40).
 		/// </summary>
-		public static int ModeA = 0;
+		public static int PaletteIndex = 0;
 
 		public static int ModeAMask = 15;
 
@@ -284,13 +284,13 @@ namespace App.Core
 		public static int TileDefinitionsBase = 76;
 
 		/// <summary>
-		/// First byte of a 9-bit colour (reg 0x44), waiting while ModeFlag1 is set.
+		/// First byte of a 9-bit colour (reg 0x44), waiting while PaletteFirstByteHeld is set.
 		/// </summary>
-		public static int Extra7 = 0;
+		public static int PaletteFirstByte = 0;
 
 		public static bool ReadyFlag = true;
 
-		public static bool ModeFlag1 = false;
+		public static bool PaletteFirstByteHeld = false;
 
 		public static bool ModeFlag2 = false;
 
@@ -423,37 +423,37 @@ namespace App.Core
 
 		public static string Version;
 
-		public static IntPtr PlaneAAlloc;
+		public static IntPtr UlaPalette1Alloc;
 
-		public static unsafe uint* PlaneA;
+		public static unsafe uint* UlaPalette1;
 
-		public static IntPtr PlaneBAlloc;
+		public static IntPtr UlaPalette2Alloc;
 
-		public static unsafe uint* PlaneB;
+		public static unsafe uint* UlaPalette2;
 
-		public static IntPtr IndexAAlloc;
+		public static IntPtr Layer2Palette1Alloc;
 
-		public static IntPtr IndexBAlloc;
+		public static IntPtr Layer2Palette2Alloc;
 
-		public static unsafe uint* IndexA;
+		public static unsafe uint* Layer2Palette1;
 
-		public static unsafe uint* IndexB;
+		public static unsafe uint* Layer2Palette2;
 
-		public static IntPtr IndexCAlloc;
+		public static IntPtr SpritePalette1Alloc;
 
-		public static IntPtr IndexDAlloc;
+		public static IntPtr SpritePalette2Alloc;
 
-		public static unsafe uint* IndexC;
+		public static unsafe uint* SpritePalette1;
 
-		public static unsafe uint* IndexD;
+		public static unsafe uint* SpritePalette2;
 
-		public static IntPtr MaskAAlloc;
+		public static IntPtr TilemapPalette1Alloc;
 
-		public static IntPtr MaskBAlloc;
+		public static IntPtr TilemapPalette2Alloc;
 
-		public static unsafe uint* MaskA;
+		public static unsafe uint* TilemapPalette1;
 
-		public static unsafe uint* MaskB;
+		public static unsafe uint* TilemapPalette2;
 
 		public static IntPtr ShiftTableAlloc;
 
@@ -464,32 +464,33 @@ namespace App.Core
 		public static unsafe int* ShiftTableB;
 
 		/// <summary>
-		/// The palettes in use: ULA, Layer 2 (with SavedFlagA, its priority bits), sprites
-		/// (SavedIndexC), tilemap (SavedMaskA).
+		/// The palettes in use, the first or second of each as palette control (reg 0x43) and
+		/// tilemap control (reg 0x6B) pick them; ActiveLayer2Priority holds the Layer 2 palette's
+		/// priority bits.
 		/// </summary>
-		public static unsafe uint* SavedPlaneA;
+		public static unsafe uint* ActiveUlaPalette;
 
 		public static unsafe uint* SpareBufferA;
 
-		public static unsafe uint* SavedIndexA;
+		public static unsafe uint* ActiveLayer2Palette;
 
-		public static unsafe uint* SavedIndexC;
+		public static unsafe uint* ActiveSpritePalette;
 
-		public static unsafe uint* SavedMaskA;
+		public static unsafe uint* ActiveTilemapPalette;
 
 		public static IntPtr SpareAllocA;
 
 		public static unsafe int* SavedShiftTable;
 
-		public static IntPtr FlagAAlloc;
+		public static IntPtr Layer2Priority1Alloc;
 
-		public static IntPtr FlagBAlloc;
+		public static IntPtr Layer2Priority2Alloc;
 
-		public static unsafe bool* FlagA;
+		public static unsafe bool* Layer2Priority1;
 
-		public static unsafe bool* FlagB;
+		public static unsafe bool* Layer2Priority2;
 
-		public static unsafe bool* SavedFlagA;
+		public static unsafe bool* ActiveLayer2Priority;
 
 		private static int[] DefaultPalette = new[] { 0, 2, 160, 162, 20, 22, 180, 182, 0, 3, 224, 231, 28, 31, 252, 255 };
 
@@ -620,8 +621,8 @@ namespace App.Core
 		}
 
 		/// <summary>
-		/// Fills the plane, index, mask and palette tables. It writes through their pointers, so
-		/// the tables must already be allocated.
+		/// Fills the palettes, the Layer 2 priority bits and the colour table. It writes through
+		/// their pointers, so the tables must already be allocated.
 		/// </summary>
 		public static unsafe void InitLookupTables()
 		{
@@ -632,28 +633,28 @@ namespace App.Core
 				// 1 | 1 = 7. 255 gives 511.
 				uint bb = (uint)((DefaultPalette[i] << 1) & 510);
 				uint value = bb | ((bb & 2u) >> 1) | ((bb & 4u) >> 2);
-				PlaneA[i] = value;
-				PlaneA[i + 16] = value;
-				PlaneA[i + 128] = value;
-				PlaneB[i] = value;
-				PlaneB[i + 16] = value;
-				PlaneB[i + 128] = value;
+				UlaPalette1[i] = value;
+				UlaPalette1[i + 16] = value;
+				UlaPalette1[i + 128] = value;
+				UlaPalette2[i] = value;
+				UlaPalette2[i + 16] = value;
+				UlaPalette2[i + 128] = value;
 			}
-			// These per-index tables start as identity maps in the same 9-bit form, and the flag
-			// tables start cleared. Each table holds 256 entries, and its 9216-byte allocation has
+			// These per-index tables start as identity maps in the same 9-bit form, and the
+			// priority bits start cleared. Each table holds 256 entries, and its 9216-byte allocation has
 			// room for that.
 			for (int i = 0; i < 256; i++)
 			{
 				uint bb = (uint)((i << 1) & 510);
 				uint value = bb | ((bb & 2u) >> 1) | ((bb & 4u) >> 2);
-				IndexB[i] = value;
-				IndexA[i] = value;
-				IndexC[i] = value;
-				IndexD[i] = value;
-				FlagA[i] = false;
-				FlagB[i] = false;
-				MaskA[i] = value;
-				MaskB[i] = value;
+				Layer2Palette2[i] = value;
+				Layer2Palette1[i] = value;
+				SpritePalette1[i] = value;
+				SpritePalette2[i] = value;
+				Layer2Priority1[i] = false;
+				Layer2Priority2[i] = false;
+				TilemapPalette1[i] = value;
+				TilemapPalette2[i] = value;
 				ShiftTable[i] = i << 1;
 				ShiftTableB[i] = i << 1;
 			}
@@ -679,21 +680,21 @@ namespace App.Core
 			switch (select & 7)
 			{
 				case 0:
-					return PlaneA;
+					return UlaPalette1;
 				case 4:
-					return PlaneB;
+					return UlaPalette2;
 				case 1:
-					return IndexA;
+					return Layer2Palette1;
 				case 5:
-					return IndexB;
+					return Layer2Palette2;
 				case 2:
-					return IndexC;
+					return SpritePalette1;
 				case 6:
-					return IndexD;
+					return SpritePalette2;
 				case 3:
-					return MaskA;
+					return TilemapPalette1;
 				default:
-					return MaskB;
+					return TilemapPalette2;
 			}
 		}
 
@@ -754,7 +755,7 @@ namespace App.Core
 			BankLatch2 = false;
 			Layer2ShadowBank = 11;
 			BankYShadow = 0;
-			ModeA = 0;
+			PaletteIndex = 0;
 			ModeAMask = 15;
 			ModeB = 4;
 			ModeBShadow = 0;
@@ -786,9 +787,9 @@ namespace App.Core
 			TilemapBase = 108;
 			BaseOffset = 14336;
 			TileDefinitionsBase = 76;
-			Extra7 = 0;
+			PaletteFirstByte = 0;
 			ReadyFlag = true;
-			ModeFlag1 = false;
+			PaletteFirstByteHeld = false;
 			ModeFlag2 = false;
 			Extra8 = 0;
 			Mask2 = 15;
@@ -885,30 +886,30 @@ namespace App.Core
 				TableSeven = (uint*)TableSevenAlloc.ToPointer();
 				TableThreeAlloc = D.A(10752);
 				TableThree = (uint*)TableThreeAlloc.ToPointer();
-				IndexAAlloc = D.A(9216);
-				IndexA = (uint*)IndexAAlloc.ToPointer();
-				IndexBAlloc = D.A(9216);
-				IndexB = (uint*)IndexBAlloc.ToPointer();
-				IndexCAlloc = D.A(9216);
-				IndexDAlloc = D.A(9216);
-				IndexC = (uint*)IndexCAlloc.ToPointer();
-				IndexD = (uint*)IndexDAlloc.ToPointer();
-				PlaneAAlloc = D.A(9216);
-				PlaneBAlloc = D.A(9216);
-				PlaneA = (uint*)PlaneAAlloc.ToPointer();
-				PlaneB = (uint*)PlaneBAlloc.ToPointer();
-				MaskAAlloc = D.A(9216);
-				MaskBAlloc = D.A(9216);
-				MaskA = (uint*)MaskAAlloc.ToPointer();
-				MaskB = (uint*)MaskBAlloc.ToPointer();
+				Layer2Palette1Alloc = D.A(9216);
+				Layer2Palette1 = (uint*)Layer2Palette1Alloc.ToPointer();
+				Layer2Palette2Alloc = D.A(9216);
+				Layer2Palette2 = (uint*)Layer2Palette2Alloc.ToPointer();
+				SpritePalette1Alloc = D.A(9216);
+				SpritePalette2Alloc = D.A(9216);
+				SpritePalette1 = (uint*)SpritePalette1Alloc.ToPointer();
+				SpritePalette2 = (uint*)SpritePalette2Alloc.ToPointer();
+				UlaPalette1Alloc = D.A(9216);
+				UlaPalette2Alloc = D.A(9216);
+				UlaPalette1 = (uint*)UlaPalette1Alloc.ToPointer();
+				UlaPalette2 = (uint*)UlaPalette2Alloc.ToPointer();
+				TilemapPalette1Alloc = D.A(9216);
+				TilemapPalette2Alloc = D.A(9216);
+				TilemapPalette1 = (uint*)TilemapPalette1Alloc.ToPointer();
+				TilemapPalette2 = (uint*)TilemapPalette2Alloc.ToPointer();
 				ShiftTableAlloc = D.A(9216);
 				ShiftTable = (int*)ShiftTableAlloc.ToPointer();
 				ShiftTableBAlloc = D.A(9216);
 				ShiftTableB = (int*)ShiftTableBAlloc.ToPointer();
-				FlagAAlloc = D.A(9216);
-				FlagA = (bool*)FlagAAlloc.ToPointer();
-				FlagBAlloc = D.A(9216);
-				FlagB = (bool*)FlagBAlloc.ToPointer();
+				Layer2Priority1Alloc = D.A(9216);
+				Layer2Priority1 = (bool*)Layer2Priority1Alloc.ToPointer();
+				Layer2Priority2Alloc = D.A(9216);
+				Layer2Priority2 = (bool*)Layer2Priority2Alloc.ToPointer();
 				BlockLock.ExitWriteLock();
 				TableEightAlloc = D.A(10240);
 				TableEight = (uint*)TableEightAlloc.ToPointer();
@@ -932,11 +933,11 @@ namespace App.Core
 			{
 				Sprites[j] = default(SSprite);
 			}
-			SavedPlaneA = PlaneA;
-			SavedIndexA = IndexA;
-			SavedFlagA = FlagA;
-			SavedIndexC = IndexC;
-			SavedMaskA = MaskA;
+			ActiveUlaPalette = UlaPalette1;
+			ActiveLayer2Palette = Layer2Palette1;
+			ActiveLayer2Priority = Layer2Priority1;
+			ActiveSpritePalette = SpritePalette1;
+			ActiveTilemapPalette = TilemapPalette1;
 			SavedShiftTable = ShiftTable;
 		}
 
@@ -974,37 +975,37 @@ namespace App.Core
 			{
 				Marshal.FreeHGlobal(TableEightAlloc);
 			}
-			if (IndexAAlloc != IntPtr.Zero)
+			if (Layer2Palette1Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(IndexAAlloc);
+				Marshal.FreeHGlobal(Layer2Palette1Alloc);
 			}
-			if (IndexBAlloc != IntPtr.Zero)
+			if (Layer2Palette2Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(IndexBAlloc);
+				Marshal.FreeHGlobal(Layer2Palette2Alloc);
 			}
-			if (IndexCAlloc != IntPtr.Zero)
+			if (SpritePalette1Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(IndexCAlloc);
+				Marshal.FreeHGlobal(SpritePalette1Alloc);
 			}
-			if (IndexDAlloc != IntPtr.Zero)
+			if (SpritePalette2Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(IndexDAlloc);
+				Marshal.FreeHGlobal(SpritePalette2Alloc);
 			}
-			if (PlaneAAlloc != IntPtr.Zero)
+			if (UlaPalette1Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(PlaneAAlloc);
+				Marshal.FreeHGlobal(UlaPalette1Alloc);
 			}
-			if (PlaneBAlloc != IntPtr.Zero)
+			if (UlaPalette2Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(PlaneBAlloc);
+				Marshal.FreeHGlobal(UlaPalette2Alloc);
 			}
-			if (MaskAAlloc != IntPtr.Zero)
+			if (TilemapPalette1Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(MaskAAlloc);
+				Marshal.FreeHGlobal(TilemapPalette1Alloc);
 			}
-			if (MaskBAlloc != IntPtr.Zero)
+			if (TilemapPalette2Alloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(MaskBAlloc);
+				Marshal.FreeHGlobal(TilemapPalette2Alloc);
 			}
 			if (ShiftTableAlloc != IntPtr.Zero)
 			{
