@@ -24,18 +24,18 @@ namespace App.Core
 			}
 			if (port == 0x303B)
 			{
-				VideoMemory.Extra3 = value & 127;
-				VideoMemory.Extra4 = 0;
-				VideoMemory.Extra4Shadow = (value & 63) << 8 | (value & 128);
+				VideoMemory.SpriteSlot = value & 127;
+				VideoMemory.SpriteAttributeIndex = 0;
+				VideoMemory.SpritePatternAddress = (value & 63) << 8 | (value & 128);
 				return true;
 			}
 			if ((port & 0xFF) == 0x57)
 			{
-				WriteSpriteAttribute(VideoMemory.Extra3, VideoMemory.Extra4++, value);
-				if (VideoMemory.Extra4 == 5 || (VideoMemory.Extra4 == 4 && (VideoMemory.Sprites[VideoMemory.Extra3].attr3 & 0x40) == 0))
+				WriteSpriteAttribute(VideoMemory.SpriteSlot, VideoMemory.SpriteAttributeIndex++, value);
+				if (VideoMemory.SpriteAttributeIndex == 5 || (VideoMemory.SpriteAttributeIndex == 4 && (VideoMemory.Sprites[VideoMemory.SpriteSlot].attr3 & 0x40) == 0))
 				{
-					VideoMemory.Extra3 = (VideoMemory.Extra3 + 1) & 127;
-					VideoMemory.Extra4 = 0;
+					VideoMemory.SpriteSlot = (VideoMemory.SpriteSlot + 1) & 127;
+					VideoMemory.SpriteAttributeIndex = 0;
 				}
 				return true;
 			}
@@ -43,9 +43,9 @@ namespace App.Core
 			{
 				unsafe
 				{
-					Emulator.cpu.memory[Z80.SpriteRam + VideoMemory.Extra4Shadow] = (byte)value;
+					Emulator.cpu.memory[Z80.SpriteRam + VideoMemory.SpritePatternAddress] = (byte)value;
 				}
-				VideoMemory.Extra4Shadow = (VideoMemory.Extra4Shadow + 1) & 0x3FFF;
+				VideoMemory.SpritePatternAddress = (VideoMemory.SpritePatternAddress + 1) & 0x3FFF;
 				return true;
 			}
 			return false;

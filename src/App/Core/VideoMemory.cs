@@ -218,10 +218,10 @@ namespace App.Core
 		public static int Extra2Shadow = 0;
 
 		/// <summary>
-		/// Sprite attribute slot (port 0x303B); Extra4 is the attribute byte next written through port
-		/// 0x57.
+		/// Sprite attribute slot (port 0x303B); SpriteAttributeIndex is the attribute byte next
+		/// written through port 0x57.
 		/// </summary>
-		public static int Extra3 = 0;
+		public static int SpriteSlot = 0;
 
 		/// <summary>
 		/// Global transparency colour (reg 0x14) shifted to 9 bits.
@@ -238,12 +238,12 @@ namespace App.Core
 		/// </summary>
 		public static int FallbackColour = 0;
 
-		public static int Extra4 = 0;
+		public static int SpriteAttributeIndex = 0;
 
 		/// <summary>
 		/// Sprite pattern address written through port 0x5B.
 		/// </summary>
-		public static int Extra4Shadow = 0;
+		public static int SpritePatternAddress = 0;
 
 		/// <summary>
 		/// Default tilemap attribute (reg 0x6C).
@@ -769,12 +769,12 @@ namespace App.Core
 			Extra1Shadow = 0;
 			Layer2Control = 0;
 			Extra2Shadow = 0;
-			Extra3 = 0;
+			SpriteSlot = 0;
 			TransparentColour = 227;
 			SpriteTransparentIndex = 227;
 			FallbackColour = 0;
-			Extra4 = 0;
-			Extra4Shadow = 0;
+			SpriteAttributeIndex = 0;
+			SpritePatternAddress = 0;
 			TilemapDefaultAttribute = 0;
 			LatchB1 = false;
 			LatchB2 = false;
@@ -835,11 +835,11 @@ namespace App.Core
 			Extra1Shadow = 0;
 			Layer2Control = 0;
 			Extra2Shadow = 0;
-			Extra3 = 0;
+			SpriteSlot = 0;
 			TransparentColour = 454;
 			SpriteTransparentIndex = 227;
 			FallbackColour = 455;
-			Extra4 = 0;
+			SpriteAttributeIndex = 0;
 			Extra8 = 0;
 			Mask2 = 15;
 			Layer2ClipIndex = 0;
