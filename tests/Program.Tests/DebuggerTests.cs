@@ -113,7 +113,7 @@ namespace Program.Tests
 			int ink = 0;
 			for (int i = 0; i < 960 * 768; i++)
 			{
-				Assert.Equal(VideoMemory.SpriteData[i], pixels[i]);
+				Assert.Equal(VideoMemory.DebuggerScreen[i], pixels[i]);
 				if (pixels[i] == 0xFFC0C0C0u)
 				{
 					ink++;
@@ -148,9 +148,9 @@ namespace Program.Tests
 			{
 				Frame();
 				Assert.True(Emulator.IsDebug);
-				Assert.Equal(0xFFB60000u, VideoMemory.SpriteData[(8 + 16 + 8) * 960 + 600]);
-				Assert.NotEqual(0xFFB60000u, VideoMemory.SpriteData[(8 + 32 + 8) * 960 + 600]);
-				Assert.Equal(0xFFB60000u, VideoMemory.SpriteData[(8 + 48 + 8) * 960 + 600]);
+				Assert.Equal(0xFFB60000u, VideoMemory.DebuggerScreen[(8 + 16 + 8) * 960 + 600]);
+				Assert.NotEqual(0xFFB60000u, VideoMemory.DebuggerScreen[(8 + 32 + 8) * 960 + 600]);
+				Assert.Equal(0xFFB60000u, VideoMemory.DebuggerScreen[(8 + 48 + 8) * 960 + 600]);
 			}
 			finally
 			{

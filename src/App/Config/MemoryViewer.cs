@@ -225,7 +225,7 @@ namespace App.Config
             {
                 return;
             }
-            if (buffer == null) buffer = VideoMemory.SpriteData;
+            if (buffer == null) buffer = VideoMemory.DebuggerScreen;
 
             int pos = x + y * stride;
             // Ink is forced fully opaque. Paper 0 means transparent, so unset bits leave the
@@ -286,7 +286,7 @@ namespace App.Config
             {
                 return;
             }
-            VideoMemory.SpriteData[x + y * stride] = colour;
+            VideoMemory.DebuggerScreen[x + y * stride] = colour;
         }
 
 
@@ -301,7 +301,7 @@ namespace App.Config
                 return;
             }
             uint* target = buffer;
-            if (target == null) target = VideoMemory.SpriteData;
+            if (target == null) target = VideoMemory.DebuggerScreen;
 
             int pos = x + y * stride;
             int fontAddress = 15616 + (c - 32) * 8;
@@ -377,7 +377,7 @@ namespace App.Config
 
         public unsafe void ClearScreen(uint colour)
         {
-            uint* painting = VideoMemory.SpriteData;
+            uint* painting = VideoMemory.DebuggerScreen;
             for (int i = 0; i < VideoMemory.BufferWidth * VideoMemory.BufferHeight; i++)
             {
                 painting[i] = colour;
@@ -389,7 +389,7 @@ namespace App.Config
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
             uint* target = buffer;
-            if (target == null) target = VideoMemory.SpriteData;
+            if (target == null) target = VideoMemory.DebuggerScreen;
 
             int rowStart = x1 + y1 * stride;
             // Both corners are inclusive. For example, x1 = 0 and x2 = 3 fill 4 pixels per row.
@@ -410,7 +410,7 @@ namespace App.Config
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
             uint* target = buffer;
-            if (target == null) target = VideoMemory.SpriteData;
+            if (target == null) target = VideoMemory.DebuggerScreen;
 
             int top = x1 + y1 * stride;
             int topInner = top + stride;
@@ -1955,7 +1955,7 @@ namespace App.Config
                 x = VideoMemory.ScreenPanelX + 4;
                 y = VideoMemory.ScreenPanelY + 4;
                 int stride = VideoMemory.ViewWidth;
-                uint* target = VideoMemory.SpriteData;
+                uint* target = VideoMemory.DebuggerScreen;
                 uint* source = VideoMemory.GetActivePlane();
                 int rowStart = y * stride + x;
                 for (int row = 1; row < 256; row++)
@@ -2045,7 +2045,7 @@ namespace App.Config
                 int bytesY = top + row * 8;
                 int mouseX = AppState.MouseX - 8;
                 int mouseY = AppState.MouseY;
-                uint* pixels = VideoMemory.SpriteData;
+                uint* pixels = VideoMemory.DebuggerScreen;
                 int screenWidth = VideoMemory.ActiveOptions.FrameCount();
                 int screenHeight = VideoMemory.ActiveOptions.FrameIndex();
                 if (mouseY >= 0 && mouseY <= screenHeight && mouseX >= 0 && mouseX < screenWidth)

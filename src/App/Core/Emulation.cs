@@ -450,10 +450,10 @@ namespace App.Core
 			{
 				DrawSprites(row, memory);
 			}
-			uint* ula = VideoMemory.TableOne;
-			uint* layer2Line = VideoMemory.TableThree;
-			uint* tileLine = VideoMemory.TableFour;
-			uint* spriteLine = VideoMemory.TableTwo;
+			uint* ula = VideoMemory.UlaLine;
+			uint* layer2Line = VideoMemory.Layer2Line;
+			uint* tileLine = VideoMemory.TilemapLine;
+			uint* spriteLine = VideoMemory.SpriteLine;
 			uint* output = plane + row * 640;
 			uint fallback = VideoMemory.Palette[VideoMemory.FallbackColour];
 			int order = VideoMemory.SpriteLayerControl >> 2 & 7;
@@ -528,7 +528,7 @@ namespace App.Core
 		/// </summary>
 		private static unsafe void DrawUla(int row, byte* memory)
 		{
-			uint* line = VideoMemory.TableOne;
+			uint* line = VideoMemory.UlaLine;
 			if ((VideoMemory.UlaControl & 128) != 0)
 			{
 				Fill(line, 0, 640, 0u);
@@ -579,7 +579,7 @@ namespace App.Core
 		/// </summary>
 		private static unsafe void DrawLayer2(int row, byte* memory)
 		{
-			uint* line = VideoMemory.TableThree;
+			uint* line = VideoMemory.Layer2Line;
 			Fill(line, 0, 640, 0u);
 			int mode = VideoMemory.Layer2Control >> 4 & 3;
 			int offset = (VideoMemory.Layer2Control & 15) << 4;
@@ -634,7 +634,7 @@ namespace App.Core
 		/// </summary>
 		private static unsafe void DrawTilemap(int row, byte* memory)
 		{
-			uint* line = VideoMemory.TableFour;
+			uint* line = VideoMemory.TilemapLine;
 			Fill(line, 0, 640, 0u);
 			if (row < VideoMemory.TilemapClipTop || row > VideoMemory.TilemapClipBottom)
 			{
@@ -721,7 +721,7 @@ namespace App.Core
 		/// </summary>
 		private static unsafe void DrawSprites(int row, byte* memory)
 		{
-			uint* line = VideoMemory.TableTwo;
+			uint* line = VideoMemory.SpriteLine;
 			Fill(line, 0, 320, 0u);
 			int flags = VideoMemory.SpriteLayerControl;
 			int x1, x2, y1, y2;

@@ -34,7 +34,7 @@ namespace App.Core
 			uint* target = (uint*)buffer.ToPointer();
 			for (int y = 0; y < VideoMemory.BufferHeight; y++)
 			{
-				uint* source = VideoMemory.SpriteData + y * VideoMemory.ViewWidth;
+				uint* source = VideoMemory.DebuggerScreen + y * VideoMemory.ViewWidth;
 				for (int x = 0; x < VideoMemory.BufferWidth; x++)
 				{
 					*target++ = source[x];

@@ -520,21 +520,21 @@ namespace App.Core
 
 		public static unsafe uint* SpareTable;
 
-		public static IntPtr TableOneAlloc;
+		public static IntPtr UlaLineAlloc;
 
 		/// <summary>
-		/// Line buffers of one raster line: ULA (TableOne), Layer 2 (TableThree), tilemap (TableFour),
-		/// 640 pixels each; sprites (TableTwo), 320 pixels.
+		/// Line buffers of one raster line: ULA, Layer 2 and tilemap, 640 pixels each; sprites,
+		/// 320 pixels.
 		/// </summary>
-		public static unsafe uint* TableOne;
+		public static unsafe uint* UlaLine;
 
-		public static IntPtr TableTwoAlloc;
+		public static IntPtr SpriteLineAlloc;
 
-		public static unsafe uint* TableTwo;
+		public static unsafe uint* SpriteLine;
 
-		public static IntPtr TableFourAlloc;
+		public static IntPtr TilemapLineAlloc;
 
-		public static unsafe uint* TableFour;
+		public static unsafe uint* TilemapLine;
 
 		public static IntPtr TableFiveAlloc;
 
@@ -548,17 +548,17 @@ namespace App.Core
 
 		public static unsafe uint* TableSeven;
 
-		public static IntPtr TableThreeAlloc;
+		public static IntPtr Layer2LineAlloc;
 
-		public static unsafe uint* TableThree;
+		public static unsafe uint* Layer2Line;
 
 		public static IntPtr TableEightAlloc;
 
 		public static unsafe uint* TableEight;
 
-		public static IntPtr SpriteDataAlloc;
+		public static IntPtr DebuggerScreenAlloc;
 
-		public static unsafe uint* SpriteData;
+		public static unsafe uint* DebuggerScreen;
 
 		public static SSprite[] Sprites;
 
@@ -872,20 +872,20 @@ namespace App.Core
 				}
 				SetActivePlane(null);
 				NullHandle = IntPtr.Zero;
-				TableOneAlloc = D.A(10752);
-				TableOne = (uint*)TableOneAlloc.ToPointer();
-				TableTwoAlloc = D.A(10240);
-				TableTwo = (uint*)TableTwoAlloc.ToPointer();
-				TableFourAlloc = D.A(10752);
-				TableFour = (uint*)TableFourAlloc.ToPointer();
+				UlaLineAlloc = D.A(10752);
+				UlaLine = (uint*)UlaLineAlloc.ToPointer();
+				SpriteLineAlloc = D.A(10240);
+				SpriteLine = (uint*)SpriteLineAlloc.ToPointer();
+				TilemapLineAlloc = D.A(10752);
+				TilemapLine = (uint*)TilemapLineAlloc.ToPointer();
 				TableFiveAlloc = D.A(10752);
 				TableFive = (uint*)TableFiveAlloc.ToPointer();
 				TableSixAlloc = D.A(10752);
 				TableSix = (uint*)TableSixAlloc.ToPointer();
 				TableSevenAlloc = D.A(10752);
 				TableSeven = (uint*)TableSevenAlloc.ToPointer();
-				TableThreeAlloc = D.A(10752);
-				TableThree = (uint*)TableThreeAlloc.ToPointer();
+				Layer2LineAlloc = D.A(10752);
+				Layer2Line = (uint*)Layer2LineAlloc.ToPointer();
 				Layer2Palette1Alloc = D.A(9216);
 				Layer2Palette1 = (uint*)Layer2Palette1Alloc.ToPointer();
 				Layer2Palette2Alloc = D.A(9216);
@@ -913,8 +913,8 @@ namespace App.Core
 				BlockLock.ExitWriteLock();
 				TableEightAlloc = D.A(10240);
 				TableEight = (uint*)TableEightAlloc.ToPointer();
-				SpriteDataAlloc = D.A(2957312);
-				SpriteData = (uint*)SpriteDataAlloc.ToPointer();
+				DebuggerScreenAlloc = D.A(2957312);
+				DebuggerScreen = (uint*)DebuggerScreenAlloc.ToPointer();
 				Sprites = new SSprite[128];
 				// FillTables needs the pools and tables above to exist, so it must run after they
 				// are allocated.
@@ -943,21 +943,21 @@ namespace App.Core
 
 		public static void FreeAllocations()
 		{
-			if (TableOneAlloc != IntPtr.Zero)
+			if (UlaLineAlloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(TableOneAlloc);
+				Marshal.FreeHGlobal(UlaLineAlloc);
 			}
-			if (TableTwoAlloc != IntPtr.Zero)
+			if (SpriteLineAlloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(TableTwoAlloc);
+				Marshal.FreeHGlobal(SpriteLineAlloc);
 			}
-			if (TableThreeAlloc != IntPtr.Zero)
+			if (Layer2LineAlloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(TableThreeAlloc);
+				Marshal.FreeHGlobal(Layer2LineAlloc);
 			}
-			if (TableFourAlloc != IntPtr.Zero)
+			if (TilemapLineAlloc != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(TableFourAlloc);
+				Marshal.FreeHGlobal(TilemapLineAlloc);
 			}
 			if (TableFiveAlloc != IntPtr.Zero)
 			{
@@ -1190,20 +1190,20 @@ namespace App.Core
 					*(int*)(rowBuffer + ((long)rowGuard + (long)(ulong)index) * 4L / 4L) = (int)index;
 				}
 			}
-			// The guards sit just past each table's data area. TableOne is 640 data entries plus
-			// 2048 guards: (640 + 2048) * 4 = 10752 bytes. TableTwo and TableEight are 512 entries
-			// plus 2048 guards: 10240 bytes. SpriteData is 2957312 bytes, which is 2949120 bytes
-			// of pixels plus 8192 guard bytes.
+			// The guards sit just past each table's data area. UlaLine is 640 data entries plus
+			// 2048 guards: (640 + 2048) * 4 = 10752 bytes. SpriteLine and TableEight are 512
+			// entries plus 2048 guards: 10240 bytes. DebuggerScreen is 2957312 bytes, which is
+			// 2949120 bytes of pixels plus 8192 guard bytes.
 			for (uint index = 0u; index < 2048u; index += 1u)
 			{
-				*(int*)(TableOne + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
-				*(int*)(TableTwo + ((long)(ulong)(512u + index)) * 4L / 4L) = (int)index;
-				*(int*)(TableThree + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
-				*(int*)(TableFour + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
+				*(int*)(UlaLine + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
+				*(int*)(SpriteLine + ((long)(ulong)(512u + index)) * 4L / 4L) = (int)index;
+				*(int*)(Layer2Line + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
+				*(int*)(TilemapLine + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
 				*(int*)(TableFive + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
 				*(int*)(TableSix + ((long)(ulong)(640u + index)) * 4L / 4L) = (int)index;
 				*(int*)(TableEight + ((long)(ulong)(512u + index)) * 4L / 4L) = (int)index;
-				*(int*)(SpriteData + ((BufferHeight * BufferWidth + (long)(ulong)index) * 4L) / 4L) = (int)index;
+				*(int*)(DebuggerScreen + ((BufferHeight * BufferWidth + (long)(ulong)index) * 4L) / 4L) = (int)index;
 			}
 		}
 
@@ -1238,19 +1238,19 @@ namespace App.Core
 			for (uint index = 0u; index < 2048u; index += 1u)
 			{
 				int failedTable = -1;
-				if (*(uint*)(TableOne + ((long)(ulong)(640u + index)) * 4L / 4L) != index)
+				if (*(uint*)(UlaLine + ((long)(ulong)(640u + index)) * 4L / 4L) != index)
 				{
 					failedTable = 0;
 				}
-				if (*(uint*)(TableTwo + ((long)(ulong)(512u + index)) * 4L / 4L) != index)
+				if (*(uint*)(SpriteLine + ((long)(ulong)(512u + index)) * 4L / 4L) != index)
 				{
 					failedTable = 1;
 				}
-				if (*(uint*)(TableThree + ((long)(ulong)(640u + index)) * 4L / 4L) != index)
+				if (*(uint*)(Layer2Line + ((long)(ulong)(640u + index)) * 4L / 4L) != index)
 				{
 					failedTable = 2;
 				}
-				if (*(uint*)(TableFour + ((long)(ulong)(640u + index)) * 4L / 4L) != index)
+				if (*(uint*)(TilemapLine + ((long)(ulong)(640u + index)) * 4L / 4L) != index)
 				{
 					failedTable = 3;
 				}
