@@ -23,7 +23,7 @@ namespace Program.Tests
 			Emulator.breakAddress = -1;
 			Emulator.Initialise(false);
 			VideoMemory.RecycleBlocks();
-			VideoMemory.ActiveOptions = new Devices.Texture { Width = 960, Height = 768 };
+			VideoMemory.DebuggerTexture = new Devices.Texture { Width = 960, Height = 768 };
 			return Emulator.cpu;
 		}
 

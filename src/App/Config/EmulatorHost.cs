@@ -1149,7 +1149,7 @@ namespace App.Config
             SecondLayer = AppState.mainWindow.newTexture(640,256, null);
             ThirdLayer = AppState.mainWindow.newTexture(640,256, null);
 
-            VideoMemory.ActiveOptions = AppState.mainWindow.newTexture(960,768, null);
+            VideoMemory.DebuggerTexture = AppState.mainWindow.newTexture(960,768, null);
             VideoMemory.BufferWidth = 960;
             VideoMemory.BufferHeight = 768;
 
@@ -1319,9 +1319,9 @@ namespace App.Config
                         VideoMemory.BufferWidth = W2;
                         VideoMemory.BufferHeight = H2;
                         VideoMemory.ViewWidth = VideoMemory.BufferWidth;
-                        VideoMemory.ActiveOptions.Dispose();
+                        VideoMemory.DebuggerTexture.Dispose();
                         VideoMemory.RebuildRowBuffers();
-                        VideoMemory.ActiveOptions = AppState.mainWindow.newTexture(VideoMemory.BufferWidth,VideoMemory.BufferHeight, null);
+                        VideoMemory.DebuggerTexture = AppState.mainWindow.newTexture(VideoMemory.BufferWidth,VideoMemory.BufferHeight, null);
                     }
                     AppState.mainWindow.UpdateVSync(AppState.refreshRate);
                     AppState.joysticks.Poll();
@@ -1341,7 +1341,7 @@ namespace App.Config
                     previousRendering = VideoMemory.ReclaimBlock();
                     if (previousRendering != IntPtr.Zero)
                     {
-                        VideoMemory.SpareHandle = previousRendering;
+                        VideoMemory.LastFrameBlock = previousRendering;
                     }
                     previousOverlay = VideoMemory.ReclaimRowBuffer();
                 }
@@ -1351,7 +1351,7 @@ namespace App.Config
                 if (previousRendering == IntPtr.Zero)
                 {
                     // our texture has gone, so re-use the previous one
-                    previousRendering = VideoMemory.SpareHandle;
+                    previousRendering = VideoMemory.LastFrameBlock;
                 }
 
                 MainLayer.Seek(previousRendering);
@@ -1389,10 +1389,10 @@ namespace App.Config
                 {
                     if (previousOverlay != IntPtr.Zero)
                     {
-                        VideoMemory.ActiveOptions.Seek(previousOverlay);
+                        VideoMemory.DebuggerTexture.Seek(previousOverlay);
                     }
 
-                    DrawScaled(VideoMemory.ActiveOptions, 1, 1, uint.MaxValue, VideoMemory.ScreenRotation);
+                    DrawScaled(VideoMemory.DebuggerTexture, 1, 1, uint.MaxValue, VideoMemory.ScreenRotation);
                 }
                 AppState.mainWindow.Refresh();
                 AppState.mainWindow.flushTextures();

@@ -510,13 +510,13 @@ namespace App.Core
 
 		public static List<IntPtr> ReleasedRowBuffers;
 
-		public static IFrameSource ActiveOptions;
+		public static IFrameSource DebuggerTexture;
 
 		public static IntPtr NullHandle;
 
 		public static unsafe uint* ActivePlane = null;
 
-		public static IntPtr SpareHandle;
+		public static IntPtr LastFrameBlock;
 
 		public static unsafe uint* SpareTable;
 
