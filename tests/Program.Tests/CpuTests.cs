@@ -139,7 +139,7 @@ namespace Program.Tests
 			cpu.ExecuteInstruction();
 			Assert.Equal(0x9000, cpu.PC);
 			Assert.Equal(0x8009, cpu.callStack[0].ReturnAddress);
-			Emulator.engine.UnwindStack(cpu);
+			Emulator.debugger.UnwindStack(cpu);
 			Assert.Equal(0x8009, cpu.PC);
 			Assert.Equal(0xF000, cpu.SP);
 			Assert.Empty(cpu.callStack);
@@ -253,7 +253,7 @@ namespace Program.Tests
 			Assert.Equal(100, VideoMemory.RasterLine);
 			Assert.Equal(0x86, cpu.GetNextReg(0x22, false));
 			Emulator.breakpoints[0xA000] = 0;
-			Emulator.engine.ResumeExecution();
+			Emulator.debugger.ResumeExecution();
 			Emulator.Update();
 			Emulator.Update();
 			Assert.Equal(0x8009, cpu.PC);
@@ -308,23 +308,23 @@ namespace Program.Tests
 				Assert.Equal(0x8005, cpu.PC);
 				Emulator.Update();
 				Assert.Equal(0x8005, cpu.PC);
-				Emulator.engine.ResumeExecution();
+				Emulator.debugger.ResumeExecution();
 				Emulator.Update();
 				Assert.True(Emulator.IsDebug);
 				Assert.Equal(0x8010, cpu.PC);
 				// LD (9000h),A; LD A,(9001h): each stops after its access, but not with DebugOn off
 				Machine.Load(0x8020, 0x32, 0x00, 0x90, 0x3A, 0x01, 0x90);
-				Emulator.engine.ResumeExecution();
+				Emulator.debugger.ResumeExecution();
 				Emulator.Update();
 				Assert.True(Emulator.IsDebug);
 				Assert.Equal(0x8023, cpu.PC);
-				Emulator.engine.ResumeExecution();
+				Emulator.debugger.ResumeExecution();
 				Emulator.Update();
 				Assert.True(Emulator.IsDebug);
 				Assert.Equal(0x8026, cpu.PC);
 				Emulator.DebugOn = false;
 				cpu.PC = 0x8020;
-				Emulator.engine.ResumeExecution();
+				Emulator.debugger.ResumeExecution();
 				Emulator.Update();
 				Assert.False(Emulator.IsDebug);
 			}

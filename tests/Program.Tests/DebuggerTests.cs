@@ -123,7 +123,7 @@ namespace Program.Tests
 			Assert.True(ink > 1000, ink.ToString());
 
 			// Run on, the read breakpoint stops the instruction that reads
-			Emulator.engine.ResumeExecution();
+			Emulator.debugger.ResumeExecution();
 			Frame();
 			Assert.False(Emulator.IsDebug);
 			Assert.False(AppState.UISteamProfile);
@@ -204,9 +204,9 @@ namespace Program.Tests
 			// A character typed after the cursor moved left goes in at the cursor
 			Emulator.command_line = "BP 805; BPW $C000 ;m 4000;HL=1234;a 7f;PC 800A;G 0x8020";
 			Emulator.command_pos = 6;
-			Emulator.engine.HandleKeyInput(Key.Left, ' ');
-			Emulator.engine.HandleKeyInput(Key.Number0, '0');
-			Emulator.engine.HandleKeyInput(Key.Enter, '\r');
+			Emulator.debugger.HandleKeyInput(Key.Left, ' ');
+			Emulator.debugger.HandleKeyInput(Key.Number0, '0');
+			Emulator.debugger.HandleKeyInput(Key.Enter, '\r');
 			Assert.Equal("", Emulator.command_line);
 			Assert.Equal(1, Emulator.breakpoints[0x8005]);
 			Assert.Equal(1, Emulator.breakWrites[0xC000]);
@@ -226,7 +226,7 @@ namespace Program.Tests
 			AppState.KeyStates[(int)Key.Number3] = 1;
 			try
 			{
-				Emulator.engine.HandleKeyInput(Key.Number3, '3');
+				Emulator.debugger.HandleKeyInput(Key.Number3, '3');
 			}
 			finally
 			{
@@ -240,7 +240,7 @@ namespace Program.Tests
 			// A wrong command changes nothing and says so
 			Emulator.command_line = "BP; ZZ 12";
 			Emulator.console.Parse();
-			Assert.True(Emulator.engine.pendingFrames > 0);
+			Assert.True(Emulator.debugger.pendingFrames > 0);
 			Emulator.command_line = "BPD";
 			Emulator.console.Parse();
 			Assert.Equal(0, Emulator.breakWrites[0xC000]);
@@ -258,9 +258,9 @@ namespace Program.Tests
 				Emulator.breakpointFile = file;
 				RecordTable.LoadData(false);
 				Start();
-				Assert.Same(Emulator.asmLabels, Emulator.engine.CurrentView);
-				Assert.Equal("START", Emulator.engine.CurrentView.ResolveName(0x8000, false));
-				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8001, false));
+				Assert.Same(Emulator.asmLabels, Emulator.debugger.CurrentView);
+				Assert.Equal("START", Emulator.debugger.CurrentView.ResolveName(0x8000, false));
+				Assert.Null(Emulator.debugger.CurrentView.ResolveName(0x8001, false));
 				Assert.Equal("CALL INC_C", VoiceParams.Disassemble(0x8002, true).Name);
 				Assert.Equal("CALL $8020", VoiceParams.Disassemble(0x8002, false).Name);
 
@@ -271,7 +271,7 @@ namespace Program.Tests
 
 				// Another bank in slot 4 has no label at 8000
 				Emulator.cpu.mmu[4] = 20;
-				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8000, false));
+				Assert.Null(Emulator.debugger.CurrentView.ResolveName(0x8000, false));
 
 				// A sectioned file: a line that is no section header is passed over up to the end mark
 				File.WriteAllLines(file, new[] { StringDecryptor.GetString409() + "x", StringDecryptor.GetString413() });

@@ -31,7 +31,7 @@ namespace App.Config
 				words = part.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 				if (words.Length > 0 && !Execute(words))
 				{
-					Emulator.engine.ShowStatus("? " + part.Trim(), 2);
+					Emulator.debugger.ShowStatus("? " + part.Trim(), 2);
 				}
 			}
 		}
@@ -136,7 +136,7 @@ namespace App.Config
 				case "SP": cpu.SP = value; break;
 				case "PC":
 					cpu.PC = value;
-					Emulator.engine.EnsurePcVisible();
+					Emulator.debugger.EnsurePcVisible();
 					break;
 				default:
 					return false;

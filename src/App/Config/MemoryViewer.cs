@@ -547,7 +547,7 @@ namespace App.Config
 				// editing.
 				if (keyChar == '\r')
 				{
-					Host.engine.isEditingHex = false;
+					Host.debugger.isEditingHex = false;
 					return;
 				}
 				string hexDigits = StringDecryptor.Text76();

@@ -28,8 +28,8 @@ namespace App.Core
 			AppState.UISteamProfile = true;
 			AppState.MouseCaptureDisabled = true;
 			DebugOn = false;
-			engine.HandleHeldKeys();
-			engine.RenderFrame();
+			debugger.HandleHeldKeys();
+			debugger.RenderFrame();
 			IntPtr buffer = VideoMemory.AcquireRowBuffer();
 			uint* target = (uint*)buffer.ToPointer();
 			for (int y = 0; y < VideoMemory.BufferHeight; y++)

@@ -13,7 +13,7 @@ namespace App.Core
 	public static partial class Emulator
 	{
 		public static Z80 cpu;
-		public static MemoryViewer engine;
+		public static MemoryViewer debugger;
 		public static StreamDecoder tbblue;
 		public static AudioDevice audio;
 		public static Dma dma;
@@ -98,7 +98,7 @@ namespace App.Core
 			cpu = new Z80();
 			dma = new Dma();
 			tbblue = new StreamDecoder();
-			engine = new MemoryViewer();
+			debugger = new MemoryViewer();
 			DebugRequest = AppState.debugMode;
 			ApplyChanges();
 			if (AppState.soundEnabled)
@@ -117,7 +117,7 @@ namespace App.Core
 		{
 			if (DebugRequest && !IsDebug)
 			{
-				engine.StopExecution();
+				debugger.StopExecution();
 			}
 			DebugRequest = false;
 			if (!IsDebug && debuggerShown)
@@ -268,7 +268,7 @@ namespace App.Core
 		public static void BreakAt()
 		{
 			breakAddress = cpu.PC;
-			engine.StopExecution();
+			debugger.StopExecution();
 		}
 
 		/// <summary>

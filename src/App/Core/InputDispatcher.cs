@@ -46,7 +46,7 @@ namespace App.Core
 			{
 				if (Emulator.IsDebug)
 				{
-					Emulator.engine.ResumeExecution();
+					Emulator.debugger.ResumeExecution();
 				}
 				else
 				{
@@ -102,7 +102,7 @@ namespace App.Core
 						Emulator.stepOver = true;
 					}
 					break;
-				default: Emulator.engine.HandleKeyInput(key, character); break;
+				default: Emulator.debugger.HandleKeyInput(key, character); break;
 			}
 		}
 

@@ -748,14 +748,14 @@ namespace App.Core
 					return 0;
 
 				case eDebugCommand.STEP:  //Step instruction
-					Emulator.engine.RunFrame(Emulator.cpu);
+					Emulator.debugger.RunFrame(Emulator.cpu);
 					Emulator.IsForce = false;
 					break;
 
 				case eDebugCommand.AUTO:  //Run until break
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.ResumeExecution();
+						Emulator.debugger.ResumeExecution();
 						Emulator.IsForce = false;
 					}
 					break;
@@ -763,7 +763,7 @@ namespace App.Core
 				case eDebugCommand.STEP_INTO:  //Step into
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.RunFrame(Emulator.cpu);
+						Emulator.debugger.RunFrame(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -771,7 +771,7 @@ namespace App.Core
 				case eDebugCommand.RUN_TO:  //Run To - sets one time breakpoint
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.ReturnFromCall(Emulator.cpu);
+						Emulator.debugger.ReturnFromCall(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -779,7 +779,7 @@ namespace App.Core
 				case eDebugCommand.STEP_OVER:  //Step to next instruction (skip over calls)
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.StepInstruction(Emulator.cpu);
+						Emulator.debugger.StepInstruction(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -867,7 +867,7 @@ namespace App.Core
 
 		public string LookUpSymbol(int addr)
 		{
-			return Emulator.engine.CurrentView.ResolveName(addr, false);
+			return Emulator.debugger.CurrentView.ResolveName(addr, false);
 		}
 
 		public SSprite GetSprite(int index)
