@@ -40,7 +40,7 @@ namespace Program.Tests
 				}
 			});
 			Z80 cpu = Machine.Fresh();
-			Emulator.comFile = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+			Emulator.uartTcpAddress = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
 			AppState.nexFile = new ProtocolSession();
 			AppState.nexFile.DeviceName(AppState.rom0DefaultFile);
 			Assert.True(AppState.nexFile.IsConnected());
@@ -80,7 +80,7 @@ namespace Program.Tests
 			RunToHalt(cpu, 100);
 			Assert.Equal('Z', second.Result);
 			listener.Stop();
-			Emulator.comFile = null;
+			Emulator.uartTcpAddress = null;
 		}
 
 		[Fact]

@@ -41,8 +41,8 @@ namespace App.Core
 
 		public static string exePath;
 		public static bool storeUsingArchive;
-		public static string comFile;
-		public static bool Pause;
+		public static string uartTcpAddress;
+		public static bool uartPaused;
 		public static bool uartRawMode, uartRx, uartTx, udpLocalPortMode, udpRemotePortMode;
 		public static bool useDxgi, sdCardReadOnly, sdCardConsole, verticalScaling, horizontalScaling, hostOs, clut8BitMode;
 		public static int basePathMode, zColourMode;

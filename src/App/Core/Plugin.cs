@@ -910,11 +910,11 @@ namespace App.Core
 					return AppState.configFileSDCardFileName;
 
 				case eGlobal.UART_OVER_TCP_IP:
-					return Emulator.comFile;
+					return Emulator.uartTcpAddress;
 
 				case eGlobal.ISSIM_SPECTRUM:
 					// Returns the same field as UART_OVER_TCP_IP.
-					return Emulator.comFile;
+					return Emulator.uartTcpAddress;
 
 				case eGlobal.UART_RAWMODE:
 					return Emulator.uartRawMode;
@@ -923,7 +923,7 @@ namespace App.Core
 					return Emulator.storeUsingArchive;
 
 				case eGlobal.UART_PAUSE:
-					return Emulator.Pause;
+					return Emulator.uartPaused;
 
 				case eGlobal.MAIN_CPU_SPEED:
 					return Emulator.GetTurboMode();
@@ -1019,10 +1019,10 @@ namespace App.Core
 						AppState.configFileSDCardFileName = (string)value;
 						break;
 					case eGlobal.UART_OVER_TCP_IP:
-						Emulator.comFile = (string)value;
+						Emulator.uartTcpAddress = (string)value;
 						break;
 					case eGlobal.ISSIM_SPECTRUM:
-						Emulator.comFile = (string)value;
+						Emulator.uartTcpAddress = (string)value;
 						break;
 					case eGlobal.UART_RAWMODE:
 						Emulator.uartRawMode = (bool)value;
@@ -1031,7 +1031,7 @@ namespace App.Core
 						Emulator.storeUsingArchive = (bool)value;
 						break;
 					case eGlobal.UART_PAUSE:
-						Emulator.Pause = (bool)value;
+						Emulator.uartPaused = (bool)value;
 						break;
 					case eGlobal.MAIN_CPU_SPEED:
 						Emulator.SetTurboMode((bool)value);

@@ -92,7 +92,7 @@ namespace App.Core
 	}
 
 	/// <summary>
-	/// A UART back-end over a TCP link to the "host:port" Emulator.comFile names.
+	/// A UART back-end over a TCP link to the "host:port" Emulator.uartTcpAddress names.
 	/// </summary>
 	public class ProtocolSession : IInputDevice
 	{
@@ -115,16 +115,16 @@ namespace App.Core
 			{
 				return true;
 			}
-			if (string.IsNullOrEmpty(Emulator.comFile) || DateTime.Now < nextAttempt)
+			if (string.IsNullOrEmpty(Emulator.uartTcpAddress) || DateTime.Now < nextAttempt)
 			{
 				return false;
 			}
 			nextAttempt = DateTime.Now.AddSeconds(1);
 			try
 			{
-				int colon = Emulator.comFile.LastIndexOf(':');
+				int colon = Emulator.uartTcpAddress.LastIndexOf(':');
 				client = new TcpClient();
-				if (!client.ConnectAsync(Emulator.comFile.Substring(0, colon), int.Parse(Emulator.comFile.Substring(colon + 1))).Wait(2000))
+				if (!client.ConnectAsync(Emulator.uartTcpAddress.Substring(0, colon), int.Parse(Emulator.uartTcpAddress.Substring(colon + 1))).Wait(2000))
 				{
 					client.Close();
 					client = null;
@@ -251,7 +251,7 @@ namespace App.Core
 			switch (port)
 			{
 				case 0x133B:
-					if (Device != null && !Emulator.Pause)
+					if (Device != null && !Emulator.uartPaused)
 					{
 						if (Emulator.uartTx)
 						{
@@ -287,11 +287,11 @@ namespace App.Core
 			{
 				case 0x133B:
 					// bit 0: a received byte waits
-					value = Device != null && !Emulator.Pause && Device.ButtonCount() > 0 ? 1 : 0;
+					value = Device != null && !Emulator.uartPaused && Device.ButtonCount() > 0 ? 1 : 0;
 					return true;
 				case 0x143B:
 					value = 0;
-					if (live && Device != null && !Emulator.Pause && Device.ButtonCount() > 0)
+					if (live && Device != null && !Emulator.uartPaused && Device.ButtonCount() > 0)
 					{
 						value = Device.DeviceId();
 						if (Emulator.uartRx)
