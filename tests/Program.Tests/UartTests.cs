@@ -41,9 +41,9 @@ namespace Program.Tests
 			});
 			Z80 cpu = Machine.Fresh();
 			Emulator.uartTcpAddress = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-			AppState.nexFile = new ProtocolSession();
-			AppState.nexFile.DeviceName(AppState.rom0DefaultFile);
-			Assert.True(AppState.nexFile.IsConnected());
+			AppState.uart0Link = new ProtocolSession();
+			AppState.uart0Link.DeviceName(AppState.uart0DeviceName);
+			Assert.True(AppState.uart0Link.IsConnected());
 			Machine.Load(0x8000,
 				0x01, 0x3B, 0x13, 0x3E, 0x48, 0xED, 0x79, 0x3E, 0x49, 0xED, 0x79, // send "HI" to 0x133B
 				0x21, 0x00, 0x90, 0x16, 0x02,                                     // HL = 0x9000, D = 2
@@ -63,7 +63,7 @@ namespace Program.Tests
 			cpu.halted = false;
 			RunToHalt(cpu, 20000000);
 			Assert.True(cpu.halted);
-			Assert.False(AppState.nexFile.IsConnected());
+			Assert.False(AppState.uart0Link.IsConnected());
 			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			listener.Start();
@@ -87,9 +87,9 @@ namespace Program.Tests
 		public void AMissingSerialPortStaysUnconnectedAndTheUartStillRuns()
 		{
 			Z80 cpu = Machine.Fresh();
-			AppState.nexFile = new SerialBridge();
-			AppState.nexFile.DeviceName("/dev/no-such-serial-port");
-			Assert.False(AppState.nexFile.IsConnected());
+			AppState.uart0Link = new SerialBridge();
+			AppState.uart0Link.DeviceName("/dev/no-such-serial-port");
+			Assert.False(AppState.uart0Link.IsConnected());
 			Machine.Load(0x8000, 0x01, 0x3B, 0x13, 0x3E, 0x41, 0xED, 0x79, 0xED, 0x78, 0x32, 0x00, 0x90, 0x76);
 			RunToHalt(cpu, 1000);
 			Assert.True(cpu.halted);

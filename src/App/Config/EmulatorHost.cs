@@ -121,20 +121,20 @@ namespace App.Config
                 }
                 else if (Arg.StartsWith(StringDecryptor.Text28()))
                 {
-                    AppState.rom0DefaultFile = Arg.Substring(StringDecryptor.Text28().Length);
-                    if ((AppState.rom0DefaultFile[0]=='"') &&
-                        (AppState.rom0DefaultFile[AppState.rom0DefaultFile.Length-1] =='"'))
+                    AppState.uart0DeviceName = Arg.Substring(StringDecryptor.Text28().Length);
+                    if ((AppState.uart0DeviceName[0]=='"') &&
+                        (AppState.uart0DeviceName[AppState.uart0DeviceName.Length-1] =='"'))
                     {
-                        AppState.rom0DefaultFile = AppState.rom0DefaultFile.Substring(1, AppState.rom0DefaultFile.Length - 2);
+                        AppState.uart0DeviceName = AppState.uart0DeviceName.Substring(1, AppState.uart0DeviceName.Length - 2);
                     }
                 }
                 else if (Arg.StartsWith(StringDecryptor.Text29()))
                 {
-                    AppState.rom1DefaultFile = Arg.Substring(StringDecryptor.Text29().Length);
-                    if ((AppState.rom1DefaultFile[0] == '"') &&
-                        (AppState.rom1DefaultFile[AppState.rom1DefaultFile.Length-1] == '"'))
+                    AppState.uart1DeviceName = Arg.Substring(StringDecryptor.Text29().Length);
+                    if ((AppState.uart1DeviceName[0] == '"') &&
+                        (AppState.uart1DeviceName[AppState.uart1DeviceName.Length-1] == '"'))
                     {
-                        AppState.rom1DefaultFile = AppState.rom1DefaultFile.Substring(1, AppState.rom1DefaultFile.Length - 2);
+                        AppState.uart1DeviceName = AppState.uart1DeviceName.Substring(1, AppState.uart1DeviceName.Length - 2);
                     }
                 }
                 else if (Arg == StringDecryptor.Text30())
@@ -1100,23 +1100,23 @@ namespace App.Config
             Logger.WriteLine(StringDecryptor.Text122(), new object[0]);
 
             AppState.nexCount = 0;
-            if (AppState.rom0DefaultFile != StringDecryptor.Text69())
+            if (AppState.uart0DeviceName != StringDecryptor.Text69())
             {
-                AppState.nexFile = new SerialBridge();
+                AppState.uart0Link = new SerialBridge();
             }
             else
             {
-                AppState.nexFile = new ProtocolSession();
+                AppState.uart0Link = new ProtocolSession();
             }
-            AppState.nexFile.DeviceName(AppState.rom0DefaultFile);
-            AppState.nexFile.IsConnected();
+            AppState.uart0Link.DeviceName(AppState.uart0DeviceName);
+            AppState.uart0Link.IsConnected();
 
-            AppState.nexFile2 = null;
-            if (AppState.rom1DefaultFile != StringDecryptor.Text69())
+            AppState.uart1Link = null;
+            if (AppState.uart1DeviceName != StringDecryptor.Text69())
             {
-                AppState.nexFile2 = new SerialBridge();
-                AppState.nexFile2.DeviceName(AppState.rom1DefaultFile);
-                AppState.nexFile2.IsConnected();
+                AppState.uart1Link = new SerialBridge();
+                AppState.uart1Link.DeviceName(AppState.uart1DeviceName);
+                AppState.uart1Link.IsConnected();
             }
 
 

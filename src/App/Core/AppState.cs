@@ -24,8 +24,8 @@ namespace App.Core
 		public static bool configFileSDCardSpecified;
 		public static string configCoreFileSDCardFileName;
 		public static bool coreImageLoaded, configCoreFile, useCoreImage, RebootLog, logEnabled;
-		public static string rom0DefaultFile, rom1DefaultFile;
-		public static IInputDevice nexFile, nexFile2;
+		public static string uart0DeviceName, uart1DeviceName;
+		public static IInputDevice uart0Link, uart1Link;
 		public static int nexCount;
 		public static bool loadSnapshot, snapshotClearAfterLoad, writeSnapShotAfterLoad;
 		public static bool soundEnabled, speedLimit, PSGCaptureMouseWarp, fadeEnabled;
@@ -66,8 +66,8 @@ namespace App.Core
 		public static void Configure(bool defaults)
 		{
 			configQueued = StringDecryptor.Text69();
-			rom0DefaultFile = StringDecryptor.Text69();
-			rom1DefaultFile = StringDecryptor.Text69();
+			uart0DeviceName = StringDecryptor.Text69();
+			uart1DeviceName = StringDecryptor.Text69();
 			soundEnabled = true;
 			speedLimit = true;
 			PSGCaptureMouseWarp = true;

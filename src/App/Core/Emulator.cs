@@ -54,7 +54,7 @@ namespace App.Core
 
 		public static bool uartTcpConnected
 		{
-			get { return AppState.nexFile is ProtocolSession && AppState.nexFile.IsConnected(); }
+			get { return AppState.uart0Link is ProtocolSession && AppState.uart0Link.IsConnected(); }
 		}
 
 		// the debugger's view of the machine

@@ -968,7 +968,7 @@ namespace App.Core
 					return Emulator.clut8BitMode;
 
 				case eGlobal.CLUT_9BIT:
-					return AppState.nexFile.IsConnected();
+					return AppState.uart0Link.IsConnected();
 
 				case eGlobal.CLUT_AY:
 					return Emulator.clutAyStream;

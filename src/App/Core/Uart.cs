@@ -233,7 +233,7 @@ namespace App.Core
 
 	/// <summary>
 	/// The UART ports: 0x133B transmit and status, 0x143B receive, 0x153B select, 0x163B frame.
-	/// UART 0 is AppState.nexFile, UART 1 AppState.nexFile2.
+	/// UART 0 is AppState.uart0Link, UART 1 AppState.uart1Link.
 	/// </summary>
 	public static class Uart
 	{
@@ -243,7 +243,7 @@ namespace App.Core
 
 		private static IInputDevice Device
 		{
-			get { return selected == 0 ? AppState.nexFile : AppState.nexFile2; }
+			get { return selected == 0 ? AppState.uart0Link : AppState.uart1Link; }
 		}
 
 		public static bool WritePort(int port, int value)
