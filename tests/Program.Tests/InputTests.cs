@@ -141,8 +141,8 @@ namespace Program.Tests
 		public void MouseAndJoysticksReadThroughTheirPorts()
 		{
 			Machine.Fresh();
-			AppState.psgMouseDeltaX = 300;
-			AppState.psgMouseDeltaY = -1;
+			AppState.mouseDeltaX = 300;
+			AppState.mouseDeltaY = -1;
 			AppState.MouseLeft = 1;
 			AppState.MouseRight = AppState.MouseMiddle = 0;
 			AppState.mouse = null;

@@ -609,8 +609,8 @@ namespace App.Config
             if (dy < -clamp)
                 dy = -clamp;
 
-            AppState.psgMouseDeltaX += dx;
-            AppState.psgMouseDeltaY += dy;
+            AppState.mouseDeltaX += dx;
+            AppState.mouseDeltaY += dy;
 
             if (AppState.PSGCaptureMouseWarp)
             {

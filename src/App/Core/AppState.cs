@@ -52,7 +52,7 @@ namespace App.Core
 		public static InputDevice mouse;
 		public static JoystickPoller joysticks;
 		public static bool mouseCaptured, MouseCaptureDisabled, mouseWindowFocus, cursorVisible = true;
-		public static int psgMouseDeltaX, psgMouseDeltaY;
+		public static int mouseDeltaX, mouseDeltaY;
 		public static int MouseX, MouseY, MouseScreenX, MouseScreenY;
 		public static int MouseLeft, MouseRight, MouseMiddle;
 		public static int[] KeyStates = new int[256];

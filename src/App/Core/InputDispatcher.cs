@@ -195,12 +195,12 @@ namespace App.Core
 			}
 			if (port == 0xFBDF)
 			{
-				value = AppState.psgMouseDeltaX & 0xFF;
+				value = AppState.mouseDeltaX & 0xFF;
 				return true;
 			}
 			if (port == 0xFFDF)
 			{
-				value = AppState.psgMouseDeltaY & 0xFF;
+				value = AppState.mouseDeltaY & 0xFF;
 				return true;
 			}
 			if (port == 0xFADF)
