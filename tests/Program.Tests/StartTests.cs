@@ -118,7 +118,7 @@ namespace Program.Tests
 		{
 			Machine.Fresh();
 			EmulatorHost.ParseArguments(new[] { Decoding.StringDecryptor.Text78() + "3cmd" });
-			Assert.Equal("cmd", AppState.Plugin1[3]);
+			Assert.Equal("cmd", AppState.portCommands[3]);
 		}
 
 		[Fact]

@@ -390,7 +390,7 @@ namespace App.Config
                     {
                         var port = chr - '0';
                         var command = Arg.Substring(StringDecryptor.Text79().Length);
-                        AppState.Plugin1[port] = command;
+                        AppState.portCommands[port] = command;
                     }
                     else
                     {

@@ -45,7 +45,7 @@ namespace App.Core
 		public static bool recordingEnabled;
 		public static string recordingFileName;
 		public static byte[] SPIBytes;
-		public static string[] Plugin1 = new string[10];
+		public static string[] portCommands = new string[10];
 
 		// window, mouse, keys and joysticks
 		public static RenderWindow mainWindow;
