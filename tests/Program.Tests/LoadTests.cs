@@ -108,10 +108,10 @@ namespace Program.Tests
 		{
 			Z80 cpu = Machine.Fresh();
 			EmulatorHost.ParseArguments(new[] { path });
-			string ext = Path.GetExtension(AppState.configQueued).ToLower();
+			string ext = Path.GetExtension(AppState.commandLineFile).ToLower();
 			Assert.True(ext.EndsWith(StringDecryptor.Text87()) || ext.EndsWith(StringDecryptor.Text88()) || ext.EndsWith(StringDecryptor.Text89()));
-			EmulatorHost.IsNextImage(AppState.configQueued);
-			Emulator.LoadFile(AppState.configQueued);
+			EmulatorHost.IsNextImage(AppState.commandLineFile);
+			Emulator.LoadFile(AppState.commandLineFile);
 			return cpu;
 		}
 

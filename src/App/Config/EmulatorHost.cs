@@ -399,11 +399,11 @@ namespace App.Config
                 }
                 else if ((!Arg.StartsWith(StringDecryptor.Text82())) && (!Arg.StartsWith(StringDecryptor.Text83())))
                 {
-                    if (AppState.configQueued != StringDecryptor.Text69())
+                    if (AppState.commandLineFile != StringDecryptor.Text69())
                     {
-                        AppState.configQueued += " ";
+                        AppState.commandLineFile += " ";
                     }
-                    AppState.configQueued += Arg;
+                    AppState.commandLineFile += Arg;
                 }
             }
         }
@@ -993,15 +993,15 @@ namespace App.Config
             // Decide if an img or nex file has been provided on the command line
 
 
-            if (AppState.configQueued != StringDecryptor.Text69())
+            if (AppState.commandLineFile != StringDecryptor.Text69())
             {
-                var ext = Path.GetExtension(AppState.configQueued).ToLower();
+                var ext = Path.GetExtension(AppState.commandLineFile).ToLower();
 
                 if (!ext.EndsWith(StringDecryptor.Text87()) &&
                     !ext.EndsWith(StringDecryptor.Text88()) &&
                     !ext.EndsWith(StringDecryptor.Text89()))
                 {
-                    if ((!File.Exists(AppState.configQueued)) && 
+                    if ((!File.Exists(AppState.commandLineFile)) && 
                         ( Platform == ScrollDirection.None))
                     {
                         var result = MessageBox.Show(StringDecryptor.Text115(),
@@ -1010,10 +1010,10 @@ namespace App.Config
 
                         if (result == DialogResult.Yes)
                         {
-                            DownloadAndRunUpdate(AppState.configQueued);
+                            DownloadAndRunUpdate(AppState.commandLineFile);
                         }
                     }
-                    if (IsSdCardImage(AppState.configQueued))
+                    if (IsSdCardImage(AppState.commandLineFile))
                     {
                         AppState.RebootLog = true;
                         AppState.useCoreImage = true;
@@ -1022,10 +1022,10 @@ namespace App.Config
 
                         if (!AppState.configFileSDCardSpecified)
                         {
-                            AppState.configFileSDCardFileName = AppState.configQueued;
+                            AppState.configFileSDCardFileName = AppState.commandLineFile;
                             AppState.configFileSDCardFileName = AppState.configFileSDCardFileName.Replace('\\', '/');
                         }
-                        AppState.configQueued = StringDecryptor.Text69();
+                        AppState.commandLineFile = StringDecryptor.Text69();
                     }
                     else
                     {
@@ -1036,17 +1036,17 @@ namespace App.Config
 
                         if (!AppState.configFileSDCardSpecified)
                         {
-                            AppState.configFileSDCardFileName = AppState.configQueued;
+                            AppState.configFileSDCardFileName = AppState.commandLineFile;
                             AppState.configFileSDCardFileName = AppState.configFileSDCardFileName.Replace('\\', '/');
                         }
-                        AppState.configQueued = StringDecryptor.Text69();
+                        AppState.commandLineFile = StringDecryptor.Text69();
                     }
                 }
                 else if (ext.EndsWith(StringDecryptor.Text87()) ||
                     ext.EndsWith(StringDecryptor.Text88()) ||
                     ext.EndsWith(StringDecryptor.Text89()))
                 {
-                    if (IsNextImage(AppState.configQueued))
+                    if (IsNextImage(AppState.commandLineFile))
                     {
                         AppState.RebootLog = false;
                         AppState.useCoreImage = false;
@@ -1055,7 +1055,7 @@ namespace App.Config
 
                         if (!AppState.configFileSDCardSpecified)
                         {
-                            AppState.configFileSDCardFileName = Path.GetDirectoryName(AppState.configQueued);
+                            AppState.configFileSDCardFileName = Path.GetDirectoryName(AppState.commandLineFile);
                         }
                     }
                 }
@@ -1202,10 +1202,10 @@ namespace App.Config
                 AppState.mainWindow.EnterFullScreen();
             }
 
-            if (AppState.configQueued != StringDecryptor.Text69())
+            if (AppState.commandLineFile != StringDecryptor.Text69())
             {
-                Logger.WriteLine(StringDecryptor.Text132() + AppState.configQueued, new object[0]);
-                Emulator.LoadFile(AppState.configQueued);
+                Logger.WriteLine(StringDecryptor.Text132() + AppState.commandLineFile, new object[0]);
+                Emulator.LoadFile(AppState.commandLineFile);
             }
 
             if (AppState.loadOnStart)

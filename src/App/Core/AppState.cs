@@ -19,7 +19,7 @@ namespace App.Core
 		}
 
 		// command line and settings
-		public static string configQueued;
+		public static string commandLineFile;
 		public static string configFileSDCardFileName = StringDecryptor.Text69();
 		public static bool configFileSDCardSpecified;
 		public static string configCoreFileSDCardFileName;
@@ -65,7 +65,7 @@ namespace App.Core
 		/// </summary>
 		public static void Configure(bool defaults)
 		{
-			configQueued = StringDecryptor.Text69();
+			commandLineFile = StringDecryptor.Text69();
 			uart0DeviceName = StringDecryptor.Text69();
 			uart1DeviceName = StringDecryptor.Text69();
 			soundEnabled = true;
