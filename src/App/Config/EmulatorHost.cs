@@ -519,14 +519,14 @@ namespace App.Config
                 RestoreCursor();
                 Emulator.Rebuild();
 
-                AppState.audioVolumeTexture.R = 255;
-                AppState.audioVolumeTexture.G = 255;
-                AppState.audioVolumeTexture.B = 255;
-                AppState.audioVolumeTexture.A = 255;
-                AppState.audioVolumeTexture.RGBA1Mask = 255;
-                AppState.audioVolumeTexture.RGBA2Mask = 255;
-                AppState.audioVolumeTexture.RGBA3Mask = 255;
-                AppState.audioVolumeTexture.RGBA4Mask = 255;
+                AppState.colourMask.R = 255;
+                AppState.colourMask.G = 255;
+                AppState.colourMask.B = 255;
+                AppState.colourMask.A = 255;
+                AppState.colourMask.RGBA1Mask = 255;
+                AppState.colourMask.RGBA2Mask = 255;
+                AppState.colourMask.RGBA3Mask = 255;
+                AppState.colourMask.RGBA4Mask = 255;
 
                 Emulator.mainWindowMutex.ExitWriteLock();
             }

@@ -37,7 +37,7 @@ namespace App.Core
 		public static bool exactCopyMode, UISteamProfile, UISteamProfileDisableImage;
 		public static int overlayMode;
 		public static bool reconfigureUI, reconfigureSdCardImageSize;
-		public static ColourMask audioVolumeTexture = new ColourMask();
+		public static ColourMask colourMask = new ColourMask();
 		public static int romVersion;
 		public static bool fastLoadTrap, loadOnStart, autoRun, started;
 		public static int frameCounter;
