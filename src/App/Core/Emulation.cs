@@ -24,7 +24,7 @@ namespace App.Core
 			}
 			if (port == 0x303B)
 			{
-				VideoMemory.SpriteSlot = value & 127;
+				VideoMemory.SpriteSlot = value & VideoMemory.SpriteIndexMask;
 				VideoMemory.SpriteAttributeIndex = 0;
 				VideoMemory.SpritePatternAddress = (value & 63) << 8 | (value & 128);
 				return true;
@@ -34,7 +34,7 @@ namespace App.Core
 				WriteSpriteAttribute(VideoMemory.SpriteSlot, VideoMemory.SpriteAttributeIndex++, value);
 				if (VideoMemory.SpriteAttributeIndex == 5 || (VideoMemory.SpriteAttributeIndex == 4 && (VideoMemory.Sprites[VideoMemory.SpriteSlot].attr3 & 0x40) == 0))
 				{
-					VideoMemory.SpriteSlot = (VideoMemory.SpriteSlot + 1) & 127;
+					VideoMemory.SpriteSlot = (VideoMemory.SpriteSlot + 1) & VideoMemory.SpriteIndexMask;
 					VideoMemory.SpriteAttributeIndex = 0;
 				}
 				return true;
@@ -128,15 +128,15 @@ namespace App.Core
 				case 0x37:
 				case 0x38:
 				case 0x39:
-					WriteSpriteAttribute(Emulator.cpu.nextRegs[0x34] & 127, reg - 0x35, value);
+					WriteSpriteAttribute(Emulator.cpu.nextRegs[0x34] & VideoMemory.SpriteIndexMask, reg - 0x35, value);
 					break;
 				case 0x75:
 				case 0x76:
 				case 0x77:
 				case 0x78:
 				case 0x79:
-					WriteSpriteAttribute(Emulator.cpu.nextRegs[0x34] & 127, reg - 0x75, value);
-					Emulator.cpu.nextRegs[0x34] = (byte)((Emulator.cpu.nextRegs[0x34] + 1) & 127);
+					WriteSpriteAttribute(Emulator.cpu.nextRegs[0x34] & VideoMemory.SpriteIndexMask, reg - 0x75, value);
+					Emulator.cpu.nextRegs[0x34] = (byte)((Emulator.cpu.nextRegs[0x34] + 1) & VideoMemory.SpriteIndexMask);
 					break;
 				case 0x40:
 					VideoMemory.PaletteIndex = value;
@@ -754,7 +754,7 @@ namespace App.Core
 			byte* patterns = memory + Z80.SpriteRam;
 			SSprite[] sprites = VideoMemory.Sprites;
 			SSprite anchor = default(SSprite);
-			for (int i = 0; i < 128; i++)
+			for (int i = 0; i < VideoMemory.SpriteLimit; i++)
 			{
 				SSprite s = sprites[i];
 				if ((s.attr3 & 0x40) == 0 || (s.attr4 & 0xC0) != 0x40)

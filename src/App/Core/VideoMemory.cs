@@ -859,14 +859,14 @@ namespace App.Core
 				ReleasedRowBuffers = new List<IntPtr>();
 				FreeRowBuffers = new List<IntPtr>();
 				RowBufferList = new List<IntPtr>();
-				for (int i = 0; i < 8; i++)
+				for (int i = 0; i < BlockCount; i++)
 				{
 					IntPtr intPtr = D.A(663552);
 					FreeBlocks.Add(intPtr);
 					BlockList.Add(intPtr);
 					// The size must match the guard offset that FillTables uses (BufferWidth *
 					// BufferHeight uints) plus 8192 guard bytes.
-					IntPtr intPtr2 = D.A(BufferWidth * BufferHeight * 4 + 8192);
+					IntPtr intPtr2 = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
 					FreeRowBuffers.Add(intPtr2);
 					RowBufferList.Add(intPtr2);
 				}
@@ -915,7 +915,7 @@ namespace App.Core
 				TableEight = (uint*)TableEightAlloc.ToPointer();
 				DebuggerScreenAlloc = D.A(2957312);
 				DebuggerScreen = (uint*)DebuggerScreenAlloc.ToPointer();
-				Sprites = new SSprite[128];
+				Sprites = new SSprite[SpriteLimit];
 				// FillTables needs the pools and tables above to exist, so it must run after they
 				// are allocated.
 				FillTables();
@@ -929,7 +929,7 @@ namespace App.Core
 			// This runs on every reset, after allocation, so that a reset restores the default
 			// tables.
 			InitLookupTables();
-			for (int j = 0; j < 128; j++)
+			for (int j = 0; j < SpriteLimit; j++)
 			{
 				Sprites[j] = default(SSprite);
 			}
@@ -1107,7 +1107,7 @@ namespace App.Core
 			BlockLock.EnterWriteLock();
 			if (FreeRowBuffers.Count == 0)
 			{
-				FreeRowBuffers.Add(Marshal.AllocHGlobal(BufferWidth * BufferHeight * 4 + 8192));
+				FreeRowBuffers.Add(Marshal.AllocHGlobal(BufferWidth * BufferHeight * 4 + RowPadding));
 			}
 			IntPtr intPtr = FreeRowBuffers[0];
 			FreeRowBuffers.RemoveAt(0);
@@ -1157,9 +1157,9 @@ namespace App.Core
 			FreeRowBuffers.Clear();
 			ReleasedRowBuffers.Clear();
 			RowBufferList.Clear();
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < BlockCount; i++)
 			{
-				IntPtr intPtr = D.A(BufferWidth * BufferHeight * 4 + 8192);
+				IntPtr intPtr = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
 				FreeRowBuffers.Add(intPtr);
 				RowBufferList.Add(intPtr);
 			}
@@ -1173,7 +1173,7 @@ namespace App.Core
 		/// </summary>
 		public static unsafe void FillTables()
 		{
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < BlockCount; i++)
 			{
 				uint* block = (uint*)BlockList[i].ToPointer();
 				int blockGuard = 163840;
@@ -1214,7 +1214,7 @@ namespace App.Core
 		/// </summary>
 		public static unsafe void VerifyTables()
 		{
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < BlockCount; i++)
 			{
 				uint* block = (uint*)BlockList[i].ToPointer();
 				int blockGuard = 163840;
