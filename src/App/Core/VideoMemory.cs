@@ -666,8 +666,7 @@ namespace App.Core
 				uint red = (uint)(channelLookup[(i & 448) >> 6] << 16);
 				uint green = (uint)(channelLookup[(i & 56) >> 3] << 8);
 				uint blue = (uint)channelLookup[i & 7];
-				uint color = 4278190080u | red | green | blue;
-				Palette[i] = color;
+				Palette[i] = 4278190080u | red | green | blue;
 			}
 		}
 
@@ -861,14 +860,14 @@ namespace App.Core
 				RowBufferList = new List<IntPtr>();
 				for (int i = 0; i < BlockCount; i++)
 				{
-					IntPtr intPtr = D.A(663552);
-					FreeBlocks.Add(intPtr);
-					BlockList.Add(intPtr);
+					IntPtr block = D.A(663552);
+					FreeBlocks.Add(block);
+					BlockList.Add(block);
 					// The size must match the guard offset that FillTables uses (BufferWidth *
 					// BufferHeight uints) plus 8192 guard bytes.
-					IntPtr intPtr2 = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
-					FreeRowBuffers.Add(intPtr2);
-					RowBufferList.Add(intPtr2);
+					IntPtr rowBuffer = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
+					FreeRowBuffers.Add(rowBuffer);
+					RowBufferList.Add(rowBuffer);
 				}
 				SetActivePlane(null);
 				NullHandle = IntPtr.Zero;
@@ -1042,10 +1041,10 @@ namespace App.Core
 			{
 				FreeBlocks.Add(D.A(663552));
 			}
-			IntPtr intPtr = FreeBlocks[0];
+			IntPtr block = FreeBlocks[0];
 			FreeBlocks.RemoveAt(0);
 			BlockLock.ExitWriteLock();
-			return intPtr;
+			return block;
 		}
 
 		/// <summary>
@@ -1109,10 +1108,10 @@ namespace App.Core
 			{
 				FreeRowBuffers.Add(Marshal.AllocHGlobal(BufferWidth * BufferHeight * 4 + RowPadding));
 			}
-			IntPtr intPtr = FreeRowBuffers[0];
+			IntPtr buffer = FreeRowBuffers[0];
 			FreeRowBuffers.RemoveAt(0);
 			BlockLock.ExitWriteLock();
-			return intPtr;
+			return buffer;
 		}
 
 		public static void ReleaseRowBuffer(IntPtr buffer, bool toFront = false)
@@ -1159,9 +1158,9 @@ namespace App.Core
 			RowBufferList.Clear();
 			for (int i = 0; i < BlockCount; i++)
 			{
-				IntPtr intPtr = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
-				FreeRowBuffers.Add(intPtr);
-				RowBufferList.Add(intPtr);
+				IntPtr buffer = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
+				FreeRowBuffers.Add(buffer);
+				RowBufferList.Add(buffer);
 			}
 			BlockLock.ExitWriteLock();
 		}
