@@ -166,7 +166,7 @@ namespace Program.Tests
 			Machine.Fresh();
 			InputDispatcher.ReleaseAll();
 			KeyHook hook = new KeyHook();
-			global::D.alb[PluginManager.NormalizeCommand(StringDecryptor.CtrlPrefix() + "x")] = new List<PluginInfo> { new PluginInfo(eAccess.KeyPress, 0, "", hook, 7, 0) };
+			global::Globals.KeyHooks[PluginManager.NormalizeCommand(StringDecryptor.CtrlPrefix() + "x")] = new List<PluginInfo> { new PluginInfo(eAccess.KeyPress, 0, "", hook, 7, 0) };
 			try
 			{
 				Press(Key.X, true);
@@ -180,7 +180,7 @@ namespace Program.Tests
 			}
 			finally
 			{
-				global::D.alb.Clear();
+				global::Globals.KeyHooks.Clear();
 				InputDispatcher.ReleaseAll();
 			}
 		}

@@ -73,11 +73,11 @@ public class Hooks : iPlugin
 		{
 			Emulator.exePath = exePath;
 			AppState.configFileSDCardFileName = sdPath;
-			foreach (var table in new[] { global::D.aku, global::D.akv, global::D.akw, global::D.akx, global::D.aky, global::D.akz, global::D.ala })
+			foreach (var table in new[] { global::Globals.PortWriteHooks, global::Globals.PortReadHooks, global::Globals.MemoryWriteHooks, global::Globals.MemoryReadHooks, global::Globals.NextRegWriteHooks, global::Globals.NextRegReadHooks, global::Globals.ExecuteHooks })
 			{
 				Array.Clear(table, 0, table.Length);
 			}
-			global::D.alb.Clear();
+			global::Globals.KeyHooks.Clear();
 			File.Delete(Path.Combine(dir, StringDecryptor.PluginFilePattern()));
 			PluginManager.LoadDirectory(dir);
 			Directory.Delete(dir, true);

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using System.IO.Ports;
-using static D;
 
 namespace App.Core
 {
@@ -172,11 +171,11 @@ namespace App.Core
                                 // Memory and port addresses are masked to 16 bits, so an address
                                 // past 65535 wraps into range instead of going out of the table's
                                 // bounds.
-                                var list = D.aku[io.Port & 65535];
+                                var list = Globals.PortWriteHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.aku[io.Port & 65535] = list;
+                                    Globals.PortWriteHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 // Each list is sorted after every add, so it stays in the order
@@ -188,11 +187,11 @@ namespace App.Core
 
                             case eAccess.Port_Read:
                             {
-                                var list = D.akv[io.Port & 65535];
+                                var list = Globals.PortReadHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akv[io.Port & 65535] = list;
+                                    Globals.PortReadHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -201,11 +200,11 @@ namespace App.Core
 
                             case eAccess.Memory_Write:
                             {
-                                var list = D.akw[io.Port & 65535];
+                                var list = Globals.MemoryWriteHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akw[io.Port & 65535] = list;
+                                    Globals.MemoryWriteHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -214,11 +213,11 @@ namespace App.Core
 
                             case eAccess.Memory_Read:
                             {
-                                var list = D.akx[io.Port & 65535];
+                                var list = Globals.MemoryReadHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akx[io.Port & 65535] = list;
+                                    Globals.MemoryReadHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -228,11 +227,11 @@ namespace App.Core
                             case eAccess.NextReg_Write:
                             {
                                 // Register numbers are masked to 8 bits, giving 256 slots.
-                                var list = D.aky[io.Port & 255];
+                                var list = Globals.NextRegWriteHooks[io.Port & 255];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.aky[io.Port & 255] = list;
+                                    Globals.NextRegWriteHooks[io.Port & 255] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -241,11 +240,11 @@ namespace App.Core
 
                             case eAccess.NextReg_Read:
                             {
-                                var list = D.akz[io.Port & 255];
+                                var list = Globals.NextRegReadHooks[io.Port & 255];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akz[io.Port & 255] = list;
+                                    Globals.NextRegReadHooks[io.Port & 255] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -254,11 +253,11 @@ namespace App.Core
 
                             case eAccess.Memory_EXE:
                             {
-                                var list = D.ala[io.Port & 65535];
+                                var list = Globals.ExecuteHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.ala[io.Port & 65535] = list;
+                                    Globals.ExecuteHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -271,10 +270,10 @@ namespace App.Core
                                 // written in the add-in does not matter.
                                 string key = NormalizeCommand(io.CMD);
                                 List<PluginInfo> list ;
-                                if (!D.alb.TryGetValue(key,out list))
+                                if (!Globals.KeyHooks.TryGetValue(key,out list))
                                 {
                                     list = new List<PluginInfo>();
-                                    D.alb.Add(key,list);
+                                    Globals.KeyHooks.Add(key,list);
                                 }
                                 list.Add(info);
                                 list.Sort();

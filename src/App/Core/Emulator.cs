@@ -169,9 +169,9 @@ namespace App.Core
 					BreakAt();
 					return;
 				}
-				if (global::D.ala[cpu.PC] != null)
+				if (global::Globals.ExecuteHooks[cpu.PC] != null)
 				{
-					PluginManager.Write(global::D.ala[cpu.PC], cpu.PC, cpu.Fetch(cpu.PC));
+					PluginManager.Write(global::Globals.ExecuteHooks[cpu.PC], cpu.PC, cpu.Fetch(cpu.PC));
 				}
 				int before = cpu.cycles;
 				cpu.ExecuteInstruction();

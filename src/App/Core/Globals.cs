@@ -42,9 +42,9 @@ namespace App.Core
 /// <summary>
 /// Unmanaged buffers for VideoMemory and the plug-in hook tables.
 /// </summary>
-public static class D
+public static class Globals
 {
-	public static IntPtr A(int bytes)
+	public static IntPtr Alloc(int bytes)
 	{
 		IntPtr block = Marshal.AllocHGlobal(bytes);
 		unsafe
@@ -54,17 +54,17 @@ public static class D
 		return block;
 	}
 
-	public static void A(IntPtr block)
+	public static void Free(IntPtr block)
 	{
 		Marshal.FreeHGlobal(block);
 	}
 
-	public static List<PluginInfo>[] aku = new List<PluginInfo>[65536];
-	public static List<PluginInfo>[] akv = new List<PluginInfo>[65536];
-	public static List<PluginInfo>[] akw = new List<PluginInfo>[65536];
-	public static List<PluginInfo>[] akx = new List<PluginInfo>[65536];
-	public static List<PluginInfo>[] aky = new List<PluginInfo>[256];
-	public static List<PluginInfo>[] akz = new List<PluginInfo>[256];
-	public static List<PluginInfo>[] ala = new List<PluginInfo>[65536];
-	public static Dictionary<string, List<PluginInfo>> alb = new Dictionary<string, List<PluginInfo>>();
+	public static List<PluginInfo>[] PortWriteHooks = new List<PluginInfo>[65536];
+	public static List<PluginInfo>[] PortReadHooks = new List<PluginInfo>[65536];
+	public static List<PluginInfo>[] MemoryWriteHooks = new List<PluginInfo>[65536];
+	public static List<PluginInfo>[] MemoryReadHooks = new List<PluginInfo>[65536];
+	public static List<PluginInfo>[] NextRegWriteHooks = new List<PluginInfo>[256];
+	public static List<PluginInfo>[] NextRegReadHooks = new List<PluginInfo>[256];
+	public static List<PluginInfo>[] ExecuteHooks = new List<PluginInfo>[65536];
+	public static Dictionary<string, List<PluginInfo>> KeyHooks = new Dictionary<string, List<PluginInfo>>();
 }

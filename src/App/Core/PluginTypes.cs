@@ -65,7 +65,7 @@ namespace App.Core
 		public static bool KeyPressed(string command)
 		{
 			List<PluginInfo> hooks;
-			if (!global::D.alb.TryGetValue(NormalizeCommand(command), out hooks))
+			if (!global::Globals.KeyHooks.TryGetValue(NormalizeCommand(command), out hooks))
 			{
 				return false;
 			}

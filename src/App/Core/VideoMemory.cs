@@ -861,65 +861,65 @@ namespace App.Core
 				RowBufferList = new List<IntPtr>();
 				for (int i = 0; i < 8; i++)
 				{
-					IntPtr intPtr = D.A(663552);
+					IntPtr intPtr = Globals.Alloc(663552);
 					FreeBlocks.Add(intPtr);
 					BlockList.Add(intPtr);
 					// The size must match the guard offset that FillTables uses (BufferWidth *
 					// BufferHeight uints) plus 8192 guard bytes.
-					IntPtr intPtr2 = D.A(BufferWidth * BufferHeight * 4 + 8192);
+					IntPtr intPtr2 = Globals.Alloc(BufferWidth * BufferHeight * 4 + 8192);
 					FreeRowBuffers.Add(intPtr2);
 					RowBufferList.Add(intPtr2);
 				}
 				SetActivePlane(null);
 				NullHandle = IntPtr.Zero;
-				TableOneAlloc = D.A(10752);
+				TableOneAlloc = Globals.Alloc(10752);
 				TableOne = (uint*)TableOneAlloc.ToPointer();
-				TableTwoAlloc = D.A(10240);
+				TableTwoAlloc = Globals.Alloc(10240);
 				TableTwo = (uint*)TableTwoAlloc.ToPointer();
-				TableFourAlloc = D.A(10752);
+				TableFourAlloc = Globals.Alloc(10752);
 				TableFour = (uint*)TableFourAlloc.ToPointer();
-				TableFiveAlloc = D.A(10752);
+				TableFiveAlloc = Globals.Alloc(10752);
 				TableFive = (uint*)TableFiveAlloc.ToPointer();
-				TableSixAlloc = D.A(10752);
+				TableSixAlloc = Globals.Alloc(10752);
 				TableSix = (uint*)TableSixAlloc.ToPointer();
-				TableSevenAlloc = D.A(10752);
+				TableSevenAlloc = Globals.Alloc(10752);
 				TableSeven = (uint*)TableSevenAlloc.ToPointer();
-				TableThreeAlloc = D.A(10752);
+				TableThreeAlloc = Globals.Alloc(10752);
 				TableThree = (uint*)TableThreeAlloc.ToPointer();
-				IndexAAlloc = D.A(9216);
+				IndexAAlloc = Globals.Alloc(9216);
 				IndexA = (uint*)IndexAAlloc.ToPointer();
-				IndexBAlloc = D.A(9216);
+				IndexBAlloc = Globals.Alloc(9216);
 				IndexB = (uint*)IndexBAlloc.ToPointer();
-				IndexCAlloc = D.A(9216);
-				IndexDAlloc = D.A(9216);
+				IndexCAlloc = Globals.Alloc(9216);
+				IndexDAlloc = Globals.Alloc(9216);
 				IndexC = (uint*)IndexCAlloc.ToPointer();
 				IndexD = (uint*)IndexDAlloc.ToPointer();
-				PlaneAAlloc = D.A(9216);
-				PlaneBAlloc = D.A(9216);
+				PlaneAAlloc = Globals.Alloc(9216);
+				PlaneBAlloc = Globals.Alloc(9216);
 				PlaneA = (uint*)PlaneAAlloc.ToPointer();
 				PlaneB = (uint*)PlaneBAlloc.ToPointer();
-				MaskAAlloc = D.A(9216);
-				MaskBAlloc = D.A(9216);
+				MaskAAlloc = Globals.Alloc(9216);
+				MaskBAlloc = Globals.Alloc(9216);
 				MaskA = (uint*)MaskAAlloc.ToPointer();
 				MaskB = (uint*)MaskBAlloc.ToPointer();
-				ShiftTableAlloc = D.A(9216);
+				ShiftTableAlloc = Globals.Alloc(9216);
 				ShiftTable = (int*)ShiftTableAlloc.ToPointer();
-				ShiftTableBAlloc = D.A(9216);
+				ShiftTableBAlloc = Globals.Alloc(9216);
 				ShiftTableB = (int*)ShiftTableBAlloc.ToPointer();
-				FlagAAlloc = D.A(9216);
+				FlagAAlloc = Globals.Alloc(9216);
 				FlagA = (bool*)FlagAAlloc.ToPointer();
-				FlagBAlloc = D.A(9216);
+				FlagBAlloc = Globals.Alloc(9216);
 				FlagB = (bool*)FlagBAlloc.ToPointer();
 				BlockLock.ExitWriteLock();
-				TableEightAlloc = D.A(10240);
+				TableEightAlloc = Globals.Alloc(10240);
 				TableEight = (uint*)TableEightAlloc.ToPointer();
-				SpriteDataAlloc = D.A(2957312);
+				SpriteDataAlloc = Globals.Alloc(2957312);
 				SpriteData = (uint*)SpriteDataAlloc.ToPointer();
 				Sprites = new SSprite[128];
 				// FillTables needs the pools and tables above to exist, so it must run after they
 				// are allocated.
 				FillTables();
-				PaletteAlloc = D.A(2048);
+				PaletteAlloc = Globals.Alloc(2048);
 				Palette = (uint*)PaletteAlloc.ToPointer();
 			}
 			else
@@ -1040,7 +1040,7 @@ namespace App.Core
 			BlockLock.EnterWriteLock();
 			if (FreeBlocks.Count == 0)
 			{
-				FreeBlocks.Add(D.A(663552));
+				FreeBlocks.Add(Globals.Alloc(663552));
 			}
 			IntPtr intPtr = FreeBlocks[0];
 			FreeBlocks.RemoveAt(0);
@@ -1152,14 +1152,14 @@ namespace App.Core
 			BlockLock.EnterWriteLock();
 			foreach (IntPtr current in RowBufferList)
 			{
-				D.A(current);
+				Globals.Free(current);
 			}
 			FreeRowBuffers.Clear();
 			ReleasedRowBuffers.Clear();
 			RowBufferList.Clear();
 			for (int i = 0; i < 8; i++)
 			{
-				IntPtr intPtr = D.A(BufferWidth * BufferHeight * 4 + 8192);
+				IntPtr intPtr = Globals.Alloc(BufferWidth * BufferHeight * 4 + 8192);
 				FreeRowBuffers.Add(intPtr);
 				RowBufferList.Add(intPtr);
 			}

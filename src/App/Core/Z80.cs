@@ -173,7 +173,7 @@ namespace App.Core
 				Emulator.BreakAt();
 			}
 			int value = 0;
-			if (global::D.akx[address] != null && PluginManager.Read(global::D.akx[address], address, ref value))
+			if (global::Globals.MemoryReadHooks[address] != null && PluginManager.Read(global::Globals.MemoryReadHooks[address], address, ref value))
 			{
 				return (byte)value;
 			}
@@ -187,7 +187,7 @@ namespace App.Core
 			{
 				Emulator.BreakAt();
 			}
-			if (global::D.akw[address] != null && PluginManager.Write(global::D.akw[address], address, value))
+			if (global::Globals.MemoryWriteHooks[address] != null && PluginManager.Write(global::Globals.MemoryWriteHooks[address], address, value))
 			{
 				return;
 			}
@@ -222,7 +222,7 @@ namespace App.Core
 		{
 			port &= 0xFFFF;
 			int value = 0xFF;
-			if (live && global::D.akv[port] != null && PluginManager.Read(global::D.akv[port], port, ref value))
+			if (live && global::Globals.PortReadHooks[port] != null && PluginManager.Read(global::Globals.PortReadHooks[port], port, ref value))
 			{
 				return value & 0xFF;
 			}
@@ -252,7 +252,7 @@ namespace App.Core
 			value &= 0xFF;
 			lastPort = port;
 			lastPortValue = value;
-			if (global::D.aku[port] != null && PluginManager.Write(global::D.aku[port], port, (byte)value))
+			if (global::Globals.PortWriteHooks[port] != null && PluginManager.Write(global::Globals.PortWriteHooks[port], port, (byte)value))
 			{
 				return;
 			}
@@ -302,7 +302,7 @@ namespace App.Core
 		{
 			reg &= 0xFF;
 			int value = 0;
-			if (live && global::D.akz[reg] != null && PluginManager.Read(global::D.akz[reg], reg, ref value))
+			if (live && global::Globals.NextRegReadHooks[reg] != null && PluginManager.Read(global::Globals.NextRegReadHooks[reg], reg, ref value))
 			{
 				return value & 0xFF;
 			}
@@ -329,7 +329,7 @@ namespace App.Core
 		{
 			reg &= 0xFF;
 			value &= 0xFF;
-			if (global::D.aky[reg] != null && PluginManager.Write(global::D.aky[reg], reg, (byte)value))
+			if (global::Globals.NextRegWriteHooks[reg] != null && PluginManager.Write(global::Globals.NextRegWriteHooks[reg], reg, (byte)value))
 			{
 				return;
 			}
