@@ -179,8 +179,7 @@ namespace App.Core
                                 }
                                 list.Add(info);
                                 // Each list is sorted after every add, so it stays in the order
-                                // PluginInfo's comparison defines, which by the constructor
-                                // argument is presumably priority.
+                                // PluginInfo's comparison defines: by priority.
                                 list.Sort();
                                 break;
                             }

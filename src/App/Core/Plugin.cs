@@ -1187,31 +1187,31 @@ namespace App.Core
 	}
 
 	/// <summary>
-	/// Equality, hashing and ordering all use Order only; two plugins with the same Order count as
-	/// equal.
+	/// Equality, hashing and ordering all use Priority only; two plugins with the same Priority
+	/// count as equal.
 	/// </summary>
 	public class PluginInfo : IEquatable<PluginInfo>, IComparable<PluginInfo>
 	{
 		public eAccess Access;
+		public int Address;
+		public string Command;
 		public int Id;
-		public string DisplayName;
 		public int Priority;
-		public int Order;
 		public iPlugin Instance;
 
-		public PluginInfo(eAccess access, int id, string displayName, iPlugin instance, int priority, int order)
+		public PluginInfo(eAccess access, int address, string command, iPlugin instance, int id, int priority)
 		{
 			Access = access;
+			Address = address;
+			Command = command;
 			Id = id;
-			DisplayName = displayName;
-			Priority = priority;
 			Instance = instance;
-			Order = order;
+			Priority = priority;
 		}
 
 		public override int GetHashCode()
 		{
-			return Order.GetHashCode();
+			return Priority.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
@@ -1228,14 +1228,14 @@ namespace App.Core
 		{
 			if (other == null)
 				return 1;
-			return Order.CompareTo(other.Order);
+			return Priority.CompareTo(other.Priority);
 		}
 
 		public bool Equals(PluginInfo other)
 		{
 			if (other == null)
 				return false;
-			return Order.Equals(other.Order);
+			return Priority.Equals(other.Priority);
 		}
 	}
 }

@@ -34,7 +34,7 @@ namespace App.Core
 			foreach (var hook in hooks)
 			{
 				bool isvalid;
-				byte b = hook.Instance.Read(hook.Access, address, hook.Priority, out isvalid);
+				byte b = hook.Instance.Read(hook.Access, address, hook.Id, out isvalid);
 				if (isvalid)
 				{
 					value = b;
@@ -51,7 +51,7 @@ namespace App.Core
 		{
 			foreach (var hook in hooks)
 			{
-				if (hook.Instance.Write(hook.Access, address, hook.Priority, value))
+				if (hook.Instance.Write(hook.Access, address, hook.Id, value))
 				{
 					return true;
 				}
@@ -71,7 +71,7 @@ namespace App.Core
 			}
 			foreach (var hook in hooks)
 			{
-				if (hook.Instance.KeyPressed(hook.Priority))
+				if (hook.Instance.KeyPressed(hook.Id))
 				{
 					return true;
 				}
