@@ -106,7 +106,7 @@ public class Hooks : iPlugin
 			PluginHost host = new PluginHost();
 			Assert.Equal("I", host.Execute("log"));
 
-			PluginManager.StartPlugins();
+			PluginManager.OsTickPlugins();
 			// DI; LD BC,0xABCD; IN A,(C); INC C; IN D,(C); LD (0x9000),A; LD (0x9001),A; HALT
 			Machine.Load(0x8000, 0xF3, 0x01, 0xCD, 0xAB, 0xED, 0x78, 0x0C, 0xED, 0x50, 0x32, 0x00, 0x90, 0x32, 0x01, 0x90, 0x76);
 			Emulator.Update();
@@ -117,7 +117,7 @@ public class Hooks : iPlugin
 			Assert.True(PluginManager.KeyPressed("X"));
 			Assert.False(PluginManager.KeyPressed("y"));
 			Emulator.Rebuild();
-			PluginManager.UpdatePlugins();
+			PluginManager.QuitPlugins();
 			Assert.Equal("IOMemory_EXE:8000=F3;Memory_Write:9000=5A;Memory_Write:9001=5A;TK6RQ", host.Execute("log"));
 
 			cpu.SetHL(0x1111);

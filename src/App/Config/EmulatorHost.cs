@@ -1283,7 +1283,7 @@ namespace App.Config
 
                 RestoreCursor();
                 ResetMachine();
-                PluginManager.StartPlugins();
+                PluginManager.OsTickPlugins();
 
                 if (AppState.soundEnabled)
                 {
@@ -1428,7 +1428,7 @@ namespace App.Config
             }
 
             VideoMemory.StopRenderThread();
-            PluginManager.UpdatePlugins();
+            PluginManager.QuitPlugins();
             Emulator.Shutdown();
             Logger.Flush();
             AppState.mouse.Shutdown();

@@ -82,7 +82,7 @@ namespace App.Core
                     {
                         plugins.Add(loader);
                         // Functions are registered only for add-ins that loaded, using the same
-                        // instance that receives the start, stop, update and reset calls.
+                        // instance that receives the OS tick, tick, quit and reset calls.
                         RegisterFunctions(loader.PluginInstance);
                     }
                 }
@@ -285,7 +285,7 @@ namespace App.Core
             }
         }
 
-        public static void StartPlugins()
+        public static void OsTickPlugins()
         {
             if (plugins == null)
             {
@@ -293,13 +293,11 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                // The method name called here does not match this method's name; the mapping is
-                // kept exactly as written.
                 plugin.OsTickPlugin();
             }
         }
 
-        public static void StopPlugins()
+        public static void TickPlugins()
         {
             if (plugins == null)
             {
@@ -307,13 +305,11 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                // The method name called here does not match this method's name; the mapping is
-                // kept exactly as written.
                 plugin.TickPlugin();
             }
         }
 
-        public static void UpdatePlugins()
+        public static void QuitPlugins()
         {
             if (plugins == null)
             {
@@ -321,8 +317,6 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                // The method name called here does not match this method's name; the mapping is
-                // kept exactly as written.
                 plugin.QuitPlugin();
             }
         }

@@ -200,7 +200,7 @@ namespace App.Core
 							cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.FrameInterrupt);
 						}
 						VideoMemory.FrameCounter++;
-						PluginManager.StopPlugins();
+						PluginManager.TickPlugins();
 						return;
 					}
 				}
