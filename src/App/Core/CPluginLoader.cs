@@ -24,9 +24,7 @@ namespace App.Core
         /// </summary>
         public static void RegisterFunctions(object instance)
         {
-            var methods = GetMethodsWithAttribute<Function>(instance);
-
-            foreach (var method in methods)
+            foreach (var method in GetMethodsWithAttribute<Function>(instance))
             {
                 // If the attribute appears more than once on a method, only the last one read is
                 // kept.
@@ -35,12 +33,9 @@ namespace App.Core
                 {
                     if (attribute.AttributeType == typeof(Function))
                     {
-                        var argument = attribute.ConstructorArguments[0];
-                        string name = (string)argument.Value;
-                        argument = attribute.ConstructorArguments[1];
-                        string title = (string)argument.Value;
-                        argument = attribute.ConstructorArguments[2];
-                        string tag = (string)argument.Value;
+                        string name = (string)attribute.ConstructorArguments[0].Value;
+                        string title = (string)attribute.ConstructorArguments[1].Value;
+                        string tag = (string)attribute.ConstructorArguments[2].Value;
 
                         entry = new PluginEntry(name, title, tag, method, instance);
                     }
@@ -72,8 +67,7 @@ namespace App.Core
             }
             // Only files matching the search pattern are tried. A file that fails to load, or
             // whose loader reports false, is skipped so the rest can still load.
-            var files = System.IO.Directory.GetFiles(path, StringDecryptor.PluginFilePattern());
-            foreach (var file in files)
+            foreach (var file in System.IO.Directory.GetFiles(path, StringDecryptor.PluginFilePattern()))
             {
                 try
                 {
@@ -109,7 +103,6 @@ namespace App.Core
             return new string(characters);
         }
 
-        // SortModifier when we find a match
         public static string NormalizeCommand(string command)
         {
             //
@@ -329,9 +322,8 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                var instance = plugin.PluginInstance;
                 // This throws if an add-in instance is null; nothing here guards against it.
-                instance.Reset();
+                plugin.PluginInstance.Reset();
             }
         }
 
