@@ -37,7 +37,7 @@ namespace App.Core
         /// Creates every plugin type in the assembly. Each later one replaces PluginInstance and
         /// IoPorts, so only the last one stays registered.
         /// </summary>
-        bool initSet()
+        bool CreatePlugins()
         {
             //Get names of all types that inherit from iPlugin
             List<string> names = GetTypeNamesFromAssembly<iPlugin>();
@@ -46,13 +46,11 @@ namespace App.Core
 
             foreach (var n in names)
             {
-                Type plugin = PluginAssembly.GetType(n);
-                PluginInstance = (iPlugin)Activator.CreateInstance(plugin);
+                PluginInstance = (iPlugin)Activator.CreateInstance(PluginAssembly.GetType(n));
                 if (PluginInstance != null)
                 {
                     //Call Init passing in implementation of iCSpect for plugin to call back into
-                    iCSpect p = new PluginHost();
-                    IoPorts = PluginInstance.Init(p);
+                    IoPorts = PluginInstance.Init(new PluginHost());
                 }
             }
 
@@ -65,8 +63,7 @@ namespace App.Core
             PluginInstance = (iPlugin)o;
 
             //Call Init passing in implementation of iCSpect for plugin to call back into
-            iCSpect p = new PluginHost();
-            IoPorts = PluginInstance.Init(p);
+            IoPorts = PluginInstance.Init(new PluginHost());
 
             return true;
         }
@@ -129,8 +126,7 @@ namespace App.Core
             // code. Referenced assemblies are loaded the same way so its interfaces resolve; ones
             // not found are skipped.
             PluginAssembly = Assembly.ReflectionOnlyLoad(raw_assembly);
-            AssemblyName[] referencedAssemblies = PluginAssembly.GetReferencedAssemblies();
-            foreach (AssemblyName asm in referencedAssemblies)
+            foreach (AssemblyName asm in PluginAssembly.GetReferencedAssemblies())
             {
                 try
                 {
@@ -144,8 +140,7 @@ namespace App.Core
             bool found = false;
             foreach (var t in PluginAssembly.DefinedTypes)
             {
-                var v = t.GetInterfaces();
-                foreach (var n in v)
+                foreach (var n in t.GetInterfaces())
                 {
                     // Types are compared by full name because reflection-only types are not the
                     // same Type objects as the host's iPlugin.
@@ -172,7 +167,7 @@ namespace App.Core
                 return false;
             }
 
-            initSet();
+            CreatePlugins();
 
             return true;
 
