@@ -20,7 +20,7 @@ namespace App.Core
 		public string FilePath;
 		public List<FileEntry> Entries;
 		public const int MaxHandles = 256;
-		SeekableBuffer[] phandles;
+		SeekableBuffer[] handles;
 
 		/// <summary>
 		/// Directory creation and archive load failures are swallowed, so a store always
@@ -45,19 +45,18 @@ namespace App.Core
 			}
 			catch { }
 
-			phandles = new SeekableBuffer[MaxHandles];
+			handles = new SeekableBuffer[MaxHandles];
 			for (int i = 0; i < MaxHandles; i++)
-				phandles[i] = null;
+				handles[i] = null;
 		}
 
 		public FileEntry FindEntry(string name)
 		{
 			foreach(var file in Entries)
 			{
-				var f = file as FileEntry;
-				if (f.Name == name)
+				if (file.Name == name)
 				{
-					return f;
+					return file;
 				}
 			}
 			return null;
@@ -72,8 +71,7 @@ namespace App.Core
 		{
 			try
 			{
-				byte[] source = null;
-				source = File.ReadAllBytes(path);
+				byte[] source = File.ReadAllBytes(path);
 
 				SeekableBuffer s = new SeekableBuffer();
 				s.Data = source;
@@ -85,12 +83,12 @@ namespace App.Core
 				while (s.Position < s.Length)
 				{
 					//Read record length, file name, length then bytes
-					int magic = s.ReadInt32();
+					int recordLength = s.ReadInt32();
 					string name = s.ReadString();
 
-					int nb = s.ReadInt32();
-					byte[] bytes = new byte[nb];
-					s.ReadBytes(bytes, 0, nb);
+					int dataLength = s.ReadInt32();
+					byte[] bytes = new byte[dataLength];
+					s.ReadBytes(bytes, 0, dataLength);
 					FileEntry f = new FileEntry(name);
 					f.Data = bytes;
 					f.Dirty = false;
@@ -122,31 +120,30 @@ namespace App.Core
 			if (!anythingPending)
 				return;
 
-			var tfs = new SeekableBuffer();
+			var archive = new SeekableBuffer();
 			// The 16 KB starting buffer is only an initial size; TrimBuffer later cuts Data to the
 			// written length before it is saved.
-			tfs.Data = new byte[16 * 1024];
-			tfs.Position = 0;
-			tfs.Length = 0;
-			tfs.WriteString(Application.ProductVersion);
+			archive.Data = new byte[16 * 1024];
+			archive.Position = 0;
+			archive.Length = 0;
+			archive.WriteString(Application.ProductVersion);
 
-			foreach (var file in Entries)
+			foreach (var f in Entries)
 			{
-				var f = file as FileEntry;
 				// Empty entries are dropped from the archive, so a zero-length file does not
 				// survive a reload.
 				if (f.Data.Length == 0)
 					continue;
 				// Record length is name length plus 1 plus 4 plus data length; for a 5-character
 				// name and 100 bytes that is 5 + 1 + 4 + 100 = 110.
-				tfs.WriteInt32(f.Name.Length + 1 + 4 + f.Data.Length);
-				tfs.WriteString(f.Name);
-				tfs.WriteInt32(f.Data.Length);
-				tfs.WriteBytes(f.Data, 0, f.Data.Length);
+				archive.WriteInt32(f.Name.Length + 1 + 4 + f.Data.Length);
+				archive.WriteString(f.Name);
+				archive.WriteInt32(f.Data.Length);
+				archive.WriteBytes(f.Data, 0, f.Data.Length);
 			}
-			tfs.TrimBuffer();
-			File.WriteAllBytes(FilePath, tfs.Data);
-			tfs.Dispose();
+			archive.TrimBuffer();
+			File.WriteAllBytes(FilePath, archive.Data);
+			archive.Dispose();
 		}
 
 		/// <summary>
@@ -158,7 +155,7 @@ namespace App.Core
 			if (h < 0 || h >= MaxHandles)
 				return null;
 
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return null;
 			return fs.Name;
@@ -172,7 +169,7 @@ namespace App.Core
 			//Start at 1 as 0 is invalid handle
 			for (int i = 1; i < MaxHandles; i++)
 			{
-				if (phandles[i] == null)
+				if (handles[i] == null)
 					return i;
 			}
 			return -1;
@@ -192,7 +189,7 @@ namespace App.Core
 			fs.Name = name;
 			fs.Length = s.Length;
 			fs.Position = s.Position;
-			phandles[nh] = fs;
+			handles[nh] = fs;
 			return nh;
 		}
 
@@ -200,7 +197,7 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return false;
-			if (phandles[h] == null)
+			if (handles[h] == null)
 				return false;
 			return true;
 		}
@@ -209,9 +206,9 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			if (phandles[h] == null)
+			if (handles[h] == null)
 				return -1;
-			return phandles[h].Length;
+			return handles[h].Length;
 		}
 
 		/// <summary>
@@ -226,10 +223,10 @@ namespace App.Core
 				return -1;
 
 			string f = path;
-			string appPath = AppState.configFileSDCardFileName;
-			if (f.StartsWith(appPath))
+			string cardRoot = AppState.configFileSDCardFileName;
+			if (f.StartsWith(cardRoot))
 			{
-				f = f.Substring(appPath.Length, f.Length - appPath.Length);
+				f = f.Substring(cardRoot.Length, f.Length - cardRoot.Length);
 			}
 
 			try
@@ -332,12 +329,12 @@ namespace App.Core
 					}
 				}
 				// Every mode is handled above, so the stored handle always has a buffer.
-				phandles[h] = fs;
+				handles[h] = fs;
 				return h;
 			}
 			catch
 			{
-				phandles[h] = null;
+				handles[h] = null;
 				return -1;
 			}
 		}
@@ -351,7 +348,7 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return false;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return false; //Not open
 			fs.TrimBuffer();
@@ -374,7 +371,7 @@ namespace App.Core
 				}
 			}
 
-			phandles[h] = null;
+			handles[h] = null;
 			fs.Dispose();
 			SaveToDiskAsync();
 			return true;
@@ -394,18 +391,17 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
-			var ret = fs.ReadBytes(buffer, offset, count);
-			return ret;
+			return fs.ReadBytes(buffer, offset, count);
 		}
 
 		public int Write(int h, byte[] buffer, int offset, int count)
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
 			fs.WriteBytes(buffer, offset, count);
@@ -417,18 +413,17 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
-			var ret = fs.Seek(offset, origin);
-			return ret;
+			return fs.Seek(offset, origin);
 		}
 
 		public long GetPosition(int h)
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
 			return fs.Position;
@@ -442,10 +437,10 @@ namespace App.Core
 		{
 			//Strip path
 			string f = path;
-			string appPath = AppState.configFileSDCardFileName;
-			if (f.StartsWith(appPath))
+			string cardRoot = AppState.configFileSDCardFileName;
+			if (f.StartsWith(cardRoot))
 			{
-				f = f.Substring(appPath.Length, f.Length - appPath.Length);
+				f = f.Substring(cardRoot.Length, f.Length - cardRoot.Length);
 			}
 
 
@@ -469,14 +464,14 @@ namespace App.Core
 		{
 			//Strip path
 			string f = path;
-			string appPath = AppState.configFileSDCardFileName;
-			if (appPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
-				appPath = appPath.Substring(0, appPath.Length -1);
+			string cardRoot = AppState.configFileSDCardFileName;
+			if (cardRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
+				cardRoot = cardRoot.Substring(0, cardRoot.Length -1);
 			if (f.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				f = f.Substring(0, f.Length - 1);
-			if(f.StartsWith(appPath))
+			if(f.StartsWith(cardRoot))
 			{
-				f = f.Substring(appPath.Length, f.Length - appPath.Length);
+				f = f.Substring(cardRoot.Length, f.Length - cardRoot.Length);
 			}
 
 			List<string> ret = new List<string>();
@@ -484,11 +479,10 @@ namespace App.Core
 			//First find files of this name
 			foreach(var entry in Entries)
 			{
-				var ff = entry as FileEntry;
-				string d = Path.GetDirectoryName(ff.Name);
+				string d = Path.GetDirectoryName(entry.Name);
 				if (d.TrimStart(Path.DirectorySeparatorChar) == f.TrimStart(Path.DirectorySeparatorChar))
 				{
-					ret.Add(Path.Combine(path, Path.GetFileName(ff.Name)));
+					ret.Add(Path.Combine(path, Path.GetFileName(entry.Name)));
 				}
 			}
 
