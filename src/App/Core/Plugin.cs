@@ -539,12 +539,12 @@ namespace App.Core
 		/// </summary>
 		public byte GetNextRegister(byte num)
 		{
-			return (byte)(Emulator.cpu.GetNextReg((int)num, false) & 255);
+			return (byte)(Emulator.cpu.GetNextReg(num, false) & 255);
 		}
 
 		public void SetNextRegister(byte num, byte val)
 		{
-			Emulator.cpu.SetNextReg((int)num, (int)val, false, false);
+			Emulator.cpu.SetNextReg(num, val, false, false);
 		}
 
 
@@ -555,12 +555,12 @@ namespace App.Core
 		/// <returns></returns>
 		public byte InPort(UInt16 port)
 		{
-			return (byte)(Emulator.cpu.InPort((int)port) & 255);
+			return (byte)(Emulator.cpu.InPort(port) & 255);
 		}
 
 		public void OutPort(UInt16 port, byte val)
 		{
-			Emulator.cpu.OutPort((int)port, (int)val, 0, Z80.PortAccess.Normal);
+			Emulator.cpu.OutPort(port, val, 0, Z80.PortAccess.Normal);
 		}
 
 		public byte[] Peek(UInt16 addr, int num)
@@ -581,8 +581,7 @@ namespace App.Core
 
 		public byte Peek(UInt16 addr)
 		{
-			var b = Peek(addr, 1);
-			return b[0];
+			return Peek(addr, 1)[0];
 		}
 
 		public unsafe byte[] PeekPhysical(int addr, int num)
@@ -599,8 +598,7 @@ namespace App.Core
 
 		public byte PeekPhysical(int addr)
 		{
-			var b = PeekPhysical(addr, 1);
-			return b[0];
+			return PeekPhysical(addr, 1)[0];
 		}
 
 		public unsafe byte[] PeekSprite(int addr, int num, byte[] data = null)
@@ -686,39 +684,39 @@ namespace App.Core
 			regs.SP = (UInt16)Emulator.cpu.SP;
 			regs.R = (byte)Emulator.cpu.RegR;
 			regs.I = (byte)Emulator.cpu.RegI;
-			regs.IFF1 = (bool)Emulator.cpu.IFF1();
-			regs.IFF2 = (bool)Emulator.cpu.IFF2();
+			regs.IFF1 = Emulator.cpu.IFF1();
+			regs.IFF2 = Emulator.cpu.IFF2();
 			regs.IM = (byte)Emulator.cpu.InterruptMode;
 			return regs;
 		}
 
 		public void SetRegs(Z80Regs regs)
 		{
-			Emulator.cpu.SetAF((int)regs.AF);
-			Emulator.cpu.SetBC((int)regs.BC);
-			Emulator.cpu.SetDE((int)regs.DE);
-			Emulator.cpu.SetHL((int)regs.HL);
+			Emulator.cpu.SetAF(regs.AF);
+			Emulator.cpu.SetBC(regs.BC);
+			Emulator.cpu.SetDE(regs.DE);
+			Emulator.cpu.SetHL(regs.HL);
 			// Same swap, write and swap-back sequence as GetRegs, so the alternate values land in
 			// the shadow set.
 			Emulator.cpu.Exx();
 			Emulator.cpu.ExAFAF();
 
-			Emulator.cpu.SetAF((int)regs._AF);
-			Emulator.cpu.SetBC((int)regs._BC);
-			Emulator.cpu.SetDE((int)regs._DE);
-			Emulator.cpu.SetHL((int)regs._HL);
+			Emulator.cpu.SetAF(regs._AF);
+			Emulator.cpu.SetBC(regs._BC);
+			Emulator.cpu.SetDE(regs._DE);
+			Emulator.cpu.SetHL(regs._HL);
 			Emulator.cpu.Exx();
 			Emulator.cpu.ExAFAF();
 
-			Emulator.cpu.IXValue = (int)regs.IX;
-			Emulator.cpu.IYValue = (int)regs.IY;
+			Emulator.cpu.IXValue = regs.IX;
+			Emulator.cpu.IYValue = regs.IY;
 			Emulator.cpu.PC = regs.PC;
-			Emulator.cpu.SP = (int)regs.SP;
-			Emulator.cpu.RegR = (int)regs.R;
-			Emulator.cpu.RegI = (int)regs.I;
+			Emulator.cpu.SP = regs.SP;
+			Emulator.cpu.RegR = regs.R;
+			Emulator.cpu.RegI = regs.I;
 			Emulator.cpu.iff1 = regs.IFF1;
 			Emulator.cpu.iff2 = regs.IFF2;
-			Emulator.cpu.InterruptMode = (int)regs.IM;
+			Emulator.cpu.InterruptMode = regs.IM;
 		}
 
 		public int Debugger(eDebugCommand command, int extra = 0)
@@ -1127,8 +1125,7 @@ namespace App.Core
 		{
 			var c = VideoMemory.PaletteTable(colour);
 			// Only the low 9 bits of the value are stored.
-			int col = argb & 0x1ff;
-			c[offset]= (UInt32)col;
+			c[offset]= (UInt32)(argb & 0x1ff);
 		}
 
 
