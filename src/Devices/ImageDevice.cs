@@ -11,10 +11,10 @@ namespace Devices
     /// queues the whole reply in response, then calls with tick clear hand it out one byte per
     /// exchange. If the image cannot be opened, fs stays null and every exchange answers 0xFF.
     /// </summary>
-    class ImageDevice : Q
+    class ImageDevice : ISdCard
     {
         const int sectorSize = 512;
-        p state;
+        SdCommand state;
 
         private byte[] cmd = new byte[16];
         private byte[] OCR = new byte[4];
@@ -33,7 +33,7 @@ namespace Devices
         int lenOut;
         int blockWritten;
 
-        public p Command
+        public SdCommand Command
         {
             get { return state; }
             set { state = value; }
@@ -128,8 +128,8 @@ namespace Devices
 
         public ImageDevice(string path)
         {
-            // p.A is the value that sends SessionChannel back to reading headers.
-            Command = p.A;
+            // SdCommand.A is the value that sends SessionChannel back to reading headers.
+            Command = SdCommand.A;
             vhdpath = path;
             fs = null;
             try
@@ -206,7 +206,7 @@ namespace Devices
             lenOut = 0;
         }
         /// <summary>
-        /// Handing out the last queued byte sets Command back to p.A, which ends the exchange for
+        /// Handing out the last queued byte sets Command back to SdCommand.A, which ends the exchange for
         /// SessionChannel.
         /// </summary>
         byte NextResponseByte()
@@ -214,7 +214,7 @@ namespace Devices
             byte b = response[readPointer++];
             if (readPointer == lenOut)
             {
-                Command = p.A;
+                Command = SdCommand.A;
             }
             return b;
         }
@@ -231,7 +231,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.a;
+                Command = SdCommand.a;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -250,7 +250,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.B;
+                Command = SdCommand.B;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -269,7 +269,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.b;
+                Command = SdCommand.b;
                 ResetResponse();
                 for (int i = 0; i < 2; i++)
                 {
@@ -301,7 +301,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.C;
+                Command = SdCommand.C;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -326,7 +326,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.D;
+                Command = SdCommand.D;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -345,7 +345,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.d;
+                Command = SdCommand.d;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -365,7 +365,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.E;
+                Command = SdCommand.E;
                 readLength = (int)e.Pack();
                 ResetResponse();
                 for (int i = 0; i < 2; i++)
@@ -385,7 +385,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.e;
+                Command = SdCommand.e;
                 // The argument is a sector number, not a byte address: sector 3 seeks to byte
                 // 1536.
                 fs.Seek(e.Pack() * (long)sectorSize, SeekOrigin.Begin);
@@ -413,7 +413,7 @@ namespace Devices
         }
         /// <summary>
         /// A block write runs in three phases. The tick call stores the target sector and queues FF
-        /// FF 00. Reading those out ends in p.A, which the tail of this method turns back into p.f
+        /// FF 00. Reading those out ends in SdCommand.A, which the tail of this method turns back into SdCommand.f
         /// with readPointer at 0, so SessionChannel keeps forwarding host bytes. Received bytes
         /// then fill data. Once the sector is written, blockWritten routes reads to the 05 (0D on a
         /// failed seek) FF FF FE reply, whose last byte ends the exchange.
@@ -428,7 +428,7 @@ namespace Devices
             int i;
             if (tick)
             {
-                Command = p.f;
+                Command = SdCommand.f;
                 receivedPointer = (int)e.Pack();
                 blockWritten = 0;
                 ResetResponse();
@@ -491,7 +491,7 @@ namespace Devices
                         Respond(0xff);
                         Respond(0xfe);
                         blockWritten = 1;
-                        Command = p.f;
+                        Command = SdCommand.f;
                     }
                 }
                 return 0;
@@ -500,10 +500,10 @@ namespace Devices
             byte b = NextResponseByte();
             // Only reached while the FF FF 00 acknowledgement is read out, as described above the
             // method.
-            if (Command == p.A)
+            if (Command == SdCommand.A)
             {
                 readPointer = 0;
-                Command = p.f;
+                Command = SdCommand.f;
             }
             return b;
         }
@@ -515,7 +515,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.H;
+                Command = SdCommand.H;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -534,7 +534,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.h;
+                Command = SdCommand.h;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -554,7 +554,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.g;
+                Command = SdCommand.g;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -566,7 +566,7 @@ namespace Devices
             return NextResponseByte();
         }
         /// <summary>
-        /// Starts the reply for one complete six-byte header. Categories not listed leave Command
+        /// Starts the reply for one complete six-byte header. Commands not listed leave Command
         /// and any queued reply as they were.
         /// </summary>
         public void DispatchCommand(PacketHeader e)
@@ -576,43 +576,43 @@ namespace Devices
                 return;
             }
 
-            p state = e.Category;
+            SdCommand state = e.Command;
             switch (state)
             {
-                case p.a:
+                case SdCommand.a:
                     ExchangeGoIdle(true);
                     return;
-                case p.B:
+                case SdCommand.B:
                     ExchangeInit(true);
                     return;
-                case p.b:
+                case SdCommand.b:
                     ExchangeSendIfCond(e, true);
                     return;
-                case p.C:
+                case SdCommand.C:
                     ExchangeReadCsd(true);
                     return;
-                case p.D:
+                case SdCommand.D:
                     ExchangeStopTransmission(true);
                     return;
-                case p.d:
+                case SdCommand.d:
                     ExchangeAppCommand(true);
                     return;
-                case p.E:
+                case SdCommand.E:
                     ExchangeSetBlockLength(e, true);
                     return;
-                case p.e:
+                case SdCommand.e:
                     ExchangeReadBlock(e, true);
                     return;
-                case p.f:
+                case SdCommand.f:
                     ExchangeWriteBlock(e, true, false, 0);
                     break;
-                case p.H:
+                case SdCommand.H:
                     ExchangeReadOcr(true);
                     break;
-                case p.h:
+                case SdCommand.h:
                     ExchangeSendOcr(true);
                     break;
-                case p.g:
+                case SdCommand.g:
                     ExchangeSendStatus(true);
                     break;
             }
@@ -626,34 +626,34 @@ namespace Devices
 
             switch (Command)
             {
-                case p.a:
+                case SdCommand.a:
                     return ExchangeGoIdle(false);
-                case p.B:
+                case SdCommand.B:
                     return ExchangeInit(false);
-                case p.b:
+                case SdCommand.b:
                     // The null header is never read, because the tick-clear paths ignore it.
                     return ExchangeSendIfCond((PacketHeader)null, false);
-                case p.C:
+                case SdCommand.C:
                     return ExchangeReadCsd(false);
-                case p.D:
+                case SdCommand.D:
                     return ExchangeStopTransmission(false);
-                case p.d:
+                case SdCommand.d:
                     return ExchangeAppCommand(false);
 
-                case p.E:
+                case SdCommand.E:
                     return ExchangeSetBlockLength((PacketHeader)null, false);
-                case p.e:
+                case SdCommand.e:
                     return ExchangeReadBlock((PacketHeader)null, false);
-                case p.f:
+                case SdCommand.f:
                     return ExchangeWriteBlock((PacketHeader)null, false, false, 0);
-                case p.H:
+                case SdCommand.H:
                     return ExchangeReadOcr(false);
-                case p.h:
+                case SdCommand.h:
                     return ExchangeSendOcr(false);
-                case p.g:
+                case SdCommand.g:
                     return ExchangeSendStatus(false);
             }
-            // Any other Command, including p.A, yields 0xFF.
+            // Any other Command, including SdCommand.A, yields 0xFF.
             return 0xff;
         }
 
@@ -668,8 +668,8 @@ namespace Devices
                 return;
             }
 
-            p state = Command;
-            if (state == p.f)
+            SdCommand state = Command;
+            if (state == SdCommand.f)
                 ExchangeWriteBlock((PacketHeader)null, false, true, e);
         }
     }

@@ -4,7 +4,7 @@ namespace App.Core
 	/// SD card command bytes as they arrive on the SPI port (0x40 | command index); A is the
 	/// idle state, which no command byte has.
 	/// </summary>
-	public enum p
+	public enum SdCommand
 	{
 		A = 0,
 		a = 0x40,
@@ -26,7 +26,7 @@ namespace App.Core
 	/// </summary>
 	public class PacketHeader
 	{
-		public p Category;
+		public SdCommand Command;
 		public byte Byte3, Byte2, Byte1, Byte0;
 		public byte Checksum;
 
@@ -39,9 +39,9 @@ namespace App.Core
 	/// <summary>
 	/// The card behind a SessionChannel.
 	/// </summary>
-	public interface Q
+	public interface ISdCard
 	{
-		p Command { get; set; }
+		SdCommand Command { get; set; }
 
 		void Close();
 

@@ -5,13 +5,13 @@ namespace App.Core
 {
 	/// <summary>
 	/// Frames host bytes into six-byte command headers for one card, then relays reply bytes until
-	/// the device's Command returns to p.A.
+	/// the device's Command returns to SdCommand.A.
 	/// </summary>
 	public class SessionChannel
 	{
 		PacketHeader header;
 		int channelId;
-		Q device;
+		ISdCard device;
 		int headerIndex;
 		SessionState state = SessionState.ReadingHeader;
 
@@ -61,7 +61,7 @@ namespace App.Core
 			switch (headerIndex)
 			{
 				case 0:
-					header.Category = (p)value;
+					header.Command = (SdCommand)value;
 					break;
 				// Argument bytes arrive Byte3 first and Byte0 last.
 				case 1:
@@ -101,7 +101,7 @@ namespace App.Core
 					return;
 				case SessionState.Forwarding:
 					// During a block write, host bytes are data for the device, not a new header.
-					if (device != null && device.Command == p.f)
+					if (device != null && device.Command == SdCommand.f)
 					{
 						device.ReceiveByte(value);
 						return;
@@ -122,9 +122,9 @@ namespace App.Core
 					if (device != null)
 					{
 						result = device.ReadNextByte();
-						// p.A after the last reply byte ends the exchange, and the channel waits
+						// SdCommand.A after the last reply byte ends the exchange, and the channel waits
 						// for the next header.
-						if (device.Command == p.A)
+						if (device.Command == SdCommand.A)
 						{
 							state = SessionState.ReadingHeader;
 						}
