@@ -53,7 +53,7 @@ namespace App.Core
                 {
                     image.Write(chunk, 0, chunk.Length);
                 }
-                image.SetLength((sectorBR1.Kind + 0x02000000L) * SectorSize);
+                image.SetLength((sectorBR1.Lba + 0x02000000L) * SectorSize);
             }
         }
 
@@ -84,10 +84,10 @@ namespace App.Core
             Int64 rootdir = 256 * 1024; // default 128Mb root dir size
 
             Frame nsd = sectorPool.AllocateSector(true);
-            sectorDictionary.Add(nsd.Kind, nsd);
+            sectorDictionary.Add(nsd.Lba, nsd);
             sectorListM.Add(nsd);
-            byte[] data = nsd.Payload;
-            int s = nsd.Length;
+            byte[] data = nsd.Chunk;
+            int s = nsd.Offset;
             // These fill the first two 32-bit FAT entries, which are reserved.
             data[s] = 0xF8;
             data[s + 1] = 0xff;
@@ -105,19 +105,19 @@ namespace App.Core
             for (int i = 0; i < rootdir; i++)
             {
                 Frame nsd1 = sectorPool.AllocateSector(true);
-                sectorDictionary.Add(nsd1.Kind, nsd1);
+                sectorDictionary.Add(nsd1.Lba, nsd1);
                 sectorListM.Add(nsd1);
             }
-            return nsd.Kind;
+            return nsd.Lba;
         }
 
         int CreateBR1()
         {
             Frame nsd = sectorPool.AllocateSector(true);
-            sectorDictionary.Add(nsd.Kind, nsd);
+            sectorDictionary.Add(nsd.Lba, nsd);
             sectorBR1 = nsd;
-            byte[] data = nsd.Payload;
-            int s = nsd.Length;
+            byte[] data = nsd.Chunk;
+            int s = nsd.Offset;
             // Called right after this sector is allocated, so the FAT takes the LBAs just after
             // the boot sector.
             int mptIndex = CreateMBR();
@@ -210,7 +210,7 @@ namespace App.Core
             // The boot sector signature is required at offsets 510 and 511.
             data[s + 510] = 0x55;
             data[s + 511] = 0xAA;
-            return nsd.Kind;
+            return nsd.Lba;
         }
 
         /// <summary>
@@ -220,10 +220,10 @@ namespace App.Core
         public void WriteMasterBootRecord()
         {
             Frame nsd = sectorPool.AllocateSector(true);
-            sectorDictionary.Add(nsd.Kind, nsd);
+            sectorDictionary.Add(nsd.Lba, nsd);
             sectorMBR = nsd;
-            byte[] data = nsd.Payload;
-            int s = nsd.Length;
+            byte[] data = nsd.Chunk;
+            int s = nsd.Offset;
             // Partition entry 1 at offset 446: status, start CHS, type, end CHS, then start LBA.
             data[s + 446 + 0] = 0x00;
             data[s + 446 + 1] = 0x82;
@@ -285,13 +285,13 @@ namespace App.Core
         Frame CreateSubDir(Frame s, out int index)
         {
             int nsize = SectorSize / 32;
-            int si = s.Kind;
+            int si = s.Lba;
             while (true)
             {
                 Frame ns;
                 sectorDictionary.TryGetValue(si, out ns);
-                byte[] data = ns.Payload;
-                int s1 = ns.Length;
+                byte[] data = ns.Chunk;
+                int s1 = ns.Offset;
                 for (int i = 0; i < nsize; i++)
                 {
                     if (data[s1 + i * 32] == 0)
@@ -303,17 +303,17 @@ namespace App.Core
                 si++;
                 // A full cluster goes on in the directory's next cluster, one chained on here when
                 // the FAT ends the chain.
-                if ((si - sectorListM[0].Kind - sectorListM.Count) % ClusterSectors == 0)
+                if ((si - sectorListM[0].Lba - sectorListM.Count) % ClusterSectors == 0)
                 {
                     int c = ClusterOf(ns);
                     Frame fat = sectorListM[c / 128];
-                    int next = BitConverter.ToInt32(fat.Payload, fat.Length + c % 128 * 4);
+                    int next = BitConverter.ToInt32(fat.Chunk, fat.Offset + c % 128 * 4);
                     if (next == -1)
                     {
                         next = ClusterOf(AllocateCluster());
                         AddBootSectorToFat(c, next);
                     }
-                    si = sectorListM[0].Kind + sectorListM.Count + (next - 2) * ClusterSectors;
+                    si = sectorListM[0].Lba + sectorListM.Count + (next - 2) * ClusterSectors;
                 }
             }
         }
@@ -324,8 +324,8 @@ namespace App.Core
         /// </summary>
         void AddDirStats(Frame sm, int offset)
         {
-            byte[] mdata = sm.Payload;
-            int s = sm.Length;
+            byte[] mdata = sm.Chunk;
+            int s = sm.Offset;
 
             int dirOff = offset * 32;
             for (int i = 0; i < 11; i++)
@@ -363,8 +363,8 @@ namespace App.Core
                 string n = Path.GetFileNameWithoutExtension(name).ToUpperInvariant();
                 string ext = Path.GetExtension(name).TrimStart('.').ToUpperInvariant();
                 AddDirStats(ns, offset);
-                byte[] sdata = ns.Payload;
-                int s1 = ns.Length;
+                byte[] sdata = ns.Chunk;
+                int s1 = ns.Offset;
                 int dirOff = offset * 32;
                 // Base names over 8 characters keep the blank name rather than being shortened.
                 // Each character is cut to its low byte.
@@ -385,10 +385,10 @@ namespace App.Core
                     Frame sub = AllocateCluster();
                     cluster = ClusterOf(sub);
                     AddDirStats(sub, 0);
-                    sub.Payload[sub.Length] = (byte)'.';
+                    sub.Chunk[sub.Offset] = (byte)'.';
                     SetEntry(sub, 0, fattribute.subdirectory, cluster, 0);
                     AddDirStats(sub, 1);
-                    sub.Payload[sub.Length + 32] = sub.Payload[sub.Length + 33] = (byte)'.';
+                    sub.Chunk[sub.Offset + 32] = sub.Chunk[sub.Offset + 33] = (byte)'.';
                     // The root directory is cluster 0 to "..".
                     SetEntry(sub, 1, fattribute.subdirectory, s == sectorBR2 ? 0 : ClusterOf(s), 0);
                     AddFilesIntoDirectorySectors(sub, f.files);
@@ -406,8 +406,8 @@ namespace App.Core
         /// </summary>
         void SetEntry(Frame ns, int offset, fattribute attribute, int cluster, long size)
         {
-            byte[] sdata = ns.Payload;
-            int e = ns.Length + offset * 32;
+            byte[] sdata = ns.Chunk;
+            int e = ns.Offset + offset * 32;
             sdata[e + 11] = (byte)attribute;
             sdata[e + 20] = (byte)((cluster >> 16) & 0xff);
             sdata[e + 21] = (byte)((cluster >> 24) & 0xff);
@@ -429,7 +429,7 @@ namespace App.Core
             for (int i = 0; i < ClusterSectors; i++)
             {
                 Frame nsd = sectorPool.AllocateSector(true);
-                sectorDictionary.Add(nsd.Kind, nsd);
+                sectorDictionary.Add(nsd.Lba, nsd);
                 if (first == null)
                     first = nsd;
             }
@@ -442,7 +442,7 @@ namespace App.Core
         /// </summary>
         int ClusterOf(Frame ns)
         {
-            return (ns.Kind - sectorListM[0].Kind - sectorListM.Count) / ClusterSectors + 2;
+            return (ns.Lba - sectorListM[0].Lba - sectorListM.Count) / ClusterSectors + 2;
         }
 
         /// <summary>
@@ -463,10 +463,10 @@ namespace App.Core
                         first = ClusterOf(c);
                     else
                         AddBootSectorToFat(ClusterOf(c) - 1, ClusterOf(c));
-                    lba = c.Kind;
+                    lba = c.Lba;
                 }
                 Frame ns = sectorDictionary[lba++];
-                Array.Copy(bytes, i, ns.Payload, ns.Length, Math.Min(SectorSize, bytes.Length - i));
+                Array.Copy(bytes, i, ns.Chunk, ns.Offset, Math.Min(SectorSize, bytes.Length - i));
             }
             return first;
         }
@@ -485,8 +485,8 @@ namespace App.Core
             int dsect = offset / hex512sect;
             int doff = (offset - dsect * hex512sect) * 4;
             Frame ns = sectorListM[dsect];
-            byte[] sdata = ns.Payload;
-            int s = ns.Length;
+            byte[] sdata = ns.Chunk;
+            int s = ns.Offset;
             sdata[s + doff + 0] = 0xff;
             sdata[s + doff + 1] = 0xff;
             sdata[s + doff + 2] = 0xff;
@@ -510,9 +510,9 @@ namespace App.Core
             Frame nsd = AllocateCluster();
             sectorBR2 = nsd;
             int cluster = ClusterOf(nsd);
-            int sector = sectorBR1.Length;
+            int sector = sectorBR1.Offset;
 
-            byte[] sdata = sectorBR1.Payload;
+            byte[] sdata = sectorBR1.Chunk;
 
             sdata[sector + 44] = (byte)((cluster) & 0xff);  // root cluster in dword
             sdata[sector + 45] = (byte)((cluster >> 8) & 0xff);

@@ -58,9 +58,9 @@ namespace App.Core
 	/// </summary>
 	public class Frame
 	{
-		public byte[] Payload;
-		public int Length;
-		public int Kind;
+		public byte[] Chunk;
+		public int Offset;
+		public int Lba;
 	}
 
 	public enum fattribute

@@ -38,9 +38,9 @@ namespace App.Core
         public Frame AllocateSector(bool fill = true)
         {
             Frame ns = new Frame();
-            ns.Payload = CurrentChunk;
-            ns.Length = ChunkOffset;
-            ns.Kind = SectorCounter++;
+            ns.Chunk = CurrentChunk;
+            ns.Offset = ChunkOffset;
+            ns.Lba = SectorCounter++;
             ChunkOffset += SectorBytes;
             // ChunkSize is a multiple of 512, so a sector never straddles chunks. The next chunk
             // is added as soon as the current one fills.
@@ -52,8 +52,8 @@ namespace App.Core
             }
             if (fill)
             {
-                int o = ns.Length;
-                byte[] s = ns.Payload;
+                int o = ns.Offset;
+                byte[] s = ns.Chunk;
                 for (int i = 0; i < SectorBytes; i++)
                 {
                     s[i + o] = 0;
