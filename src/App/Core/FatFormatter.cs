@@ -6,7 +6,7 @@ namespace App.Core
 {
     /// <summary>
     /// Builds a FAT32 layout in memory from pool sectors. sectorDictionary finds any sector by LBA,
-    /// and sectorListM keeps the FAT sectors in order, so index i is FAT sector i. WriteImage runs
+    /// and fatSectors keeps the FAT sectors in order, so index i is FAT sector i. WriteImage runs
     /// the builders in turn.
     /// </summary>
     class FatFormatter
@@ -17,16 +17,16 @@ namespace App.Core
         public const long UnitLength = 0x01L;
         public const int ClusterSectors = 64;
 
-        Frame sectorMBR;
-        Frame sectorBR1;
-        Frame sectorBR2;
+        Frame mbrSector;
+        Frame bootRecordSector;
+        Frame rootDirSector;
 
         List<FileEntry> files;
         int totalFiles;
         int totalDirs;
 
         Dictionary<int, Frame> sectorDictionary;
-        List<Frame> sectorListM;
+        List<Frame> fatSectors;
 
         SectorPool sectorPool;
 
@@ -34,7 +34,7 @@ namespace App.Core
         {
             sectorPool = new SectorPool();
             sectorDictionary = new Dictionary<int, Frame>();
-            sectorListM = new List<Frame>();
+            fatSectors = new List<Frame>();
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace App.Core
         {
             files = AddFilesToDir(folder);
             WriteMasterBootRecord();
-            AddBootSector2();
+            CreateRootDirectory();
             using (FileStream image = File.Create(imagePath))
             {
                 // A sector's LBA is its allocation order, so the chunks in turn are the image.
@@ -53,7 +53,7 @@ namespace App.Core
                 {
                     image.Write(chunk, 0, chunk.Length);
                 }
-                image.SetLength((sectorBR1.Lba + 0x02000000L) * SectorSize);
+                image.SetLength((bootRecordSector.Lba + 0x02000000L) * SectorSize);
             }
         }
 
@@ -66,7 +66,7 @@ namespace App.Core
             public fattribute attribute;
             public List<FileEntry> files;
             public long fileSize;
-            public FileAttributes creation;
+            public FileAttributes hostAttributes;
 
             public FileEntry(string name, fattribute attribute)
             {
@@ -79,13 +79,13 @@ namespace App.Core
         /// Builds the FAT and returns the LBA of its first sector. The pool hands out sectors in
         /// sequence, so the whole FAT occupies consecutive LBAs.
         /// </summary>
-        int CreateMBR()
+        int CreateFat()
         {
-            Int64 rootdir = 256 * 1024; // default 128Mb root dir size
+            Int64 fatSectorCount = 256 * 1024; // 128 MiB of FAT
 
             Frame nsd = sectorPool.AllocateSector(true);
             sectorDictionary.Add(nsd.Lba, nsd);
-            sectorListM.Add(nsd);
+            fatSectors.Add(nsd);
             byte[] data = nsd.Chunk;
             int s = nsd.Offset;
             // These fill the first two 32-bit FAT entries, which are reserved.
@@ -99,28 +99,28 @@ namespace App.Core
             data[s + 7] = 0x0f;
 
             // One sector is already allocated, so 262143 more make 262144, matching the
-            // sectors-per-FAT value written in CreateBR1. At 512 bytes each, that is 128 MiB of
-            // pool memory.
-            rootdir--;
-            for (int i = 0; i < rootdir; i++)
+            // sectors-per-FAT value written in CreateBootRecord. At 512 bytes each, that is 128 MiB
+            // of pool memory.
+            fatSectorCount--;
+            for (int i = 0; i < fatSectorCount; i++)
             {
                 Frame nsd1 = sectorPool.AllocateSector(true);
                 sectorDictionary.Add(nsd1.Lba, nsd1);
-                sectorListM.Add(nsd1);
+                fatSectors.Add(nsd1);
             }
             return nsd.Lba;
         }
 
-        int CreateBR1()
+        int CreateBootRecord()
         {
             Frame nsd = sectorPool.AllocateSector(true);
             sectorDictionary.Add(nsd.Lba, nsd);
-            sectorBR1 = nsd;
+            bootRecordSector = nsd;
             byte[] data = nsd.Chunk;
             int s = nsd.Offset;
             // Called right after this sector is allocated, so the FAT takes the LBAs just after
             // the boot sector.
-            int mptIndex = CreateMBR();
+            int fatLba = CreateFat();
             // bootsector and bpb
             data[s + 0] = 0xEB;
             data[s + 1] = 0x00;
@@ -164,19 +164,19 @@ namespace App.Core
             data[s + 34] = 0x00;
             data[s + 35] = 0x02;
             // At 128 four-byte entries per sector, 262144 FAT sectors cover 33554432 clusters.
-            long ts0 = 262144;// 512 * 1024;
-            data[s + 36] = (byte)((ts0 & 0xff));     //  sects per FAT
-            data[s + 37] = (byte)((ts0 >> 8) & 0xff);
-            data[s + 38] = (byte)((ts0 >> 16) & 0xff);
-            data[s + 39] = (byte)((ts0 >> 24) & 0xff);
-            data[s + 44] = (byte)((ts0 & 0xff));
-            data[s + 45] = (byte)((ts0 >> 8) & 0xff);
-            data[s + 46] = (byte)((ts0 >> 16) & 0xff);
-            data[s + 47] = (byte)((ts0 >> 24) & 0xff);
-            data[s + 44] = (byte)((ts0 & 0xff));
-            data[s + 45] = (byte)((ts0 >> 8) & 0xff);
-            data[s + 46] = (byte)((ts0 >> 16) & 0xff);
-            data[s + 47] = (byte)((ts0 >> 24) & 0xff);
+            long sectorsPerFat = 262144;
+            data[s + 36] = (byte)((sectorsPerFat & 0xff));     //  sects per FAT
+            data[s + 37] = (byte)((sectorsPerFat >> 8) & 0xff);
+            data[s + 38] = (byte)((sectorsPerFat >> 16) & 0xff);
+            data[s + 39] = (byte)((sectorsPerFat >> 24) & 0xff);
+            data[s + 44] = (byte)((sectorsPerFat & 0xff));
+            data[s + 45] = (byte)((sectorsPerFat >> 8) & 0xff);
+            data[s + 46] = (byte)((sectorsPerFat >> 16) & 0xff);
+            data[s + 47] = (byte)((sectorsPerFat >> 24) & 0xff);
+            data[s + 44] = (byte)((sectorsPerFat & 0xff));
+            data[s + 45] = (byte)((sectorsPerFat >> 8) & 0xff);
+            data[s + 46] = (byte)((sectorsPerFat >> 16) & 0xff);
+            data[s + 47] = (byte)((sectorsPerFat >> 24) & 0xff);
 
             // FAT32 extended fields: drive number 0x80, a reserved byte, signature 0x29 and four
             // serial bytes, then 11 label bytes and 8 type bytes.
@@ -214,14 +214,14 @@ namespace App.Core
         }
 
         /// <summary>
-        /// Allocated first, so the MBR takes LBA 0 when the pool is fresh. CreateBR1 then places
-        /// the boot sector and the FAT after it.
+        /// Allocated first, so the MBR takes LBA 0 when the pool is fresh. CreateBootRecord then
+        /// places the boot sector and the FAT after it.
         /// </summary>
         public void WriteMasterBootRecord()
         {
             Frame nsd = sectorPool.AllocateSector(true);
             sectorDictionary.Add(nsd.Lba, nsd);
-            sectorMBR = nsd;
+            mbrSector = nsd;
             byte[] data = nsd.Chunk;
             int s = nsd.Offset;
             // Partition entry 1 at offset 446: status, start CHS, type, end CHS, then start LBA.
@@ -235,11 +235,11 @@ namespace App.Core
             data[s + 446 + 6] = 0xff;  // high-cyl (6:15)
             data[s + 446 + 7] = 0xff;  // high-sect (0:5)
 
-            int mptIndex = CreateBR1();
-            data[s + 446 + 8] = (byte)((mptIndex & 0xff));  // low sector in dword
-            data[s + 446 + 9] = (byte)((mptIndex >> 8) & 0xff);
-            data[s + 446 + 10] = (byte)((mptIndex >> 16) & 0xff);
-            data[s + 446 + 11] = (byte)((mptIndex >> 24) & 0xff);
+            int bootRecordLba = CreateBootRecord();
+            data[s + 446 + 8] = (byte)((bootRecordLba & 0xff));  // low sector in dword
+            data[s + 446 + 9] = (byte)((bootRecordLba >> 8) & 0xff);
+            data[s + 446 + 10] = (byte)((bootRecordLba >> 16) & 0xff);
+            data[s + 446 + 11] = (byte)((bootRecordLba >> 24) & 0xff);
 
             data[s + 446 + 12] = 0x00;  // sectors in dword, as the boot record's total
             data[s + 446 + 13] = 0x00;
@@ -270,7 +270,7 @@ namespace App.Core
                 FileEntry fi = new FileEntry(f, fattribute.normal);
                 FileInfo fdir = new FileInfo(f);
                 fi.fileSize = fdir.Length;
-                fi.creation = fdir.Attributes;
+                fi.hostAttributes = fdir.Attributes;
                 nf.Add(fi);
                 totalFiles++;
             }
@@ -282,9 +282,9 @@ namespace App.Core
         /// byte is 0; a full sector moves the search on to the next sector of the cluster, and a
         /// full cluster to the directory's next cluster.
         /// </summary>
-        Frame CreateSubDir(Frame s, out int index)
+        Frame FindFreeEntry(Frame s, out int index)
         {
-            int nsize = SectorSize / 32;
+            int entriesPerSector = SectorSize / 32;
             int si = s.Lba;
             while (true)
             {
@@ -292,7 +292,7 @@ namespace App.Core
                 sectorDictionary.TryGetValue(si, out ns);
                 byte[] data = ns.Chunk;
                 int s1 = ns.Offset;
-                for (int i = 0; i < nsize; i++)
+                for (int i = 0; i < entriesPerSector; i++)
                 {
                     if (data[s1 + i * 32] == 0)
                     {
@@ -303,31 +303,32 @@ namespace App.Core
                 si++;
                 // A full cluster goes on in the directory's next cluster, one chained on here when
                 // the FAT ends the chain.
-                if ((si - sectorListM[0].Lba - sectorListM.Count) % ClusterSectors == 0)
+                if ((si - fatSectors[0].Lba - fatSectors.Count) % ClusterSectors == 0)
                 {
                     int c = ClusterOf(ns);
-                    Frame fat = sectorListM[c / 128];
+                    Frame fat = fatSectors[c / 128];
                     int next = BitConverter.ToInt32(fat.Chunk, fat.Offset + c % 128 * 4);
                     if (next == -1)
                     {
                         next = ClusterOf(AllocateCluster());
-                        AddBootSectorToFat(c, next);
+                        SetFatEntry(c, next);
                     }
-                    si = sectorListM[0].Lba + sectorListM.Count + (next - 2) * ClusterSectors;
+                    si = fatSectors[0].Lba + fatSectors.Count + (next - 2) * ClusterSectors;
                 }
             }
         }
 
         /// <summary>
-        /// Blanking the 11 name bytes to spaces also marks the slot as used for CreateSubDir, since
-        /// its first byte is no longer 0. The other 21 bytes are zero apart from entry byte 13.
+        /// Blanking the 11 name bytes to spaces also marks the slot as used for FindFreeEntry,
+        /// since its first byte is no longer 0. The other 21 bytes are zero apart from entry byte
+        /// 13.
         /// </summary>
-        void AddDirStats(Frame sm, int offset)
+        void BlankEntry(Frame sm, int index)
         {
             byte[] mdata = sm.Chunk;
             int s = sm.Offset;
 
-            int dirOff = offset * 32;
+            int dirOff = index * 32;
             for (int i = 0; i < 11; i++)
                 mdata[s + dirOff + i] = (byte)' ';
             mdata[s + dirOff + 11 + 0] = 0;
@@ -358,14 +359,14 @@ namespace App.Core
             foreach (FileEntry f in flist)
             {
                 string name = f.fileName;
-                int offset = -1;
-                Frame ns = CreateSubDir(s, out offset);
+                int index = -1;
+                Frame ns = FindFreeEntry(s, out index);
                 string n = Path.GetFileNameWithoutExtension(name).ToUpperInvariant();
                 string ext = Path.GetExtension(name).TrimStart('.').ToUpperInvariant();
-                AddDirStats(ns, offset);
+                BlankEntry(ns, index);
                 byte[] sdata = ns.Chunk;
                 int s1 = ns.Offset;
-                int dirOff = offset * 32;
+                int dirOff = index * 32;
                 // Base names over 8 characters keep the blank name rather than being shortened.
                 // Each character is cut to its low byte.
                 int l = n.Length;
@@ -384,30 +385,30 @@ namespace App.Core
                 {
                     Frame sub = AllocateCluster();
                     cluster = ClusterOf(sub);
-                    AddDirStats(sub, 0);
+                    BlankEntry(sub, 0);
                     sub.Chunk[sub.Offset] = (byte)'.';
                     SetEntry(sub, 0, fattribute.subdirectory, cluster, 0);
-                    AddDirStats(sub, 1);
+                    BlankEntry(sub, 1);
                     sub.Chunk[sub.Offset + 32] = sub.Chunk[sub.Offset + 33] = (byte)'.';
                     // The root directory is cluster 0 to "..".
-                    SetEntry(sub, 1, fattribute.subdirectory, s == sectorBR2 ? 0 : ClusterOf(s), 0);
+                    SetEntry(sub, 1, fattribute.subdirectory, s == rootDirSector ? 0 : ClusterOf(s), 0);
                     AddFilesIntoDirectorySectors(sub, f.files);
                 }
                 else
                 {
                     cluster = AddFileData(f.fileName);
                 }
-                SetEntry(ns, offset, f.attribute, cluster, f.fileSize);
+                SetEntry(ns, index, f.attribute, cluster, f.fileSize);
             }
         }
 
         /// <summary>
         /// Sets an entry's attribute, first cluster (high word at 20, low word at 26) and size.
         /// </summary>
-        void SetEntry(Frame ns, int offset, fattribute attribute, int cluster, long size)
+        void SetEntry(Frame ns, int index, fattribute attribute, int cluster, long size)
         {
             byte[] sdata = ns.Chunk;
-            int e = ns.Offset + offset * 32;
+            int e = ns.Offset + index * 32;
             sdata[e + 11] = (byte)attribute;
             sdata[e + 20] = (byte)((cluster >> 16) & 0xff);
             sdata[e + 21] = (byte)((cluster >> 24) & 0xff);
@@ -433,7 +434,7 @@ namespace App.Core
                 if (first == null)
                     first = nsd;
             }
-            AddBootSectorToFat(ClusterOf(first), -1);
+            SetFatEntry(ClusterOf(first), -1);
             return first;
         }
 
@@ -442,7 +443,7 @@ namespace App.Core
         /// </summary>
         int ClusterOf(Frame ns)
         {
-            return (ns.Lba - sectorListM[0].Lba - sectorListM.Count) / ClusterSectors + 2;
+            return (ns.Lba - fatSectors[0].Lba - fatSectors.Count) / ClusterSectors + 2;
         }
 
         /// <summary>
@@ -462,7 +463,7 @@ namespace App.Core
                     if (first == 0)
                         first = ClusterOf(c);
                     else
-                        AddBootSectorToFat(ClusterOf(c) - 1, ClusterOf(c));
+                        SetFatEntry(ClusterOf(c) - 1, ClusterOf(c));
                     lba = c.Lba;
                 }
                 Frame ns = sectorDictionary[lba++];
@@ -472,19 +473,19 @@ namespace App.Core
         }
 
         /// <summary>
-        /// offset is a FAT entry index, and 128 indexes per sector select the sector in
-        /// sectorListM. For example, offset 300 gives sector 2, entry 44 at bytes 176..179. The four
-        /// bytes become FF FF FF FF, an end-of-chain value, or nextCluster when it is above 0.
+        /// cluster is a FAT entry index, and 128 indexes per sector select the sector in
+        /// fatSectors. For example, cluster 300 gives sector 2, entry 44 at bytes 176..179. The
+        /// four bytes become FF FF FF FF, an end-of-chain value, or nextCluster when it is above 0.
         /// </summary>
-        void AddBootSectorToFat(int offset, int nextCluster)
+        void SetFatEntry(int cluster, int nextCluster)
         {
-            int hex512sect = 128;
+            int entriesPerSector = 128;
 
             // for each sector in the FAT partition we need to update four bytes 
             // with the lba data
-            int dsect = offset / hex512sect;
-            int doff = (offset - dsect * hex512sect) * 4;
-            Frame ns = sectorListM[dsect];
+            int dsect = cluster / entriesPerSector;
+            int doff = (cluster - dsect * entriesPerSector) * 4;
+            Frame ns = fatSectors[dsect];
             byte[] sdata = ns.Chunk;
             int s = ns.Offset;
             sdata[s + doff + 0] = 0xff;
@@ -501,18 +502,18 @@ namespace App.Core
         }
 
         /// <summary>
-        /// Needs sectorBR1 from CreateBR1 and files from AddFilesToDir. The root directory takes
-        /// the first cluster after the FAT, which the boot record names as the root cluster, before
-        /// the file entries go in.
+        /// Needs bootRecordSector from CreateBootRecord and files from AddFilesToDir. The root
+        /// directory takes the first cluster after the FAT, which the boot record names as the root
+        /// cluster, before the file entries go in.
         /// </summary>
-        void AddBootSector2()
+        void CreateRootDirectory()
         {
             Frame nsd = AllocateCluster();
-            sectorBR2 = nsd;
+            rootDirSector = nsd;
             int cluster = ClusterOf(nsd);
-            int sector = sectorBR1.Offset;
+            int sector = bootRecordSector.Offset;
 
-            byte[] sdata = sectorBR1.Chunk;
+            byte[] sdata = bootRecordSector.Chunk;
 
             sdata[sector + 44] = (byte)((cluster) & 0xff);  // root cluster in dword
             sdata[sector + 45] = (byte)((cluster >> 8) & 0xff);
