@@ -42,7 +42,7 @@ namespace Program.Tests
 			Z80 cpu = Machine.Fresh();
 			Emulator.comFile = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
 			AppState.nexFile = new ProtocolSession();
-			AppState.nexFile.DeviceName(AppState.rom0DefaultFile);
+			AppState.nexFile.SetPortName(AppState.rom0DefaultFile);
 			Assert.True(AppState.nexFile.IsConnected());
 			Machine.Load(0x8000,
 				0x01, 0x3B, 0x13, 0x3E, 0x48, 0xED, 0x79, 0x3E, 0x49, 0xED, 0x79, // send "HI" to 0x133B
@@ -88,7 +88,7 @@ namespace Program.Tests
 		{
 			Z80 cpu = Machine.Fresh();
 			AppState.nexFile = new SerialBridge();
-			AppState.nexFile.DeviceName("/dev/no-such-serial-port");
+			AppState.nexFile.SetPortName("/dev/no-such-serial-port");
 			Assert.False(AppState.nexFile.IsConnected());
 			Machine.Load(0x8000, 0x01, 0x3B, 0x13, 0x3E, 0x41, 0xED, 0x79, 0xED, 0x78, 0x32, 0x00, 0x90, 0x76);
 			RunToHalt(cpu, 1000);

@@ -1108,14 +1108,14 @@ namespace App.Config
             {
                 AppState.nexFile = new ProtocolSession();
             }
-            AppState.nexFile.DeviceName(AppState.rom0DefaultFile);
+            AppState.nexFile.SetPortName(AppState.rom0DefaultFile);
             AppState.nexFile.IsConnected();
 
             AppState.nexFile2 = null;
             if (AppState.rom1DefaultFile != StringDecryptor.Text69())
             {
                 AppState.nexFile2 = new SerialBridge();
-                AppState.nexFile2.DeviceName(AppState.rom1DefaultFile);
+                AppState.nexFile2.SetPortName(AppState.rom1DefaultFile);
                 AppState.nexFile2.IsConnected();
             }
 

@@ -247,17 +247,17 @@ namespace App.Core
 
 	public interface IInputDevice
 	{
-		void DeviceName(string name);
+		void SetPortName(string name);
 
 		bool IsConnected();
 
-		int DeviceId();
+		int ReadByte();
 
-		void Axis(byte index);
+		void WriteByte(byte value);
 
-		void Label(string text);
+		void WriteString(string text);
 
-		int ButtonCount();
+		int BytesWaiting();
 
 		void Rumble(byte strength);
 

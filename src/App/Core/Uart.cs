@@ -13,7 +13,7 @@ namespace App.Core
 		private SerialPort port;
 		private string name;
 
-		public void DeviceName(string name)
+		public void SetPortName(string name)
 		{
 			this.name = name;
 		}
@@ -41,15 +41,15 @@ namespace App.Core
 		/// <summary>
 		/// The next received byte, 0 when none waits.
 		/// </summary>
-		public int DeviceId()
+		public int ReadByte()
 		{
-			return ButtonCount() > 0 ? port.ReadByte() : 0;
+			return BytesWaiting() > 0 ? port.ReadByte() : 0;
 		}
 
 		/// <summary>
 		/// Sends a byte.
 		/// </summary>
-		public void Axis(byte value)
+		public void WriteByte(byte value)
 		{
 			if (IsConnected())
 			{
@@ -57,7 +57,7 @@ namespace App.Core
 			}
 		}
 
-		public void Label(string text)
+		public void WriteString(string text)
 		{
 			if (IsConnected())
 			{
@@ -68,7 +68,7 @@ namespace App.Core
 		/// <summary>
 		/// How many received bytes wait.
 		/// </summary>
-		public int ButtonCount()
+		public int BytesWaiting()
 		{
 			return IsConnected() ? port.BytesToRead : 0;
 		}
@@ -101,7 +101,7 @@ namespace App.Core
 		private Queue<byte> received = new Queue<byte>();
 		private DateTime nextAttempt = DateTime.MinValue;
 
-		public void DeviceName(string name)
+		public void SetPortName(string name)
 		{
 		}
 
@@ -143,15 +143,15 @@ namespace App.Core
 		/// <summary>
 		/// The next received byte, 0 when none waits.
 		/// </summary>
-		public int DeviceId()
+		public int ReadByte()
 		{
-			return ButtonCount() > 0 ? received.Dequeue() : 0;
+			return BytesWaiting() > 0 ? received.Dequeue() : 0;
 		}
 
 		/// <summary>
 		/// Sends a byte.
 		/// </summary>
-		public void Axis(byte value)
+		public void WriteByte(byte value)
 		{
 			if (IsConnected())
 			{
@@ -175,18 +175,18 @@ namespace App.Core
 			client = null;
 		}
 
-		public void Label(string text)
+		public void WriteString(string text)
 		{
 			foreach (char c in text)
 			{
-				Axis((byte)c);
+				WriteByte((byte)c);
 			}
 		}
 
 		/// <summary>
 		/// How many received bytes wait.
 		/// </summary>
-		public int ButtonCount()
+		public int BytesWaiting()
 		{
 			Poll();
 			return received.Count;
@@ -257,7 +257,7 @@ namespace App.Core
 						{
 							Console.Write((char)value);
 						}
-						Device.Axis((byte)value);
+						Device.WriteByte((byte)value);
 					}
 					return true;
 				case 0x143B:
@@ -287,13 +287,13 @@ namespace App.Core
 			{
 				case 0x133B:
 					// bit 0: a received byte waits
-					value = Device != null && !Emulator.Pause && Device.ButtonCount() > 0 ? 1 : 0;
+					value = Device != null && !Emulator.Pause && Device.BytesWaiting() > 0 ? 1 : 0;
 					return true;
 				case 0x143B:
 					value = 0;
-					if (live && Device != null && !Emulator.Pause && Device.ButtonCount() > 0)
+					if (live && Device != null && !Emulator.Pause && Device.BytesWaiting() > 0)
 					{
-						value = Device.DeviceId();
+						value = Device.ReadByte();
 						if (Emulator.uartRx)
 						{
 							Console.Write((char)value);
