@@ -1167,8 +1167,8 @@ namespace App.Config
                 AppState.mouse = null;
             }
             AppState.joysticks = new JoystickPoller();
-            AppState.joysticks.JoystickConnected(new JoystickChangedHandler(DisplayJoyStickCaps));
-            AppState.joysticks.StatusChanged(new StatusHandler(DisplayOpenTKVersion));
+            AppState.joysticks.AddConnectedHandler(new JoystickChangedHandler(DisplayJoyStickCaps));
+            AppState.joysticks.AddDisconnectedHandler(new StatusHandler(DisplayOpenTKVersion));
 
             Logger.WriteLine(StringDecryptor.Text127(), new object[0]);
 

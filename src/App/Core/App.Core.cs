@@ -183,17 +183,17 @@ namespace App.Core
 		None
 	}
 
-	public delegate void StatusHandler(int status);
+	public delegate void StatusHandler(int index);
 
 	public interface IJoystickSource
 	{
-		void JoystickConnected(JoystickChangedHandler handler);
+		void AddConnectedHandler(JoystickChangedHandler handler);
 
-		void StatusChanged(StatusHandler handler);
+		void AddDisconnectedHandler(StatusHandler handler);
 
 		void Poll();
 
-		void QueryModifiers(out WindowHints current, out WindowHints previous);
+		void ReadPlayers(out WindowHints player1, out WindowHints player2);
 	}
 
 	/// <summary>

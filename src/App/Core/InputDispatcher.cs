@@ -215,7 +215,7 @@ namespace App.Core
 				WindowHints first = WindowHints.None, second = WindowHints.None;
 				if (AppState.joysticks != null)
 				{
-					AppState.joysticks.QueryModifiers(out first, out second);
+					AppState.joysticks.ReadPlayers(out first, out second);
 				}
 				value = (int)((port & 0xFF) == 0x1F ? first : second) & 0xFF;
 				return true;

@@ -27,12 +27,12 @@ namespace App.Core
         /// Handlers added here are called with the slot index and its capabilities each time a
         /// joystick connects.
         /// </summary>
-        public void JoystickConnected(JoystickChangedHandler handler)
+        public void AddConnectedHandler(JoystickChangedHandler handler)
         {
             joystickAdded += handler;
         }
 
-        public void JoystickDisconnected(JoystickChangedHandler handler)
+        public void RemoveConnectedHandler(JoystickChangedHandler handler)
         {
             joystickAdded -= handler;
         }
@@ -40,18 +40,18 @@ namespace App.Core
         /// <summary>
         /// Handlers added here are called with the slot index each time a joystick disconnects.
         /// </summary>
-        public void StatusChanged(StatusHandler handler)
+        public void AddDisconnectedHandler(StatusHandler handler)
         {
             joystickRemoved += handler;
         }
 
-        public void StatusCleared(StatusHandler handler)
+        public void RemoveDisconnectedHandler(StatusHandler handler)
         {
             joystickRemoved -= handler;
         }
 
         // If the joystick disconnects, then we can replace it
-        private int replace1 = -1, replace2 = -1;
+        private int player1Slot = -1, player2Slot = -1;
 
         // Store joystick states
         private JoystickState[] prevJoystickState;
@@ -96,13 +96,13 @@ namespace App.Core
                                 // Player one always takes the first joystick with buttons that
                                 // connects, and player two the next. Stick-only devices with no
                                 // buttons never get a player.
-                                if (replace1 == -1)
+                                if (player1Slot == -1)
                                 {
-                                    replace1 = i;
+                                    player1Slot = i;
                                 }
-                                else if (replace2 == -1)
+                                else if (player2Slot == -1)
                                 {
-                                    replace2 = i;
+                                    player2Slot = i;
                                 }
                             }
                         }
@@ -110,16 +110,16 @@ namespace App.Core
                         else
                         {
                             // If we are in either of these gamepads, retire us and give the slot back to the program
-                            if (i == replace1)
+                            if (i == player1Slot)
                             {
                                 // A freed player slot stays empty until another joystick with
                                 // buttons connects. The other player keeps its joystick and is not
                                 // moved up.
-                                replace1 = -1;
+                                player1Slot = -1;
                             }
-                            if (i == replace2)
+                            if (i == player2Slot)
                             {
-                                replace2 = -1;
+                                player2Slot = -1;
                             }
 
                             // Call events
@@ -252,20 +252,20 @@ namespace App.Core
         /// <summary>
         /// A player with no joystick assigned gets an empty mask.
         /// </summary>
-        public void QueryModifiers(out WindowHints mask1, out WindowHints mask2)
+        public void ReadPlayers(out WindowHints player1, out WindowHints player2)
         {
             // Set the individual masks
-            mask1 = WindowHints.None;
-            mask2 = WindowHints.None;
+            player1 = WindowHints.None;
+            player2 = WindowHints.None;
             // Player 1 is present, give the state of the first joystick
-            if (replace1 != -1)
+            if (player1Slot != -1)
             {
-                mask1 = ReadDirections(replace1);
+                player1 = ReadDirections(player1Slot);
             }
             // Player 2 is present, give the state of the second joystick
-            if (replace2 != -1)
+            if (player2Slot != -1)
             {
-                mask2 = ReadDirections(replace2);
+                player2 = ReadDirections(player2Slot);
             }
         }
     }
