@@ -63,12 +63,12 @@ namespace Devices
             this.window.Visible = value;
         }
 
-        public bool exit()
+        public bool IsExiting()
         {
             return this.window.IsExiting;
         }
 
-        public void pushTextures()
+        public void ProcessEvents()
         {
             this.window.ProcessEvents();
         }
@@ -259,7 +259,7 @@ namespace Devices
             this.lastFrameTicks = this.frameTimer.ElapsedTicks;
         }
 
-        public void UsingTexture(uint colour)
+        public void Clear(uint colour)
         {
             // colour is packed as 0xAARRGGBB; 0xFF102030 clears to red 16/255, green 32/255, blue
             // 48/255, alpha 1.

@@ -661,14 +661,14 @@ namespace App.Config
 
                 do
                 {
-                    if (AppState.mainWindow.exit() || AppState.exit)
+                    if (AppState.mainWindow.IsExiting() || AppState.exit)
                     {
                         break;
                     }
                     AL.GetSource(als.Source, ALGetSourcei.BuffersProcessed, out position);
                 }while (position==0);
 
-                if (AppState.mainWindow.exit())
+                if (AppState.mainWindow.IsExiting())
                 {
                     break;
                 }
@@ -1287,18 +1287,18 @@ namespace App.Config
 
                 if (AppState.soundEnabled)
                 {
-                    if (AppState.mainWindow.exit() || AppState.exit)
+                    if (AppState.mainWindow.IsExiting() || AppState.exit)
                     {
                         break;
                     }
-                    AppState.mainWindow.pushTextures();
+                    AppState.mainWindow.ProcessEvents();
                     UpdateVSyncMode();
                     AppState.mainWindow.UpdateVSync(AppState.refreshRate);
                 }
                 else
                 {
-                    AppState.mainWindow.pushTextures();
-                    if (AppState.mainWindow.exit() || AppState.exit)
+                    AppState.mainWindow.ProcessEvents();
+                    if (AppState.mainWindow.IsExiting() || AppState.exit)
                     {
                         break;
                     }
@@ -1346,7 +1346,7 @@ namespace App.Config
                     previousOverlay = VideoMemory.ReclaimRowBuffer();
                 }
 
-                AppState.mainWindow.UsingTexture(0u);
+                AppState.mainWindow.Clear(0u);
 
                 if (previousRendering == IntPtr.Zero)
                 {
@@ -1411,16 +1411,16 @@ namespace App.Config
                 AppState.mainWindow.nativeHandle().ProcessEvents(false);
             }
             for (var i = 0;i< 4;i++) {
-                AppState.mainWindow.pushTextures();
+                AppState.mainWindow.ProcessEvents();
                 AppState.mainWindow.UpdateVSync(AppState.refreshRate);
-                AppState.mainWindow.UsingTexture(0u);
+                AppState.mainWindow.Clear(0u);
                 AppState.mainWindow.Refresh();
                 AppState.mainWindow.flushTextures();
-                AppState.mainWindow.pushTextures();
+                AppState.mainWindow.ProcessEvents();
 
                 Thread.Sleep(50);
             }
-            AppState.mainWindow.pushTextures();
+            AppState.mainWindow.ProcessEvents();
 
             if (AppState.fullscreenWindow)
             {

@@ -89,7 +89,7 @@ namespace App.Core
 	{
 		void SetVisible(bool visible);
 
-		bool exit();
+		bool IsExiting();
 
 		int ClientWidth();
 
@@ -101,7 +101,7 @@ namespace App.Core
 
 		string Title { get; }
 
-		void pushTextures();
+		void ProcessEvents();
 
 		void Hide();
 
@@ -109,11 +109,11 @@ namespace App.Core
 
 		void Initialise(int width, int height);
 
-		void EnterFullScreen(int border = 0);
+		void EnterFullScreen(int mode = 0);
 
 		void FullScreenReset();
 
-		void UsingTexture(uint colour);
+		void Clear(uint colour);
 
 		void UpdateVSync(float frameRate);
 
@@ -126,11 +126,11 @@ namespace App.Core
 		/// <summary>
 		/// The default colour uint.MaxValue has every bit set.
 		/// </summary>
-		void DrawTexture(float x, float y, float width, float height, uint colour = uint.MaxValue, int layer = 0);
+		void DrawTexture(float x, float y, float width, float height, uint colour = uint.MaxValue, int angle = 0);
 
-		void DrawTextureCentered(float x, float y, float width, float height, uint colour = uint.MaxValue, int layer = 0);
+		void DrawTextureCentered(float x, float y, float width, float height, uint colour = uint.MaxValue, int angle = 0);
 
-		void DrawQuad(float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4, uint colour = uint.MaxValue, int layer = 0);
+		void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = uint.MaxValue, int angle = 0);
 	}
 	/// <summary>
 	/// The OS window as Main and the mouse back ends see it.
