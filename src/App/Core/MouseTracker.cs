@@ -37,7 +37,7 @@ namespace App.Core
         }
 
         /// <summary>
-        /// The buttons field is kept up to date here, but GetButtonState reads the live cursor
+        /// The buttons field is kept up to date here, but GetButtons reads the live cursor
         /// state and not this field.
         /// </summary>
         private void HandleMouseDown(object sender, MouseButtonEventArgs e)
@@ -124,7 +124,7 @@ namespace App.Core
         /// </summary>
         public void SetCursorPosition(int x, int y)
         {
-            Mouse.SetPosition((double)x, (double)y);
+            Mouse.SetPosition(x, y);
         }
 
         public bool IsCursorInWindow()

@@ -69,7 +69,7 @@ namespace App.Core
             y = this.state->Second;
             int screenX = 0;
             int screenY = 0;
-            // This converts through MachineState.Display's window rather than this.window, and
+            // This converts through AppState.mainWindow's surface rather than this.window, and
             // treats the stored values as client coordinates.
             AppState.mainWindow.nativeHandle().ToScreenPoint(x, y, out screenX, out screenY);
             x = screenX;
