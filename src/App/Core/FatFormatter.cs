@@ -43,7 +43,7 @@ namespace App.Core
         /// </summary>
         public void WriteImage(string folder, string imagePath)
         {
-            files = AddFilesToDir(folder);
+            files = ListFolder(folder);
             WriteMasterBootRecord();
             CreateRootDirectory();
             using (FileStream image = File.Create(imagePath))
@@ -253,14 +253,14 @@ namespace App.Core
         /// Walks dir recursively, putting subdirectories before files in each list and counting
         /// each into totalDirs or totalFiles. Only files get a size and attributes.
         /// </summary>
-        List<FileEntry> AddFilesToDir(string dir)
+        List<FileEntry> ListFolder(string dir)
         {
             List<FileEntry> nf = new List<FileEntry>(32);
             string[] files1 = Directory.GetDirectories(dir);
             foreach (string f in files1)
             {
                 FileEntry rd = new FileEntry(f, fattribute.subdirectory);
-                rd.files = AddFilesToDir(f);
+                rd.files = ListFolder(f);
                 nf.Add(rd);
                 totalDirs++;
             }
@@ -502,7 +502,7 @@ namespace App.Core
         }
 
         /// <summary>
-        /// Needs bootRecordSector from CreateBootRecord and files from AddFilesToDir. The root
+        /// Needs bootRecordSector from CreateBootRecord and files from ListFolder. The root
         /// directory takes the first cluster after the FAT, which the boot record names as the root
         /// cluster, before the file entries go in.
         /// </summary>
