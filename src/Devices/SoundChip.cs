@@ -73,13 +73,13 @@ namespace Devices
 
 		public SoundChip()
 		{
-			this.a();
+			this.Reset();
 		}
 
 		/// <summary>
-		/// Reset: clears every register, counter and output and seeds the noise register.
+		/// Clears every register, counter and output and seeds the noise register.
 		/// </summary>
-		public void a()
+		public void Reset()
 		{
 			for (int i = 0; i < 16; i++)
 			{
@@ -102,7 +102,7 @@ namespace Devices
 		/// <summary>
 		/// Advances the chip by the given number of steps of 8 input clocks each.
 		/// </summary>
-		public void a(int steps)
+		public void Advance(int steps)
 		{
 			int noisePeriod = this.regs[6] & 0x1F;
 			noisePeriod = (noisePeriod == 0 ? 1 : noisePeriod) * 2;
@@ -138,7 +138,7 @@ namespace Devices
 		/// <summary>
 		/// Current output level (0..65535) of channel 0, 1 or 2 (A, B or C).
 		/// </summary>
-		public int A(int channel)
+		public int OutputLevel(int channel)
 		{
 			int mixer = this.regs[7];
 			int tone = this.toneOuts[channel] | ((mixer >> channel) & 1);
@@ -155,7 +155,7 @@ namespace Devices
 		/// <summary>
 		/// Writes a register, keeping only its valid bits; writing the shape restarts the envelope.
 		/// </summary>
-		public void A(Register register, byte value)
+		public void WriteRegister(Register register, byte value)
 		{
 			int index = (int)register & 0x0F;
 			this.regs[index] = (byte)(value & masks[index]);
@@ -171,7 +171,7 @@ namespace Devices
 		/// <summary>
 		/// Reads back a register as stored (already masked).
 		/// </summary>
-		public int A(Register register)
+		public int ReadRegister(Register register)
 		{
 			return this.regs[(int)register & 0x0F];
 		}

@@ -62,7 +62,7 @@ namespace Devices
 
 		public void Reset()
 		{
-			this.GetGenerator().a();
+			this.GetGenerator().Reset();
 		}
 
 		public void Seek(int portFFFD_data)
@@ -71,14 +71,14 @@ namespace Devices
 			this.clockCarry += this.ClockRate;
 			int steps = this.clockCarry / (this.SampleRate * 8);
 			this.clockCarry -= steps * this.SampleRate * 8;
-			this.GetGenerator().a(steps);
+			this.GetGenerator().Advance(steps);
 
-			float a = (float)this.GetGenerator().A(0) * this.scalars[0];
-			float b = (float)this.GetGenerator().A(0) * this.scalars[1];
-			float c = (float)this.GetGenerator().A(1) * this.scalars[2];
-			float d = (float)this.GetGenerator().A(1) * this.scalars[3];
-			float e = (float)this.GetGenerator().A(2) * this.scalars[4];
-			float f = (float)this.GetGenerator().A(2) * this.scalars[5];
+			float a = (float)this.GetGenerator().OutputLevel(0) * this.scalars[0];
+			float b = (float)this.GetGenerator().OutputLevel(0) * this.scalars[1];
+			float c = (float)this.GetGenerator().OutputLevel(1) * this.scalars[2];
+			float d = (float)this.GetGenerator().OutputLevel(1) * this.scalars[3];
+			float e = (float)this.GetGenerator().OutputLevel(2) * this.scalars[4];
+			float f = (float)this.GetGenerator().OutputLevel(2) * this.scalars[5];
 
 			// Attach must run first or scalars is null and this throws.
 			int chanA = (int)(a + c + e);
@@ -92,12 +92,12 @@ namespace Devices
 
 		public void WriteAt(int register, byte value)
 		{
-			this.GetGenerator().A((Register)register, value);
+			this.GetGenerator().WriteRegister((Register)register, value);
 		}
 
 		public byte ReadAt(int register)
 		{
-			return (byte)this.GetGenerator().A((Register)register);
+			return (byte)this.GetGenerator().ReadRegister((Register)register);
 		}
 
 		public void Attach(ChannelId aySetting)
