@@ -104,9 +104,9 @@ namespace Devices
 		/// </summary>
 		public void Advance(int steps)
 		{
-			int noisePeriod = this.regs[6] & 0x1F;
+			int noisePeriod = this.regs[(int)Register.NoisePeriod] & 0x1F;
 			noisePeriod = (noisePeriod == 0 ? 1 : noisePeriod) * 2;
-			int envPeriod = this.regs[11] | (this.regs[12] << 8);
+			int envPeriod = this.regs[(int)Register.EnvelopeFine] | (this.regs[(int)Register.EnvelopeCoarse] << 8);
 			envPeriod = (envPeriod == 0 ? 1 : envPeriod) * 2;
 			for (int s = 0; s < steps; s++)
 			{
@@ -140,14 +140,14 @@ namespace Devices
 		/// </summary>
 		public int OutputLevel(int channel)
 		{
-			int mixer = this.regs[7];
+			int mixer = this.regs[(int)Register.Mixer];
 			int tone = this.toneOuts[channel] | ((mixer >> channel) & 1);
 			int noise = this.noiseOut | ((mixer >> (channel + 3)) & 1);
 			if ((tone & noise) == 0)
 			{
 				return 0;
 			}
-			int amplitude = this.regs[8 + channel];
+			int amplitude = this.regs[(int)Register.AmplitudeA + channel];
 			int level = (amplitude & 0x10) != 0 ? this.EnvelopeLevel() : amplitude & 0x0F;
 			return volumes[level];
 		}
@@ -159,11 +159,11 @@ namespace Devices
 		{
 			int index = (int)register & 0x0F;
 			this.regs[index] = (byte)(value & masks[index]);
-			if (index == 13)
+			if (index == (int)Register.EnvelopeShape)
 			{
 				this.envCount = 0;
 				this.envStep = 15;
-				this.envInvert = (this.regs[13] & Att) != 0 ? 0x0F : 0;
+				this.envInvert = (this.regs[(int)Register.EnvelopeShape] & Att) != 0 ? 0x0F : 0;
 				this.envHolding = false;
 			}
 		}
@@ -192,7 +192,7 @@ namespace Devices
 			{
 				return;
 			}
-			int shape = this.regs[13];
+			int shape = this.regs[(int)Register.EnvelopeShape];
 			if ((shape & Cont) == 0)
 			{
 				// Shapes 0-7: one ramp, then silence.
