@@ -52,11 +52,11 @@ namespace Devices
 		{
 		}
 
-		public void Write(byte[] bytes, int tstatesPerSample)
+		public void Write(byte[] bytes, int sampleRate)
 		{
-			// The tstates-per-sample argument replaces SampleRate, so the step count in Seek
-			// becomes ClockRate / tstatesPerSample / 8.
-			this.SampleRate = tstatesPerSample;
+			// The sample rate given replaces SampleRate, so the step count in Seek
+			// becomes ClockRate / sampleRate / 8.
+			this.SampleRate = sampleRate;
 			this.Bytes(bytes);
 		}
 
@@ -65,7 +65,7 @@ namespace Devices
 			this.GetGenerator().Reset();
 		}
 
-		public void Seek(int portFFFD_data)
+		public void Seek(int position)
 		{
 			// With 1773400 and 31200 a sample is 7.1 steps: the remainder carries to the next sample.
 			this.clockCarry += this.ClockRate;
@@ -73,21 +73,21 @@ namespace Devices
 			this.clockCarry -= steps * this.SampleRate * 8;
 			this.GetGenerator().Advance(steps);
 
-			float a = (float)this.GetGenerator().OutputLevel(0) * this.scalars[0];
-			float b = (float)this.GetGenerator().OutputLevel(0) * this.scalars[1];
-			float c = (float)this.GetGenerator().OutputLevel(1) * this.scalars[2];
-			float d = (float)this.GetGenerator().OutputLevel(1) * this.scalars[3];
-			float e = (float)this.GetGenerator().OutputLevel(2) * this.scalars[4];
-			float f = (float)this.GetGenerator().OutputLevel(2) * this.scalars[5];
+			float leftA = (float)this.GetGenerator().OutputLevel(0) * this.scalars[0];
+			float rightA = (float)this.GetGenerator().OutputLevel(0) * this.scalars[1];
+			float leftB = (float)this.GetGenerator().OutputLevel(1) * this.scalars[2];
+			float rightB = (float)this.GetGenerator().OutputLevel(1) * this.scalars[3];
+			float leftC = (float)this.GetGenerator().OutputLevel(2) * this.scalars[4];
+			float rightC = (float)this.GetGenerator().OutputLevel(2) * this.scalars[5];
 
 			// Attach must run first or scalars is null and this throws.
-			int chanA = (int)(a + c + e);
-			int chanB = (int)(b + d + f);
+			int left = (int)(leftA + leftB + leftC);
+			int right = (int)(rightA + rightB + rightC);
 
 			// Only the high byte of each sum is kept, and the second byte goes at the next index,
 			// so the buffer needs two free bytes from the given position.
-			this.Bytes()[portFFFD_data++] = (byte)(chanA >> 8); // left
-			this.Bytes()[portFFFD_data] = (byte)(chanB >> 8); // right
+			this.Bytes()[position++] = (byte)(left >> 8); // left
+			this.Bytes()[position] = (byte)(right >> 8); // right
 		}
 
 		public void WriteAt(int register, byte value)
@@ -107,9 +107,9 @@ namespace Devices
 			this.scalars = this.panTables[(int)aySetting];
 		}
 
-		public void SetSampleRate(int T_States)
+		public void SetSampleRate(int sampleRate)
 		{
-			this.SampleRate = T_States;
+			this.SampleRate = sampleRate;
 		}
 
 		public SoundChip GetGenerator()
