@@ -73,12 +73,12 @@ namespace Devices
 			this.clockCarry -= steps * this.SampleRate * 8;
 			this.GetGenerator().Advance(steps);
 
-			float leftA = (float)this.GetGenerator().OutputLevel(0) * this.scalars[0];
-			float rightA = (float)this.GetGenerator().OutputLevel(0) * this.scalars[1];
-			float leftB = (float)this.GetGenerator().OutputLevel(1) * this.scalars[2];
-			float rightB = (float)this.GetGenerator().OutputLevel(1) * this.scalars[3];
-			float leftC = (float)this.GetGenerator().OutputLevel(2) * this.scalars[4];
-			float rightC = (float)this.GetGenerator().OutputLevel(2) * this.scalars[5];
+			float leftA = this.GetGenerator().OutputLevel(0) * this.scalars[0];
+			float rightA = this.GetGenerator().OutputLevel(0) * this.scalars[1];
+			float leftB = this.GetGenerator().OutputLevel(1) * this.scalars[2];
+			float rightB = this.GetGenerator().OutputLevel(1) * this.scalars[3];
+			float leftC = this.GetGenerator().OutputLevel(2) * this.scalars[4];
+			float rightC = this.GetGenerator().OutputLevel(2) * this.scalars[5];
 
 			// Attach must run first or scalars is null and this throws.
 			int left = (int)(leftA + leftB + leftC);
