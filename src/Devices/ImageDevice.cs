@@ -16,7 +16,7 @@ namespace Devices
         const int sectorSize = 512;
         p state;
 
-        private byte[] cmd = new byte[16];
+        private byte[] csd = new byte[16];
         private byte[] OCR = new byte[4];
         private byte[] data = new byte[sectorSize];
 
@@ -55,10 +55,10 @@ namespace Devices
         void BuildLegacyCsd()
         {
             // make cmd 9
-            cmd = new byte[16];
-            cmd[5] = 0x09;
-            cmd[4] = 0x50;
-            cmd[3] = 0x5B;
+            csd = new byte[16];
+            csd[5] = 0x09;
+            csd[4] = 0x50;
+            csd[3] = 0x5B;
             if (fs != null)
             {
                 int blocksize = sectorSize;
@@ -82,38 +82,38 @@ namespace Devices
                     sizemult = 1;
                 }
                 int size = m << 6;
-                cmd[6] = (byte)((size >> 16) & 0x3);
-                cmd[7] = (byte)((size >> 8) & 0xFF);
-                cmd[8] = (byte)((size >> 0) & 0xC0);
+                csd[6] = (byte)((size >> 16) & 0x3);
+                csd[7] = (byte)((size >> 8) & 0xFF);
+                csd[8] = (byte)((size >> 0) & 0xC0);
 
                 int size1 = (sizemult << 7);
-                cmd[9] = (byte)((size1 & 0x300) >> 8);
-                cmd[10] = (byte)((size1 & 0x080) >> 0);
-                cmd[15] = 0xFF;
+                csd[9] = (byte)((size1 & 0x300) >> 8);
+                csd[10] = (byte)((size1 & 0x080) >> 0);
+                csd[15] = 0xFF;
             }
         }
         /// <summary>
         /// Only the capacity bytes depend on the image. They hold its length in whole 512-byte
-        /// sectors, low byte first in cmd[10..12], and only 22 bits are kept. For example, a 64 MiB
+        /// sectors, low byte first in csd[10..12], and only 22 bits are kept. For example, a 64 MiB
         /// image is 131072 sectors, giving 0x00, 0x00, 0x02. Without an open image those bytes stay
         /// 0.
         /// </summary>
         void BuildCsd()
         {
-            cmd = new byte[16];
-            cmd[0] = 0x40;
-            cmd[5] = 0x09;
-            cmd[4] = 0x50;
-            cmd[3] = 0x5B;
+            csd = new byte[16];
+            csd[0] = 0x40;
+            csd[5] = 0x09;
+            csd[4] = 0x50;
+            csd[3] = 0x5B;
             if (fs != null)
             {
                 long fsize = new FileInfo(vhdpath).Length;
                 int block = (int)(fsize / sectorSize) ; // length in 512-sectors
                 int size = block;
-                cmd[10] = (byte)((size) & 0xFF);
-                cmd[11] = (byte)((size >> 8) & 0xFF);
-                cmd[12] = (byte)((size >> 16) & 0x3F);
-                cmd[15] = 0xFF;
+                csd[10] = (byte)((size) & 0xFF);
+                csd[11] = (byte)((size >> 8) & 0xFF);
+                csd[12] = (byte)((size >> 16) & 0x3F);
+                csd[15] = 0xFF;
             }
         }
 
@@ -311,7 +311,7 @@ namespace Devices
                 Respond(0xfe);
                 // The 16 bytes from BuildCsd sit between the 0xFE start byte and two trailing 0xFF
                 // bytes.
-                Respond(cmd, 16);
+                Respond(csd, 16);
                 Respond(0xff);
                 Respond(0xff);
                 return 0xff;
