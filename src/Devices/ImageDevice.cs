@@ -28,7 +28,7 @@ namespace Devices
         /// received bytes while a block write arrives.
         /// </summary>
         int readPointer;
-        int receivedPointer;
+        int writeSector;
         byte[] response;
         int lenOut;
         int blockWritten;
@@ -429,7 +429,7 @@ namespace Devices
             if (tick)
             {
                 Command = p.f;
-                receivedPointer = (int)e.Pack();
+                writeSector = (int)e.Pack();
                 blockWritten = 0;
                 ResetResponse();
                 for (i = 0; i < 2; i++)
@@ -467,7 +467,7 @@ namespace Devices
                         bool seekFailed = false;
                         try
                         {
-                            fs.Seek(receivedPointer * (long)sectorSize, SeekOrigin.Begin);
+                            fs.Seek(writeSector * (long)sectorSize, SeekOrigin.Begin);
                         }
                         catch (Exception ee)
                         {
