@@ -261,7 +261,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeSendIfCond(PacketHeader e, bool tick)
+        public byte ExchangeSendIfCond(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -277,7 +277,7 @@ namespace Devices
                 }
                 // Only an argument of 426 gets the five-byte echo 01 00 00 01 AA. Any other value
                 // gets the single byte 5.
-                if (e.Pack() == 426)
+                if (header.Pack() == 426)
                 {
                     Respond(1);
                     Respond(0);
@@ -357,7 +357,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeSetBlockLength(PacketHeader e, bool tick)
+        public byte ExchangeSetBlockLength(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -366,7 +366,7 @@ namespace Devices
             if (tick)
             {
                 Command = p.E;
-                readLength = (int)e.Pack();
+                readLength = (int)header.Pack();
                 ResetResponse();
                 for (int i = 0; i < 2; i++)
                 {
@@ -377,7 +377,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeReadBlock(PacketHeader e, bool tick)
+        public byte ExchangeReadBlock(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -388,7 +388,7 @@ namespace Devices
                 Command = p.e;
                 // The argument is a sector number, not a byte address: sector 3 seeks to byte
                 // 1536.
-                fs.Seek(e.Pack() * (long)sectorSize, SeekOrigin.Begin);
+                fs.Seek(header.Pack() * (long)sectorSize, SeekOrigin.Begin);
                 // A short read near the end of the image leaves the rest of data holding bytes
                 // from the previous transfer.
                 fs.Read(data, 0, sectorSize);
@@ -418,7 +418,7 @@ namespace Devices
         /// then fill data. Once the sector is written, blockWritten routes reads to the 05 (0D on a
         /// failed seek) FF FF FE reply, whose last byte ends the exchange.
         /// </summary>
-        public byte ExchangeWriteBlock(PacketHeader e, bool tick, bool write, byte dat)
+        public byte ExchangeWriteBlock(PacketHeader header, bool tick, bool write, byte dat)
         {
             if (fs == null)
             {
@@ -429,7 +429,7 @@ namespace Devices
             if (tick)
             {
                 Command = p.f;
-                writeSector = (int)e.Pack();
+                writeSector = (int)header.Pack();
                 blockWritten = 0;
                 ResetResponse();
                 for (i = 0; i < 2; i++)
@@ -569,14 +569,14 @@ namespace Devices
         /// Starts the reply for one complete six-byte header. Categories not listed leave Command
         /// and any queued reply as they were.
         /// </summary>
-        public void DispatchCommand(PacketHeader e)
+        public void DispatchCommand(PacketHeader header)
         {
             if (fs == null)
             {
                 return;
             }
 
-            p state = e.Category;
+            p state = header.Category;
             switch (state)
             {
                 case p.a:
@@ -586,7 +586,7 @@ namespace Devices
                     ExchangeInit(true);
                     return;
                 case p.b:
-                    ExchangeSendIfCond(e, true);
+                    ExchangeSendIfCond(header, true);
                     return;
                 case p.C:
                     ExchangeReadCsd(true);
@@ -598,13 +598,13 @@ namespace Devices
                     ExchangeAppCommand(true);
                     return;
                 case p.E:
-                    ExchangeSetBlockLength(e, true);
+                    ExchangeSetBlockLength(header, true);
                     return;
                 case p.e:
-                    ExchangeReadBlock(e, true);
+                    ExchangeReadBlock(header, true);
                     return;
                 case p.f:
-                    ExchangeWriteBlock(e, true, false, 0);
+                    ExchangeWriteBlock(header, true, false, 0);
                     break;
                 case p.H:
                     ExchangeReadOcr(true);
@@ -660,7 +660,7 @@ namespace Devices
         /// <summary>
         /// Only a block write in progress consumes host bytes. All other bytes are dropped.
         /// </summary>
-        public void ReceiveByte(byte e)
+        public void ReceiveByte(byte value)
         {
 
             if (fs == null)
@@ -670,7 +670,7 @@ namespace Devices
 
             p state = Command;
             if (state == p.f)
-                ExchangeWriteBlock((PacketHeader)null, false, true, e);
+                ExchangeWriteBlock((PacketHeader)null, false, true, value);
         }
     }
 }
