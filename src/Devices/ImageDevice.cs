@@ -632,7 +632,7 @@ namespace Devices
                     return ExchangeInit(false);
                 case p.b:
                     // The null header is never read, because the tick-clear paths ignore it.
-                    return ExchangeSendIfCond((PacketHeader)null, false);
+                    return ExchangeSendIfCond(null, false);
                 case p.C:
                     return ExchangeReadCsd(false);
                 case p.D:
@@ -641,11 +641,11 @@ namespace Devices
                     return ExchangeAppCommand(false);
 
                 case p.E:
-                    return ExchangeSetBlockLength((PacketHeader)null, false);
+                    return ExchangeSetBlockLength(null, false);
                 case p.e:
-                    return ExchangeReadBlock((PacketHeader)null, false);
+                    return ExchangeReadBlock(null, false);
                 case p.f:
-                    return ExchangeWriteBlock((PacketHeader)null, false, false, 0);
+                    return ExchangeWriteBlock(null, false, false, 0);
                 case p.H:
                     return ExchangeReadOcr(false);
                 case p.h:
@@ -670,7 +670,7 @@ namespace Devices
 
             p state = Command;
             if (state == p.f)
-                ExchangeWriteBlock((PacketHeader)null, false, true, value);
+                ExchangeWriteBlock(null, false, true, value);
         }
     }
 }
