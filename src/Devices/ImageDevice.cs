@@ -108,8 +108,7 @@ namespace Devices
             if (fs != null)
             {
                 long fsize = new FileInfo(vhdpath).Length;
-                int block = (int)(fsize / sectorSize) ; // length in 512-sectors
-                int size = block;
+                int size = (int)(fsize / sectorSize) ; // length in 512-sectors
                 csd[10] = (byte)((size) & 0xFF);
                 csd[11] = (byte)((size >> 8) & 0xFF);
                 csd[12] = (byte)((size >> 16) & 0x3F);
@@ -576,8 +575,7 @@ namespace Devices
                 return;
             }
 
-            p state = header.Category;
-            switch (state)
+            switch (header.Category)
             {
                 case p.a:
                     ExchangeGoIdle(true);
@@ -668,8 +666,7 @@ namespace Devices
                 return;
             }
 
-            p state = Command;
-            if (state == p.f)
+            if (Command == p.f)
                 ExchangeWriteBlock(null, false, true, value);
         }
     }
