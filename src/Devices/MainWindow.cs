@@ -737,7 +737,7 @@ namespace Devices
         /// True only for screen points inside the title-bar strip, between the window's outer top
         /// and the client top. Points over the client area return false.
         /// </summary>
-        public bool IsPointInWindow(int x, int y)
+        public bool IsPointInTitleBar(int x, int y)
         {
             try
             {

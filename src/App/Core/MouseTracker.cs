@@ -131,7 +131,7 @@ namespace App.Core
         {
             int x, y;
             this.GetCursorPosition(out x, out y);
-            return this.window.IsPointInWindow(x, y);
+            return this.window.IsPointInTitleBar(x, y);
         }
     }
 }

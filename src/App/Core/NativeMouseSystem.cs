@@ -94,9 +94,9 @@ namespace App.Core
         {
             int x = this.state->First;
             int y = this.state->Second;
-            // Uses the raw stored position with no conversion, which IsPointInWindow compares
+            // Uses the raw stored position with no conversion, which IsPointInTitleBar compares
             // against screen bounds.
-            return this.window.IsPointInWindow(x, y);
+            return this.window.IsPointInTitleBar(x, y);
         }
     }
 }
