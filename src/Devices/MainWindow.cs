@@ -1,4 +1,3 @@
-using MachineState = App.Core.AppState;
 using System;
 using System.Drawing;
 using System.IO;
@@ -179,7 +178,7 @@ namespace Devices
         {
             // Losing or gaining focus releases the mouse capture and every held key, so no key
             // stays held on the emulated machine after the switch.
-            MachineState.mouseCaptured = false;
+            AppState.mouseCaptured = false;
             InputDispatcher.ReleaseAll();
         }
 
@@ -196,15 +195,15 @@ namespace Devices
         {
             if (e.Button == OpenTK.Input.MouseButton.Left)
             {
-                MachineState.MouseLeft = 0;
+                AppState.MouseLeft = 0;
             }
             if (e.Button == OpenTK.Input.MouseButton.Right)
             {
-                MachineState.MouseRight = 0;
+                AppState.MouseRight = 0;
             }
             if (e.Button == OpenTK.Input.MouseButton.Middle)
             {
-                MachineState.MouseMiddle = 0;
+                AppState.MouseMiddle = 0;
             }
             // Clears only the released button's bit; other held buttons stay set.
             int mask = ~(1 << (int)e.Button);
@@ -216,19 +215,19 @@ namespace Devices
             if (e.Button == OpenTK.Input.MouseButton.Left)
             {
                 // A left click grabs the mouse unless capture has been turned off.
-                if (!MachineState.MouseCaptureDisabled)
+                if (!AppState.MouseCaptureDisabled)
                 {
-                    MachineState.mouseCaptured = true;
+                    AppState.mouseCaptured = true;
                 }
-                MachineState.MouseLeft = 1;
+                AppState.MouseLeft = 1;
             }
             if (e.Button == OpenTK.Input.MouseButton.Right)
             {
-                MachineState.MouseRight = 1;
+                AppState.MouseRight = 1;
             }
             if (e.Button == OpenTK.Input.MouseButton.Middle)
             {
-                MachineState.MouseMiddle = 1;
+                AppState.MouseMiddle = 1;
             }
             // The mask bit is 1 << the button's enum value, the same as the mask in HandleMouseUp.
             this.SetMouseButtons(this.GetMouseButtons() | 1 << (int)e.Button);
@@ -250,7 +249,7 @@ namespace Devices
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             e.Cancel = true;
-            MachineState.exit = true;
+            AppState.exit = true;
         }
 
         /// <summary>
@@ -654,7 +653,7 @@ namespace Devices
         {
             // The key enum value is used as an array index, so KeyStates must be larger than the
             // highest Key value.
-            MachineState.KeyStates[(int)e.Key] = 1;
+            AppState.KeyStates[(int)e.Key] = 1;
             InputDispatcher.KeyDown(e.Key, MainWindow.TranslateKey(e.Key, e.Shift, e.Control, e.Alt), e.Shift, e.Control, e.Alt, InputDispatcher.KeySource.Window);
             // Alt+Enter is still passed to the machine as Enter before it toggles fullscreen;
             // hasMoved is set so the changed window geometry gets handled.
@@ -665,7 +664,7 @@ namespace Devices
             }
             if (e.Key == Key.F4 && e.Alt)
             {
-                MachineState.exit = true;
+                AppState.exit = true;
             }
         }
 
@@ -707,7 +706,7 @@ namespace Devices
 
         public void OnKeyUp(object sender, OpenTK.Input.KeyboardKeyEventArgs e)
         {
-            MachineState.KeyStates[(int)e.Key] = 0;
+            AppState.KeyStates[(int)e.Key] = 0;
             InputDispatcher.KeyUp(e.Key, MainWindow.TranslateKey(e.Key, e.Shift, e.Control, e.Alt), e.Shift, e.Control, e.Alt, InputDispatcher.KeySource.Window);
         }
 

@@ -1,4 +1,3 @@
-using InputState = App.Core.AppState;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -353,33 +352,33 @@ namespace Devices
             float scaleY = (float)EmulatorHost.LayerHeight / 768f;
             int mouseX;
             int mouseY;
-            InputState.mouse.GetCursorPosition(out mouseX, out mouseY);
+            AppState.mouse.GetCursorPosition(out mouseX, out mouseY);
             // The global mouse position is made window-relative; Y also drops the title bar height
             // so 0 is the top of the client area.
             this.window.SetMouseX(mouseX - this.window.X);
             this.window.SetMouseY(mouseY - (this.window.Y + this.window.GetTitleBarHeight()));
-            InputState.MouseScreenX = this.window.GetMouseX();
-            InputState.MouseScreenY = this.window.GetMouseY();
+            AppState.MouseScreenX = this.window.GetMouseX();
+            AppState.MouseScreenY = this.window.GetMouseY();
             // Client coordinates are mapped into layer space: with LayerX 100 and scaleX 2, window
             // X 300 becomes layer X 100.
-            InputState.MouseX = (int)(((float)this.window.GetMouseX() - (float)EmulatorHost.LayerX) / scaleX);
-            InputState.MouseY = (int)(((float)this.window.GetMouseY() - (float)EmulatorHost.LayerY) / scaleY);
+            AppState.MouseX = (int)(((float)this.window.GetMouseX() - (float)EmulatorHost.LayerX) / scaleX);
+            AppState.MouseY = (int)(((float)this.window.GetMouseY() - (float)EmulatorHost.LayerY) / scaleY);
             // Button states are cleared every call so a released button reads 0 without needing a
             // release event.
-            InputState.MouseLeft = 0;
-            InputState.MouseRight = 0;
-            InputState.MouseMiddle = 0;
-            if ((InputState.mouse.GetButtons() & SyncOptions.Wait) != 0)
+            AppState.MouseLeft = 0;
+            AppState.MouseRight = 0;
+            AppState.MouseMiddle = 0;
+            if ((AppState.mouse.GetButtons() & SyncOptions.Wait) != 0)
             {
-                InputState.MouseLeft = 1;
+                AppState.MouseLeft = 1;
             }
-            if ((InputState.mouse.GetButtons() & SyncOptions.Flush) != 0)
+            if ((AppState.mouse.GetButtons() & SyncOptions.Flush) != 0)
             {
-                InputState.MouseRight = 1;
+                AppState.MouseRight = 1;
             }
-            if ((InputState.mouse.GetButtons() & SyncOptions.Discard) != 0)
+            if ((AppState.mouse.GetButtons() & SyncOptions.Discard) != 0)
             {
-                InputState.MouseMiddle = 1;
+                AppState.MouseMiddle = 1;
             }
             OpenTK.Graphics.OpenGL.GL.Viewport(this.window.ClientRectangle.X, this.window.ClientRectangle.Y, this.window.ClientRectangle.Width, this.window.ClientRectangle.Height);
             OpenTK.Graphics.OpenGL.GL.MatrixMode(OpenTK.Graphics.OpenGL.MatrixMode.Projection);
