@@ -152,8 +152,7 @@ namespace Devices
             // keeps its default icon.
             if (EmulatorHost.Platform == 0)
             {
-                MemoryStream memoryStream = new MemoryStream(IconData.IconBytes);
-                base.Icon = new Icon(memoryStream);
+                base.Icon = new Icon(new MemoryStream(IconData.IconBytes));
             }
         }
 
