@@ -419,7 +419,7 @@ namespace Devices
         /// Draws one quad from a 20-float (80-byte) vertex block: five floats per corner for
         /// position, packed colour and texture coordinates.
         /// </summary>
-        public unsafe void DrawTexture(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
+        public unsafe void DrawTexture(float x, float y, float width, float height, uint colour = uint.MaxValue, int angle = 0)
         {
             // The vertex array, buffer and unmanaged 80-byte block are created once on first use
             // and reused for later quads.
@@ -492,7 +492,7 @@ namespace Devices
             OpenTK.Graphics.OpenGL.GL.Flush();
         }
 
-        public void DrawTextureCentered(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
+        public void DrawTextureCentered(float x, float y, float width, float height, uint colour = uint.MaxValue, int angle = 0)
         {
             // The first GetError drains errors from earlier calls so later checks only reflect
             // this draw.
@@ -549,7 +549,7 @@ namespace Devices
         /// Like DrawTextureCentered but with a caller-given texture sub-rectangle: left/right are U
         /// bounds and top/bottom V bounds, rotated by angle in 90 steps.
         /// </summary>
-        public void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = 4294967295u, int angle = 0)
+        public void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = uint.MaxValue, int angle = 0)
         {
             OpenTK.Graphics.OpenGL.ErrorCode errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
             OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
