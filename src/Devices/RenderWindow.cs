@@ -496,11 +496,11 @@ namespace Devices
         {
             // The first GetError drains errors from earlier calls so later checks only reflect
             // this draw.
-            OpenTK.Graphics.OpenGL.ErrorCode errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
             OpenTK.Graphics.OpenGL.GL.BlendEquation(OpenTK.Graphics.OpenGL.BlendEquationMode.FuncAdd);
             OpenTK.Graphics.OpenGL.GL.Enable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             // Alpha comes from the top byte; a shift of 24 leaves no higher bits, so no mask is
             // needed.
             float alpha = (float)(colour >> 24) / 255f;
@@ -540,7 +540,7 @@ namespace Devices
             OpenTK.Graphics.OpenGL.GL.TexCoord2(u4, v4);
             OpenTK.Graphics.OpenGL.GL.Vertex2(x, y + height);
             OpenTK.Graphics.OpenGL.GL.End();
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             // Blending is enabled only for this quad and switched off afterwards.
             OpenTK.Graphics.OpenGL.GL.Disable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
         }
@@ -551,11 +551,11 @@ namespace Devices
         /// </summary>
         public void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = uint.MaxValue, int angle = 0)
         {
-            OpenTK.Graphics.OpenGL.ErrorCode errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
             OpenTK.Graphics.OpenGL.GL.BlendEquation(OpenTK.Graphics.OpenGL.BlendEquationMode.FuncAdd);
             OpenTK.Graphics.OpenGL.GL.Enable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             float alpha = (float)(colour >> 24) / 255f;
             float red = (float)(colour >> 16 & 255u) / 255f;
             float green = (float)(colour >> 8 & 255u) / 255f;
@@ -593,7 +593,7 @@ namespace Devices
             OpenTK.Graphics.OpenGL.GL.TexCoord2(u4, v4);
             OpenTK.Graphics.OpenGL.GL.Vertex2(x, y + height);
             OpenTK.Graphics.OpenGL.GL.End();
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             OpenTK.Graphics.OpenGL.GL.Disable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
         }
 
