@@ -394,7 +394,7 @@ namespace Devices
             RenderWindow.SetMatrix(CursorShape.Arrow, RenderWindow.WorldMatrix);
             // A negative height flips Y for the shader path to match the top-down fixed-function
             // projection.
-            RenderWindow.ProjectionMatrix = RenderWindow.CreateOrthographic((float)(this.window.ClientRectangle.Width - 1), (float)(-(float)(this.window.ClientRectangle.Height - 1)), 0f, 10f);
+            RenderWindow.ProjectionMatrix = RenderWindow.CreateOrthographic((float)(this.window.ClientRectangle.Width - 1), -(float)(this.window.ClientRectangle.Height - 1), 0f, 10f);
             RenderWindow.SetMatrix(CursorShape.Crosshair, RenderWindow.ProjectionMatrix);
         }
 
