@@ -139,7 +139,7 @@ namespace Program.Tests
 			cpu.ExecuteInstruction();
 			Assert.Equal(0x9000, cpu.PC);
 			Assert.Equal(0x8009, cpu.callStack[0].ReturnAddress);
-			Emulator.engine.UnwindStack(cpu);
+			Emulator.engine.StepOut(cpu);
 			Assert.Equal(0x8009, cpu.PC);
 			Assert.Equal(0xF000, cpu.SP);
 			Assert.Empty(cpu.callStack);

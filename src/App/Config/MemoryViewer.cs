@@ -2185,7 +2185,7 @@ namespace App.Config
 
 
         // Step over: run to the next instruction unless this one transfers control
-        public void StepInstruction(Z80 cpu)
+        public void StepOver(Z80 cpu)
         {
             if (Host.breakpoints[cpu.PC] != 0)
             {
@@ -2275,7 +2275,7 @@ namespace App.Config
                     // HALT: run until the frame ends or the second frame start is reached
                     int halts = 0;
                     // Each pass runs DMA to completion, handles a line interrupt if one is due,
-                    // then executes one instruction. This follows the same order as RunFrame.
+                    // then executes one instruction. This follows the same order as SingleStep.
                     while (cpu.frameDone == 0)
                     {
                         int pending;
@@ -2330,7 +2330,7 @@ namespace App.Config
 
 
         // Execute a single instruction, keeping scanline timing and interrupts in step
-        public void RunFrame(Z80 cpu)
+        public void SingleStep(Z80 cpu)
         {
             // BeginStep and EndStep bracket exactly one instruction together with its scanline and
             // interrupt bookkeeping.
@@ -2441,7 +2441,7 @@ namespace App.Config
 
 
         // Run until the cursor address is reached
-        public void ReturnFromCall(Z80 cpu)
+        public void RunToCursor(Z80 cpu)
         {
             // Reaching a user breakpoint that sits at the cursor is recorded first. The temporary
             // breakpoint added next would otherwise make it look like a plain cursor stop.
@@ -2459,7 +2459,7 @@ namespace App.Config
 
 
         // Undo the most recent entry of the call stack
-        public void UnwindStack(Z80 cpu)
+        public void StepOut(Z80 cpu)
         {
             Host.stepOut = false;
             List<CallFrame> stack = cpu.callStack;
@@ -2494,22 +2494,22 @@ namespace App.Config
 
             if (Host.runToCursor)
             {
-                ReturnFromCall(cpu);
+                RunToCursor(cpu);
                 return;
             }
             if (Host.stepOver)
             {
-                StepInstruction(cpu);
+                StepOver(cpu);
                 return;
             }
             if (Host.stepOut)
             {
-                UnwindStack(cpu);
+                StepOut(cpu);
                 return;
             }
             if (Host.singleStep)
             {
-                RunFrame(cpu);
+                SingleStep(cpu);
                 return;
             }
 

@@ -748,7 +748,7 @@ namespace App.Core
 					return 0;
 
 				case eDebugCommand.STEP:  //Step instruction
-					Emulator.engine.RunFrame(Emulator.cpu);
+					Emulator.engine.SingleStep(Emulator.cpu);
 					Emulator.IsForce = false;
 					break;
 
@@ -763,7 +763,7 @@ namespace App.Core
 				case eDebugCommand.STEP_INTO:  //Step into
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.RunFrame(Emulator.cpu);
+						Emulator.engine.SingleStep(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -771,7 +771,7 @@ namespace App.Core
 				case eDebugCommand.RUN_TO:  //Run To - sets one time breakpoint
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.ReturnFromCall(Emulator.cpu);
+						Emulator.engine.RunToCursor(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -779,7 +779,7 @@ namespace App.Core
 				case eDebugCommand.STEP_OVER:  //Step to next instruction (skip over calls)
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.StepInstruction(Emulator.cpu);
+						Emulator.engine.StepOver(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
