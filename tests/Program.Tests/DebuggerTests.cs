@@ -240,7 +240,7 @@ namespace Program.Tests
 			// A wrong command changes nothing and says so
 			Emulator.command_line = "BP; ZZ 12";
 			Emulator.console.Parse();
-			Assert.True(Emulator.engine.pendingFrames > 0);
+			Assert.True(Emulator.engine.messageFrames > 0);
 			Emulator.command_line = "BPD";
 			Emulator.console.Parse();
 			Assert.Equal(0, Emulator.breakWrites[0xC000]);
@@ -258,9 +258,9 @@ namespace Program.Tests
 				Emulator.breakpointFile = file;
 				RecordTable.LoadData(false);
 				Start();
-				Assert.Same(Emulator.asmLabels, Emulator.engine.CurrentView);
-				Assert.Equal("START", Emulator.engine.CurrentView.ResolveName(0x8000, false));
-				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8001, false));
+				Assert.Same(Emulator.asmLabels, Emulator.engine.Labels);
+				Assert.Equal("START", Emulator.engine.Labels.ResolveName(0x8000, false));
+				Assert.Null(Emulator.engine.Labels.ResolveName(0x8001, false));
 				Assert.Equal("CALL INC_C", VoiceParams.Disassemble(0x8002, true).Name);
 				Assert.Equal("CALL $8020", VoiceParams.Disassemble(0x8002, false).Name);
 
@@ -271,7 +271,7 @@ namespace Program.Tests
 
 				// Another bank in slot 4 has no label at 8000
 				Emulator.cpu.mmu[4] = 20;
-				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8000, false));
+				Assert.Null(Emulator.engine.Labels.ResolveName(0x8000, false));
 
 				// A sectioned file: a line that is no section header is passed over up to the end mark
 				File.WriteAllLines(file, new[] { StringDecryptor.GetString409() + "x", StringDecryptor.GetString413() });

@@ -27,14 +27,14 @@ namespace App.Config
         private int lastCycleCount;
         private int lineCycles;
 
-        public RecordTable CurrentView;
+        public RecordTable Labels;
         public CommandConsole Console;
         public bool isEditingHex;
-        public long[] breakpointStates;
+        public long[] dumpBookmarks;
 
 		public static List<Key> editKeys;
 
-        public int pendingFrames;
+        public int messageFrames;
         private string[] currentSourceLines;
         public bool isHighNibble = true;
 
@@ -61,13 +61,13 @@ namespace App.Config
             Host.command_line = StringDecryptor.Text69();
 
             // Ten dump bookmarks, one per number key, all start empty (-1).
-            breakpointStates = new long[10];
+            dumpBookmarks = new long[10];
             for (int i = 0; i < 10; i++)
             {
-                breakpointStates[i] = -1L;
+                dumpBookmarks[i] = -1L;
             }
 
-            CurrentView = Host.asmLabels;
+            Labels = Host.asmLabels;
             Console = Host.console = new CommandConsole();
 
             editKeys = new List<Key>
@@ -169,7 +169,7 @@ namespace App.Config
 
         public unsafe void ResumeExecution()
         {
-            pendingFrames = 0;
+            messageFrames = 0;
             Host.running = true;
             Host.IsDebug = false;
             // PC already sitting on a breakpoint is recorded as the break address before running
@@ -510,7 +510,7 @@ namespace App.Config
 					{
 						flag = ModeFlagBit;
 					}
-					breakpointStates[save] = flag | Host.dumpAddress;
+					dumpBookmarks[save] = flag | Host.dumpAddress;
 					return;
 				}
 			}
@@ -519,7 +519,7 @@ namespace App.Config
 				int load = ReadNumberKey();
 				if (load != -1)
 				{
-					long state = breakpointStates[load];
+					long state = dumpBookmarks[load];
 					// An empty slot leaves the dump unchanged, but the digit is still used up by
 					// the return.
 					if (state != -1L)
@@ -534,7 +534,7 @@ namespace App.Config
 						}
 						// Masking with int.MaxValue removes ModeFlagBit and leaves the stored
 						// address.
-						Host.dumpAddress = (int)breakpointStates[load] & int.MaxValue;
+						Host.dumpAddress = (int)dumpBookmarks[load] & int.MaxValue;
 					}
 					return;
 				}
@@ -1001,10 +1001,10 @@ namespace App.Config
         public unsafe void DrawMessage(string text)
         {
             // The message countdown drops by one each time it is shown and never goes below 0.
-            pendingFrames = pendingFrames - 1;
-            if (pendingFrames < 0)
+            messageFrames = messageFrames - 1;
+            if (messageFrames < 0)
             {
-                pendingFrames = 0;
+                messageFrames = 0;
             }
 
             uint ink = 0xFFC0C0C0;
@@ -1395,7 +1395,7 @@ namespace App.Config
             }
             else
             {
-                string label = CurrentView.ResolveName(address, false);
+                string label = Labels.ResolveName(address, false);
                 if (label != null)
                 {
                     // Only the part of a label from '@' onward is shown. The label is capped at 21
@@ -1505,12 +1505,12 @@ namespace App.Config
         }
 
 
-        public int FindIndexOfValue(uint key)
+        public int FindLineAddress(uint key)
         {
-            int value = 0;
-            if (Host.asmLabelsLines.TryGetValue(key, out value))
+            int address = 0;
+            if (Host.asmLabelsLines.TryGetValue(key, out address))
             {
-                return value;
+                return address;
             }
             return -1;
         }
@@ -1745,7 +1745,7 @@ namespace App.Config
                 int lineX = x;
                 int lineY = y + row * rowHeight;
                 uint key = fileKey | (uint)(lineIndex + 1);
-                int lineAddress = FindIndexOfValue(key);
+                int lineAddress = FindLineAddress(key);
                 if (lineAddress >= 0)
                 {
                     // viewTop is set from the first visible line that has an address.
@@ -2011,7 +2011,7 @@ namespace App.Config
                 uint colour = dumpColours[shade + 2];
                 for (int i = 0; i < 10; i++)
                 {
-                    long state = breakpointStates[i];
+                    long state = dumpBookmarks[i];
                     if (state != -1L)
                     {
                         bool physical = false;
@@ -2168,7 +2168,7 @@ namespace App.Config
             DrawTextWrapped(VideoMemory.Extra17 + 3, VideoMemory.Extra17Shadow + 7, command, ink, 0u, null, -1, GlyphWidth, false);
             FillRect(VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7, VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7 + GlyphWidth, ink, null, -1);
 
-            if (pendingFrames > 0)
+            if (messageFrames > 0)
             {
                 DrawMessage(statusMessage);
             }
@@ -2180,7 +2180,7 @@ namespace App.Config
 			statusMessage = message;
 			// The countdown assumes 60 frames a second. For example, 3 seconds gives 180 frames of
 			// display.
-			pendingFrames = seconds * 60;
+			messageFrames = seconds * 60;
 		}
 
 

@@ -867,7 +867,7 @@ namespace App.Core
 
 		public string LookUpSymbol(int addr)
 		{
-			return Emulator.engine.CurrentView.ResolveName(addr, false);
+			return Emulator.engine.Labels.ResolveName(addr, false);
 		}
 
 		public SSprite GetSprite(int index)
