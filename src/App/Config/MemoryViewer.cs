@@ -291,10 +291,10 @@ namespace App.Config
 
 
         // Draw a character from the ROM font at its normal 8x8 size
-        public unsafe void DrawGlyphSimple(int x, int y, char c, uint ink, uint paper = 0u, uint* buffer = null, int stride = -1)
+        public unsafe void DrawSmallGlyph(int x, int y, char c, uint ink, uint paper = 0u, uint* buffer = null, int stride = -1)
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
-            // Code 31 is used as a half-width space by DrawTextSpaced and has no glyph, so it is
+            // Code 31 is used as a half-width space by DrawSmallText and has no glyph, so it is
             // skipped here.
             if (c == 31)
             {
@@ -329,7 +329,7 @@ namespace App.Config
         }
 
 
-        public unsafe void DrawTextWrapped(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1, int spaceWidth = 16, bool narrow = false)
+        public unsafe void DrawText(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1, int spaceWidth = 16, bool narrow = false)
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
             int advance = GlyphWidth;
@@ -356,7 +356,7 @@ namespace App.Config
         }
 
 
-        public unsafe void DrawTextSpaced(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1)
+        public unsafe void DrawSmallText(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1)
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
             for (int i = 0; i < text.Length; i++)
@@ -368,7 +368,7 @@ namespace App.Config
                 }
                 else
                 {
-                    DrawGlyphSimple(x, y, text[i], ink, paper, buffer, stride);
+                    DrawSmallGlyph(x, y, text[i], ink, paper, buffer, stride);
                     x += 8;
                 }
             }
@@ -776,7 +776,7 @@ namespace App.Config
         public unsafe void DrawLabel(int x, int y, string text)
         {
             FillRect(x + 3, y - 3, x + text.Length * 8 + 3, y + 5, 0xFF000000);
-            DrawTextSpaced(x + 4, y - 3, text, 0xFFFFFF00);
+            DrawSmallText(x + 4, y - 3, text, 0xFFFFFF00);
         }
 
 
@@ -938,19 +938,19 @@ namespace App.Config
                 title = StringDecryptor.Text152();
             }
             FillRect(6, 0, (title.Length + 1) * 8 - 2, 7, 0xFF000000);
-            DrawTextSpaced(7, 0, title, 0xFFFFFF00);
+            DrawSmallText(7, 0, title, 0xFFFFFF00);
             FillRect(632, 0, 671, 7, 0xFF000000);
-            DrawTextSpaced(632, 0, StringDecryptor.Text145(), 0xFFFFFF00);
+            DrawSmallText(632, 0, StringDecryptor.Text145(), 0xFFFFFF00);
             FillRect(717, 0, 787, 7, 0xFF000000);
-            DrawTextSpaced(717, 0, StringDecryptor.Text146(), 0xFFFFFF00);
+            DrawSmallText(717, 0, StringDecryptor.Text146(), 0xFFFFFF00);
             FillRect(718, 122, 755, 129, 0xFF000000);
-            DrawTextSpaced(718, 122, StringDecryptor.Text147(), 0xFFFFFF00);
+            DrawSmallText(718, 122, StringDecryptor.Text147(), 0xFFFFFF00);
             FillRect(632, 160, 776, 168, 0xFF000000);
-            DrawTextSpaced(633, 160, StringDecryptor.Text148(), 0xFFFFFF00);
+            DrawSmallText(633, 160, StringDecryptor.Text148(), 0xFFFFFF00);
             FillRect(6, 521, 52, 528, 0xFF000000);
-            DrawTextSpaced(6, 521, StringDecryptor.Text150(), 0xFFFFFF00);
+            DrawSmallText(6, 521, StringDecryptor.Text150(), 0xFFFFFF00);
             FillRect(633, 416, 687, 423, 0xFF000000);
-            DrawTextSpaced(633, 416, StringDecryptor.Text149(), 0xFFFFFF00);
+            DrawSmallText(633, 416, StringDecryptor.Text149(), 0xFFFFFF00);
         }
 
 
@@ -1031,7 +1031,7 @@ namespace App.Config
             {
                 // Each line is centred on its own inside the box.
                 int indent = (innerWidth - line.Length * 8 * 2) / 2;
-                DrawTextWrapped(left + indent, top, line, ink, 0u, null, -1, GlyphWidth, false);
+                DrawText(left + indent, top, line, ink, 0u, null, -1, GlyphWidth, false);
                 top += GlyphWidth;
             }
         }
@@ -1235,7 +1235,7 @@ namespace App.Config
             {
                 numberInk = 0xFF000000;
             }
-            DrawTextWrapped(drawX, y, mnemonic, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+            DrawText(drawX, y, mnemonic, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
 
             // Operands start at column 5 at the least, or one column after a longer mnemonic.
             int column = 5;
@@ -1253,11 +1253,11 @@ namespace App.Config
                 int dollar = text.IndexOf('$');
                 if (dollar < 0)
                 {
-                    DrawTextWrapped(drawX, y, text, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+                    DrawText(drawX, y, text, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
                     break;
                 }
                 string before = text.Substring(0, dollar);
-                DrawTextWrapped(drawX, y, before, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+                DrawText(drawX, y, before, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
                 drawX += charWidth * before.Length;
 
                 string number = StringDecryptor.Text269();
@@ -1269,7 +1269,7 @@ namespace App.Config
                     }
                     number += text[i].ToString();
                 }
-                DrawTextWrapped(drawX, y, number, numberInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+                DrawText(drawX, y, number, numberInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
                 drawX += charWidth * number.Length;
                 // text is cut at the '$' plus as many characters as number holds. This relies on
                 // the prefix string being the same length as '$'.
@@ -1294,7 +1294,7 @@ namespace App.Config
                     previewInk = previewInk >> 2 & 0x3F3F3F;
                 }
                 x = x + width - preview.Length * 8;
-                DrawTextWrapped(x, y, preview, previewInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
+                DrawText(x, y, preview, previewInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
             }
             return text;
         }
@@ -1309,7 +1309,7 @@ namespace App.Config
             {
                 text = text + StringDecryptor.Text92();
             }
-            DrawTextSpaced(x, y, text, 0xFFC0C0C0);
+            DrawSmallText(x, y, text, 0xFFC0C0C0);
             x = x + 9 * text.Length;
 
             // The two bytes before the address are shown dimmed, followed by the ten from the
@@ -1324,7 +1324,7 @@ namespace App.Config
                 text = text + string.Format(StringDecryptor.Text272(), Host.cpu.ReadByte(address + i & 65535));
             }
             address = address + 2 & 65535;
-            DrawTextSpaced(x, y, text, 0xFF707070);
+            DrawSmallText(x, y, text, 0xFF707070);
             x = x + 8 * text.Length;
 
             text = StringDecryptor.Text69();
@@ -1333,7 +1333,7 @@ namespace App.Config
                 Host.cpu.cycles = 0;
                 text = text + string.Format(StringDecryptor.Text272(), Host.cpu.ReadByte(address + i & 65535));
             }
-            DrawTextSpaced(x, y, text, 0xFFC0C0C0);
+            DrawSmallText(x, y, text, 0xFFC0C0C0);
         }
 
 
@@ -1391,7 +1391,7 @@ namespace App.Config
             if (!Host.showLabels)
             {
                 text = string.Format(StringDecryptor.Text271(), address);
-                DrawTextWrapped(drawX, drawY, text, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, Host.smallFont);
+                DrawText(drawX, drawY, text, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, Host.smallFont);
             }
             else
             {
@@ -1417,7 +1417,7 @@ namespace App.Config
                     {
                         shown = shown.Substring(0, maxChars);
                     }
-                    DrawTextWrapped(drawX, drawY, shown, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
+                    DrawText(drawX, drawY, shown, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
                 }
             }
 
@@ -1453,7 +1453,7 @@ namespace App.Config
                         text = string.Format(StringDecryptor.Text276(), address, Host.cpu.ReadByte(address & 65535));
                         break;
                 }
-                DrawTextWrapped(drawX, drawY, text, bytesInk, 0u, null, VideoMemory.ViewWidth, charWidth, true);
+                DrawText(drawX, drawY, text, bytesInk, 0u, null, VideoMemory.ViewWidth, charWidth, true);
             }
 
             // Source line number
@@ -1478,7 +1478,7 @@ namespace App.Config
             }
             text = text.Trim();
             int lineWidth = text.Length * 8 + 4;
-            DrawTextWrapped(drawX - lineWidth, drawY, text, 0xFF505050, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
+            DrawText(drawX - lineWidth, drawY, text, 0xFF505050, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
 
             // viewBottom ends up at the address of the last line drawn. Key handling and
             // EnsurePcVisible compare against it.
@@ -1645,7 +1645,7 @@ namespace App.Config
             {
                 line = line.Substring(0, 77);
             }
-            DrawTextWrapped(x, y, line, ink, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
+            DrawText(x, y, line, ink, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
 
             int pos = 0;
             uint colour = 0xFFFFFFFF;
@@ -1688,7 +1688,7 @@ namespace App.Config
                 }
                 if (token != StringDecryptor.Text69())
                 {
-                    DrawTextWrapped(x, y, token, colour, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
+                    DrawText(x, y, token, colour, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
                     x += token.Length * charWidth;
                 }
             }
@@ -1853,7 +1853,7 @@ namespace App.Config
                 sp += 2;
                 sp &= 65535;
                 text = string.Format(StringDecryptor.Text271(), value);
-                DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
+                DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
                 y += 17;
             }
 
@@ -1861,44 +1861,44 @@ namespace App.Config
             x = VideoMemory.SpareCounter + 2;
             y = VideoMemory.OriginY + 5;
             text = string.Format(StringDecryptor.Text279(), Host.cpu.GetAF(), Host.cpu.AFShadow);
-            DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text280(), Host.cpu.GetBC(), Host.cpu.BCShadow);
-            DrawTextWrapped(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text281(), Host.cpu.GetDE(), Host.cpu.DEShadow);
-            DrawTextWrapped(x, y + 32, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 32, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text282(), Host.cpu.GetHL(), Host.cpu.HLShadow);
-            DrawTextWrapped(x, y + 48, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 48, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text283(), Host.cpu.IXValue, Host.cpu.IYValue);
-            DrawTextWrapped(x, y + 64, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 64, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text284(), Host.cpu.PC, Host.cpu.SP);
-            DrawTextWrapped(x, y + 80, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 80, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text271(), Host.cpu.PC);
-            DrawTextWrapped(x + 48, y + 80, text, 0xFF00C000, 0u, null, -1, GlyphWidth, false);
+            DrawText(x + 48, y + 80, text, 0xFF00C000, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text285(), Host.cpu.RegI << 8 | Host.cpu.RegR & 255);
-            DrawTextWrapped(x, y + 96, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 96, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // Flags
             x = VideoMemory.Layer2 + 19;
             y = VideoMemory.Layer2Shadow + 4;
             text = string.Format(StringDecryptor.Text286());
-            DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
             int flags = Host.cpu.GetFlags();
             // Flag bits 7, 6, 4, 2, 1 and 0 are shown, which leaves out bits 5 and 3.
             text = string.Format(StringDecryptor.Text287(), flags >> 7 & 1, flags >> 6 & 1, flags >> 4 & 1, flags >> 2 & 1, flags >> 1 & 1, flags & 1);
-            DrawTextWrapped(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // System state
             x = VideoMemory.SpriteWShadow + 3;
             y = VideoMemory.Spare2 + 7;
             int lineHeight = 9;
             text = string.Format(StringDecryptor.Text288(), VideoMemory.ScrollXShadow);
-            DrawTextSpaced(x, y, text, ink);
+            DrawSmallText(x, y, text, ink);
             text = string.Format(StringDecryptor.Text289(), Host.cyclesPerLine, lineCycles);
-            DrawTextSpaced(x, y + lineHeight, text, ink);
+            DrawSmallText(x, y + lineHeight, text, ink);
             text = string.Format(StringDecryptor.Text290(), VideoMemory.Extra1Shadow & 192, VideoMemory.Extra1Shadow, Host.cpu.speedMode);
-            DrawTextSpaced(x, y + lineHeight * 2, text, ink);
+            DrawSmallText(x, y + lineHeight * 2, text, ink);
             text = string.Format(StringDecryptor.Text291(), Host.cpu.speedMode, Host.cpu.speedMode);
-            DrawTextSpaced(x + 190, y, text, ink);
+            DrawSmallText(x + 190, y, text, ink);
 
             int iff1 = 0;
             if (Host.cpu.IFF1())
@@ -1911,25 +1911,25 @@ namespace App.Config
                 iff2 = 1;
             }
             text = string.Format(StringDecryptor.Text292(), iff1, iff2);
-            DrawTextSpaced(x + 190, y + lineHeight, text, ink);
+            DrawSmallText(x + 190, y + lineHeight, text, ink);
 
-            DrawTextSpaced(x, y + lineHeight * 3, StringDecryptor.Text293(), ink);
+            DrawSmallText(x, y + lineHeight * 3, StringDecryptor.Text293(), ink);
             text = string.Format(StringDecryptor.Text294(), Host.cpu.mmu[0], Host.cpu.mmu[1], Host.cpu.mmu[2], Host.cpu.mmu[3], Host.cpu.mmu[4], Host.cpu.mmu[5], Host.cpu.mmu[6], Host.cpu.mmu[7]);
-            DrawTextSpaced(x + 72, y + lineHeight * 3, text, ink);
+            DrawSmallText(x + 72, y + lineHeight * 3, text, ink);
 
             int nmi = 0;
             if (Host.nmiPending)
             {
                 nmi = 1;
             }
-            DrawTextSpaced(x, y + lineHeight * 4, string.Format(StringDecryptor.Text295(), Host.cpu.InterruptMode, Host.cpu.NmiState, Host.cpu.IrqState, nmi), ink);
-            DrawTextSpaced(x, y + lineHeight * 5, string.Format(StringDecryptor.Text296(), Host.statusA, Host.statusB, Host.statusC, Host.statusD), ink);
-            DrawTextSpaced(x, y + lineHeight * 6, StringDecryptor.Text297() + string.Format(StringDecryptor.Text270(), Host.cpu.lastPort), ink);
-            DrawTextSpaced(x + 100, y + lineHeight * 6, StringDecryptor.Text298() + string.Format(StringDecryptor.Text299(), Host.cpu.lastPortValue), ink);
+            DrawSmallText(x, y + lineHeight * 4, string.Format(StringDecryptor.Text295(), Host.cpu.InterruptMode, Host.cpu.NmiState, Host.cpu.IrqState, nmi), ink);
+            DrawSmallText(x, y + lineHeight * 5, string.Format(StringDecryptor.Text296(), Host.statusA, Host.statusB, Host.statusC, Host.statusD), ink);
+            DrawSmallText(x, y + lineHeight * 6, StringDecryptor.Text297() + string.Format(StringDecryptor.Text270(), Host.cpu.lastPort), ink);
+            DrawSmallText(x + 100, y + lineHeight * 6, StringDecryptor.Text298() + string.Format(StringDecryptor.Text299(), Host.cpu.lastPortValue), ink);
 
             ChannelBank channels = Host.cpu.channels;
             text = string.Format(StringDecryptor.Text300(), channels.Counters[0], channels.Counters[1], channels.Counters[2], channels.Counters[3]);
-            DrawTextSpaced(x, y + lineHeight * 7, text, ink);
+            DrawSmallText(x, y + lineHeight * 7, text, ink);
 
             // Memory at register pairs
             x = VideoMemory.Extra15 + 3;
@@ -2028,7 +2028,7 @@ namespace App.Config
                         }
                     }
                 }
-                DrawTextSpaced(left, top + row * charWidth, text, colour);
+                DrawSmallText(left, top + row * charWidth, text, colour);
 
                 int offset = 64;
                 text = string.Format(StringDecryptor.Text312(), dumpAddress & 16777215);
@@ -2037,7 +2037,7 @@ namespace App.Config
                 {
                     colour = 0xFFFF0000;
                 }
-                DrawTextSpaced(left + offset, top + row * 8, text, colour);
+                DrawSmallText(left + offset, top + row * 8, text, colour);
                 offset += text.Length * charWidth;
 
                 // Mouse hover and click selects a byte to edit
@@ -2103,22 +2103,22 @@ namespace App.Config
                     {
                         if (!isEditingHex)
                         {
-                            DrawTextSpaced(left + offset, top + row * 8, text, 0u, 0xFF00FFFF);
+                            DrawSmallText(left + offset, top + row * 8, text, 0u, 0xFF00FFFF);
                         }
                         else if (isHighNibble)
                         {
-                            DrawGlyphSimple(left + offset, top + row * 8, text[0], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
-                            DrawGlyphSimple(left + offset + 8, top + row * 8, text[1], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset, top + row * 8, text[0], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset + 8, top + row * 8, text[1], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
                         }
                         else
                         {
-                            DrawGlyphSimple(left + offset, top + row * 8, text[0], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
-                            DrawGlyphSimple(left + offset + 8, top + row * 8, text[1], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset, top + row * 8, text[0], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset + 8, top + row * 8, text[1], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
                         }
                     }
                     else
                     {
-                        DrawTextSpaced(left + offset, top + row * 8, text, dumpColours[shade + 1]);
+                        DrawSmallText(left + offset, top + row * 8, text, dumpColours[shade + 1]);
                     }
                     offset += cellWidth;
                 }
@@ -2144,11 +2144,11 @@ namespace App.Config
                     }
                     if (editAddress == dumpAddress + col)
                     {
-                        DrawGlyphSimple(left + offset, top + row * 8, (char)value, 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
+                        DrawSmallGlyph(left + offset, top + row * 8, (char)value, 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
                     }
                     else
                     {
-                        DrawGlyphSimple(left + offset, top + row * 8, (char)value, dumpColours[shade + 1], 0u, null, VideoMemory.ViewWidth);
+                        DrawSmallGlyph(left + offset, top + row * 8, (char)value, dumpColours[shade + 1], 0u, null, VideoMemory.ViewWidth);
                     }
                     offset += charWidth;
                 }
@@ -2165,7 +2165,7 @@ namespace App.Config
             {
                 command = command.Substring(0, maxChars);
             }
-            DrawTextWrapped(VideoMemory.Extra17 + 3, VideoMemory.Extra17Shadow + 7, command, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(VideoMemory.Extra17 + 3, VideoMemory.Extra17Shadow + 7, command, ink, 0u, null, -1, GlyphWidth, false);
             FillRect(VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7, VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7 + GlyphWidth, ink, null, -1);
 
             if (messageFrames > 0)
