@@ -554,7 +554,7 @@ namespace App.Config
 				char typed = keyChar.ToString().ToUpper()[0];
 				// The typed character is looked up among the 16 hex digits, and its position gives
 				// the nibble value.
-				for (int digit = 0; digit < GlyphWidth; digit++)
+				for (int digit = 0; digit < 16; digit++)
 				{
 					if (hexDigits[digit] == typed)
 					{
@@ -604,7 +604,7 @@ namespace App.Config
 						// dump scrolls down one row.
 						if (editAddress >= Host.dumpAddress + 304)
 						{
-							Host.dumpAddress += GlyphWidth;
+							Host.dumpAddress += 16;
 							if (!Host.physicalDump)
 							{
 								// 65232 is 65536 - 304, so a full screen of logical memory never
@@ -1026,13 +1026,13 @@ namespace App.Config
 
             int innerWidth = right - left - GlyphWidth * 2;
             left += GlyphWidth;
-            top += GlyphWidth;
+            top += GlyphCellHeight;
             foreach (string line in lines)
             {
                 // Each line is centred on its own inside the box.
                 int indent = (innerWidth - line.Length * 8 * 2) / 2;
                 DrawText(left + indent, top, line, ink, 0u, null, -1, GlyphWidth, false);
-                top += GlyphWidth;
+                top += GlyphCellHeight;
             }
         }
 
@@ -1699,7 +1699,7 @@ namespace App.Config
         private unsafe void DrawSourceView(ref int address, uint ink, int x, int y)
         {
             int row = 0;
-            int rowHeight = GlyphWidth;
+            int rowHeight = RowHeight;
             int physical = ResolveAddress(address);
             int pcPhysical = ResolveAddress(Host.cpu.PC);
             // Source for the top address is used first, then source for PC. With neither, 32
@@ -1712,7 +1712,7 @@ namespace App.Config
                 {
                     for (int i = 0; i < 32; i++)
                     {
-                        DrawDisassemblyLine(ref address, ink, x, y + i * GlyphWidth);
+                        DrawDisassemblyLine(ref address, ink, x, y + i * rowHeight);
                     }
                     return;
                 }
@@ -1799,7 +1799,7 @@ namespace App.Config
                 DrawSourceView(ref address, ink, x, y);
                 return;
             }
-            int rowHeight = GlyphWidth;
+            int rowHeight = RowHeight;
             // Disassembly fills as many 16-pixel rows as fit in the code panel.
             int rows = (VideoMemory.Extra24Shadow - VideoMemory.Extra23Shadow) / rowHeight;
             for (int row = 0; row < rows; row++)
@@ -1863,7 +1863,7 @@ namespace App.Config
             text = string.Format(StringDecryptor.Text279(), Host.cpu.GetAF(), Host.cpu.AFShadow);
             DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text280(), Host.cpu.GetBC(), Host.cpu.BCShadow);
-            DrawText(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 16, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text281(), Host.cpu.GetDE(), Host.cpu.DEShadow);
             DrawText(x, y + 32, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text282(), Host.cpu.GetHL(), Host.cpu.HLShadow);
@@ -1885,7 +1885,7 @@ namespace App.Config
             int flags = Host.cpu.GetFlags();
             // Flag bits 7, 6, 4, 2, 1 and 0 are shown, which leaves out bits 5 and 3.
             text = string.Format(StringDecryptor.Text287(), flags >> 7 & 1, flags >> 6 & 1, flags >> 4 & 1, flags >> 2 & 1, flags >> 1 & 1, flags & 1);
-            DrawText(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 16, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // System state
             x = VideoMemory.SpriteWShadow + 3;
@@ -1936,7 +1936,7 @@ namespace App.Config
             y = VideoMemory.Extra15Shadow + 3;
             DrawAddressRow(x, y, StringDecryptor.Text301(), Host.cpu.GetHL(), 0);
             DrawAddressRow(x, y + 8, StringDecryptor.Text302(), Host.cpu.GetDE(), 1);
-            DrawAddressRow(x, y + GlyphWidth, StringDecryptor.Text303(), Host.cpu.GetBC(), 0);
+            DrawAddressRow(x, y + 16, StringDecryptor.Text303(), Host.cpu.GetBC(), 0);
             DrawAddressRow(x, y + 24, StringDecryptor.Text304(), Host.cpu.IXValue, 1);
             DrawAddressRow(x, y + 32, StringDecryptor.Text305(), Host.cpu.IYValue, 0);
             DrawAddressRow(x, y + 40, StringDecryptor.Text306(), Host.cpu.HLShadow, 1);
@@ -1985,7 +1985,7 @@ namespace App.Config
             // Space left after the address columns and a 16-character text column, divided between
             // 20-pixel hex cells and 8-pixel characters. For example, 452 available pixels give
             // 452 / 28 = 16 bytes per row.
-            int available = VideoMemory.Extra21 - (8 + charWidth * 2) - GlyphWidth * charWidth;
+            int available = VideoMemory.Extra21 - (8 + charWidth * 2) - 16 * charWidth;
             int bytesPerRow = available / (cellWidth + charWidth);
             for (int row = 0; row < 19; row++)
             {
@@ -2166,7 +2166,7 @@ namespace App.Config
                 command = command.Substring(0, maxChars);
             }
             DrawText(VideoMemory.Extra17 + 3, VideoMemory.Extra17Shadow + 7, command, ink, 0u, null, -1, GlyphWidth, false);
-            FillRect(VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7, VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7 + GlyphWidth, ink, null, -1);
+            FillRect(VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7, VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7 + GlyphCellHeight, ink, null, -1);
 
             if (messageFrames > 0)
             {
@@ -2527,7 +2527,7 @@ namespace App.Config
                 }
                 else if (shifted)
                 {
-                    Host.dumpAddress += GlyphWidth;
+                    Host.dumpAddress += 16;
                     if (!Host.physicalDump)
                     {
                         if (Host.dumpAddress > 65232)
@@ -2566,7 +2566,7 @@ namespace App.Config
                 }
                 else if (shifted)
                 {
-                    Host.dumpAddress -= GlyphWidth;
+                    Host.dumpAddress -= 16;
                     if (Host.dumpAddress < 0)
                     {
                         Host.dumpAddress = 0;
