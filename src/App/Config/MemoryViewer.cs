@@ -54,10 +54,10 @@ namespace App.Config
 		{
             // The logical breakpoint tables cover the 64 KB address space. The physical table
             // covers 4194304 bytes of banked memory.
-            Host.cpu.Fill(Host.breakpoints, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.breakReads, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.breakWrites, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.physicalBreakpoints, (byte)0, 0, 4194304);
+            Host.cpu.Fill(Host.breakpoints, 0, 0, 65536);
+            Host.cpu.Fill(Host.breakReads, 0, 0, 65536);
+            Host.cpu.Fill(Host.breakWrites, 0, 0, 65536);
+            Host.cpu.Fill(Host.physicalBreakpoints, 0, 0, 4194304);
             Host.command_line = StringDecryptor.Text69();
 
             // Ten dump bookmarks, one per number key, all start empty (-1).
@@ -469,12 +469,12 @@ namespace App.Config
         {
 			char keyChar = key_char;
 			bool shifted = false;
-			if (AppState.KeyStates[1] != 0 || AppState.KeyStates[2] != 0)
+			if (AppState.KeyStates[(int)Key.ShiftLeft] != 0 || AppState.KeyStates[(int)Key.ShiftRight] != 0)
 			{
 				shifted = true;
 			}
-			bool ctrled = (AppState.KeyStates[3] != 0 || AppState.KeyStates[4] != 0);
-			bool alted = (AppState.KeyStates[5] != 0 || AppState.KeyStates[6] != 0);
+			bool ctrled = (AppState.KeyStates[(int)Key.ControlLeft] != 0 || AppState.KeyStates[(int)Key.ControlRight] != 0);
+			bool alted = (AppState.KeyStates[(int)Key.AltLeft] != 0 || AppState.KeyStates[(int)Key.AltRight] != 0);
 
 			// Alt+number runs a saved command sequence
 			if (alted)
@@ -703,7 +703,7 @@ namespace App.Config
 			}
 
 			// Shift+Enter moves PC to the cursor
-			if (shifted && AppState.KeyStates[49] != 0)
+			if (shifted && AppState.KeyStates[(int)Key.Enter] != 0)
 			{
 				Host.cpu.PC = Host.cursorAddress;
 				return;
@@ -2021,7 +2021,7 @@ namespace App.Config
                         }
                         // A row is shown in red when a bookmark has the same mode and the same
                         // address as the row's start.
-                        if (Host.physicalDump == physical && dumpAddress == (int)(state & 2147483647L))
+                        if (Host.physicalDump == physical && dumpAddress == (int)(state & int.MaxValue))
                         {
                             colour = 0xFFFF0000;
                             bookmarked = true;
@@ -2481,8 +2481,8 @@ namespace App.Config
         public unsafe void HandleHeldKeys()
         {
             Z80 cpu = Host.cpu;
-            bool shifted = AppState.KeyStates[1] != 0 || AppState.KeyStates[2] != 0;
-            bool ctrled = AppState.KeyStates[3] != 0 || AppState.KeyStates[4] != 0;
+            bool shifted = AppState.KeyStates[(int)Key.ShiftLeft] != 0 || AppState.KeyStates[(int)Key.ShiftRight] != 0;
+            bool ctrled = AppState.KeyStates[(int)Key.ControlLeft] != 0 || AppState.KeyStates[(int)Key.ControlRight] != 0;
 
             // The temporary breakpoint from a step-over or run-to-cursor is cleared first.
             // Otherwise it would stay set and stop execution there on a later run.
