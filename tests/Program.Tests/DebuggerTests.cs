@@ -185,16 +185,16 @@ namespace Program.Tests
 				Machine.Load(0x9000, c.Item1);
 				ChannelState line = VoiceParams.Disassemble(0x9000, false);
 				Assert.Equal(c.Item2, line.Name);
-				Assert.Equal(c.Item1.Length, line.Index);
-				Assert.Equal(c.Item3, line.Offset);
-				Assert.Equal(c.Item4, line.Start);
-				Assert.Equal(c.Item1[c.Item1.Length - 1], line.Values[c.Item1.Length - 1]);
+				Assert.Equal(c.Item1.Length, line.ByteCount);
+				Assert.Equal(c.Item3, line.TStates);
+				Assert.Equal(c.Item4, line.OtherTStates);
+				Assert.Equal(c.Item1[c.Item1.Length - 1], line.Bytes[c.Item1.Length - 1]);
 			}
 			// A direct (nn) operand and memory through a register, as the listing's value preview reads them
 			Machine.Load(0x9000, 0x3A, 0x34, 0x12);
-			Assert.Equal(ModifierKeys.CapsLock | ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).Params.Flags);
+			Assert.Equal(ModifierKeys.CapsLock | ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).MemoryAccess.Flags);
 			Machine.Load(0x9000, 0x7E);
-			Assert.Equal(ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).Params.Flags);
+			Assert.Equal(ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).MemoryAccess.Flags);
 		}
 
 		[Fact]

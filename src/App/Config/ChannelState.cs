@@ -3,50 +3,51 @@ using System;
 namespace App.Config {
 
 	/// <summary>
-	/// Describes one sound channel; Values holds seven entries, each -1 by default.
+	/// One disassembled instruction, as VoiceParams.Disassemble gives it; Bytes holds seven
+	/// entries, each -1 by default.
 	/// </summary>
 	public class ChannelState {
 		public string Name;
 		public string Description;
 
-		public int Index;
-		public int Offset;
+		public int ByteCount;
+		public int TStates;
 
-		public int Start;
+		public int OtherTStates;
 		public int Length;
-		public int Step;
+		public int Address;
 		public int Limit;
 
-		public VoiceParams Params;
+		public VoiceParams MemoryAccess;
 
-		public int[] Values;
+		public int[] Bytes;
 
 		public ChannelState() {
-			Values = new int[] { -1, -1, -1, -1, -1, -1, -1 };
+			Bytes = new int[] { -1, -1, -1, -1, -1, -1, -1 };
 		}
 
 		/// <summary>
-		/// Values gets its own array, but Params is shared with the source object rather than
+		/// Bytes gets its own array, but MemoryAccess is shared with the source object rather than
 		/// cloned.
 		/// </summary>
 		public ChannelState(ChannelState from) {
-			this.Values = new int[from.Values.Length];
-			for(int i = 0; i < from.Values.Length; i++) {
-				this.Values[i] = from.Values[i];
+			this.Bytes = new int[from.Bytes.Length];
+			for(int i = 0; i < from.Bytes.Length; i++) {
+				this.Bytes[i] = from.Bytes[i];
 			}
 
 			this.Name = from.Name;
 			this.Description = from.Description;
 
-			this.Index = from.Index;
-			this.Offset = from.Offset;
+			this.ByteCount = from.ByteCount;
+			this.TStates = from.TStates;
 
-			this.Start = from.Start;
+			this.OtherTStates = from.OtherTStates;
 			this.Length = from.Length;
-			this.Step = from.Step;
+			this.Address = from.Address;
 			this.Limit = from.Limit;
 
-			this.Params = from.Params;
+			this.MemoryAccess = from.MemoryAccess;
 		}
 	}
 }

@@ -1084,17 +1084,17 @@ namespace App.Config
             // No memory address is used for them.
             if (instruction.Name.Contains(StringDecryptor.Text268()))
             {
-                int port = instruction.Values[2];
+                int port = instruction.Bytes[2];
                 text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text270(), Host.cpu.ReadPort(port, false));
             }
-            else if (instruction.Params != null && (instruction.Params.Flags & ModifierKeys.CapsLock) != 0 && (instruction.Params.Flags & ModifierKeys.Repeat) != 0)
+            else if (instruction.MemoryAccess != null && (instruction.MemoryAccess.Flags & ModifierKeys.CapsLock) != 0 && (instruction.MemoryAccess.Flags & ModifierKeys.Repeat) != 0)
             {
                 // Direct address operand
-                int low = instruction.Values[1];
-                int high = instruction.Values[2];
+                int low = instruction.Bytes[1];
+                int high = instruction.Bytes[2];
                 // A direct address is little-endian. For example, bytes 34 12 give 0x1234.
                 address = low + (high << 8);
-                switch (instruction.Values[0])
+                switch (instruction.Bytes[0])
                 {
                     // Opcodes 34 and 42 move 16 bits, so two bytes are read and shown as a word.
                     case 34:
@@ -1104,8 +1104,8 @@ namespace App.Config
                     // After an ED or DD/FD prefix the address is one byte further on. The listed
                     // ED opcodes are 16-bit transfers.
                     case 237:
-                        address = instruction.Values[2] + (instruction.Values[3] << 8);
-                        switch (instruction.Values[1])
+                        address = instruction.Bytes[2] + (instruction.Bytes[3] << 8);
+                        switch (instruction.Bytes[1])
                         {
                             case 67:
                             case 75:
@@ -1121,18 +1121,18 @@ namespace App.Config
                         break;
                     case 221:
                     case 253:
-                        address = instruction.Values[2] + (instruction.Values[3] << 8);
-                        if (instruction.Values[1] == 34 || instruction.Values[1] == 42)
+                        address = instruction.Bytes[2] + (instruction.Bytes[3] << 8);
+                        if (instruction.Bytes[1] == 34 || instruction.Bytes[1] == 42)
                         {
                             size = 2;
                         }
                         break;
                 }
             }
-            else if (instruction.Params != null && (instruction.Params.Flags & ModifierKeys.Repeat) != 0)
+            else if (instruction.MemoryAccess != null && (instruction.MemoryAccess.Flags & ModifierKeys.Repeat) != 0)
             {
                 // Address held in a register
-                int opcode = instruction.Values[0];
+                int opcode = instruction.Bytes[0];
                 address = -1;
                 switch (opcode)
                 {
@@ -1147,7 +1147,7 @@ namespace App.Config
                     // A CB-prefixed operation touches memory only when its low three bits are 6,
                     // which selects (HL).
                     case 203:
-                        if ((instruction.Values[1] & 7) == 6)
+                        if ((instruction.Bytes[1] & 7) == 6)
                         {
                             address = Host.cpu.GetHL();
                         }
@@ -1155,10 +1155,10 @@ namespace App.Config
                     case 221:
                     case 253:
                         {
-                            int sub = instruction.Values[1];
+                            int sub = instruction.Bytes[1];
                             // The displacement is signed. For example, 0xFE with IX = 0x8000 gives
                             // 0x7FFE.
-                            int displacement = (sbyte)instruction.Values[2];
+                            int displacement = (sbyte)instruction.Bytes[2];
                             int index = opcode == 221 ? Host.cpu.IXValue : Host.cpu.IYValue;
                             if (UsesHLIndirect(sub) || sub == 203)
                             {
@@ -1285,11 +1285,11 @@ namespace App.Config
                 }
                 // On the PC or cursor line the preview colour is darkened so it stays readable on
                 // the highlight.
-                if (Host.cpu.PC == instruction.Step)
+                if (Host.cpu.PC == instruction.Address)
                 {
                     previewInk = previewInk >> 3 & 0x1F1F1F;
                 }
-                else if (instruction.Step == Host.cursorAddress)
+                else if (instruction.Address == Host.cursorAddress)
                 {
                     previewInk = previewInk >> 2 & 0x3F3F3F;
                 }
@@ -1385,7 +1385,7 @@ namespace App.Config
             }
 
             // Disassembly decides how far the address moves for the next line. An instruction of
-            // Index bytes moves it by that many.
+            // ByteCount bytes moves it by that many.
             ChannelState instruction = VoiceParams.Disassemble(address, false);
             string text;
             if (!Host.showLabels)
@@ -1433,9 +1433,9 @@ namespace App.Config
             if (!Host.showLabels)
             {
                 Host.cpu.cycles = 0;
-                // Index picks how many bytes are shown. A length outside 1 to 4 falls back to the
+                // ByteCount picks how many bytes are shown. A length outside 1 to 4 falls back to the
                 // address and one byte.
-                switch (instruction.Index)
+                switch (instruction.ByteCount)
                 {
                     case 1:
                         text = string.Format(StringDecryptor.Text270(), Host.cpu.ReadByte(address & 65535));
@@ -1468,13 +1468,13 @@ namespace App.Config
             {
                 drawX = drawX + 4 * charWidth;
             }
-            if (instruction.Start == 0)
+            if (instruction.OtherTStates == 0)
             {
-                text = instruction.Offset.ToString();
+                text = instruction.TStates.ToString();
             }
             else
             {
-                text = instruction.Start.ToString() + StringDecryptor.Text94() + instruction.Offset.ToString();
+                text = instruction.OtherTStates.ToString() + StringDecryptor.Text94() + instruction.TStates.ToString();
             }
             text = text.Trim();
             int lineWidth = text.Length * 8 + 4;
@@ -1485,7 +1485,7 @@ namespace App.Config
             Host.viewBottom = address;
             DrawInstruction(instruction, drawX, drawY, textInk, panelWidth - drawX, Host.smallFont);
             // After the call, address points at the next instruction, ready for the following row.
-            address = address + instruction.Index;
+            address = address + instruction.ByteCount;
         }
 
 
@@ -2259,7 +2259,7 @@ namespace App.Config
             {
                 // A temporary breakpoint goes on the instruction after this one. HandleHeldKeys
                 // removes it again on the next pass before any other stepping action runs.
-                Host.tempBreakAddress = cpu.PC + instruction.Index;
+                Host.tempBreakAddress = cpu.PC + instruction.ByteCount;
                 // Breakpoint entries are counters, not flags. A temporary one adds to a user
                 // breakpoint at the same address, and removing it leaves the user breakpoint in
                 // place.
@@ -2545,11 +2545,11 @@ namespace App.Config
                     // Moving down at the last visible line scrolls the listing by one instruction.
                     int previous = Host.cursorAddress;
                     ChannelState instruction = VoiceParams.Disassemble(Host.cursorAddress, false);
-                    Host.cursorAddress += instruction.Index;
+                    Host.cursorAddress += instruction.ByteCount;
                     if (previous == Host.viewBottom)
                     {
                         ChannelState topInstruction = VoiceParams.Disassemble(Host.viewTop, false);
-                        Host.viewTop += topInstruction.Index;
+                        Host.viewTop += topInstruction.ByteCount;
                         Host.viewBottom = Host.cursorAddress;
                     }
                 }
@@ -2585,7 +2585,7 @@ namespace App.Config
                     {
                         previous = start;
                         ChannelState instruction = VoiceParams.Disassemble(start, false);
-                        start += instruction.Index;
+                        start += instruction.ByteCount;
                         if (start == Host.cursorAddress)
                         {
                             break;
@@ -2635,7 +2635,7 @@ namespace App.Config
                         {
                             starts[count++] = start;
                             ChannelState instruction = VoiceParams.Disassemble(start, false);
-                            start += instruction.Index;
+                            start += instruction.ByteCount;
                             if (start == Host.viewTop)
                             {
                                 break;

@@ -28,8 +28,8 @@ namespace App.Config
         private static readonly int[] Modes = { 0, 0, 1, 2, 0, 0, 1, 2 };
 
         /// <summary>
-        /// Decode the instruction at a 16-bit logical address. Index is the length, Offset the
-        /// T-states (taken/repeating), Start the other count or 0, Values the bytes in order.
+        /// Decode the instruction at a 16-bit logical address. ByteCount is the length, TStates
+        /// the T-states (taken/repeating), OtherTStates the other count or 0, Bytes the bytes in order.
         /// </summary>
         public static ChannelState Disassemble(int address, bool symbolic)
         {
@@ -48,14 +48,14 @@ namespace App.Config
 
             ChannelState result = new ChannelState();
             result.Name = d.name;
-            result.Index = d.len;
-            result.Offset = d.t;
-            result.Start = d.t2;
-            result.Step = address;
-            result.Params = d.kind;
+            result.ByteCount = d.len;
+            result.TStates = d.t;
+            result.OtherTStates = d.t2;
+            result.Address = address;
+            result.MemoryAccess = d.kind;
             for (int i = 0; i < d.len; i++)
             {
-                result.Values[i] = d.b[i];
+                result.Bytes[i] = d.b[i];
             }
             return result;
         }

@@ -854,14 +854,14 @@ namespace App.Core
 
 		public DissassemblyLine DissasembleMemory(int c, bool symbolic)
 		{
-			// Fields of the disassembler's result are mapped onto the plugin line: Offset and
-			// Start become the two T-state counts and Index becomes the byte count.
+			// Fields of the disassembler's result are mapped onto the plugin line: TStates and
+			// OtherTStates become the two T-state counts and ByteCount becomes the byte count.
 			ChannelState line = VoiceParams.Disassemble(c, symbolic);
 			DissassemblyLine dl = new DissassemblyLine();
 			dl.line = line.Name;
-			dl.TStates1 = line.Offset;
-			dl.TStates2 = line.Start;
-			dl.bytes = line.Index;
+			dl.TStates1 = line.TStates;
+			dl.TStates2 = line.OtherTStates;
+			dl.bytes = line.ByteCount;
 			return dl;
 		}
 
