@@ -40,7 +40,7 @@ namespace App.Config
             int saved = Host.cpu.cycles;
             for (int i = 0; i < 4; i++)
             {
-                d.b[i] = Host.cpu.ReadByte((address + i) & 0xFFFF);
+                d.bytes[i] = Host.cpu.ReadByte((address + i) & 0xFFFF);
             }
             Host.cpu.cycles = saved;
 
@@ -48,14 +48,14 @@ namespace App.Config
 
             ChannelState result = new ChannelState();
             result.Name = d.name;
-            result.ByteCount = d.len;
-            result.TStates = d.t;
-            result.OtherTStates = d.t2;
+            result.ByteCount = d.length;
+            result.TStates = d.tStates;
+            result.OtherTStates = d.otherTStates;
             result.Address = address;
-            result.MemoryAccess = d.kind;
-            for (int i = 0; i < d.len; i++)
+            result.MemoryAccess = d.memoryAccess;
+            for (int i = 0; i < d.length; i++)
             {
-                result.Bytes[i] = d.b[i];
+                result.Bytes[i] = d.bytes[i];
             }
             return result;
         }
@@ -64,20 +64,20 @@ namespace App.Config
         {
             public int pc;
             public bool symbolic;
-            public byte[] b = new byte[4];
+            public byte[] bytes = new byte[4];
             public string name;
-            public int len;
-            public int t;
-            public int t2;
-            public VoiceParams kind = NoMemory;
+            public int length;
+            public int tStates;
+            public int otherTStates;
+            public VoiceParams memoryAccess = NoMemory;
 
-            private string idx;         // null, "IX" or "IY"
-            private int q;              // next operand byte
+            private string indexRegister;   // null, "IX" or "IY"
+            private int operandPos;         // next operand byte
             private bool usedDisp;
 
             public void Decode()
             {
-                int op = b[0];
+                int op = bytes[0];
                 if (op == 0xCB)
                 {
                     Bits();
@@ -88,54 +88,54 @@ namespace App.Config
                 }
                 else if (op == 0xDD || op == 0xFD)
                 {
-                    int next = b[1];
+                    int next = bytes[1];
                     if (next == 0xDD || next == 0xFD || next == 0xED)
                     {
                         // The prefix is dropped and acts as a NOP
                         Set("NOP", 4);
-                        len = 1;
+                        length = 1;
                         return;
                     }
-                    idx = op == 0xDD ? "IX" : "IY";
+                    indexRegister = op == 0xDD ? "IX" : "IY";
                     if (next == 0xCB)
                     {
                         IndexBits();
                         return;
                     }
                     Main(1);
-                    t += 4;
+                    tStates += 4;
                     if (usedDisp)
                     {
-                        t += next == 0x36 ? 5 : 8;
+                        tStates += next == 0x36 ? 5 : 8;
                     }
-                    if (t2 != 0)
+                    if (otherTStates != 0)
                     {
-                        t2 += 4;
+                        otherTStates += 4;
                     }
                 }
                 else
                 {
                     Main(0);
                 }
-                len = q;
+                length = operandPos;
             }
 
             private void Set(string text, int states, int other = 0)
             {
                 name = text;
-                t = states;
-                t2 = other;
+                tStates = states;
+                otherTStates = other;
             }
 
             private string Byte()
             {
-                return "$" + b[q++].ToString("X2");
+                return "$" + bytes[operandPos++].ToString("X2");
             }
 
             private int Word()
             {
-                int v = b[q] | (b[q + 1] << 8);
-                q += 2;
+                int v = bytes[operandPos] | (bytes[operandPos + 1] << 8);
+                operandPos += 2;
                 return v;
             }
 
@@ -160,25 +160,25 @@ namespace App.Config
 
             private string Direct()
             {
-                kind = DirectMemory;
+                memoryAccess = DirectMemory;
                 return "(" + Address(Word()) + ")";
             }
 
             private string Relative()
             {
-                int e = (sbyte)b[q++];
-                return Address((pc + q + e) & 0xFFFF);
+                int e = (sbyte)bytes[operandPos++];
+                return Address((pc + operandPos + e) & 0xFFFF);
             }
 
             private string Displaced(int d)
             {
                 int e = (sbyte)d;
-                return "(" + idx + (e < 0 ? "-$" : "+$") + Math.Abs(e).ToString("X2") + ")";
+                return "(" + indexRegister + (e < 0 ? "-$" : "+$") + Math.Abs(e).ToString("X2") + ")";
             }
 
             private string HL()
             {
-                return idx ?? "HL";
+                return indexRegister ?? "HL";
             }
 
             // Register by number; plain keeps H and L when the other operand is (IX+d)
@@ -186,17 +186,17 @@ namespace App.Config
             {
                 if (i == 6)
                 {
-                    kind = RegisterMemory;
-                    if (idx == null)
+                    memoryAccess = RegisterMemory;
+                    if (indexRegister == null)
                     {
                         return "(HL)";
                     }
                     usedDisp = true;
-                    return Displaced(b[q++]);
+                    return Displaced(bytes[operandPos++]);
                 }
-                if (idx != null && !plain && (i == 4 || i == 5))
+                if (indexRegister != null && !plain && (i == 4 || i == 5))
                 {
-                    return idx + (i == 4 ? "H" : "L");
+                    return indexRegister + (i == 4 ? "H" : "L");
                 }
                 return Regs[i];
             }
@@ -206,10 +206,10 @@ namespace App.Config
                 return p == 2 ? HL() : Pairs[p];
             }
 
-            private void Main(int p)
+            private void Main(int opcodePos)
             {
-                int op = b[p];
-                q = p + 1;
+                int op = bytes[opcodePos];
+                operandPos = opcodePos + 1;
                 int x = op >> 6, y = (op >> 3) & 7, z = op & 7;
                 string s;
                 switch (x)
@@ -252,10 +252,10 @@ namespace App.Config
                             case 2:
                                 switch (y)
                                 {
-                                    case 0: kind = RegisterMemory; Set("LD (BC),A", 7); break;
-                                    case 1: kind = RegisterMemory; Set("LD A,(BC)", 7); break;
-                                    case 2: kind = RegisterMemory; Set("LD (DE),A", 7); break;
-                                    case 3: kind = RegisterMemory; Set("LD A,(DE)", 7); break;
+                                    case 0: memoryAccess = RegisterMemory; Set("LD (BC),A", 7); break;
+                                    case 1: memoryAccess = RegisterMemory; Set("LD A,(BC)", 7); break;
+                                    case 2: memoryAccess = RegisterMemory; Set("LD (DE),A", 7); break;
+                                    case 3: memoryAccess = RegisterMemory; Set("LD A,(DE)", 7); break;
                                     case 4: Set("LD " + Direct() + "," + HL(), 16); break;
                                     case 5: Set("LD " + HL() + "," + Direct(), 16); break;
                                     case 6: Set("LD " + Direct() + ",A", 13); break;
@@ -365,8 +365,8 @@ namespace App.Config
             // CB prefix: rotates, shifts and bit operations
             private void Bits()
             {
-                int op = b[1];
-                q = 2;
+                int op = bytes[1];
+                operandPos = 2;
                 int x = op >> 6, y = (op >> 3) & 7, z = op & 7;
                 string r = Reg(z);
                 bool memory = z == 6;
@@ -383,11 +383,11 @@ namespace App.Config
             // DD CB d op / FD CB d op, including the undocumented register-copy forms
             private void IndexBits()
             {
-                int op = b[3];
-                len = 4;
+                int op = bytes[3];
+                length = 4;
                 int x = op >> 6, y = (op >> 3) & 7, z = op & 7;
-                kind = RegisterMemory;
-                string m = Displaced(b[2]);
+                memoryAccess = RegisterMemory;
+                string m = Displaced(bytes[2]);
                 string copy = z == 6 ? "" : "," + Regs[z];
                 if (x == 0)
                 {
@@ -406,8 +406,8 @@ namespace App.Config
             // ED prefix, with the Z80N additions
             private void Extended()
             {
-                int op = b[1];
-                q = 2;
+                int op = bytes[1];
+                operandPos = 2;
                 int x = op >> 6, y = (op >> 3) & 7, z = op & 7;
                 switch (op)
                 {
@@ -428,10 +428,10 @@ namespace App.Config
                     case 0x36: Set("ADD BC," + Hex4(Word()), 16); return;
                     case 0x8A:
                         // The operand is stored high byte first
-                        Set("PUSH " + Hex4((b[2] << 8) | b[3]), 23);
-                        q = 4;
+                        Set("PUSH " + Hex4((bytes[2] << 8) | bytes[3]), 23);
+                        operandPos = 4;
                         return;
-                    case 0x90: kind = RegisterMemory; Set("OUTINB", 16); return;
+                    case 0x90: memoryAccess = RegisterMemory; Set("OUTINB", 16); return;
                     case 0x91:
                         string register = Byte();
                         Set("NEXTREG " + register + "," + Byte(), 20);
@@ -441,12 +441,12 @@ namespace App.Config
                     case 0x94: Set("PIXELAD", 8); return;
                     case 0x95: Set("SETAE", 8); return;
                     case 0x98: Set("JP (C)", 13); return;
-                    case 0xA4: kind = RegisterMemory; Set("LDIX", 16); return;
-                    case 0xA5: kind = RegisterMemory; Set("LDWS", 14); return;
-                    case 0xAC: kind = RegisterMemory; Set("LDDX", 16); return;
-                    case 0xB4: kind = RegisterMemory; Set("LDIRX", 21, 16); return;
-                    case 0xB7: kind = RegisterMemory; Set("LDPIRX", 21, 16); return;
-                    case 0xBC: kind = RegisterMemory; Set("LDDRX", 21, 16); return;
+                    case 0xA4: memoryAccess = RegisterMemory; Set("LDIX", 16); return;
+                    case 0xA5: memoryAccess = RegisterMemory; Set("LDWS", 14); return;
+                    case 0xAC: memoryAccess = RegisterMemory; Set("LDDX", 16); return;
+                    case 0xB4: memoryAccess = RegisterMemory; Set("LDIRX", 21, 16); return;
+                    case 0xB7: memoryAccess = RegisterMemory; Set("LDPIRX", 21, 16); return;
+                    case 0xBC: memoryAccess = RegisterMemory; Set("LDDRX", 21, 16); return;
                 }
                 if (x == 1)
                 {
@@ -488,8 +488,8 @@ namespace App.Config
                                 case 1: Set("LD R,A", 9); break;
                                 case 2: Set("LD A,I", 9); break;
                                 case 3: Set("LD A,R", 9); break;
-                                case 4: kind = RegisterMemory; Set("RRD", 18); break;
-                                case 5: kind = RegisterMemory; Set("RLD", 18); break;
+                                case 4: memoryAccess = RegisterMemory; Set("RRD", 18); break;
+                                case 5: memoryAccess = RegisterMemory; Set("RLD", 18); break;
                                 default: Set("NOP", 8); break;
                             }
                             break;
@@ -497,7 +497,7 @@ namespace App.Config
                 }
                 else if (x == 2 && y >= 4 && z <= 3)
                 {
-                    kind = RegisterMemory;
+                    memoryAccess = RegisterMemory;
                     if (y >= 6)
                     {
                         Set(Block[(y - 4) * 4 + z], 21, 16);
