@@ -13,11 +13,11 @@ namespace App.Config
 		// <summary>
 		/// Labels keyed by physical (paged) address
 		/// </summary>
-		public Dictionary<int, Record> EntriesByAddress;
+		public Dictionary<int, Record> EntriesByPhysicalAddress;
 		// <summary>
-		/// Find the label from the memory address
+		/// Labels keyed by logical (16-bit) address
 		/// </summary>
-		public Dictionary<int, Record> EntriesById;
+		public Dictionary<int, Record> EntriesByLogicalAddress;
 		// <summary>
 		/// Find the label using the name string
 		/// </summary>
@@ -34,8 +34,8 @@ namespace App.Config
 		public RecordTable()
 		{
 			// Initialise the Arrays
-			EntriesByAddress = new Dictionary<int, Record>();
-			EntriesById = new Dictionary<int, Record>();
+			EntriesByPhysicalAddress = new Dictionary<int, Record>();
+			EntriesByLogicalAddress = new Dictionary<int, Record>();
 			EntriesByName = new Dictionary<string, Record>();
 			EntryCount = 0;
 		}
@@ -44,10 +44,10 @@ namespace App.Config
 		// <summary>
 		/// Find the given label by name
 		/// </summary>
-		public Record FindByName(string what)
+		public Record FindByName(string name)
 		{
 			Record value;
-			if (EntriesByName.TryGetValue(what, out value))
+			if (EntriesByName.TryGetValue(name, out value))
 			{
 				return value;
 			}
@@ -58,22 +58,22 @@ namespace App.Config
 		// <summary>
 		/// Store a label
 		/// </summary>
-		public Record AddEntry(string name, int address, int page, ResultCode type, uint type2)
+		public Record AddEntry(string name, int address, int physicalAddress, ResultCode type, uint flags)
 		{
-			Record bpn = new Record();
-			LastAdded         = bpn;
-			bpn.flags         = type2;
-			bpn.address       = address;
-			bpn.page          = page;
-			bpn.type          = type;
-			bpn.name          = name;
-			bpn.upperName     = name.ToUpper();
+			Record label = new Record();
+			LastAdded               = label;
+			label.flags             = flags;
+			label.address           = address;
+			label.physicalAddress   = physicalAddress;
+			label.type              = type;
+			label.name              = name;
+			label.upperName         = name.ToUpper();
 
 			// Names are unique case-insensitively; a second label with the same upper-cased name
 			// is not stored and null is returned, so callers must handle null.
 			if (!EntriesByName.ContainsKey(name.ToUpper()))
 			{
-				EntriesByName.Add(name.ToUpper(), bpn);
+				EntriesByName.Add(name.ToUpper(), label);
 				EntryCount++;
 			}
 			else
@@ -85,29 +85,29 @@ namespace App.Config
 			// lookups.
 			if (type != ResultCode.Failed)
 			{
-				// Only type 0 labels are keyed by page; the first label seen for a page or address
-				// wins and later ones are ignored.
-				if ((int)type == 0 && !EntriesByAddress.ContainsKey(page))
+				// Only type 0 labels are keyed by physical address; the first label seen for a
+				// physical or logical address wins and later ones are ignored.
+				if ((int)type == 0 && !EntriesByPhysicalAddress.ContainsKey(physicalAddress))
 				{
-					EntriesByAddress.Add(page, bpn);
+					EntriesByPhysicalAddress.Add(physicalAddress, label);
 				}
 
-				if (!EntriesById.ContainsKey(address))
+				if (!EntriesByLogicalAddress.ContainsKey(address))
 				{
-					EntriesById.Add(address, bpn);
+					EntriesByLogicalAddress.Add(address, label);
 				}
 			}
 
-			return bpn;
+			return label;
 		}
 
 		// <summary>
 		/// Find the label in the memory location
 		/// </summary>
-		private string GetLabel(int name)
+		private string GetLabel(int address)
 		{
 			Record value;
-			if (EntriesById.TryGetValue(name, out value))
+			if (EntriesByLogicalAddress.TryGetValue(address, out value))
 			{
 				return value.name;
 			}
@@ -135,16 +135,16 @@ namespace App.Config
 			}
 
 			// Physical address is bank times 8K plus offset; e.g. bank 5, offset 0x0123 gives
-			// 0xA123, the key used by EntriesByAddress.
+			// 0xA123, the key used by EntriesByPhysicalAddress.
 			int testx = bx * 0x2000 + baddress;
 
 			Record value = null;
 
 			// When paging has been altered, the lookup uses the plain 16-bit address in
-			// EntriesById instead of the paged address.
+			// EntriesByLogicalAddress instead of the paged address.
 			if (Emulator.PagingAltered)
 			{
-				if (EntriesById.TryGetValue(address, out value))
+				if (EntriesByLogicalAddress.TryGetValue(address, out value))
 				{
 					if (calling)
 					{
@@ -159,7 +159,7 @@ namespace App.Config
 				}
 			}
 
-			if (EntriesByAddress.TryGetValue(testx, out value))
+			if (EntriesByPhysicalAddress.TryGetValue(testx, out value))
 			{
 				if (calling)
 				{
@@ -677,8 +677,8 @@ namespace App.Config
 				}
 
 				Record bpline;
-				// The logical address goes to EntriesById and the physical one to
-				// EntriesByAddress.
+				// The logical address goes to EntriesByLogicalAddress and the physical one to
+				// EntriesByPhysicalAddress.
 				bpline = Emulator.asmLabels.AddEntry(name, (int)hexaddy, (int)phyy, lt, 0);
 
 				if (bpline != null && !string.IsNullOrEmpty(desc))
@@ -691,7 +691,7 @@ namespace App.Config
 						filethen = -1;
 					}
 
-					bpline.srccodefilename = desc;
+					bpline.sourceFileName = desc;
 
 					if (filethen != -1)
 					{

@@ -7,12 +7,12 @@ namespace App.Config
 	{
 		public uint flags;
 		public int address;
-		public int page;
+		public int physicalAddress;
 		public int fileIndex = -1;
 		public ResultCode type;
 		public string name;
 		public string upperName;
-		public string srccodefilename;
+		public string sourceFileName;
 	}
 
 	/// <summary>
