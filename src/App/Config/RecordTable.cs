@@ -122,21 +122,21 @@ namespace App.Config
 		{
 			// Splits a 16-bit address into a 3-bit slot (8 slots of 8K) and a 13-bit offset; e.g.
 			// 0xC123 gives slot 6, offset 0x0123.
-			int bpage   = (address >> 13) & 0x07;
-			int baddress = address & 0x1fff;
+			int slot   = (address >> 13) & 0x07;
+			int offset = address & 0x1fff;
 		   
-			int bx = Emulator.cpu.mmu[bpage];
+			int bank = Emulator.cpu.mmu[slot];
 
 			// A slot value of 0xff falls back to bank 0 or 1 by the low bit of the slot, so slots
 			// 0..7 map to 0,1,0,1,...
-			if (bx == 0xff)
+			if (bank == 0xff)
 			{
-				bx = (address / 0x2000) & 0x01;
+				bank = (address / 0x2000) & 0x01;
 			}
 
 			// Physical address is bank times 8K plus offset; e.g. bank 5, offset 0x0123 gives
 			// 0xA123, the key used by EntriesByPhysicalAddress.
-			int testx = bx * 0x2000 + baddress;
+			int physical = bank * 0x2000 + offset;
 
 			Record value = null;
 
@@ -159,7 +159,7 @@ namespace App.Config
 				}
 			}
 
-			if (EntriesByPhysicalAddress.TryGetValue(testx, out value))
+			if (EntriesByPhysicalAddress.TryGetValue(physical, out value))
 			{
 				if (calling)
 				{
@@ -232,24 +232,24 @@ namespace App.Config
 				}
 				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
 					index++;// ignore whitespace
-				int page = 0;
+				int physicalAddress = 0;
 				while (index < bytes.Length)
 				{
 					c = (char)bytes[index];
 					if (c >= '0' && c <= '9')
 					{
-						page <<= 4;
-						page |= c - '0';
+						physicalAddress <<= 4;
+						physicalAddress |= c - '0';
 					}
 					else if (c >= 'a' && c <= 'f')
 					{
-						page <<= 4;
-						page |= c - 'a' + 10;
+						physicalAddress <<= 4;
+						physicalAddress |= c - 'a' + 10;
 					}
 					else if (c >= 'A' && c <= 'F')
 					{
-						page <<= 4;
-						page |= c - 'A' + 10;
+						physicalAddress <<= 4;
+						physicalAddress |= c - 'A' + 10;
 					}
 					else
 					
@@ -286,26 +286,26 @@ namespace App.Config
 				}
 				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
 					index++;// ignore whitespace
-				string lab = StringDecryptor.Text69();
+				string label = StringDecryptor.Text69();
 				while (index < bytes.Length && (bytes[index] != '\n' && bytes[index] != '\r'))
 				{
 					// The label runs to the end of the line, so it may contain spaces.
-					lab = lab + (char) bytes[index++];
+					label = label + (char) bytes[index++];
 				}
 
-				lab = lab.ToUpper();
-				Emulator.asmLabels.AddEntry(lab, (address & 0xffff), page, (ResultCode) type, 0);
+				label = label.ToUpper();
+				Emulator.asmLabels.AddEntry(label, (address & 0xffff), physicalAddress, (ResultCode) type, 0);
 			}
 		}
-		public static long ParseHex(string x)
+		public static long ParseHex(string text)
 		{
-			string hexstring = StringDecryptor.Text76();
+			string hexDigits = StringDecryptor.Text76();
 			int index = 0;
 			long value = 0;
-			while (index < x.Length)
+			while (index < text.Length)
 			{
-				char c = x[index++];
-				int pos = hexstring.IndexOf(c);
+				char c = text[index++];
+				int pos = hexDigits.IndexOf(c);
 				if (pos < 0)
 				{
 					// Parsing stops at the first character not found in the digit string and
@@ -321,143 +321,143 @@ namespace App.Config
 		}
 
 		//Read Labels in from a file section
-		public static int ReadEntryRows(string[] breaklines, int ib)
+		public static int ReadEntryRows(string[] lines, int index)
 		{
-			for (; ib < breaklines.Length; ib++)
+			for (; index < lines.Length; index++)
 			{
-				string br = breaklines[ib];
+				string line = lines[index];
 				// A row starting with '[' ends the section; the index of that row is returned so
 				// the caller resumes there. An empty row throws here.
-				if (br[0] == '[') // new section??
-					return ib;
+				if (line[0] == '[') // new section??
+					return index;
 
 				// Rows need at least four space-separated fields: address, page, type and name;
 				// fewer throws.
-				string[] comps = br.Split(' ');
+				string[] fields = line.Split(' ');
 
 
-				string sAddress = comps[0];
-				string sPage    = comps[1];
-				string stype    = comps[2];
-				string name     = comps[3].ToUpper();
+				string sAddress  = fields[0];
+				string sPhysical = fields[1];
+				string sType     = fields[2];
+				string name      = fields[3].ToUpper();
 
-				Emulator.asmLabels.AddEntry(name, (int)ParseHex(sAddress) & 0xffff, (int)ParseHex(sPage), (ResultCode)ParseHex(stype), 0);
+				Emulator.asmLabels.AddEntry(name, (int)ParseHex(sAddress) & 0xffff, (int)ParseHex(sPhysical), (ResultCode)ParseHex(sType), 0);
 			}
 			
-			return ib;
+			return index;
 		}
 		//Load the listed source files
-		public static int LoadTextFiles(string[] breakLines, int ib)
+		public static int LoadTextFiles(string[] lines, int index)
 		{
-			for (; ib < breakLines.Length; ib++)
+			for (; index < lines.Length; index++)
 			{
-				string br = breakLines[ib];
-				if (br[0] == '[') // new section??
-					return ib;
+				string fileName = lines[index];
+				if (fileName[0] == '[') // new section??
+					return index;
 
-				Emulator.breakpointFiles.Add(br);
+				Emulator.breakpointFiles.Add(fileName);
 				
-				string[] filelines;
+				string[] fileLines;
 				try
 				{
-					filelines = File.ReadAllLines(br);
+					fileLines = File.ReadAllLines(fileName);
 				}
 				catch
 				{
-					filelines    = new string[1];
-					filelines[0] = StringDecryptor.GetString398();
+					fileLines    = new string[1];
+					fileLines[0] = StringDecryptor.GetString398();
 				}
 				
 				// expand tabs to 4 column tab stops
-				for (int ib1 = 0; ib1 < filelines.Length; ib1++)
+				for (int lineIndex = 0; lineIndex < fileLines.Length; lineIndex++)
 				{
-					string csa = filelines[ib1];
+					string text = fileLines[lineIndex];
 
 					while (true)
 					{
-						int i1 = csa.IndexOf('\t');
-						if (i1 < 0)
+						int tab = text.IndexOf('\t');
+						if (tab < 0)
 						{
 							break;
 						}
 
-						csa       = csa.Remove(i1, 1);
+						text = text.Remove(tab, 1);
 						// Spaces needed to reach the next multiple of 4; e.g. a tab at column 5
 						// gives (8>>2)*4-5 = 3. At a multiple of 4 the result is 0, so a full 4
 						// are inserted.
-						int insertnumber = (i1 + 3 >> 2) * 4 - i1;
+						int spaces = (tab + 3 >> 2) * 4 - tab;
 						
-						if (insertnumber == 0)
+						if (spaces == 0)
 						{
-							insertnumber += 4;
+							spaces += 4;
 						}
 
-						for (int ir = 0; ir < insertnumber; ir++)
+						for (int i = 0; i < spaces; i++)
 						{
-							// Inserts one text per step at the same position, so insertnumber
-							// copies end up at i1.
-							csa = csa.Insert(i1, StringDecryptor.Text92());
+							// Inserts one text per step at the same position, so that many
+							// copies end up at tab.
+							text = text.Insert(tab, StringDecryptor.Text92());
 						}
 
-						// i1 is recomputed from IndexOf on the next pass, so this update has no
+						// tab is recomputed from IndexOf on the next pass, so this update has no
 						// effect on the loop.
-						i1 += insertnumber;
+						tab += spaces;
 					}
 
-					filelines[ib1] = csa;
+					fileLines[lineIndex] = text;
 				}
 
-				Emulator.breakpointtext.Add(filelines);
+				Emulator.breakpointtext.Add(fileLines);
 			}
 			
-			return ib;
+			return index;
 		}
 
 		
 		// <summary>
 		/// Map memory addresses to source file lines
 		/// </summary>
-		public static int ReadSlotRows(string[] breakLines, int ib)
+		public static int ReadSlotRows(string[] lines, int index)
 		{
-			for (; ib < breakLines.Length; ib++)
+			for (; index < lines.Length; index++)
 			{
-				string br = breakLines[ib];
-				if (br[0] == '[') // new section??
-					return ib;
+				string line = lines[index];
+				if (line[0] == '[') // new section??
+					return index;
 
-				string[] sp = br.Split(' ');
-				string   sp0 = sp[0];
-				string   sp1 = sp[1];
-				string   sp2 = sp[2].ToUpper();
+				string[] fields = line.Split(' ');
+				string   sAddress = fields[0];
+				string   sLine = fields[1];
+				string   sFile = fields[2].ToUpper();
 
 
-				Slot bcpl = new Slot();
-				bcpl.address = (int)ParseHex(sp0);
-				bcpl.line = (int)ParseHex(sp1);
-				bcpl.file = (int)ParseHex(sp2);
+				Slot slot = new Slot();
+				slot.address = (int)ParseHex(sAddress);
+				slot.line = (int)ParseHex(sLine);
+				slot.file = (int)ParseHex(sFile);
 				// The file index must refer to a file already loaded from the source file section,
 				// so that section must come first or this throws.
-				bcpl.fileName = Emulator.breakpointFiles[bcpl.file];
+				slot.fileName = Emulator.breakpointFiles[slot.file];
 				// Add to the line numbers it appears
 
-				Emulator.asmLines[bcpl.address] = bcpl;
+				Emulator.asmLines[slot.address] = slot;
 
 				// Packs file index into bits 22 and up and line into the low 22 bits, e.g. file 2,
 				// line 0x10 gives 0x800010; lines must stay below 0x400000 or they collide with
 				// the file field.
-				uint lnum2 = (uint) (bcpl.file << 22 | bcpl.line);
+				uint lineKey = (uint) (slot.file << 22 | slot.line);
 
-				int k;
+				int known;
 
 				// Keeps the first address seen for each file and line, so a line maps to its
 				// lowest-listed address.
-				if (!Emulator.asmLabelsLines.TryGetValue(lnum2, out k))
+				if (!Emulator.asmLabelsLines.TryGetValue(lineKey, out known))
 				{
-					Emulator.asmLabelsLines.Add(lnum2, bcpl.address);
+					Emulator.asmLabelsLines.Add(lineKey, slot.address);
 				}
 			}
 
-			return ib;
+			return index;
 		}
 
 		public static void ParseDescriptors(string[] symlis,
