@@ -460,36 +460,36 @@ namespace App.Config
 			return index;
 		}
 
-		public static void ParseDescriptors(string[] symlis,
-													out Dictionary<string, Descriptor> brks)
+		public static void ParseDescriptors(string[] lines,
+													out Dictionary<string, Descriptor> descriptors)
 		{
-			brks = new Dictionary<string, Descriptor>();
+			descriptors = new Dictionary<string, Descriptor>();
 			
-			Dictionary<string, bool> outp;
-			outp = new Dictionary <string, bool>();
+			Dictionary<string, bool> pages;
+			pages = new Dictionary <string, bool>();
 
-			int lindex = 0;
-			while (lindex < symlis.Length)
+			int index = 0;
+			while (index < lines.Length)
 			{
-				string lin = symlis[lindex++];
+				string line = lines[index++];
 
 				// Every line must split into at least eight fields, and nine when the eighth is
 				// non-empty, or indexing throws.
-				string[] ws = lin.Split(new[] {'=', ';', ',', ':'});
+				string[] fields = line.Split(new[] {'=', ';', ',', ':'});
 				
-				string name      = ws[0].Trim();
-				string address   = ws[1].Trim();
-				string symtype   = ws[2].Trim();
-				string value     = ws[3].Trim();
-				string val1      = ws[4].Trim();
-				string src       = ws[5].Trim();
-				string textpager = ws[6].Trim();
-				string desc      = ws[7].Trim();
+				string name      = fields[0].Trim();
+				string address   = fields[1].Trim();
+				string symtype   = fields[2].Trim();
+				string value     = fields[3].Trim();
+				string val1      = fields[4].Trim();
+				string src       = fields[5].Trim();
+				string pageName  = fields[6].Trim();
+				string sourceFile = fields[7].Trim();
 				
-				string bpdescription = string.Empty;
-				if (!string.IsNullOrEmpty(desc))
+				string fileIndexText = string.Empty;
+				if (!string.IsNullOrEmpty(sourceFile))
 				{
-					bpdescription = ws[8].Trim(); //not used yet
+					fileIndexText = fields[8].Trim(); //not used yet
 				}
 
 				if (address[0] == '$')
@@ -497,75 +497,74 @@ namespace App.Config
 					address = address.Substring(1);
 				}
 
-				long addy = ParseHex(address);
-				long phyy = addy;
+				long addressValue = ParseHex(address);
 				
-				if (!string.IsNullOrEmpty(textpager))
+				if (!string.IsNullOrEmpty(pageName))
 				{
-					bool old;
-					if (outp.TryGetValue(textpager, out old) == false)
+					bool seen;
+					if (pages.TryGetValue(pageName, out seen) == false)
 					{
-						outp.Add(textpager, true);
+						pages.Add(pageName, true);
 					}
 				}
 				else
 				{
 					if (name.StartsWith(StringDecryptor.GetString399()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
-						string[] sp = name.Split(new []{'_'});
-						string sssp3 = sp[3];
+						string[] parts = name.Split(new []{'_'});
+						string bankText = parts[3];
 
-						int bankno = -1;
-						if (int.TryParse(sssp3, out bankno))
+						int bank = -1;
+						if (int.TryParse(bankText, out bank))
 						{
-							Descriptor qs = new Descriptor();
-							qs.Name = name;
-							qs.Index = bankno; 
-							qs.Address = (int) addy;
+							Descriptor descriptor = new Descriptor();
+							descriptor.Name = name;
+							descriptor.Index = bank; 
+							descriptor.Address = (int) addressValue;
 
-							Descriptor comtmp2;
-							if (!brks.TryGetValue(name, out comtmp2))
+							Descriptor existing;
+							if (!descriptors.TryGetValue(name, out existing))
 							{
-								brks.Add(name, qs);
+								descriptors.Add(name, descriptor);
 							}
 						}
 					}
 					else if (name.StartsWith(StringDecryptor.GetString401()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
-						string[] sq = name.Split(new[] {'_'});
-						string sssq = sq[3];
+						string[] parts = name.Split(new[] {'_'});
+						string numberText = parts[3];
 
-						int intsize = -1;
+						int number = -1;
 
-						if (int.TryParse(sssq, out intsize))
+						if (int.TryParse(numberText, out number))
 						{
-							Descriptor qs = new Descriptor();
-							qs.Name    = name;
+							Descriptor descriptor = new Descriptor();
+							descriptor.Name    = name;
 							// The number in the name is doubled to give the bank index.
-							qs.Index   = intsize * 2;
-							qs.Address = (int) addy;
+							descriptor.Index   = number * 2;
+							descriptor.Address = (int) addressValue;
 
-							Descriptor comtmp2;
-							if (brks.TryGetValue(name, out comtmp2) == false)
+							Descriptor existing;
+							if (descriptors.TryGetValue(name, out existing) == false)
 							{
-								brks.Add(name, qs);
+								descriptors.Add(name, descriptor);
 							}
 						}
 					}
 					else if (name.StartsWith(StringDecryptor.GetString402()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
-						Descriptor qs = new Descriptor();
+						Descriptor descriptor = new Descriptor();
 
-						qs.Name    = name;
+						descriptor.Name    = name;
 						// Index -1 marks a descriptor with no bank yet; ApplyDescriptors resolves
 						// it from another descriptor whose name contains the same page text.
-						qs.Index   = -1;
-						qs.Address = (int) addy;
+						descriptor.Index   = -1;
+						descriptor.Address = (int) addressValue;
 
-						Descriptor comtmp2;
-						if (brks.TryGetValue(name, out comtmp2) == false)
+						Descriptor existing;
+						if (descriptors.TryGetValue(name, out existing) == false)
 						{
-							brks.Add(name, qs);
+							descriptors.Add(name, descriptor);
 						}
 					}
 				}
@@ -577,34 +576,34 @@ namespace App.Config
 		// <summary>
 		/// Add the labels of a descriptor format file
 		/// </summary>
-		public static void ApplyDescriptors(string[] symlis)
+		public static void ApplyDescriptors(string[] lines)
 		{
-			Dictionary<string, Descriptor> qqq;
+			Dictionary<string, Descriptor> descriptors;
 			// Descriptors are collected in a first pass so every line can be resolved to a bank
 			// regardless of file order.
-			ParseDescriptors(symlis, out qqq);
+			ParseDescriptors(lines, out descriptors);
 
-			int ib = 0;
-			while (ib < symlis.Length)
+			int index = 0;
+			while (index < lines.Length)
 			{
-				string lin1 = symlis[ib++];
+				string line = lines[index++];
 
-				string[] ws = lin1.Split(new[] {'=', ';', ',', ':'});
+				string[] fields = line.Split(new[] {'=', ';', ',', ':'});
 				
-				string name		 = ws[0].Trim();
-				string address   = ws[1].Trim();
-				string symtype   = ws[2].Trim();
-				string value     = ws[3].Trim();
-				string val1      = ws[4].Trim();
-				string src       = ws[5].Trim();
-				string textpager = ws[6].Trim();
-				string desc      = ws[7].Trim();
+				string name		 = fields[0].Trim();
+				string address   = fields[1].Trim();
+				string symtype   = fields[2].Trim();
+				string value     = fields[3].Trim();
+				string val1      = fields[4].Trim();
+				string src       = fields[5].Trim();
+				string pageName  = fields[6].Trim();
+				string sourceFile = fields[7].Trim();
 				
-				string bpdescription = string.Empty;
+				string fileIndexText = string.Empty;
 				
-				if (!string.IsNullOrEmpty(desc))
+				if (!string.IsNullOrEmpty(sourceFile))
 				{
-					bpdescription = ws[8].Trim();
+					fileIndexText = fields[8].Trim();
 				}
 
 				if (address[0] == '$')
@@ -612,50 +611,50 @@ namespace App.Config
 					address = address.Substring(1);
 				}
 				
-				long hexaddy = ParseHex(address);
-				long phyy    = hexaddy;
+				long addressValue = ParseHex(address);
+				long physical = addressValue;
 
-				if (textpager.ToUpper().StartsWith(StringDecryptor.GetString404()))
+				if (pageName.ToUpper().StartsWith(StringDecryptor.GetString404()))
 				{
-					string[] sp = textpager.Split(new []{'_'});
-					string sssp1 = sp[1];
-					int ssdint = 0;
-					if (int.TryParse(sssp1, out ssdint) == false)
+					string[] parts = pageName.Split(new []{'_'});
+					string bankText = parts[1];
+					int bank = 0;
+					if (int.TryParse(bankText, out bank) == false)
 					{
-						phyy = hexaddy;
+						physical = addressValue;
 					}
 					else
 					{
 						// Physical address is the 8K offset placed in the named bank; e.g. bank 3
 						// and address 0xC010 give 0x0010 + 0x6000 = 0x6010.
-						int locad   = (int) hexaddy & 0x1fff;
-						phyy = locad + (ssdint * 0x2000);
+						int offset = (int) addressValue & 0x1fff;
+						physical = offset + (bank * 0x2000);
 					}
 				}
 				else
 				{
-					string qqname = StringDecryptor.GetString402() + textpager + StringDecryptor.GetString400();
-					Descriptor qel;
-					if (qqq.TryGetValue(qqname, out qel))
+					string descriptorName = StringDecryptor.GetString402() + pageName + StringDecryptor.GetString400();
+					Descriptor descriptor;
+					if (descriptors.TryGetValue(descriptorName, out descriptor))
 					{
-						if (qel.Index == -1)
+						if (descriptor.Index == -1)
 						{
 							// If several descriptors match, the last one enumerated wins.
-							foreach (var ssssq in qqq)
+							foreach (var entry in descriptors)
 							{
-								Descriptor sqw = ssssq.Value;
-								if (sqw.Name.Contains(textpager) && sqw.Index != - 1)
+								Descriptor other = entry.Value;
+								if (other.Name.Contains(pageName) && other.Index != - 1)
 								{
-									qel.Index = sqw.Index;
-									int xls = (int)hexaddy & 0x1fff;
-									phyy = (xls + (sqw.Index * 0x2000));
+									descriptor.Index = other.Index;
+									int offset = (int)addressValue & 0x1fff;
+									physical = (offset + (other.Index * 0x2000));
 								}
 							}
 						}
 						else
 						{
-							int locad   = (int) hexaddy & 0x1fff;
-							phyy = locad + (qel.Index * 0x2000);
+							int offset = (int) addressValue & 0x1fff;
+							physical = offset + (descriptor.Index * 0x2000);
 						}
 					}
 				}
@@ -665,37 +664,37 @@ namespace App.Config
 					name = name.Substring(1);
 				}
 
-				ResultCode lt = ResultCode.Failed;
+				ResultCode labelType = ResultCode.Failed;
 				if (symtype == StringDecryptor.GetString406())
 				{
-					lt = ResultCode.Pending;
+					labelType = ResultCode.Pending;
 				}
 
 				if (symtype == StringDecryptor.GetString407())
 				{
-					lt = ResultCode.Success;
+					labelType = ResultCode.Success;
 				}
 
-				Record bpline;
+				Record label;
 				// The logical address goes to EntriesByLogicalAddress and the physical one to
 				// EntriesByPhysicalAddress.
-				bpline = Emulator.asmLabels.AddEntry(name, (int)hexaddy, (int)phyy, lt, 0);
+				label = Emulator.asmLabels.AddEntry(name, (int)addressValue, (int)physical, labelType, 0);
 
-				if (bpline != null && !string.IsNullOrEmpty(desc))
+				if (label != null && !string.IsNullOrEmpty(sourceFile))
 				{
-					int filethen = -1;
+					int fileIndex = -1;
 					// A non-numeric file index is treated as none.
-					if (!string.IsNullOrEmpty(bpdescription)
-						&& !int.TryParse(bpdescription, out filethen))
+					if (!string.IsNullOrEmpty(fileIndexText)
+						&& !int.TryParse(fileIndexText, out fileIndex))
 					{
-						filethen = -1;
+						fileIndex = -1;
 					}
 
-					bpline.sourceFileName = desc;
+					label.sourceFileName = sourceFile;
 
-					if (filethen != -1)
+					if (fileIndex != -1)
 					{
-						bpline.fileIndex = filethen;
+						label.fileIndex = fileIndex;
 					}
 				}
 			}
@@ -710,10 +709,10 @@ namespace App.Config
 				return;
 			}
 
-			string[] breaklines;
+			string[] lines;
 			try
 			{
-				breaklines = File.ReadAllLines(Emulator.breakpointFile);
+				lines = File.ReadAllLines(Emulator.breakpointFile);
 			}
 			catch
 			{
@@ -722,25 +721,25 @@ namespace App.Config
 
 			if (singlefile == true)
 			{
-				ApplyDescriptors(breaklines);
+				ApplyDescriptors(lines);
 				return;
 			}
 			
 			
-			if (breaklines.Length == 0 || !breaklines[0].StartsWith(StringDecryptor.GetString409()))
+			if (lines.Length == 0 || !lines[0].StartsWith(StringDecryptor.GetString409()))
 			{
 				// Old plain hex format
 				ReadHexRecords();
 			    return;
 			}
 				// load a new format file with some special sections
-			int ib = 0;
+			int index = 0;
 			bool cleared = false;
-			while (ib < breaklines.Length)
+			while (index < lines.Length)
 			{
 				// The && binds only to the second test, so the first section header always clears
 				// the tables, while the other clears them only once.
-				if (breaklines[ib] == StringDecryptor.GetString410() || breaklines[ib] == StringDecryptor.GetString411() && !(cleared))
+				if (lines[index] == StringDecryptor.GetString410() || lines[index] == StringDecryptor.GetString411() && !(cleared))
 				{
 					cleared = true;
 					// 256 banks of 8K slots, one per physical address.
@@ -750,54 +749,54 @@ namespace App.Config
 					Emulator.breakpointtext = new List<string[]>();
 					Emulator.asmLabelsLines = new Dictionary<uint, int>();
 				}
-				if (breaklines[ib] == StringDecryptor.GetString412())
+				if (lines[index] == StringDecryptor.GetString412())
 				{
-					ib++;
-					ib = ReadEntryRows(breaklines, ib);
+					index++;
+					index = ReadEntryRows(lines, index);
 				}
-				else if(breaklines[ib] == StringDecryptor.GetString410())
+				else if(lines[index] == StringDecryptor.GetString410())
 				{
-					ib++;
-					ib = LoadTextFiles(breaklines, ib);
+					index++;
+					index = LoadTextFiles(lines, index);
 				}
-				else if(breaklines[ib] == StringDecryptor.GetString411())
+				else if(lines[index] == StringDecryptor.GetString411())
 				{
-					ib++;
-					ib = ReadSlotRows(breaklines, ib);
+					index++;
+					index = ReadSlotRows(lines, index);
 				}
-				else if(breaklines[ib] == StringDecryptor.GetString413())
+				else if(lines[index] == StringDecryptor.GetString413())
 				{
 					break;
 				}
 				else
 				{
-					ib++;
+					index++;
 				}
 			}
 
 			// finally populate the blanks
-			Slot cl = null;
-			int sizeOfBnks = 0;
+			Slot lastSlot = null;
+			int lastFilled = 0;
 			// Finds the highest filled slot; filling stops below it, and stays empty if no slots
 			// are filled.
 			for (int i = 0; i < 0x2000 * 0x100; i++)
 			{
 				if (Emulator.asmLines[i] != null)
-					sizeOfBnks = i;
+					lastFilled = i;
 			}
 
-			for (int i = 0; i < sizeOfBnks; i++)
+			for (int i = 0; i < lastFilled; i++)
 			{
 				if (Emulator.asmLines[i] == null)
 				{
 					// Each empty slot inherits the nearest filled slot below it, so any address
 					// inside an instruction maps to its source line; slots before the first entry
 					// stay null.
-					Emulator.asmLines[i] = cl;
+					Emulator.asmLines[i] = lastSlot;
 				}
 				else
 				{
-					cl = Emulator.asmLines[i];
+					lastSlot = Emulator.asmLines[i];
 				}
 			}
 		}
