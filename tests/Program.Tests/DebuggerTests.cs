@@ -185,16 +185,16 @@ namespace Program.Tests
 				Machine.Load(0x9000, c.Item1);
 				ChannelState line = VoiceParams.Disassemble(0x9000, false);
 				Assert.Equal(c.Item2, line.Name);
-				Assert.Equal(c.Item1.Length, line.Index);
-				Assert.Equal(c.Item3, line.Offset);
-				Assert.Equal(c.Item4, line.Start);
-				Assert.Equal(c.Item1[c.Item1.Length - 1], line.Values[c.Item1.Length - 1]);
+				Assert.Equal(c.Item1.Length, line.ByteCount);
+				Assert.Equal(c.Item3, line.TStates);
+				Assert.Equal(c.Item4, line.OtherTStates);
+				Assert.Equal(c.Item1[c.Item1.Length - 1], line.Bytes[c.Item1.Length - 1]);
 			}
 			// A direct (nn) operand and memory through a register, as the listing's value preview reads them
 			Machine.Load(0x9000, 0x3A, 0x34, 0x12);
-			Assert.Equal(ModifierKeys.CapsLock | ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).Params.Flags);
+			Assert.Equal(ModifierKeys.CapsLock | ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).MemoryAccess.Flags);
 			Machine.Load(0x9000, 0x7E);
-			Assert.Equal(ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).Params.Flags);
+			Assert.Equal(ModifierKeys.Repeat, VoiceParams.Disassemble(0x9000, false).MemoryAccess.Flags);
 		}
 
 		[Fact]
@@ -240,7 +240,7 @@ namespace Program.Tests
 			// A wrong command changes nothing and says so
 			Emulator.command_line = "BP; ZZ 12";
 			Emulator.console.Parse();
-			Assert.True(Emulator.engine.pendingFrames > 0);
+			Assert.True(Emulator.engine.messageFrames > 0);
 			Emulator.command_line = "BPD";
 			Emulator.console.Parse();
 			Assert.Equal(0, Emulator.breakWrites[0xC000]);
@@ -258,9 +258,9 @@ namespace Program.Tests
 				Emulator.breakpointFile = file;
 				RecordTable.LoadData(false);
 				Start();
-				Assert.Same(Emulator.asmLabels, Emulator.engine.CurrentView);
-				Assert.Equal("START", Emulator.engine.CurrentView.ResolveName(0x8000, false));
-				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8001, false));
+				Assert.Same(Emulator.asmLabels, Emulator.engine.Labels);
+				Assert.Equal("START", Emulator.engine.Labels.ResolveName(0x8000, false));
+				Assert.Null(Emulator.engine.Labels.ResolveName(0x8001, false));
 				Assert.Equal("CALL INC_C", VoiceParams.Disassemble(0x8002, true).Name);
 				Assert.Equal("CALL $8020", VoiceParams.Disassemble(0x8002, false).Name);
 
@@ -271,7 +271,7 @@ namespace Program.Tests
 
 				// Another bank in slot 4 has no label at 8000
 				Emulator.cpu.mmu[4] = 20;
-				Assert.Null(Emulator.engine.CurrentView.ResolveName(0x8000, false));
+				Assert.Null(Emulator.engine.Labels.ResolveName(0x8000, false));
 
 				// A sectioned file: a line that is no section header is passed over up to the end mark
 				File.WriteAllLines(file, new[] { StringDecryptor.GetString409() + "x", StringDecryptor.GetString413() });
