@@ -16,7 +16,7 @@ namespace Devices
         const int sectorSize = 512;
         SdCommand state;
 
-        private byte[] cmd = new byte[16];
+        private byte[] csd = new byte[16];
         private byte[] OCR = new byte[4];
         private byte[] data = new byte[sectorSize];
 
@@ -28,7 +28,7 @@ namespace Devices
         /// received bytes while a block write arrives.
         /// </summary>
         int readPointer;
-        int receivedPointer;
+        int writeSector;
         byte[] response;
         int lenOut;
         int blockWritten;
@@ -55,10 +55,10 @@ namespace Devices
         void BuildLegacyCsd()
         {
             // make cmd 9
-            cmd = new byte[16];
-            cmd[5] = 0x09;
-            cmd[4] = 0x50;
-            cmd[3] = 0x5B;
+            csd = new byte[16];
+            csd[5] = 0x09;
+            csd[4] = 0x50;
+            csd[3] = 0x5B;
             if (fs != null)
             {
                 int blocksize = sectorSize;
@@ -82,38 +82,37 @@ namespace Devices
                     sizemult = 1;
                 }
                 int size = m << 6;
-                cmd[6] = (byte)((size >> 16) & 0x3);
-                cmd[7] = (byte)((size >> 8) & 0xFF);
-                cmd[8] = (byte)((size >> 0) & 0xC0);
+                csd[6] = (byte)((size >> 16) & 0x3);
+                csd[7] = (byte)((size >> 8) & 0xFF);
+                csd[8] = (byte)((size >> 0) & 0xC0);
 
                 int size1 = (sizemult << 7);
-                cmd[9] = (byte)((size1 & 0x300) >> 8);
-                cmd[10] = (byte)((size1 & 0x080) >> 0);
-                cmd[15] = 0xFF;
+                csd[9] = (byte)((size1 & 0x300) >> 8);
+                csd[10] = (byte)((size1 & 0x080) >> 0);
+                csd[15] = 0xFF;
             }
         }
         /// <summary>
         /// Only the capacity bytes depend on the image. They hold its length in whole 512-byte
-        /// sectors, low byte first in cmd[10..12], and only 22 bits are kept. For example, a 64 MiB
+        /// sectors, low byte first in csd[10..12], and only 22 bits are kept. For example, a 64 MiB
         /// image is 131072 sectors, giving 0x00, 0x00, 0x02. Without an open image those bytes stay
         /// 0.
         /// </summary>
         void BuildCsd()
         {
-            cmd = new byte[16];
-            cmd[0] = 0x40;
-            cmd[5] = 0x09;
-            cmd[4] = 0x50;
-            cmd[3] = 0x5B;
+            csd = new byte[16];
+            csd[0] = 0x40;
+            csd[5] = 0x09;
+            csd[4] = 0x50;
+            csd[3] = 0x5B;
             if (fs != null)
             {
                 long fsize = new FileInfo(vhdpath).Length;
-                int block = (int)(fsize / sectorSize) ; // length in 512-sectors
-                int size = block;
-                cmd[10] = (byte)((size) & 0xFF);
-                cmd[11] = (byte)((size >> 8) & 0xFF);
-                cmd[12] = (byte)((size >> 16) & 0x3F);
-                cmd[15] = 0xFF;
+                int size = (int)(fsize / sectorSize) ; // length in 512-sectors
+                csd[10] = (byte)((size) & 0xFF);
+                csd[11] = (byte)((size >> 8) & 0xFF);
+                csd[12] = (byte)((size >> 16) & 0x3F);
+                csd[15] = 0xFF;
             }
         }
 
@@ -261,7 +260,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeSendIfCond(PacketHeader e, bool tick)
+        public byte ExchangeSendIfCond(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -277,7 +276,7 @@ namespace Devices
                 }
                 // Only an argument of 426 gets the five-byte echo 01 00 00 01 AA. Any other value
                 // gets the single byte 5.
-                if (e.Pack() == 426)
+                if (header.Pack() == 426)
                 {
                     Respond(1);
                     Respond(0);
@@ -311,7 +310,7 @@ namespace Devices
                 Respond(0xfe);
                 // The 16 bytes from BuildCsd sit between the 0xFE start byte and two trailing 0xFF
                 // bytes.
-                Respond(cmd, 16);
+                Respond(csd, 16);
                 Respond(0xff);
                 Respond(0xff);
                 return 0xff;
@@ -357,7 +356,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeSetBlockLength(PacketHeader e, bool tick)
+        public byte ExchangeSetBlockLength(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -366,7 +365,7 @@ namespace Devices
             if (tick)
             {
                 Command = SdCommand.E;
-                readLength = (int)e.Pack();
+                readLength = (int)header.Pack();
                 ResetResponse();
                 for (int i = 0; i < 2; i++)
                 {
@@ -377,7 +376,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeReadBlock(PacketHeader e, bool tick)
+        public byte ExchangeReadBlock(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -388,7 +387,7 @@ namespace Devices
                 Command = SdCommand.e;
                 // The argument is a sector number, not a byte address: sector 3 seeks to byte
                 // 1536.
-                fs.Seek(e.Pack() * (long)sectorSize, SeekOrigin.Begin);
+                fs.Seek(header.Pack() * (long)sectorSize, SeekOrigin.Begin);
                 // A short read near the end of the image leaves the rest of data holding bytes
                 // from the previous transfer.
                 fs.Read(data, 0, sectorSize);
@@ -418,7 +417,7 @@ namespace Devices
         /// then fill data. Once the sector is written, blockWritten routes reads to the 05 (0D on a
         /// failed seek) FF FF FE reply, whose last byte ends the exchange.
         /// </summary>
-        public byte ExchangeWriteBlock(PacketHeader e, bool tick, bool write, byte dat)
+        public byte ExchangeWriteBlock(PacketHeader header, bool tick, bool write, byte dat)
         {
             if (fs == null)
             {
@@ -429,7 +428,7 @@ namespace Devices
             if (tick)
             {
                 Command = SdCommand.f;
-                receivedPointer = (int)e.Pack();
+                writeSector = (int)header.Pack();
                 blockWritten = 0;
                 ResetResponse();
                 for (i = 0; i < 2; i++)
@@ -467,7 +466,7 @@ namespace Devices
                         bool seekFailed = false;
                         try
                         {
-                            fs.Seek(receivedPointer * (long)sectorSize, SeekOrigin.Begin);
+                            fs.Seek(writeSector * (long)sectorSize, SeekOrigin.Begin);
                         }
                         catch (Exception ee)
                         {
@@ -569,15 +568,14 @@ namespace Devices
         /// Starts the reply for one complete six-byte header. Commands not listed leave Command
         /// and any queued reply as they were.
         /// </summary>
-        public void DispatchCommand(PacketHeader e)
+        public void DispatchCommand(PacketHeader header)
         {
             if (fs == null)
             {
                 return;
             }
 
-            SdCommand state = e.Command;
-            switch (state)
+            switch (header.Command)
             {
                 case SdCommand.a:
                     ExchangeGoIdle(true);
@@ -586,7 +584,7 @@ namespace Devices
                     ExchangeInit(true);
                     return;
                 case SdCommand.b:
-                    ExchangeSendIfCond(e, true);
+                    ExchangeSendIfCond(header, true);
                     return;
                 case SdCommand.C:
                     ExchangeReadCsd(true);
@@ -598,13 +596,13 @@ namespace Devices
                     ExchangeAppCommand(true);
                     return;
                 case SdCommand.E:
-                    ExchangeSetBlockLength(e, true);
+                    ExchangeSetBlockLength(header, true);
                     return;
                 case SdCommand.e:
-                    ExchangeReadBlock(e, true);
+                    ExchangeReadBlock(header, true);
                     return;
                 case SdCommand.f:
-                    ExchangeWriteBlock(e, true, false, 0);
+                    ExchangeWriteBlock(header, true, false, 0);
                     break;
                 case SdCommand.H:
                     ExchangeReadOcr(true);
@@ -632,7 +630,7 @@ namespace Devices
                     return ExchangeInit(false);
                 case SdCommand.b:
                     // The null header is never read, because the tick-clear paths ignore it.
-                    return ExchangeSendIfCond((PacketHeader)null, false);
+                    return ExchangeSendIfCond(null, false);
                 case SdCommand.C:
                     return ExchangeReadCsd(false);
                 case SdCommand.D:
@@ -641,11 +639,11 @@ namespace Devices
                     return ExchangeAppCommand(false);
 
                 case SdCommand.E:
-                    return ExchangeSetBlockLength((PacketHeader)null, false);
+                    return ExchangeSetBlockLength(null, false);
                 case SdCommand.e:
-                    return ExchangeReadBlock((PacketHeader)null, false);
+                    return ExchangeReadBlock(null, false);
                 case SdCommand.f:
-                    return ExchangeWriteBlock((PacketHeader)null, false, false, 0);
+                    return ExchangeWriteBlock(null, false, false, 0);
                 case SdCommand.H:
                     return ExchangeReadOcr(false);
                 case SdCommand.h:
@@ -660,7 +658,7 @@ namespace Devices
         /// <summary>
         /// Only a block write in progress consumes host bytes. All other bytes are dropped.
         /// </summary>
-        public void ReceiveByte(byte e)
+        public void ReceiveByte(byte value)
         {
 
             if (fs == null)
@@ -668,9 +666,8 @@ namespace Devices
                 return;
             }
 
-            SdCommand state = Command;
-            if (state == SdCommand.f)
-                ExchangeWriteBlock((PacketHeader)null, false, true, e);
+            if (Command == SdCommand.f)
+                ExchangeWriteBlock(null, false, true, value);
         }
     }
 }

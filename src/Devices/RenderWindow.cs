@@ -1,4 +1,3 @@
-using InputState = App.Core.AppState;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -353,33 +352,33 @@ namespace Devices
             float scaleY = (float)EmulatorHost.LayerHeight / 768f;
             int mouseX;
             int mouseY;
-            InputState.mouse.GetCursorPosition(out mouseX, out mouseY);
+            AppState.mouse.GetCursorPosition(out mouseX, out mouseY);
             // The global mouse position is made window-relative; Y also drops the title bar height
             // so 0 is the top of the client area.
             this.window.SetMouseX(mouseX - this.window.X);
             this.window.SetMouseY(mouseY - (this.window.Y + this.window.GetTitleBarHeight()));
-            InputState.MouseScreenX = this.window.GetMouseX();
-            InputState.MouseScreenY = this.window.GetMouseY();
+            AppState.MouseScreenX = this.window.GetMouseX();
+            AppState.MouseScreenY = this.window.GetMouseY();
             // Client coordinates are mapped into layer space: with LayerX 100 and scaleX 2, window
             // X 300 becomes layer X 100.
-            InputState.MouseX = (int)(((float)this.window.GetMouseX() - (float)EmulatorHost.LayerX) / scaleX);
-            InputState.MouseY = (int)(((float)this.window.GetMouseY() - (float)EmulatorHost.LayerY) / scaleY);
+            AppState.MouseX = (int)(((float)this.window.GetMouseX() - (float)EmulatorHost.LayerX) / scaleX);
+            AppState.MouseY = (int)(((float)this.window.GetMouseY() - (float)EmulatorHost.LayerY) / scaleY);
             // Button states are cleared every call so a released button reads 0 without needing a
             // release event.
-            InputState.MouseLeft = 0;
-            InputState.MouseRight = 0;
-            InputState.MouseMiddle = 0;
-            if ((InputState.mouse.GetButtons() & SyncOptions.Wait) != 0)
+            AppState.MouseLeft = 0;
+            AppState.MouseRight = 0;
+            AppState.MouseMiddle = 0;
+            if ((AppState.mouse.GetButtons() & SyncOptions.Wait) != 0)
             {
-                InputState.MouseLeft = 1;
+                AppState.MouseLeft = 1;
             }
-            if ((InputState.mouse.GetButtons() & SyncOptions.Flush) != 0)
+            if ((AppState.mouse.GetButtons() & SyncOptions.Flush) != 0)
             {
-                InputState.MouseRight = 1;
+                AppState.MouseRight = 1;
             }
-            if ((InputState.mouse.GetButtons() & SyncOptions.Discard) != 0)
+            if ((AppState.mouse.GetButtons() & SyncOptions.Discard) != 0)
             {
-                InputState.MouseMiddle = 1;
+                AppState.MouseMiddle = 1;
             }
             OpenTK.Graphics.OpenGL.GL.Viewport(this.window.ClientRectangle.X, this.window.ClientRectangle.Y, this.window.ClientRectangle.Width, this.window.ClientRectangle.Height);
             OpenTK.Graphics.OpenGL.GL.MatrixMode(OpenTK.Graphics.OpenGL.MatrixMode.Projection);
@@ -395,7 +394,7 @@ namespace Devices
             RenderWindow.SetMatrix(CursorShape.Arrow, RenderWindow.WorldMatrix);
             // A negative height flips Y for the shader path to match the top-down fixed-function
             // projection.
-            RenderWindow.ProjectionMatrix = RenderWindow.CreateOrthographic((float)(this.window.ClientRectangle.Width - 1), (float)(-(float)(this.window.ClientRectangle.Height - 1)), 0f, 10f);
+            RenderWindow.ProjectionMatrix = RenderWindow.CreateOrthographic((float)(this.window.ClientRectangle.Width - 1), -(float)(this.window.ClientRectangle.Height - 1), 0f, 10f);
             RenderWindow.SetMatrix(CursorShape.Crosshair, RenderWindow.ProjectionMatrix);
         }
 
@@ -420,7 +419,7 @@ namespace Devices
         /// Draws one quad from a 20-float (80-byte) vertex block: five floats per corner for
         /// position, packed colour and texture coordinates.
         /// </summary>
-        public unsafe void DrawTexture(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
+        public unsafe void DrawTexture(float x, float y, float width, float height, uint colour = uint.MaxValue, int angle = 0)
         {
             // The vertex array, buffer and unmanaged 80-byte block are created once on first use
             // and reused for later quads.
@@ -493,15 +492,15 @@ namespace Devices
             OpenTK.Graphics.OpenGL.GL.Flush();
         }
 
-        public void DrawTextureCentered(float x, float y, float width, float height, uint colour = 4294967295u, int angle = 0)
+        public void DrawTextureCentered(float x, float y, float width, float height, uint colour = uint.MaxValue, int angle = 0)
         {
             // The first GetError drains errors from earlier calls so later checks only reflect
             // this draw.
-            OpenTK.Graphics.OpenGL.ErrorCode errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
             OpenTK.Graphics.OpenGL.GL.BlendEquation(OpenTK.Graphics.OpenGL.BlendEquationMode.FuncAdd);
             OpenTK.Graphics.OpenGL.GL.Enable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             // Alpha comes from the top byte; a shift of 24 leaves no higher bits, so no mask is
             // needed.
             float alpha = (float)(colour >> 24) / 255f;
@@ -541,7 +540,7 @@ namespace Devices
             OpenTK.Graphics.OpenGL.GL.TexCoord2(u4, v4);
             OpenTK.Graphics.OpenGL.GL.Vertex2(x, y + height);
             OpenTK.Graphics.OpenGL.GL.End();
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             // Blending is enabled only for this quad and switched off afterwards.
             OpenTK.Graphics.OpenGL.GL.Disable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
         }
@@ -550,13 +549,13 @@ namespace Devices
         /// Like DrawTextureCentered but with a caller-given texture sub-rectangle: left/right are U
         /// bounds and top/bottom V bounds, rotated by angle in 90 steps.
         /// </summary>
-        public void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = 4294967295u, int angle = 0)
+        public void DrawQuad(float x, float y, float width, float height, float left, float top, float right, float bottom, uint colour = uint.MaxValue, int angle = 0)
         {
-            OpenTK.Graphics.OpenGL.ErrorCode errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha, OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
             OpenTK.Graphics.OpenGL.GL.BlendEquation(OpenTK.Graphics.OpenGL.BlendEquationMode.FuncAdd);
             OpenTK.Graphics.OpenGL.GL.Enable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             float alpha = (float)(colour >> 24) / 255f;
             float red = (float)(colour >> 16 & 255u) / 255f;
             float green = (float)(colour >> 8 & 255u) / 255f;
@@ -594,7 +593,7 @@ namespace Devices
             OpenTK.Graphics.OpenGL.GL.TexCoord2(u4, v4);
             OpenTK.Graphics.OpenGL.GL.Vertex2(x, y + height);
             OpenTK.Graphics.OpenGL.GL.End();
-            errorCode = OpenTK.Graphics.OpenGL.GL.GetError();
+            OpenTK.Graphics.OpenGL.GL.GetError();
             OpenTK.Graphics.OpenGL.GL.Disable(OpenTK.Graphics.OpenGL.EnableCap.Blend);
         }
 

@@ -27,14 +27,14 @@ namespace App.Config
         private int lastCycleCount;
         private int lineCycles;
 
-        public RecordTable CurrentView;
+        public RecordTable Labels;
         public CommandConsole Console;
         public bool isEditingHex;
-        public long[] breakpointStates;
+        public long[] dumpBookmarks;
 
 		public static List<Key> editKeys;
 
-        public int pendingFrames;
+        public int messageFrames;
         private string[] currentSourceLines;
         public bool isHighNibble = true;
 
@@ -54,20 +54,20 @@ namespace App.Config
 		{
             // The logical breakpoint tables cover the 64 KB address space. The physical table
             // covers 4194304 bytes of banked memory.
-            Host.cpu.Fill(Host.breakpoints, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.breakReads, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.breakWrites, (byte)0, 0, 65536);
-            Host.cpu.Fill(Host.physicalBreakpoints, (byte)0, 0, 4194304);
+            Host.cpu.Fill(Host.breakpoints, 0, 0, 65536);
+            Host.cpu.Fill(Host.breakReads, 0, 0, 65536);
+            Host.cpu.Fill(Host.breakWrites, 0, 0, 65536);
+            Host.cpu.Fill(Host.physicalBreakpoints, 0, 0, 4194304);
             Host.command_line = StringDecryptor.Text69();
 
             // Ten dump bookmarks, one per number key, all start empty (-1).
-            breakpointStates = new long[10];
+            dumpBookmarks = new long[10];
             for (int i = 0; i < 10; i++)
             {
-                breakpointStates[i] = -1L;
+                dumpBookmarks[i] = -1L;
             }
 
-            CurrentView = Host.asmLabels;
+            Labels = Host.asmLabels;
             Console = Host.console = new CommandConsole();
 
             editKeys = new List<Key>
@@ -169,7 +169,7 @@ namespace App.Config
 
         public unsafe void ResumeExecution()
         {
-            pendingFrames = 0;
+            messageFrames = 0;
             Host.running = true;
             Host.IsDebug = false;
             // PC already sitting on a breakpoint is recorded as the break address before running
@@ -291,10 +291,10 @@ namespace App.Config
 
 
         // Draw a character from the ROM font at its normal 8x8 size
-        public unsafe void DrawGlyphSimple(int x, int y, char c, uint ink, uint paper = 0u, uint* buffer = null, int stride = -1)
+        public unsafe void DrawSmallGlyph(int x, int y, char c, uint ink, uint paper = 0u, uint* buffer = null, int stride = -1)
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
-            // Code 31 is used as a half-width space by DrawTextSpaced and has no glyph, so it is
+            // Code 31 is used as a half-width space by DrawSmallText and has no glyph, so it is
             // skipped here.
             if (c == 31)
             {
@@ -329,7 +329,7 @@ namespace App.Config
         }
 
 
-        public unsafe void DrawTextWrapped(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1, int spaceWidth = 16, bool narrow = false)
+        public unsafe void DrawText(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1, int spaceWidth = 16, bool narrow = false)
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
             int advance = GlyphWidth;
@@ -356,7 +356,7 @@ namespace App.Config
         }
 
 
-        public unsafe void DrawTextSpaced(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1)
+        public unsafe void DrawSmallText(int x, int y, string text, uint ink = 0xFFFFFFFF, uint paper = 0u, uint* buffer = null, int stride = -1)
         {
             if (stride < 0) stride = VideoMemory.ViewWidth;
             for (int i = 0; i < text.Length; i++)
@@ -368,7 +368,7 @@ namespace App.Config
                 }
                 else
                 {
-                    DrawGlyphSimple(x, y, text[i], ink, paper, buffer, stride);
+                    DrawSmallGlyph(x, y, text[i], ink, paper, buffer, stride);
                     x += 8;
                 }
             }
@@ -469,12 +469,12 @@ namespace App.Config
         {
 			char keyChar = key_char;
 			bool shifted = false;
-			if (AppState.KeyStates[1] != 0 || AppState.KeyStates[2] != 0)
+			if (AppState.KeyStates[(int)Key.ShiftLeft] != 0 || AppState.KeyStates[(int)Key.ShiftRight] != 0)
 			{
 				shifted = true;
 			}
-			bool ctrled = (AppState.KeyStates[3] != 0 || AppState.KeyStates[4] != 0);
-			bool alted = (AppState.KeyStates[5] != 0 || AppState.KeyStates[6] != 0);
+			bool ctrled = (AppState.KeyStates[(int)Key.ControlLeft] != 0 || AppState.KeyStates[(int)Key.ControlRight] != 0);
+			bool alted = (AppState.KeyStates[(int)Key.AltLeft] != 0 || AppState.KeyStates[(int)Key.AltRight] != 0);
 
 			// Alt+number runs a saved command sequence
 			if (alted)
@@ -510,7 +510,7 @@ namespace App.Config
 					{
 						flag = ModeFlagBit;
 					}
-					breakpointStates[save] = flag | Host.dumpAddress;
+					dumpBookmarks[save] = flag | Host.dumpAddress;
 					return;
 				}
 			}
@@ -519,7 +519,7 @@ namespace App.Config
 				int load = ReadNumberKey();
 				if (load != -1)
 				{
-					long state = breakpointStates[load];
+					long state = dumpBookmarks[load];
 					// An empty slot leaves the dump unchanged, but the digit is still used up by
 					// the return.
 					if (state != -1L)
@@ -534,7 +534,7 @@ namespace App.Config
 						}
 						// Masking with int.MaxValue removes ModeFlagBit and leaves the stored
 						// address.
-						Host.dumpAddress = (int)breakpointStates[load] & int.MaxValue;
+						Host.dumpAddress = (int)dumpBookmarks[load] & int.MaxValue;
 					}
 					return;
 				}
@@ -554,7 +554,7 @@ namespace App.Config
 				char typed = keyChar.ToString().ToUpper()[0];
 				// The typed character is looked up among the 16 hex digits, and its position gives
 				// the nibble value.
-				for (int digit = 0; digit < GlyphWidth; digit++)
+				for (int digit = 0; digit < 16; digit++)
 				{
 					if (hexDigits[digit] == typed)
 					{
@@ -604,7 +604,7 @@ namespace App.Config
 						// dump scrolls down one row.
 						if (editAddress >= Host.dumpAddress + 304)
 						{
-							Host.dumpAddress += GlyphWidth;
+							Host.dumpAddress += 16;
 							if (!Host.physicalDump)
 							{
 								// 65232 is 65536 - 304, so a full screen of logical memory never
@@ -703,7 +703,7 @@ namespace App.Config
 			}
 
 			// Shift+Enter moves PC to the cursor
-			if (shifted && AppState.KeyStates[49] != 0)
+			if (shifted && AppState.KeyStates[(int)Key.Enter] != 0)
 			{
 				Host.cpu.PC = Host.cursorAddress;
 				return;
@@ -776,7 +776,7 @@ namespace App.Config
         public unsafe void DrawLabel(int x, int y, string text)
         {
             FillRect(x + 3, y - 3, x + text.Length * 8 + 3, y + 5, 0xFF000000);
-            DrawTextSpaced(x + 4, y - 3, text, 0xFFFFFF00);
+            DrawSmallText(x + 4, y - 3, text, 0xFFFFFF00);
         }
 
 
@@ -938,19 +938,19 @@ namespace App.Config
                 title = StringDecryptor.Text152();
             }
             FillRect(6, 0, (title.Length + 1) * 8 - 2, 7, 0xFF000000);
-            DrawTextSpaced(7, 0, title, 0xFFFFFF00);
+            DrawSmallText(7, 0, title, 0xFFFFFF00);
             FillRect(632, 0, 671, 7, 0xFF000000);
-            DrawTextSpaced(632, 0, StringDecryptor.Text145(), 0xFFFFFF00);
+            DrawSmallText(632, 0, StringDecryptor.Text145(), 0xFFFFFF00);
             FillRect(717, 0, 787, 7, 0xFF000000);
-            DrawTextSpaced(717, 0, StringDecryptor.Text146(), 0xFFFFFF00);
+            DrawSmallText(717, 0, StringDecryptor.Text146(), 0xFFFFFF00);
             FillRect(718, 122, 755, 129, 0xFF000000);
-            DrawTextSpaced(718, 122, StringDecryptor.Text147(), 0xFFFFFF00);
+            DrawSmallText(718, 122, StringDecryptor.Text147(), 0xFFFFFF00);
             FillRect(632, 160, 776, 168, 0xFF000000);
-            DrawTextSpaced(633, 160, StringDecryptor.Text148(), 0xFFFFFF00);
+            DrawSmallText(633, 160, StringDecryptor.Text148(), 0xFFFFFF00);
             FillRect(6, 521, 52, 528, 0xFF000000);
-            DrawTextSpaced(6, 521, StringDecryptor.Text150(), 0xFFFFFF00);
+            DrawSmallText(6, 521, StringDecryptor.Text150(), 0xFFFFFF00);
             FillRect(633, 416, 687, 423, 0xFF000000);
-            DrawTextSpaced(633, 416, StringDecryptor.Text149(), 0xFFFFFF00);
+            DrawSmallText(633, 416, StringDecryptor.Text149(), 0xFFFFFF00);
         }
 
 
@@ -1001,10 +1001,10 @@ namespace App.Config
         public unsafe void DrawMessage(string text)
         {
             // The message countdown drops by one each time it is shown and never goes below 0.
-            pendingFrames = pendingFrames - 1;
-            if (pendingFrames < 0)
+            messageFrames = messageFrames - 1;
+            if (messageFrames < 0)
             {
-                pendingFrames = 0;
+                messageFrames = 0;
             }
 
             uint ink = 0xFFC0C0C0;
@@ -1026,13 +1026,13 @@ namespace App.Config
 
             int innerWidth = right - left - GlyphWidth * 2;
             left += GlyphWidth;
-            top += GlyphWidth;
+            top += GlyphCellHeight;
             foreach (string line in lines)
             {
                 // Each line is centred on its own inside the box.
                 int indent = (innerWidth - line.Length * 8 * 2) / 2;
-                DrawTextWrapped(left + indent, top, line, ink, 0u, null, -1, GlyphWidth, false);
-                top += GlyphWidth;
+                DrawText(left + indent, top, line, ink, 0u, null, -1, GlyphWidth, false);
+                top += GlyphCellHeight;
             }
         }
 
@@ -1084,17 +1084,17 @@ namespace App.Config
             // No memory address is used for them.
             if (instruction.Name.Contains(StringDecryptor.Text268()))
             {
-                int port = instruction.Values[2];
+                int port = instruction.Bytes[2];
                 text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text270(), Host.cpu.ReadPort(port, false));
             }
-            else if (instruction.Params != null && (instruction.Params.Flags & ModifierKeys.CapsLock) != 0 && (instruction.Params.Flags & ModifierKeys.Repeat) != 0)
+            else if (instruction.MemoryAccess != null && (instruction.MemoryAccess.Flags & ModifierKeys.CapsLock) != 0 && (instruction.MemoryAccess.Flags & ModifierKeys.Repeat) != 0)
             {
                 // Direct address operand
-                int low = instruction.Values[1];
-                int high = instruction.Values[2];
+                int low = instruction.Bytes[1];
+                int high = instruction.Bytes[2];
                 // A direct address is little-endian. For example, bytes 34 12 give 0x1234.
                 address = low + (high << 8);
-                switch (instruction.Values[0])
+                switch (instruction.Bytes[0])
                 {
                     // Opcodes 34 and 42 move 16 bits, so two bytes are read and shown as a word.
                     case 34:
@@ -1104,8 +1104,8 @@ namespace App.Config
                     // After an ED or DD/FD prefix the address is one byte further on. The listed
                     // ED opcodes are 16-bit transfers.
                     case 237:
-                        address = instruction.Values[2] + (instruction.Values[3] << 8);
-                        switch (instruction.Values[1])
+                        address = instruction.Bytes[2] + (instruction.Bytes[3] << 8);
+                        switch (instruction.Bytes[1])
                         {
                             case 67:
                             case 75:
@@ -1121,18 +1121,18 @@ namespace App.Config
                         break;
                     case 221:
                     case 253:
-                        address = instruction.Values[2] + (instruction.Values[3] << 8);
-                        if (instruction.Values[1] == 34 || instruction.Values[1] == 42)
+                        address = instruction.Bytes[2] + (instruction.Bytes[3] << 8);
+                        if (instruction.Bytes[1] == 34 || instruction.Bytes[1] == 42)
                         {
                             size = 2;
                         }
                         break;
                 }
             }
-            else if (instruction.Params != null && (instruction.Params.Flags & ModifierKeys.Repeat) != 0)
+            else if (instruction.MemoryAccess != null && (instruction.MemoryAccess.Flags & ModifierKeys.Repeat) != 0)
             {
                 // Address held in a register
-                int opcode = instruction.Values[0];
+                int opcode = instruction.Bytes[0];
                 address = -1;
                 switch (opcode)
                 {
@@ -1147,7 +1147,7 @@ namespace App.Config
                     // A CB-prefixed operation touches memory only when its low three bits are 6,
                     // which selects (HL).
                     case 203:
-                        if ((instruction.Values[1] & 7) == 6)
+                        if ((instruction.Bytes[1] & 7) == 6)
                         {
                             address = Host.cpu.GetHL();
                         }
@@ -1155,10 +1155,10 @@ namespace App.Config
                     case 221:
                     case 253:
                         {
-                            int sub = instruction.Values[1];
+                            int sub = instruction.Bytes[1];
                             // The displacement is signed. For example, 0xFE with IX = 0x8000 gives
                             // 0x7FFE.
-                            int displacement = (sbyte)instruction.Values[2];
+                            int displacement = (sbyte)instruction.Bytes[2];
                             int index = opcode == 221 ? Host.cpu.IXValue : Host.cpu.IYValue;
                             if (UsesHLIndirect(sub) || sub == 203)
                             {
@@ -1235,7 +1235,7 @@ namespace App.Config
             {
                 numberInk = 0xFF000000;
             }
-            DrawTextWrapped(drawX, y, mnemonic, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+            DrawText(drawX, y, mnemonic, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
 
             // Operands start at column 5 at the least, or one column after a longer mnemonic.
             int column = 5;
@@ -1253,11 +1253,11 @@ namespace App.Config
                 int dollar = text.IndexOf('$');
                 if (dollar < 0)
                 {
-                    DrawTextWrapped(drawX, y, text, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+                    DrawText(drawX, y, text, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
                     break;
                 }
                 string before = text.Substring(0, dollar);
-                DrawTextWrapped(drawX, y, before, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+                DrawText(drawX, y, before, ink, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
                 drawX += charWidth * before.Length;
 
                 string number = StringDecryptor.Text269();
@@ -1269,7 +1269,7 @@ namespace App.Config
                     }
                     number += text[i].ToString();
                 }
-                DrawTextWrapped(drawX, y, number, numberInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
+                DrawText(drawX, y, number, numberInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, narrow);
                 drawX += charWidth * number.Length;
                 // text is cut at the '$' plus as many characters as number holds. This relies on
                 // the prefix string being the same length as '$'.
@@ -1285,16 +1285,16 @@ namespace App.Config
                 }
                 // On the PC or cursor line the preview colour is darkened so it stays readable on
                 // the highlight.
-                if (Host.cpu.PC == instruction.Step)
+                if (Host.cpu.PC == instruction.Address)
                 {
                     previewInk = previewInk >> 3 & 0x1F1F1F;
                 }
-                else if (instruction.Step == Host.cursorAddress)
+                else if (instruction.Address == Host.cursorAddress)
                 {
                     previewInk = previewInk >> 2 & 0x3F3F3F;
                 }
                 x = x + width - preview.Length * 8;
-                DrawTextWrapped(x, y, preview, previewInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
+                DrawText(x, y, preview, previewInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
             }
             return text;
         }
@@ -1309,7 +1309,7 @@ namespace App.Config
             {
                 text = text + StringDecryptor.Text92();
             }
-            DrawTextSpaced(x, y, text, 0xFFC0C0C0);
+            DrawSmallText(x, y, text, 0xFFC0C0C0);
             x = x + 9 * text.Length;
 
             // The two bytes before the address are shown dimmed, followed by the ten from the
@@ -1324,7 +1324,7 @@ namespace App.Config
                 text = text + string.Format(StringDecryptor.Text272(), Host.cpu.ReadByte(address + i & 65535));
             }
             address = address + 2 & 65535;
-            DrawTextSpaced(x, y, text, 0xFF707070);
+            DrawSmallText(x, y, text, 0xFF707070);
             x = x + 8 * text.Length;
 
             text = StringDecryptor.Text69();
@@ -1333,7 +1333,7 @@ namespace App.Config
                 Host.cpu.cycles = 0;
                 text = text + string.Format(StringDecryptor.Text272(), Host.cpu.ReadByte(address + i & 65535));
             }
-            DrawTextSpaced(x, y, text, 0xFFC0C0C0);
+            DrawSmallText(x, y, text, 0xFFC0C0C0);
         }
 
 
@@ -1385,17 +1385,17 @@ namespace App.Config
             }
 
             // Disassembly decides how far the address moves for the next line. An instruction of
-            // Index bytes moves it by that many.
+            // ByteCount bytes moves it by that many.
             ChannelState instruction = VoiceParams.Disassemble(address, false);
             string text;
             if (!Host.showLabels)
             {
                 text = string.Format(StringDecryptor.Text271(), address);
-                DrawTextWrapped(drawX, drawY, text, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, Host.smallFont);
+                DrawText(drawX, drawY, text, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, Host.smallFont);
             }
             else
             {
-                string label = CurrentView.ResolveName(address, false);
+                string label = Labels.ResolveName(address, false);
                 if (label != null)
                 {
                     // Only the part of a label from '@' onward is shown. The label is capped at 21
@@ -1417,7 +1417,7 @@ namespace App.Config
                     {
                         shown = shown.Substring(0, maxChars);
                     }
-                    DrawTextWrapped(drawX, drawY, shown, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
+                    DrawText(drawX, drawY, shown, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
                 }
             }
 
@@ -1433,9 +1433,9 @@ namespace App.Config
             if (!Host.showLabels)
             {
                 Host.cpu.cycles = 0;
-                // Index picks how many bytes are shown. A length outside 1 to 4 falls back to the
+                // ByteCount picks how many bytes are shown. A length outside 1 to 4 falls back to the
                 // address and one byte.
-                switch (instruction.Index)
+                switch (instruction.ByteCount)
                 {
                     case 1:
                         text = string.Format(StringDecryptor.Text270(), Host.cpu.ReadByte(address & 65535));
@@ -1453,7 +1453,7 @@ namespace App.Config
                         text = string.Format(StringDecryptor.Text276(), address, Host.cpu.ReadByte(address & 65535));
                         break;
                 }
-                DrawTextWrapped(drawX, drawY, text, bytesInk, 0u, null, VideoMemory.ViewWidth, charWidth, true);
+                DrawText(drawX, drawY, text, bytesInk, 0u, null, VideoMemory.ViewWidth, charWidth, true);
             }
 
             // Source line number
@@ -1468,24 +1468,24 @@ namespace App.Config
             {
                 drawX = drawX + 4 * charWidth;
             }
-            if (instruction.Start == 0)
+            if (instruction.OtherTStates == 0)
             {
-                text = instruction.Offset.ToString();
+                text = instruction.TStates.ToString();
             }
             else
             {
-                text = instruction.Start.ToString() + StringDecryptor.Text94() + instruction.Offset.ToString();
+                text = instruction.OtherTStates.ToString() + StringDecryptor.Text94() + instruction.TStates.ToString();
             }
             text = text.Trim();
             int lineWidth = text.Length * 8 + 4;
-            DrawTextWrapped(drawX - lineWidth, drawY, text, 0xFF505050, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
+            DrawText(drawX - lineWidth, drawY, text, 0xFF505050, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
 
             // viewBottom ends up at the address of the last line drawn. Key handling and
             // EnsurePcVisible compare against it.
             Host.viewBottom = address;
             DrawInstruction(instruction, drawX, drawY, textInk, panelWidth - drawX, Host.smallFont);
             // After the call, address points at the next instruction, ready for the following row.
-            address = address + instruction.Index;
+            address = address + instruction.ByteCount;
         }
 
 
@@ -1505,12 +1505,12 @@ namespace App.Config
         }
 
 
-        public int FindIndexOfValue(uint key)
+        public int FindLineAddress(uint key)
         {
-            int value = 0;
-            if (Host.asmLabelsLines.TryGetValue(key, out value))
+            int address = 0;
+            if (Host.asmLabelsLines.TryGetValue(key, out address))
             {
-                return value;
+                return address;
             }
             return -1;
         }
@@ -1645,7 +1645,7 @@ namespace App.Config
             {
                 line = line.Substring(0, 77);
             }
-            DrawTextWrapped(x, y, line, ink, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
+            DrawText(x, y, line, ink, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
 
             int pos = 0;
             uint colour = 0xFFFFFFFF;
@@ -1688,7 +1688,7 @@ namespace App.Config
                 }
                 if (token != StringDecryptor.Text69())
                 {
-                    DrawTextWrapped(x, y, token, colour, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
+                    DrawText(x, y, token, colour, 0u, null, VideoMemory.ViewWidth, spaceWidth, true);
                     x += token.Length * charWidth;
                 }
             }
@@ -1699,7 +1699,7 @@ namespace App.Config
         private unsafe void DrawSourceView(ref int address, uint ink, int x, int y)
         {
             int row = 0;
-            int rowHeight = GlyphWidth;
+            int rowHeight = RowHeight;
             int physical = ResolveAddress(address);
             int pcPhysical = ResolveAddress(Host.cpu.PC);
             // Source for the top address is used first, then source for PC. With neither, 32
@@ -1712,7 +1712,7 @@ namespace App.Config
                 {
                     for (int i = 0; i < 32; i++)
                     {
-                        DrawDisassemblyLine(ref address, ink, x, y + i * GlyphWidth);
+                        DrawDisassemblyLine(ref address, ink, x, y + i * rowHeight);
                     }
                     return;
                 }
@@ -1745,7 +1745,7 @@ namespace App.Config
                 int lineX = x;
                 int lineY = y + row * rowHeight;
                 uint key = fileKey | (uint)(lineIndex + 1);
-                int lineAddress = FindIndexOfValue(key);
+                int lineAddress = FindLineAddress(key);
                 if (lineAddress >= 0)
                 {
                     // viewTop is set from the first visible line that has an address.
@@ -1799,7 +1799,7 @@ namespace App.Config
                 DrawSourceView(ref address, ink, x, y);
                 return;
             }
-            int rowHeight = GlyphWidth;
+            int rowHeight = RowHeight;
             // Disassembly fills as many 16-pixel rows as fit in the code panel.
             int rows = (VideoMemory.Extra24Shadow - VideoMemory.Extra23Shadow) / rowHeight;
             for (int row = 0; row < rows; row++)
@@ -1853,7 +1853,7 @@ namespace App.Config
                 sp += 2;
                 sp &= 65535;
                 text = string.Format(StringDecryptor.Text271(), value);
-                DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
+                DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
                 y += 17;
             }
 
@@ -1861,44 +1861,44 @@ namespace App.Config
             x = VideoMemory.SpareCounter + 2;
             y = VideoMemory.OriginY + 5;
             text = string.Format(StringDecryptor.Text279(), Host.cpu.GetAF(), Host.cpu.AFShadow);
-            DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text280(), Host.cpu.GetBC(), Host.cpu.BCShadow);
-            DrawTextWrapped(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 16, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text281(), Host.cpu.GetDE(), Host.cpu.DEShadow);
-            DrawTextWrapped(x, y + 32, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 32, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text282(), Host.cpu.GetHL(), Host.cpu.HLShadow);
-            DrawTextWrapped(x, y + 48, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 48, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text283(), Host.cpu.IXValue, Host.cpu.IYValue);
-            DrawTextWrapped(x, y + 64, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 64, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text284(), Host.cpu.PC, Host.cpu.SP);
-            DrawTextWrapped(x, y + 80, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 80, text, ink, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text271(), Host.cpu.PC);
-            DrawTextWrapped(x + 48, y + 80, text, 0xFF00C000, 0u, null, -1, GlyphWidth, false);
+            DrawText(x + 48, y + 80, text, 0xFF00C000, 0u, null, -1, GlyphWidth, false);
             text = string.Format(StringDecryptor.Text285(), Host.cpu.RegI << 8 | Host.cpu.RegR & 255);
-            DrawTextWrapped(x, y + 96, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 96, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // Flags
             x = VideoMemory.Layer2 + 19;
             y = VideoMemory.Layer2Shadow + 4;
             text = string.Format(StringDecryptor.Text286());
-            DrawTextWrapped(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
             int flags = Host.cpu.GetFlags();
             // Flag bits 7, 6, 4, 2, 1 and 0 are shown, which leaves out bits 5 and 3.
             text = string.Format(StringDecryptor.Text287(), flags >> 7 & 1, flags >> 6 & 1, flags >> 4 & 1, flags >> 2 & 1, flags >> 1 & 1, flags & 1);
-            DrawTextWrapped(x, y + GlyphWidth, text, ink, 0u, null, -1, GlyphWidth, false);
+            DrawText(x, y + 16, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // System state
             x = VideoMemory.SpriteWShadow + 3;
             y = VideoMemory.Spare2 + 7;
             int lineHeight = 9;
             text = string.Format(StringDecryptor.Text288(), VideoMemory.ScrollXShadow);
-            DrawTextSpaced(x, y, text, ink);
+            DrawSmallText(x, y, text, ink);
             text = string.Format(StringDecryptor.Text289(), Host.cyclesPerLine, lineCycles);
-            DrawTextSpaced(x, y + lineHeight, text, ink);
+            DrawSmallText(x, y + lineHeight, text, ink);
             text = string.Format(StringDecryptor.Text290(), VideoMemory.Extra1Shadow & 192, VideoMemory.Extra1Shadow, Host.cpu.speedMode);
-            DrawTextSpaced(x, y + lineHeight * 2, text, ink);
+            DrawSmallText(x, y + lineHeight * 2, text, ink);
             text = string.Format(StringDecryptor.Text291(), Host.cpu.speedMode, Host.cpu.speedMode);
-            DrawTextSpaced(x + 190, y, text, ink);
+            DrawSmallText(x + 190, y, text, ink);
 
             int iff1 = 0;
             if (Host.cpu.IFF1())
@@ -1911,32 +1911,32 @@ namespace App.Config
                 iff2 = 1;
             }
             text = string.Format(StringDecryptor.Text292(), iff1, iff2);
-            DrawTextSpaced(x + 190, y + lineHeight, text, ink);
+            DrawSmallText(x + 190, y + lineHeight, text, ink);
 
-            DrawTextSpaced(x, y + lineHeight * 3, StringDecryptor.Text293(), ink);
+            DrawSmallText(x, y + lineHeight * 3, StringDecryptor.Text293(), ink);
             text = string.Format(StringDecryptor.Text294(), Host.cpu.mmu[0], Host.cpu.mmu[1], Host.cpu.mmu[2], Host.cpu.mmu[3], Host.cpu.mmu[4], Host.cpu.mmu[5], Host.cpu.mmu[6], Host.cpu.mmu[7]);
-            DrawTextSpaced(x + 72, y + lineHeight * 3, text, ink);
+            DrawSmallText(x + 72, y + lineHeight * 3, text, ink);
 
             int nmi = 0;
             if (Host.nmiPending)
             {
                 nmi = 1;
             }
-            DrawTextSpaced(x, y + lineHeight * 4, string.Format(StringDecryptor.Text295(), Host.cpu.InterruptMode, Host.cpu.NmiState, Host.cpu.IrqState, nmi), ink);
-            DrawTextSpaced(x, y + lineHeight * 5, string.Format(StringDecryptor.Text296(), Host.statusA, Host.statusB, Host.statusC, Host.statusD), ink);
-            DrawTextSpaced(x, y + lineHeight * 6, StringDecryptor.Text297() + string.Format(StringDecryptor.Text270(), Host.cpu.lastPort), ink);
-            DrawTextSpaced(x + 100, y + lineHeight * 6, StringDecryptor.Text298() + string.Format(StringDecryptor.Text299(), Host.cpu.lastPortValue), ink);
+            DrawSmallText(x, y + lineHeight * 4, string.Format(StringDecryptor.Text295(), Host.cpu.InterruptMode, Host.cpu.NmiState, Host.cpu.IrqState, nmi), ink);
+            DrawSmallText(x, y + lineHeight * 5, string.Format(StringDecryptor.Text296(), Host.statusA, Host.statusB, Host.statusC, Host.statusD), ink);
+            DrawSmallText(x, y + lineHeight * 6, StringDecryptor.Text297() + string.Format(StringDecryptor.Text270(), Host.cpu.lastPort), ink);
+            DrawSmallText(x + 100, y + lineHeight * 6, StringDecryptor.Text298() + string.Format(StringDecryptor.Text299(), Host.cpu.lastPortValue), ink);
 
             ChannelBank channels = Host.cpu.channels;
             text = string.Format(StringDecryptor.Text300(), channels.Counters[0], channels.Counters[1], channels.Counters[2], channels.Counters[3]);
-            DrawTextSpaced(x, y + lineHeight * 7, text, ink);
+            DrawSmallText(x, y + lineHeight * 7, text, ink);
 
             // Memory at register pairs
             x = VideoMemory.Extra15 + 3;
             y = VideoMemory.Extra15Shadow + 3;
             DrawAddressRow(x, y, StringDecryptor.Text301(), Host.cpu.GetHL(), 0);
             DrawAddressRow(x, y + 8, StringDecryptor.Text302(), Host.cpu.GetDE(), 1);
-            DrawAddressRow(x, y + GlyphWidth, StringDecryptor.Text303(), Host.cpu.GetBC(), 0);
+            DrawAddressRow(x, y + 16, StringDecryptor.Text303(), Host.cpu.GetBC(), 0);
             DrawAddressRow(x, y + 24, StringDecryptor.Text304(), Host.cpu.IXValue, 1);
             DrawAddressRow(x, y + 32, StringDecryptor.Text305(), Host.cpu.IYValue, 0);
             DrawAddressRow(x, y + 40, StringDecryptor.Text306(), Host.cpu.HLShadow, 1);
@@ -1985,7 +1985,7 @@ namespace App.Config
             // Space left after the address columns and a 16-character text column, divided between
             // 20-pixel hex cells and 8-pixel characters. For example, 452 available pixels give
             // 452 / 28 = 16 bytes per row.
-            int available = VideoMemory.Extra21 - (8 + charWidth * 2) - GlyphWidth * charWidth;
+            int available = VideoMemory.Extra21 - (8 + charWidth * 2) - 16 * charWidth;
             int bytesPerRow = available / (cellWidth + charWidth);
             for (int row = 0; row < 19; row++)
             {
@@ -2011,7 +2011,7 @@ namespace App.Config
                 uint colour = dumpColours[shade + 2];
                 for (int i = 0; i < 10; i++)
                 {
-                    long state = breakpointStates[i];
+                    long state = dumpBookmarks[i];
                     if (state != -1L)
                     {
                         bool physical = false;
@@ -2021,14 +2021,14 @@ namespace App.Config
                         }
                         // A row is shown in red when a bookmark has the same mode and the same
                         // address as the row's start.
-                        if (Host.physicalDump == physical && dumpAddress == (int)(state & 2147483647L))
+                        if (Host.physicalDump == physical && dumpAddress == (int)(state & int.MaxValue))
                         {
                             colour = 0xFFFF0000;
                             bookmarked = true;
                         }
                     }
                 }
-                DrawTextSpaced(left, top + row * charWidth, text, colour);
+                DrawSmallText(left, top + row * charWidth, text, colour);
 
                 int offset = 64;
                 text = string.Format(StringDecryptor.Text312(), dumpAddress & 16777215);
@@ -2037,7 +2037,7 @@ namespace App.Config
                 {
                     colour = 0xFFFF0000;
                 }
-                DrawTextSpaced(left + offset, top + row * 8, text, colour);
+                DrawSmallText(left + offset, top + row * 8, text, colour);
                 offset += text.Length * charWidth;
 
                 // Mouse hover and click selects a byte to edit
@@ -2103,22 +2103,22 @@ namespace App.Config
                     {
                         if (!isEditingHex)
                         {
-                            DrawTextSpaced(left + offset, top + row * 8, text, 0u, 0xFF00FFFF);
+                            DrawSmallText(left + offset, top + row * 8, text, 0u, 0xFF00FFFF);
                         }
                         else if (isHighNibble)
                         {
-                            DrawGlyphSimple(left + offset, top + row * 8, text[0], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
-                            DrawGlyphSimple(left + offset + 8, top + row * 8, text[1], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset, top + row * 8, text[0], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset + 8, top + row * 8, text[1], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
                         }
                         else
                         {
-                            DrawGlyphSimple(left + offset, top + row * 8, text[0], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
-                            DrawGlyphSimple(left + offset + 8, top + row * 8, text[1], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset, top + row * 8, text[0], 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
+                            DrawSmallGlyph(left + offset + 8, top + row * 8, text[1], 0u, 0xFFFFFFFF, null, VideoMemory.ViewWidth);
                         }
                     }
                     else
                     {
-                        DrawTextSpaced(left + offset, top + row * 8, text, dumpColours[shade + 1]);
+                        DrawSmallText(left + offset, top + row * 8, text, dumpColours[shade + 1]);
                     }
                     offset += cellWidth;
                 }
@@ -2144,11 +2144,11 @@ namespace App.Config
                     }
                     if (editAddress == dumpAddress + col)
                     {
-                        DrawGlyphSimple(left + offset, top + row * 8, (char)value, 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
+                        DrawSmallGlyph(left + offset, top + row * 8, (char)value, 0u, 0xFF00FFFF, null, VideoMemory.ViewWidth);
                     }
                     else
                     {
-                        DrawGlyphSimple(left + offset, top + row * 8, (char)value, dumpColours[shade + 1], 0u, null, VideoMemory.ViewWidth);
+                        DrawSmallGlyph(left + offset, top + row * 8, (char)value, dumpColours[shade + 1], 0u, null, VideoMemory.ViewWidth);
                     }
                     offset += charWidth;
                 }
@@ -2165,10 +2165,10 @@ namespace App.Config
             {
                 command = command.Substring(0, maxChars);
             }
-            DrawTextWrapped(VideoMemory.Extra17 + 3, VideoMemory.Extra17Shadow + 7, command, ink, 0u, null, -1, GlyphWidth, false);
-            FillRect(VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7, VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7 + GlyphWidth, ink, null, -1);
+            DrawText(VideoMemory.Extra17 + 3, VideoMemory.Extra17Shadow + 7, command, ink, 0u, null, -1, GlyphWidth, false);
+            FillRect(VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7, VideoMemory.Extra17 + 3 + Host.command_pos * GlyphWidth, VideoMemory.Extra17Shadow + 7 + GlyphCellHeight, ink, null, -1);
 
-            if (pendingFrames > 0)
+            if (messageFrames > 0)
             {
                 DrawMessage(statusMessage);
             }
@@ -2180,12 +2180,12 @@ namespace App.Config
 			statusMessage = message;
 			// The countdown assumes 60 frames a second. For example, 3 seconds gives 180 frames of
 			// display.
-			pendingFrames = seconds * 60;
+			messageFrames = seconds * 60;
 		}
 
 
         // Step over: run to the next instruction unless this one transfers control
-        public void StepInstruction(Z80 cpu)
+        public void StepOver(Z80 cpu)
         {
             if (Host.breakpoints[cpu.PC] != 0)
             {
@@ -2259,7 +2259,7 @@ namespace App.Config
             {
                 // A temporary breakpoint goes on the instruction after this one. HandleHeldKeys
                 // removes it again on the next pass before any other stepping action runs.
-                Host.tempBreakAddress = cpu.PC + instruction.Index;
+                Host.tempBreakAddress = cpu.PC + instruction.ByteCount;
                 // Breakpoint entries are counters, not flags. A temporary one adds to a user
                 // breakpoint at the same address, and removing it leaves the user breakpoint in
                 // place.
@@ -2275,7 +2275,7 @@ namespace App.Config
                     // HALT: run until the frame ends or the second frame start is reached
                     int halts = 0;
                     // Each pass runs DMA to completion, handles a line interrupt if one is due,
-                    // then executes one instruction. This follows the same order as RunFrame.
+                    // then executes one instruction. This follows the same order as SingleStep.
                     while (cpu.frameDone == 0)
                     {
                         int pending;
@@ -2330,7 +2330,7 @@ namespace App.Config
 
 
         // Execute a single instruction, keeping scanline timing and interrupts in step
-        public void RunFrame(Z80 cpu)
+        public void SingleStep(Z80 cpu)
         {
             // BeginStep and EndStep bracket exactly one instruction together with its scanline and
             // interrupt bookkeeping.
@@ -2441,7 +2441,7 @@ namespace App.Config
 
 
         // Run until the cursor address is reached
-        public void ReturnFromCall(Z80 cpu)
+        public void RunToCursor(Z80 cpu)
         {
             // Reaching a user breakpoint that sits at the cursor is recorded first. The temporary
             // breakpoint added next would otherwise make it look like a plain cursor stop.
@@ -2459,7 +2459,7 @@ namespace App.Config
 
 
         // Undo the most recent entry of the call stack
-        public void UnwindStack(Z80 cpu)
+        public void StepOut(Z80 cpu)
         {
             Host.stepOut = false;
             List<CallFrame> stack = cpu.callStack;
@@ -2481,8 +2481,8 @@ namespace App.Config
         public unsafe void HandleHeldKeys()
         {
             Z80 cpu = Host.cpu;
-            bool shifted = AppState.KeyStates[1] != 0 || AppState.KeyStates[2] != 0;
-            bool ctrled = AppState.KeyStates[3] != 0 || AppState.KeyStates[4] != 0;
+            bool shifted = AppState.KeyStates[(int)Key.ShiftLeft] != 0 || AppState.KeyStates[(int)Key.ShiftRight] != 0;
+            bool ctrled = AppState.KeyStates[(int)Key.ControlLeft] != 0 || AppState.KeyStates[(int)Key.ControlRight] != 0;
 
             // The temporary breakpoint from a step-over or run-to-cursor is cleared first.
             // Otherwise it would stay set and stop execution there on a later run.
@@ -2494,22 +2494,22 @@ namespace App.Config
 
             if (Host.runToCursor)
             {
-                ReturnFromCall(cpu);
+                RunToCursor(cpu);
                 return;
             }
             if (Host.stepOver)
             {
-                StepInstruction(cpu);
+                StepOver(cpu);
                 return;
             }
             if (Host.stepOut)
             {
-                UnwindStack(cpu);
+                StepOut(cpu);
                 return;
             }
             if (Host.singleStep)
             {
-                RunFrame(cpu);
+                SingleStep(cpu);
                 return;
             }
 
@@ -2527,7 +2527,7 @@ namespace App.Config
                 }
                 else if (shifted)
                 {
-                    Host.dumpAddress += GlyphWidth;
+                    Host.dumpAddress += 16;
                     if (!Host.physicalDump)
                     {
                         if (Host.dumpAddress > 65232)
@@ -2545,11 +2545,11 @@ namespace App.Config
                     // Moving down at the last visible line scrolls the listing by one instruction.
                     int previous = Host.cursorAddress;
                     ChannelState instruction = VoiceParams.Disassemble(Host.cursorAddress, false);
-                    Host.cursorAddress += instruction.Index;
+                    Host.cursorAddress += instruction.ByteCount;
                     if (previous == Host.viewBottom)
                     {
                         ChannelState topInstruction = VoiceParams.Disassemble(Host.viewTop, false);
-                        Host.viewTop += topInstruction.Index;
+                        Host.viewTop += topInstruction.ByteCount;
                         Host.viewBottom = Host.cursorAddress;
                     }
                 }
@@ -2566,7 +2566,7 @@ namespace App.Config
                 }
                 else if (shifted)
                 {
-                    Host.dumpAddress -= GlyphWidth;
+                    Host.dumpAddress -= 16;
                     if (Host.dumpAddress < 0)
                     {
                         Host.dumpAddress = 0;
@@ -2585,7 +2585,7 @@ namespace App.Config
                     {
                         previous = start;
                         ChannelState instruction = VoiceParams.Disassemble(start, false);
-                        start += instruction.Index;
+                        start += instruction.ByteCount;
                         if (start == Host.cursorAddress)
                         {
                             break;
@@ -2635,7 +2635,7 @@ namespace App.Config
                         {
                             starts[count++] = start;
                             ChannelState instruction = VoiceParams.Disassemble(start, false);
-                            start += instruction.Index;
+                            start += instruction.ByteCount;
                             if (start == Host.viewTop)
                             {
                                 break;
