@@ -47,7 +47,7 @@ namespace Program.Tests
 			public void Shutdown() { }
 			public void GetCursorPosition(out int x, out int y) { x = y = 0; }
 			public SyncOptions GetButtons() { return SyncOptions.None; }
-			public bool IsCursorInWindow() { return false; }
+			public bool IsCursorInTitleBar() { return false; }
 			public void SetCursorPosition(int x, int y) { }
 			public int GetWheel() { return 3; }
 		}

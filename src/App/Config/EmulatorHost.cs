@@ -585,7 +585,7 @@ namespace App.Config
             if (CurrentMouseButtons!= mouseButtonsHeld)
             {
                 mouseButtonsHeld = CurrentMouseButtons;
-                if (CurrentMouseButtons == SyncOptions.Wait && !AppState.UISteamProfile && !AppState.mouse.IsCursorInWindow())
+                if (CurrentMouseButtons == SyncOptions.Wait && !AppState.UISteamProfile && !AppState.mouse.IsCursorInTitleBar())
                 {
                     AppState.mouseCaptured = true;
                 }

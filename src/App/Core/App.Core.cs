@@ -171,7 +171,7 @@ namespace App.Core
 
 		SyncOptions GetButtons();
 
-		bool IsCursorInWindow();
+		bool IsCursorInTitleBar();
 
 		void SetCursorPosition(int x, int y);
 

@@ -127,7 +127,7 @@ namespace App.Core
             Mouse.SetPosition(x, y);
         }
 
-        public bool IsCursorInWindow()
+        public bool IsCursorInTitleBar()
         {
             int x, y;
             this.GetCursorPosition(out x, out y);

@@ -90,7 +90,7 @@ namespace App.Core
             return this.state->Fourth;
         }
 
-        public unsafe bool IsCursorInWindow()
+        public unsafe bool IsCursorInTitleBar()
         {
             int x = this.state->First;
             int y = this.state->Second;
