@@ -9,7 +9,7 @@ namespace App.Config
 		/// Saves Pixels (0xAARRGGBB) as a 32-bit image, in the format the file's extension names
 		/// (PNG when it names none the library knows).
 		/// </summary>
-		public unsafe void A(string file)
+		public unsafe void Save(string file)
 		{
 			Bitmap bitmap = new Bitmap(this.Width, this.Height, PixelFormat.Format32bppArgb);
 			BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, this.Width, this.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);

@@ -99,7 +99,7 @@ namespace App.Config
 				grid.Pixels[i] = pixels[i];
 			}
 
-			grid.A(file);
+			grid.Save(file);
 		}
 	}
 }
