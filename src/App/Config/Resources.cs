@@ -10,7 +10,7 @@ namespace App.Config {
     // with the /str option, or rebuild your VS project.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class Resources2 {
+    internal class Resources {
         
         /// <summary>
         /// Shared by every lookup; never reset once assigned.
@@ -19,7 +19,7 @@ namespace App.Config {
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
-        internal Resources2() {
+        internal Resources() {
         }
         
         /// <summary>
@@ -31,7 +31,7 @@ namespace App.Config {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The manager is created on first use and cached; without a lock two threads
                     // may each build one, and the last assignment wins.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("A.H", typeof(Resources2).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("A.H", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
