@@ -1078,7 +1078,7 @@ namespace App.Config
 
                     var nativeMethods = new NativeMethods();
 
-                    if (!nativeMethods.HasDisplay())
+                    if (!nativeMethods.HasSoundLibrary())
                     {
                         var result = MessageBox.Show(StringDecryptor.Text118(), StringDecryptor.Text119(), MessageBoxButtons.YesNo);
                         if (result == DialogResult.No) {
@@ -1088,9 +1088,9 @@ namespace App.Config
                         {
                             Logger.WriteLine(StringDecryptor.Text120(), new object[0]);
                                         
-                            var SteamOVRDisplayPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                            var CSharpLibVR = Path.Combine(SteamOVRDisplayPath, StringDecryptor.Text121());
-                            RunProcess(CSharpLibVR);
+                            var exePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                            var soundSetupProgram = Path.Combine(exePath, StringDecryptor.Text121());
+                            RunProcess(soundSetupProgram);
                         }
                     }
                 }

@@ -18,7 +18,7 @@ namespace App.Config
 		/// <summary>
 		/// True when the library named by the decoded string loads; the handle is never freed.
 		/// </summary>
-		public bool HasDisplay()
+		public bool HasSoundLibrary()
 		{
 			IntPtr value = LoadLibrary(StringDecryptor.Text15());
 			return !(value == System.IntPtr.Zero);
