@@ -49,14 +49,14 @@ namespace App.Config
         public static ScrollDirection Platform;
         public static FileStore Recording;
 
-        private static void DisplayOpenTKVersion(int _Plugin)
+        private static void DisplayJoystickRemoved(int index)
         {
-            Console.WriteLine(StringDecryptor.Text16(), (object)_Plugin);
+            Console.WriteLine(StringDecryptor.Text16(), (object)index);
         }
-        private static void DisplayJoyStickCaps(int _Plugin, JoystickCapabilities _Joy)
+        private static void DisplayJoyStickCaps(int index, JoystickCapabilities capabilities)
         {
-            Console.WriteLine(StringDecryptor.Text17(), (object)_Plugin);
-            Console.WriteLine(_Joy.ToString());
+            Console.WriteLine(StringDecryptor.Text17(), (object)index);
+            Console.WriteLine(capabilities.ToString());
         }
 
         private static string SafeSubstring(string _String, int _Start, int _Length)
@@ -1168,7 +1168,7 @@ namespace App.Config
             }
             AppState.joysticks = new JoystickPoller();
             AppState.joysticks.JoystickConnected(new JoystickChangedHandler(DisplayJoyStickCaps));
-            AppState.joysticks.StatusChanged(new StatusHandler(DisplayOpenTKVersion));
+            AppState.joysticks.StatusChanged(new StatusHandler(DisplayJoystickRemoved));
 
             Logger.WriteLine(StringDecryptor.Text127(), new object[0]);
 
