@@ -407,12 +407,12 @@ namespace App.Config
                 }
             }
         }
-        public static void DrawScaled(IFrameSource _Texture, float X, float Y, uint rgbmask, int angle=0)
+        public static void DrawScaled(IFrameSource texture, float scaleX, float scaleY, uint rgbmask, int angle=0)
         {
             var fillScreen = true;
 
-            var tw = (float) _Texture.FrameCount() * X;
-            var th = (float) _Texture.FrameIndex() * Y;
+            var tw = (float) texture.FrameCount() * scaleX;
+            var th = (float) texture.FrameIndex() * scaleY;
 
             var windowWidth = (float)AppState.mainWindow.ClientWidth();
             var windowHeight = (float)AppState.mainWindow.ClientHeight();
@@ -424,7 +424,7 @@ namespace App.Config
                 temp = tw; tw = th; th = temp;
             }
 
-            float Scale, w, h, xx, yy, x1, y1;
+            float Scale, w, h, bottom, top, left, right;
             if (fillScreen)
             {
                 Scale = (float)tw / (float)th;
@@ -434,37 +434,37 @@ namespace App.Config
                     Scale = (float)th / (float)tw;
                     w = windowWidth * Scale;
 
-                    yy = ((float)windowHeight - w) / 2;
-                    xx = yy + w;
-                    x1 = 0;
-                    y1 = windowWidth;
+                    top = ((float)windowHeight - w) / 2;
+                    bottom = top + w;
+                    left = 0;
+                    right = windowWidth;
                 }
                 else if (w > windowHeight)
                 {
                     Scale = (float)tw / (float)th;
                     h = (float)windowHeight * Scale;
 
-                    x1 = ((float)windowWidth - h) / 2;
-                    y1 = x1 + h;
-                    yy = 0;
-                    xx = (float)windowHeight;
+                    left = ((float)windowWidth - h) / 2;
+                    right = left + h;
+                    top = 0;
+                    bottom = (float)windowHeight;
                 }
                 else
                 {
                     Scale = 1;
-                    x1 = 0;
-                    y1 = windowWidth;
-                    yy = 0;
-                    xx = windowHeight;
+                    left = 0;
+                    right = windowWidth;
+                    top = 0;
+                    bottom = windowHeight;
                 }
             }
             else
             {
                 Scale = 1;
-                x1 = 0;
-                y1 = windowWidth;
-                yy = 0;
-                xx = windowHeight;
+                left = 0;
+                right = windowWidth;
+                top = 0;
+                bottom = windowHeight;
             }
 
 
@@ -472,11 +472,11 @@ namespace App.Config
             {
                 RenderWindow.ActiveShader.Use();
             }
-            _Texture.Step(0);
+            texture.Step(0);
 
             if (AppState.exactCopyMode)
             {
-                AppState.mainWindow.DrawTexture(x1, yy, y1 - x1 - 1, xx - yy - 1, rgbmask, angle);
+                AppState.mainWindow.DrawTexture(left, top, right - left - 1, bottom - top - 1, rgbmask, angle);
                 if (RenderWindow.ActiveShader != null)
                 {
                     RenderWindow.ActiveShader.Unuse();
@@ -484,12 +484,12 @@ namespace App.Config
             }
             else
             {
-                AppState.mainWindow.DrawTextureCentered(x1, yy, y1 - x1 - 1, xx - yy - 1, rgbmask, angle);
+                AppState.mainWindow.DrawTextureCentered(left, top, right - left - 1, bottom - top - 1, rgbmask, angle);
             }
-            LayerX = x1;
-            LayerY = yy;
-            LayerWidth = y1 - x1;
-            LayerHeight = xx - yy;
+            LayerX = left;
+            LayerY = top;
+            LayerWidth = right - left;
+            LayerHeight = bottom - top;
         }
         public static bool Paused = false;
 
