@@ -10,12 +10,12 @@ namespace Devices
         public int Width;
         public int Height;
 
-        public int FrameCount()
+        public int GetWidth()
         {
             return this.Width;
         }
 
-        public int FrameIndex()
+        public int GetHeight()
         {
             return this.Height;
         }
@@ -24,7 +24,7 @@ namespace Devices
         /// Binds this texture and, only when pixels is non-null, replaces its whole level-0 image
         /// at Width x Height; the buffer must hold Width * Height * 4 bytes in BGRA order.
         /// </summary>
-        public void Seek(IntPtr pixels)
+        public void Upload(IntPtr pixels)
         {
             GL.BindTexture(TextureTarget.Texture2D, this.TextureId);
             if (pixels != IntPtr.Zero)
@@ -46,7 +46,7 @@ namespace Devices
             GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, this.Width, this.Height, 0, PixelFormat.Bgra, PixelType.UnsignedByte, pixels);
         }
 
-        public void Step(int unit = 0)
+        public void Bind(int unit = 0)
         {
             GL.Enable(EnableCap.Texture2D);
             GL.BindTexture(TextureTarget.Texture2D, this.TextureId);

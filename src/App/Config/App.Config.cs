@@ -129,15 +129,15 @@ namespace App.Config
 
 	public interface IFrameSource
 	{
-		int FrameCount();
+		int GetWidth();
 
-		int FrameIndex();
+		int GetHeight();
 
 		void Load(uint[] pixels);
 
-		void Seek(IntPtr position);
+		void Upload(IntPtr pixels);
 
-		void Step(int count = 0);
+		void Bind(int unit = 0);
 
 		void Dispose();
 	}

@@ -411,8 +411,8 @@ namespace App.Config
         {
             var fillScreen = true;
 
-            var tw = (float) texture.FrameCount() * scaleX;
-            var th = (float) texture.FrameIndex() * scaleY;
+            var tw = (float) texture.GetWidth() * scaleX;
+            var th = (float) texture.GetHeight() * scaleY;
 
             var windowWidth = (float)AppState.mainWindow.ClientWidth();
             var windowHeight = (float)AppState.mainWindow.ClientHeight();
@@ -472,7 +472,7 @@ namespace App.Config
             {
                 RenderWindow.ActiveShader.Use();
             }
-            texture.Step(0);
+            texture.Bind(0);
 
             if (AppState.exactCopyMode)
             {
@@ -1354,7 +1354,7 @@ namespace App.Config
                     previousRendering = VideoMemory.SpareHandle;
                 }
 
-                MainLayer.Seek(previousRendering);
+                MainLayer.Upload(previousRendering);
 
                 if (splashScreenRenderered || (VideoMemory.ReleasedBlocks.Count > 2))
                 {
@@ -1363,7 +1363,7 @@ namespace App.Config
                 else if (VideoMemory.ReleasedBlocks.Count > 1)
                 {
                     previousScreen = VideoMemory.ReclaimBlock();
-                    SecondLayer.Seek(previousScreen);
+                    SecondLayer.Upload(previousScreen);
                 }
 
                 if (previousDebug != IntPtr.Zero)
@@ -1377,7 +1377,7 @@ namespace App.Config
                     DrawScaled(MainLayer, 1, 2, uint.MaxValue, VideoMemory.Extra10);
                     DrawScaled(SecondLayer, 1, 2, 2164260863, VideoMemory.Extra10);
 
-                    ThirdLayer.Seek(previousScreen);
+                    ThirdLayer.Upload(previousScreen);
                     previousDebug = previousScreen;
                 }
                 else
@@ -1389,7 +1389,7 @@ namespace App.Config
                 {
                     if (previousOverlay != IntPtr.Zero)
                     {
-                        VideoMemory.ActiveOptions.Seek(previousOverlay);
+                        VideoMemory.ActiveOptions.Upload(previousOverlay);
                     }
 
                     DrawScaled(VideoMemory.ActiveOptions, 1, 1, uint.MaxValue, VideoMemory.Extra10);

@@ -282,7 +282,7 @@ namespace App.Config
             if (stride < 0) stride = VideoMemory.ViewWidth;
             // The bounds come from the display size while the index uses the stride, so the two
             // must agree for the check to keep writes inside the buffer.
-            if (x < 0 || x >= VideoMemory.ActiveOptions.FrameCount() || y < 0 || y >= VideoMemory.ActiveOptions.FrameIndex())
+            if (x < 0 || x >= VideoMemory.ActiveOptions.GetWidth() || y < 0 || y >= VideoMemory.ActiveOptions.GetHeight())
             {
                 return;
             }
@@ -784,8 +784,8 @@ namespace App.Config
         private unsafe void LayoutPanels()
         {
             uint frameColour = 0xFF386FA0;
-            int width = VideoMemory.ActiveOptions.FrameCount();
-            int height = VideoMemory.ActiveOptions.FrameIndex();
+            int width = VideoMemory.ActiveOptions.GetWidth();
+            int height = VideoMemory.ActiveOptions.GetHeight();
 
             VideoMemory.ViewHeight = 330;
             VideoMemory.SpriteX = 82;
@@ -1196,7 +1196,7 @@ namespace App.Config
         {
             // On displays narrower than 710 pixels the narrow font is forced, whatever the caller
             // asked for.
-            if (VideoMemory.ActiveOptions.FrameCount() < 710)
+            if (VideoMemory.ActiveOptions.GetWidth() < 710)
             {
                 narrow = true;
             }
@@ -1944,7 +1944,7 @@ namespace App.Config
             DrawAddressRow(x, y + 56, StringDecryptor.Text308(), Host.cpu.BCShadow, 1);
 
             // Screen preview at half size
-            if (VideoMemory.ActiveOptions.FrameIndex() >= 768)
+            if (VideoMemory.ActiveOptions.GetHeight() >= 768)
             {
                 // The preview renders every line of the frame first, so it shows the current
                 // memory state rather than the last finished frame.
@@ -2046,8 +2046,8 @@ namespace App.Config
                 int mouseX = AppState.MouseX - 8;
                 int mouseY = AppState.MouseY;
                 uint* pixels = VideoMemory.SpriteData;
-                int screenWidth = VideoMemory.ActiveOptions.FrameCount();
-                int screenHeight = VideoMemory.ActiveOptions.FrameIndex();
+                int screenWidth = VideoMemory.ActiveOptions.GetWidth();
+                int screenHeight = VideoMemory.ActiveOptions.GetHeight();
                 if (mouseY >= 0 && mouseY <= screenHeight && mouseX >= 0 && mouseX < screenWidth)
                 {
                     pixels[mouseY * VideoMemory.ViewWidth + mouseX] = 0xFFFFFFFF;

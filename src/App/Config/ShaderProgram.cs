@@ -121,7 +121,7 @@ namespace App.Config
                 return;
             }
             this.ApplyUniforms();
-            // Texture.Step reads its sampler location from ActiveShader, so it must be set only
+            // Texture.Bind reads its sampler location from ActiveShader, so it must be set only
             // after the program is really bound.
             RenderWindow.ActiveShader = this;
         }
