@@ -52,9 +52,9 @@ namespace Devices
 		{
 		}
 
-		public void Write(byte[] bytes, int tstatesPerSample)
+		public void SetOutput(byte[] bytes, int tstatesPerSample)
 		{
-			// The tstates-per-sample argument replaces SampleRate, so the step count in Seek
+			// The tstates-per-sample argument replaces SampleRate, so the step count in RenderSample
 			// becomes ClockRate / tstatesPerSample / 8.
 			this.SampleRate = tstatesPerSample;
 			this.Bytes(bytes);
@@ -65,7 +65,7 @@ namespace Devices
 			this.GetGenerator().a();
 		}
 
-		public void Seek(int portFFFD_data)
+		public void RenderSample(int portFFFD_data)
 		{
 			// With 1773400 and 31200 a sample is 7.1 steps: the remainder carries to the next sample.
 			this.clockCarry += this.ClockRate;
@@ -80,7 +80,7 @@ namespace Devices
 			float e = (float)this.GetGenerator().A(2) * this.scalars[4];
 			float f = (float)this.GetGenerator().A(2) * this.scalars[5];
 
-			// Attach must run first or scalars is null and this throws.
+			// SetStereoMode must run first or scalars is null and this throws.
 			int chanA = (int)(a + c + e);
 			int chanB = (int)(b + d + f);
 
@@ -90,17 +90,17 @@ namespace Devices
 			this.Bytes()[portFFFD_data] = (byte)(chanB >> 8); // right
 		}
 
-		public void WriteAt(int register, byte value)
+		public void WriteRegister(int register, byte value)
 		{
 			this.GetGenerator().A((Register)register, value);
 		}
 
-		public byte ReadAt(int register)
+		public byte ReadRegister(int register)
 		{
 			return (byte)this.GetGenerator().A((Register)register);
 		}
 
-		public void Attach(ChannelId aySetting)
+		public void SetStereoMode(ChannelId aySetting)
 		{
 			this.Channel = aySetting;
 			// The setting's integer value indexes panTables, so it must be 0, 1 or 2.

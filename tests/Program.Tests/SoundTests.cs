@@ -45,7 +45,7 @@ namespace Program.Tests
 			public int Frame;
 			public Action Underrun;
 
-			public new void Seek(int position)
+			public new void RenderSample(int position)
 			{
 				if (position == 0)
 				{

@@ -68,17 +68,17 @@ namespace App.Config
 
 		void Bytes(byte[] value);
 
-		void Write(byte[] data, int length);
+		void SetOutput(byte[] buffer, int sampleRate);
 
-		void WriteAt(int address, byte value);
+		void WriteRegister(int register, byte value);
 
-		byte ReadAt(int address);
+		byte ReadRegister(int register);
 
-		void Seek(int position);
+		void RenderSample(int position);
 
 		void Flush();
 
-		void Attach(ChannelId channel);
+		void SetStereoMode(ChannelId mode);
 
 		void Reset();
 	}

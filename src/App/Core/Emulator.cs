@@ -236,8 +236,8 @@ namespace App.Core
 		{
 			foreach (IBufferSink chip in cpu.ay)
 			{
-				chip.Seek(line * 4);
-				chip.Seek(line * 4 + 2);
+				chip.RenderSample(line * 4);
+				chip.RenderSample(line * 4 + 2);
 			}
 			beeperLevels[line] = (byte)(cpu.beeper ? 64 : 0);
 		}

@@ -93,8 +93,8 @@ namespace App.Core
 			foreach (IBufferSink chip in ay)
 			{
 				// a frame's samples: two per line of the longest (312-line) frame
-				chip.Write(new byte[1248], 31200);
-				chip.Attach(ChannelId.ABC);
+				chip.SetOutput(new byte[1248], 31200);
+				chip.SetStereoMode(ChannelId.ABC);
 				chip.Reset();
 			}
 			nextRegs[0] = 8;
@@ -236,7 +236,7 @@ namespace App.Core
 			}
 			if (port == 0xFFFD)
 			{
-				return ay[aySelected].ReadAt(ayRegister);
+				return ay[aySelected].ReadRegister(ayRegister);
 			}
 			if (Emulation.ReadPort(port, live, ref value) || InputDispatcher.ReadPort(port, ref value) || SdCardPorts.ReadPort(port, live, ref value)
 				|| Uart.ReadPort(port, live, ref value) || channels.ReadPort(port, ref value) || Emulator.dma.ReadPort(port, live, ref value))
@@ -278,7 +278,7 @@ namespace App.Core
 			}
 			else if (port == 0xBFFD)
 			{
-				ay[aySelected].WriteAt(ayRegister, (byte)value);
+				ay[aySelected].WriteRegister(ayRegister, (byte)value);
 			}
 			else if (port == 0x7FFD)
 			{
@@ -348,7 +348,7 @@ namespace App.Core
 					// bit 5: AY stereo ACB instead of ABC
 					foreach (IBufferSink chip in ay)
 					{
-						chip.Attach((value & 0x20) != 0 ? ChannelId.ACB : ChannelId.ABC);
+						chip.SetStereoMode((value & 0x20) != 0 ? ChannelId.ACB : ChannelId.ABC);
 					}
 					break;
 				case 0x22:
