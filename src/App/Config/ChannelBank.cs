@@ -28,7 +28,7 @@ namespace App.Config
 			this.EnabledMask = value;
 
 			// Only channels whose bit is clear are reset; set bits leave the channel as it was.
-			for (int channel = 0; channel < 4; channel++)
+			for (int channel = 0; channel < ChannelCount; channel++)
 			{
 				if ((value & (1 << channel)) == 0)
 				{
@@ -63,14 +63,14 @@ namespace App.Config
 
 		public void Reset()
 		{
-			this.Flags = new ChannelBank.ChannelFlags[4];
-			this.Periods = new int[4];
-			this.Counters = new int[4];
-			this.Elapsed = new int[4];
-			this.States = new ChannelBank.ChannelState[4];
-			this.Triggered = new bool[4];
+			this.Flags = new ChannelBank.ChannelFlags[ChannelCount];
+			this.Periods = new int[ChannelCount];
+			this.Counters = new int[ChannelCount];
+			this.Elapsed = new int[ChannelCount];
+			this.States = new ChannelBank.ChannelState[ChannelCount];
+			this.Triggered = new bool[ChannelCount];
 
-			for (int channel = 0; channel < 4; channel++)
+			for (int channel = 0; channel < ChannelCount; channel++)
 			{
 				this.States[channel] = ChannelBank.ChannelState.Ready;
 				this.Flags[channel] = 0;
@@ -90,7 +90,7 @@ namespace App.Config
 		{
 			this.AnyTriggered = false;
 
-			for (int channel = 0; channel < 4; channel++)
+			for (int channel = 0; channel < ChannelCount; channel++)
 			{
 				if (this.Triggered[channel])
 				{
@@ -177,7 +177,7 @@ namespace App.Config
 				// channel runs.
 				while (cycles-- > 0)
 				{
-					for (int channel = 0; channel < 4; channel++)
+					for (int channel = 0; channel < ChannelCount; channel++)
 					{
 						if (this.Triggered[channel])
 						{
@@ -192,7 +192,7 @@ namespace App.Config
 
 								// Expiry of a channel starts the following one if that one has
 								// Sweep, chaining the channels upward; channel 3 has no successor.
-								if (next < 4)
+								if (next < ChannelCount)
 								{
 									if ((this.Flags[next] & ChannelBank.ChannelFlags.Sweep) != 0)
 									{
@@ -209,9 +209,9 @@ namespace App.Config
 
 								if ((this.Flags[channel] & ChannelBank.ChannelFlags.Halt) != 0)
 								{
-									// Interrupt sources for the four channels are 3 to 6 in the
-									// host's numbering.
-									this.host.RaiseInterrupt((global::App.Core.Z80.InterruptSource)(3 + channel));
+									// Interrupt sources for the four channels are Ctc0 to Ctc3 (3 to
+									// 6) in the host's numbering.
+									this.host.RaiseInterrupt(global::App.Core.Z80.InterruptSource.Ctc0 + channel);
 								}
 							}
 							else
