@@ -41,9 +41,9 @@ namespace App.Config {
 			Mode = PlayState.Simple;
 
 			PendingStart = false;
-			LastFrame = -1;
+			CurrentLine = -1;
 			Accumulator = 0;
-			MinFrame = 10000;
+			PreviousLine = 10000;
 		}
 
 		public void Release() {
@@ -55,7 +55,7 @@ namespace App.Config {
 		/// Low 11 bits set the write position; bits 14 and up pick the mode, e.g. 0x4010 selects
 		/// Realtime and writes at byte 16.
 		/// </summary>
-		public void SetBank(int val) {
+		public void SetControl(int val) {
 			WriteIndex = val & BufferMask;
 
 			switch((val >> 14) & 0xff) {
@@ -120,7 +120,7 @@ namespace App.Config {
 					WriteIndex = (WriteIndex & 0x700) | value;
 					return true;
 				case 0x62:
-					SetBank(value << 8 | (WriteIndex & 0xff));
+					SetControl(value << 8 | (WriteIndex & 0xff));
 					return true;
 			}
 			return false;
@@ -182,14 +182,14 @@ namespace App.Config {
 
 			// The raster going backwards in UartTime means a new frame, so playback restarts at
 			// slot 0.
-			if(MinFrame > raster && Mode == PlayState.UartTime)
+			if(PreviousLine > raster && Mode == PlayState.UartTime)
 				Cursor = 0;
 
-			MinFrame = raster;
+			PreviousLine = raster;
 
-			if(LastFrame != raster) {
+			if(CurrentLine != raster) {
 				Accumulator = 0;
-				LastFrame = raster;
+				CurrentLine = raster;
 				PendingStart = true;
 			}
 
@@ -197,7 +197,7 @@ namespace App.Config {
 
 			if((Mode == PlayState.Waiting || Mode == PlayState.UartTime) && PendingStart) {
 				PendingStart = false;
-				if(LastFrame == 0)
+				if(CurrentLine == 0)
 					Mode = PlayState.UartTime;
 			}
 
@@ -213,21 +213,21 @@ namespace App.Config {
 				// Check top bit of this two byte block
 				if((info & 0x8000) != 0) {
 					// This is a raster match word
-					int rast = info & 0x1ff;
+					int line = info & 0x1ff;
 					// A marker for another line stops consumption and leaves the cursor on it for
 					// a later call.
-					if(rast != LastFrame) {
+					if(line != CurrentLine) {
 						// Mismatch so we are finished
 						return;
 					}
 
 					// Calculate how far through the row we should show
-					float val = (info >> 9) & 0x3f;
+					float horizontal = (info >> 9) & 0x3f;
 					float rowTime = (float)Accumulator / (float)VideoMemory.GetStride();
 
 					// Field 0..63 over 56 gives a fraction of a line; e.g. 28 waits until
 					// Accumulator reaches half the stride.
-					if(((val) / 56.0f) > rowTime) {
+					if(((horizontal) / 56.0f) > rowTime) {
 						return;
 					}
 
@@ -236,11 +236,11 @@ namespace App.Config {
 						VideoMemory.FrameCounter |= 0xff0000ff;
 				} else {
 					// This is a colour word
-					int r = (info >> 8) & 0x7f;
-					int g = (info) & 0xff;
+					int register = (info >> 8) & 0x7f;
+					int value = (info) & 0xff;
 
 					// Put colour into debug view
-					Host.cpu.SetNextReg(r, g, false, true);
+					Host.cpu.SetNextReg(register, value, false, true);
 				}
 
 				// Colour/status bytes now consumed
@@ -265,9 +265,9 @@ namespace App.Config {
 		public static PlayState Mode = PlayState.Simple;
 
 		public static bool PendingStart = false;
-		public static int LastFrame = -1;
+		public static int CurrentLine = -1;
 		public static int Accumulator = 0;
-		public static int MinFrame = 10000;
+		public static int PreviousLine = 10000;
 
 		public static int StepSize = -1;
 	}
