@@ -52,9 +52,9 @@ namespace App.Config
         public static ShaderProgram LoadProgram(string label)
         {
             string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            string source = FileHelper.ReadAllText(Path.Combine(baseDirectory, label + StringDecryptor.Text6()));
-            string source2 = FileHelper.ReadAllText(Path.Combine(baseDirectory, label + StringDecryptor.Text7()));
-            return ShaderLoader.BuildProgram(label, source, source2);
+            string vertexSource = FileHelper.ReadAllText(Path.Combine(baseDirectory, label + StringDecryptor.Text6()));
+            string fragmentSource = FileHelper.ReadAllText(Path.Combine(baseDirectory, label + StringDecryptor.Text7()));
+            return ShaderLoader.BuildProgram(label, vertexSource, fragmentSource);
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace App.Config
             string vertexText = vertSource;
             if (!ShaderLoader.CompileShader(ShaderType.VertexShader, vertexText, out vertexShader))
             {
-                string text = OpenTK.Graphics.OpenGL.GL.GetShaderInfoLog(vertexShader);
+                string vertexLog = OpenTK.Graphics.OpenGL.GL.GetShaderInfoLog(vertexShader);
                 OpenTK.Graphics.OpenGL.GL.DeleteShader(vertexShader);
-                Logger.WriteLine(label + StringDecryptor.Text8() + text, new object[0]);
+                Logger.WriteLine(label + StringDecryptor.Text8() + vertexLog, new object[0]);
                 OpenTK.Graphics.OpenGL.GL.DeleteProgram(program);
                 Logger.WriteLine(label + StringDecryptor.Text9(), new object[0]);
                 return null;
@@ -81,9 +81,9 @@ namespace App.Config
             string fragmentText = fragSource;
             if (!ShaderLoader.CompileShader(ShaderType.FragmentShader, fragmentText, out fragmentShader))
             {
-                string text2 = OpenTK.Graphics.OpenGL.GL.GetShaderInfoLog(fragmentShader);
+                string fragmentLog = OpenTK.Graphics.OpenGL.GL.GetShaderInfoLog(fragmentShader);
                 OpenTK.Graphics.OpenGL.GL.DeleteShader(fragmentShader);
-                Logger.WriteLine(label + StringDecryptor.Text10() + text2, new object[0]);
+                Logger.WriteLine(label + StringDecryptor.Text10() + fragmentLog, new object[0]);
                 OpenTK.Graphics.OpenGL.GL.DeleteShader(vertexShader);
                 OpenTK.Graphics.OpenGL.GL.DeleteProgram(program);
                 Logger.WriteLine(label + StringDecryptor.Text9(), new object[0]);
