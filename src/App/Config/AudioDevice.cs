@@ -28,9 +28,7 @@ namespace App.Config
 			this.Context = Alc.CreateContext(this.Device, (int*)null);
 			// If making the context current fails, Open returns false without filling the version,
 			// vendor and renderer strings.
-			bool result = Alc.MakeContextCurrent(this.Context);
-
-			if (!result)
+			if (!Alc.MakeContextCurrent(this.Context))
 			{
 				Alc.DestroyContext(this.Context);
 				Alc.CloseDevice(this.Device);

@@ -785,8 +785,7 @@ namespace App.Config
         }
         public static void RunProcess(string _process)
         {
-            var P = Process.Start(_process, StringDecryptor.Text69());
-            P.WaitForExit();
+            Process.Start(_process, StringDecryptor.Text69()).WaitForExit();
         }
         public static void SetDisplayMode(bool v)
         {
@@ -878,7 +877,7 @@ namespace App.Config
             Logger.WriteLine(StringDecryptor.Text97(), new object[0]);
             var downloadFrom = StringDecryptor.Text98();
             var tempArchiveLocation = Path.GetTempFileName();
-            var gzip = DownloadFile(StringDecryptor.Text99(), tempArchiveLocation);
+            DownloadFile(StringDecryptor.Text99(), tempArchiveLocation);
             var content = File.ReadAllText(tempArchiveLocation);
             var I = content.IndexOf(StringDecryptor.Text100());
             if (I > 0)
@@ -911,9 +910,7 @@ namespace App.Config
             try
             {
                 var tempArchiveLocation = Path.GetTempFileName();
-                var gzip = CheckLatestVersion(tempArchiveLocation);
-
-                if (gzip)
+                if (CheckLatestVersion(tempArchiveLocation))
                 {
                     Logger.WriteLine(StringDecryptor.Text106() + _runnerArchivedFile, new object[0]);
                     RunExternal(StringDecryptor.Text107() + tempArchiveLocation + StringDecryptor.Text102(), StringDecryptor.Text108() + _runnerArchivedFile + StringDecryptor.Text102(), StringDecryptor.Text109(), StringDecryptor.Text110());
@@ -1068,8 +1065,7 @@ namespace App.Config
 
             if (AppState.soundEnabled)
             {
-                var OSVersion = Environment.OSVersion;
-                var PlatformId = OSVersion.Platform;
+                var PlatformId = Environment.OSVersion.Platform;
                 if ( PlatformId == PlatformID.Win32NT || 
                      PlatformId == PlatformID.Win32Windows ||
                      PlatformId == PlatformID.WinCE)
@@ -1161,8 +1157,7 @@ namespace App.Config
             {
                 AppState.mouse = new MouseTracker(AppState.mainWindow.nativeHandle());
             }
-            var I = AppState.mouse.Initialize();
-            if (I != 0)
+            if (AppState.mouse.Initialize() != 0)
             {
                 AppState.mouse = null;
             }
@@ -1403,8 +1398,7 @@ namespace App.Config
                     LastFpsSample = T2;
                     if (AppState.showFrameRate)
                     {
-                        var window = AppState.mainWindow.nativeHandle();
-                        window.Title = StringDecryptor.Text135() + (FrameCounter / 2).ToString();
+                        AppState.mainWindow.nativeHandle().Title = StringDecryptor.Text135() + (FrameCounter / 2).ToString();
                     }
                     Interlocked.Exchange(ref FrameCounter, 0);
                 }

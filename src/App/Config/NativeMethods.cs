@@ -20,8 +20,7 @@ namespace App.Config
 		/// </summary>
 		public bool HasSoundLibrary()
 		{
-			IntPtr value = LoadLibrary(StringDecryptor.Text15());
-			return !(value == System.IntPtr.Zero);
+			return !(LoadLibrary(StringDecryptor.Text15()) == System.IntPtr.Zero);
 		}
 
 		public static unsafe MonitorInfo GetMonitorInfo(IntPtr window)

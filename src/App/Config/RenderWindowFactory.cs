@@ -9,8 +9,7 @@ namespace App.Config
         /// </summary>
         public static RenderWindow Create()
         {
-            RenderWindow result = new RenderWindow();
-            return result;
+            return new RenderWindow();
         }
     }
 }

@@ -68,8 +68,7 @@ namespace App.Config
             ErrorCode errorCode = GlErrorChecker.GetLastError();
             int program = OpenTK.Graphics.OpenGL.GL.CreateProgram();
             errorCode = GlErrorChecker.GetLastError();
-            string vertexText = vertSource;
-            if (!ShaderLoader.CompileShader(ShaderType.VertexShader, vertexText, out vertexShader))
+            if (!ShaderLoader.CompileShader(ShaderType.VertexShader, vertSource, out vertexShader))
             {
                 string vertexLog = OpenTK.Graphics.OpenGL.GL.GetShaderInfoLog(vertexShader);
                 OpenTK.Graphics.OpenGL.GL.DeleteShader(vertexShader);
@@ -78,8 +77,7 @@ namespace App.Config
                 Logger.WriteLine(label + StringDecryptor.Text9(), new object[0]);
                 return null;
             }
-            string fragmentText = fragSource;
-            if (!ShaderLoader.CompileShader(ShaderType.FragmentShader, fragmentText, out fragmentShader))
+            if (!ShaderLoader.CompileShader(ShaderType.FragmentShader, fragSource, out fragmentShader))
             {
                 string fragmentLog = OpenTK.Graphics.OpenGL.GL.GetShaderInfoLog(fragmentShader);
                 OpenTK.Graphics.OpenGL.GL.DeleteShader(fragmentShader);

@@ -7,8 +7,7 @@ namespace App.Config {
 		/// alone.
 		/// </summary>
 		public static IBufferSink Create() {
-			global::Devices.SoundMixer mixer = new global::Devices.SoundMixer();
-			return mixer;
+			return new global::Devices.SoundMixer();
 		}
 
 		public SoundFactory() {
