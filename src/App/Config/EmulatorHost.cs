@@ -51,11 +51,11 @@ namespace App.Config
 
         private static void DisplayJoystickRemoved(int index)
         {
-            Console.WriteLine(StringDecryptor.Text16(), (object)index);
+            Console.WriteLine(StringDecryptor.Text16(), index);
         }
         private static void DisplayJoyStickCaps(int index, JoystickCapabilities capabilities)
         {
-            Console.WriteLine(StringDecryptor.Text17(), (object)index);
+            Console.WriteLine(StringDecryptor.Text17(), index);
             Console.WriteLine(capabilities.ToString());
         }
 
@@ -411,8 +411,8 @@ namespace App.Config
         {
             var fillScreen = true;
 
-            var tw = (float) texture.GetWidth() * scaleX;
-            var th = (float) texture.GetHeight() * scaleY;
+            var tw = texture.GetWidth() * scaleX;
+            var th = texture.GetHeight() * scaleY;
 
             var windowWidth = (float)AppState.mainWindow.ClientWidth();
             var windowHeight = (float)AppState.mainWindow.ClientHeight();
@@ -427,27 +427,27 @@ namespace App.Config
             float Scale, w, h, bottom, top, left, right;
             if (fillScreen)
             {
-                Scale = (float)tw / (float)th;
+                Scale = tw / th;
                 w = windowWidth / Scale;
                 if (w < windowHeight)
                 {
-                    Scale = (float)th / (float)tw;
+                    Scale = th / tw;
                     w = windowWidth * Scale;
 
-                    top = ((float)windowHeight - w) / 2;
+                    top = (windowHeight - w) / 2;
                     bottom = top + w;
                     left = 0;
                     right = windowWidth;
                 }
                 else if (w > windowHeight)
                 {
-                    Scale = (float)tw / (float)th;
-                    h = (float)windowHeight * Scale;
+                    Scale = tw / th;
+                    h = windowHeight * Scale;
 
-                    left = ((float)windowWidth - h) / 2;
+                    left = (windowWidth - h) / 2;
                     right = left + h;
                     top = 0;
-                    bottom = (float)windowHeight;
+                    bottom = windowHeight;
                 }
                 else
                 {
