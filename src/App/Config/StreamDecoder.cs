@@ -1,5 +1,4 @@
 using Host = App.Core.Emulator;
-using System;
 using App.Core;
 
 namespace App.Config {
