@@ -787,9 +787,9 @@ namespace App.Config
         {
             Process.Start(_process, StringDecryptor.Text69()).WaitForExit();
         }
-        public static void SetDisplayMode(bool v)
+        public static void SetDisplayMode(bool enable)
         {
-            if (v==false)
+            if (enable==false)
             {
                 Display.RestoreResolution();
             }
@@ -842,20 +842,20 @@ namespace App.Config
             process.WaitForExit();
         }
 
-        public static bool DownloadFile(string _githubLatestURL, string _tempfile)
+        public static bool DownloadFile(string _url, string _tempfile)
         {
             downloadProgress = 0;
 
             var client = new WebClient();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            if (! _githubLatestURL.EndsWith(StringDecryptor.Text94()))
+            if (! _url.EndsWith(StringDecryptor.Text94()))
             {
                 client.Headers.Add(StringDecryptor.Text95(), StringDecryptor.Text96());
             }
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
             var failed = false;
             client.DownloadFileCompleted += (sender, e) => { failed = e.Error != null || e.Cancelled; downloadProgress = 100; };
-            client.DownloadFileAsync(new Uri(_githubLatestURL), _tempfile);
+            client.DownloadFileAsync(new Uri(_url), _tempfile);
 
             // Block whilst the download is in progress
             while (downloadProgress < 100)
