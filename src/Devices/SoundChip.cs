@@ -73,13 +73,13 @@ namespace Devices
 
 		public SoundChip()
 		{
-			this.a();
+			this.Reset();
 		}
 
 		/// <summary>
-		/// Reset: clears every register, counter and output and seeds the noise register.
+		/// Clears every register, counter and output and seeds the noise register.
 		/// </summary>
-		public void a()
+		public void Reset()
 		{
 			for (int i = 0; i < 16; i++)
 			{
@@ -102,11 +102,11 @@ namespace Devices
 		/// <summary>
 		/// Advances the chip by the given number of steps of 8 input clocks each.
 		/// </summary>
-		public void a(int steps)
+		public void Advance(int steps)
 		{
-			int noisePeriod = this.regs[6] & 0x1F;
+			int noisePeriod = this.regs[(int)Register.NoisePeriod] & 0x1F;
 			noisePeriod = (noisePeriod == 0 ? 1 : noisePeriod) * 2;
-			int envPeriod = this.regs[11] | (this.regs[12] << 8);
+			int envPeriod = this.regs[(int)Register.EnvelopeFine] | (this.regs[(int)Register.EnvelopeCoarse] << 8);
 			envPeriod = (envPeriod == 0 ? 1 : envPeriod) * 2;
 			for (int s = 0; s < steps; s++)
 			{
@@ -138,16 +138,16 @@ namespace Devices
 		/// <summary>
 		/// Current output level (0..65535) of channel 0, 1 or 2 (A, B or C).
 		/// </summary>
-		public int A(int channel)
+		public int OutputLevel(int channel)
 		{
-			int mixer = this.regs[7];
+			int mixer = this.regs[(int)Register.Mixer];
 			int tone = this.toneOuts[channel] | ((mixer >> channel) & 1);
 			int noise = this.noiseOut | ((mixer >> (channel + 3)) & 1);
 			if ((tone & noise) == 0)
 			{
 				return 0;
 			}
-			int amplitude = this.regs[8 + channel];
+			int amplitude = this.regs[(int)Register.AmplitudeA + channel];
 			int level = (amplitude & 0x10) != 0 ? this.EnvelopeLevel() : amplitude & 0x0F;
 			return volumes[level];
 		}
@@ -155,15 +155,15 @@ namespace Devices
 		/// <summary>
 		/// Writes a register, keeping only its valid bits; writing the shape restarts the envelope.
 		/// </summary>
-		public void A(Register register, byte value)
+		public void WriteRegister(Register register, byte value)
 		{
 			int index = (int)register & 0x0F;
 			this.regs[index] = (byte)(value & masks[index]);
-			if (index == 13)
+			if (index == (int)Register.EnvelopeShape)
 			{
 				this.envCount = 0;
 				this.envStep = 15;
-				this.envInvert = (this.regs[13] & Att) != 0 ? 0x0F : 0;
+				this.envInvert = (this.regs[(int)Register.EnvelopeShape] & Att) != 0 ? 0x0F : 0;
 				this.envHolding = false;
 			}
 		}
@@ -171,7 +171,7 @@ namespace Devices
 		/// <summary>
 		/// Reads back a register as stored (already masked).
 		/// </summary>
-		public int A(Register register)
+		public int ReadRegister(Register register)
 		{
 			return this.regs[(int)register & 0x0F];
 		}
@@ -192,7 +192,7 @@ namespace Devices
 			{
 				return;
 			}
-			int shape = this.regs[13];
+			int shape = this.regs[(int)Register.EnvelopeShape];
 			if ((shape & Cont) == 0)
 			{
 				// Shapes 0-7: one ramp, then silence.

@@ -748,7 +748,7 @@ namespace App.Core
 					return 0;
 
 				case eDebugCommand.STEP:  //Step instruction
-					Emulator.engine.RunFrame(Emulator.cpu);
+					Emulator.engine.SingleStep(Emulator.cpu);
 					Emulator.IsForce = false;
 					break;
 
@@ -763,7 +763,7 @@ namespace App.Core
 				case eDebugCommand.STEP_INTO:  //Step into
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.RunFrame(Emulator.cpu);
+						Emulator.engine.SingleStep(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -771,7 +771,7 @@ namespace App.Core
 				case eDebugCommand.RUN_TO:  //Run To - sets one time breakpoint
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.ReturnFromCall(Emulator.cpu);
+						Emulator.engine.RunToCursor(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -779,7 +779,7 @@ namespace App.Core
 				case eDebugCommand.STEP_OVER:  //Step to next instruction (skip over calls)
 					if (Emulator.IsDebug)
 					{
-						Emulator.engine.StepInstruction(Emulator.cpu);
+						Emulator.engine.StepOver(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -854,20 +854,20 @@ namespace App.Core
 
 		public DissassemblyLine DissasembleMemory(int c, bool symbolic)
 		{
-			// Fields of the disassembler's result are mapped onto the plugin line: Offset and
-			// Start become the two T-state counts and Index becomes the byte count.
+			// Fields of the disassembler's result are mapped onto the plugin line: TStates and
+			// OtherTStates become the two T-state counts and ByteCount becomes the byte count.
 			ChannelState line = VoiceParams.Disassemble(c, symbolic);
 			DissassemblyLine dl = new DissassemblyLine();
 			dl.line = line.Name;
-			dl.TStates1 = line.Offset;
-			dl.TStates2 = line.Start;
-			dl.bytes = line.Index;
+			dl.TStates1 = line.TStates;
+			dl.TStates2 = line.OtherTStates;
+			dl.bytes = line.ByteCount;
 			return dl;
 		}
 
 		public string LookUpSymbol(int addr)
 		{
-			return Emulator.engine.CurrentView.ResolveName(addr, false);
+			return Emulator.engine.Labels.ResolveName(addr, false);
 		}
 
 		public SSprite GetSprite(int index)
