@@ -52,9 +52,9 @@ namespace Devices
 		{
 		}
 
-		public void Write(byte[] bytes, int sampleRate)
+		public void SetOutput(byte[] bytes, int sampleRate)
 		{
-			// The sample rate given replaces SampleRate, so the step count in Seek
+			// The sample rate given replaces SampleRate, so the step count in RenderSample
 			// becomes ClockRate / sampleRate / 8.
 			this.SampleRate = sampleRate;
 			this.Bytes(bytes);
@@ -65,7 +65,7 @@ namespace Devices
 			this.GetGenerator().Reset();
 		}
 
-		public void Seek(int position)
+		public void RenderSample(int position)
 		{
 			// With 1773400 and 31200 a sample is 7.1 steps: the remainder carries to the next sample.
 			this.clockCarry += this.ClockRate;
@@ -80,7 +80,7 @@ namespace Devices
 			float leftC = this.GetGenerator().OutputLevel(2) * this.scalars[4];
 			float rightC = this.GetGenerator().OutputLevel(2) * this.scalars[5];
 
-			// Attach must run first or scalars is null and this throws.
+			// SetStereoMode must run first or scalars is null and this throws.
 			int left = (int)(leftA + leftB + leftC);
 			int right = (int)(rightA + rightB + rightC);
 
@@ -90,17 +90,17 @@ namespace Devices
 			this.Bytes()[position] = (byte)(right >> 8); // right
 		}
 
-		public void WriteAt(int register, byte value)
+		public void WriteRegister(int register, byte value)
 		{
 			this.GetGenerator().WriteRegister((Register)register, value);
 		}
 
-		public byte ReadAt(int register)
+		public byte ReadRegister(int register)
 		{
 			return (byte)this.GetGenerator().ReadRegister((Register)register);
 		}
 
-		public void Attach(ChannelId aySetting)
+		public void SetStereoMode(ChannelId aySetting)
 		{
 			this.Channel = aySetting;
 			// The setting's integer value indexes panTables, so it must be 0, 1 or 2.

@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -99,7 +98,7 @@ namespace App.Config
 				grid.Pixels[i] = pixels[i];
 			}
 
-			grid.A(file);
+			grid.Save(file);
 		}
 	}
 }

@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-
 namespace App.Config {
 	public class SoundFactory {
 		/// <summary>
@@ -7,8 +5,7 @@ namespace App.Config {
 		/// alone.
 		/// </summary>
 		public static IBufferSink Create() {
-			global::Devices.SoundMixer mixer = new global::Devices.SoundMixer();
-			return mixer;
+			return new global::Devices.SoundMixer();
 		}
 
 		public SoundFactory() {
