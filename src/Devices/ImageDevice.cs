@@ -11,12 +11,12 @@ namespace Devices
     /// queues the whole reply in response, then calls with tick clear hand it out one byte per
     /// exchange. If the image cannot be opened, fs stays null and every exchange answers 0xFF.
     /// </summary>
-    class ImageDevice : Q
+    class ImageDevice : ISdCard
     {
         const int sectorSize = 512;
-        p state;
+        SdCommand state;
 
-        private byte[] cmd = new byte[16];
+        private byte[] csd = new byte[16];
         private byte[] OCR = new byte[4];
         private byte[] data = new byte[sectorSize];
 
@@ -28,12 +28,12 @@ namespace Devices
         /// received bytes while a block write arrives.
         /// </summary>
         int readPointer;
-        int receivedPointer;
+        int writeSector;
         byte[] response;
         int lenOut;
         int blockWritten;
 
-        public p Command
+        public SdCommand Command
         {
             get { return state; }
             set { state = value; }
@@ -55,10 +55,10 @@ namespace Devices
         void BuildLegacyCsd()
         {
             // make cmd 9
-            cmd = new byte[16];
-            cmd[5] = 0x09;
-            cmd[4] = 0x50;
-            cmd[3] = 0x5B;
+            csd = new byte[16];
+            csd[5] = 0x09;
+            csd[4] = 0x50;
+            csd[3] = 0x5B;
             if (fs != null)
             {
                 int blocksize = sectorSize;
@@ -82,38 +82,37 @@ namespace Devices
                     sizemult = 1;
                 }
                 int size = m << 6;
-                cmd[6] = (byte)((size >> 16) & 0x3);
-                cmd[7] = (byte)((size >> 8) & 0xFF);
-                cmd[8] = (byte)((size >> 0) & 0xC0);
+                csd[6] = (byte)((size >> 16) & 0x3);
+                csd[7] = (byte)((size >> 8) & 0xFF);
+                csd[8] = (byte)((size >> 0) & 0xC0);
 
                 int size1 = (sizemult << 7);
-                cmd[9] = (byte)((size1 & 0x300) >> 8);
-                cmd[10] = (byte)((size1 & 0x080) >> 0);
-                cmd[15] = 0xFF;
+                csd[9] = (byte)((size1 & 0x300) >> 8);
+                csd[10] = (byte)((size1 & 0x080) >> 0);
+                csd[15] = 0xFF;
             }
         }
         /// <summary>
         /// Only the capacity bytes depend on the image. They hold its length in whole 512-byte
-        /// sectors, low byte first in cmd[10..12], and only 22 bits are kept. For example, a 64 MiB
+        /// sectors, low byte first in csd[10..12], and only 22 bits are kept. For example, a 64 MiB
         /// image is 131072 sectors, giving 0x00, 0x00, 0x02. Without an open image those bytes stay
         /// 0.
         /// </summary>
         void BuildCsd()
         {
-            cmd = new byte[16];
-            cmd[0] = 0x40;
-            cmd[5] = 0x09;
-            cmd[4] = 0x50;
-            cmd[3] = 0x5B;
+            csd = new byte[16];
+            csd[0] = 0x40;
+            csd[5] = 0x09;
+            csd[4] = 0x50;
+            csd[3] = 0x5B;
             if (fs != null)
             {
                 long fsize = new FileInfo(vhdpath).Length;
-                int block = (int)(fsize / sectorSize) ; // length in 512-sectors
-                int size = block;
-                cmd[10] = (byte)((size) & 0xFF);
-                cmd[11] = (byte)((size >> 8) & 0xFF);
-                cmd[12] = (byte)((size >> 16) & 0x3F);
-                cmd[15] = 0xFF;
+                int size = (int)(fsize / sectorSize) ; // length in 512-sectors
+                csd[10] = (byte)((size) & 0xFF);
+                csd[11] = (byte)((size >> 8) & 0xFF);
+                csd[12] = (byte)((size >> 16) & 0x3F);
+                csd[15] = 0xFF;
             }
         }
 
@@ -128,8 +127,8 @@ namespace Devices
 
         public ImageDevice(string path)
         {
-            // p.A is the value that sends SessionChannel back to reading headers.
-            Command = p.A;
+            // SdCommand.A is the value that sends SessionChannel back to reading headers.
+            Command = SdCommand.A;
             vhdpath = path;
             fs = null;
             try
@@ -206,7 +205,7 @@ namespace Devices
             lenOut = 0;
         }
         /// <summary>
-        /// Handing out the last queued byte sets Command back to p.A, which ends the exchange for
+        /// Handing out the last queued byte sets Command back to SdCommand.A, which ends the exchange for
         /// SessionChannel.
         /// </summary>
         byte NextResponseByte()
@@ -214,7 +213,7 @@ namespace Devices
             byte b = response[readPointer++];
             if (readPointer == lenOut)
             {
-                Command = p.A;
+                Command = SdCommand.A;
             }
             return b;
         }
@@ -231,7 +230,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.a;
+                Command = SdCommand.a;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -250,7 +249,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.B;
+                Command = SdCommand.B;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -261,7 +260,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeSendIfCond(PacketHeader e, bool tick)
+        public byte ExchangeSendIfCond(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -269,7 +268,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.b;
+                Command = SdCommand.b;
                 ResetResponse();
                 for (int i = 0; i < 2; i++)
                 {
@@ -277,7 +276,7 @@ namespace Devices
                 }
                 // Only an argument of 426 gets the five-byte echo 01 00 00 01 AA. Any other value
                 // gets the single byte 5.
-                if (e.Pack() == 426)
+                if (header.Pack() == 426)
                 {
                     Respond(1);
                     Respond(0);
@@ -301,7 +300,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.C;
+                Command = SdCommand.C;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -311,7 +310,7 @@ namespace Devices
                 Respond(0xfe);
                 // The 16 bytes from BuildCsd sit between the 0xFE start byte and two trailing 0xFF
                 // bytes.
-                Respond(cmd, 16);
+                Respond(csd, 16);
                 Respond(0xff);
                 Respond(0xff);
                 return 0xff;
@@ -326,7 +325,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.D;
+                Command = SdCommand.D;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -345,7 +344,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.d;
+                Command = SdCommand.d;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -357,7 +356,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeSetBlockLength(PacketHeader e, bool tick)
+        public byte ExchangeSetBlockLength(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -365,8 +364,8 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.E;
-                readLength = (int)e.Pack();
+                Command = SdCommand.E;
+                readLength = (int)header.Pack();
                 ResetResponse();
                 for (int i = 0; i < 2; i++)
                 {
@@ -377,7 +376,7 @@ namespace Devices
             }
             return NextResponseByte();
         }
-        public byte ExchangeReadBlock(PacketHeader e, bool tick)
+        public byte ExchangeReadBlock(PacketHeader header, bool tick)
         {
             if (fs == null)
             {
@@ -385,10 +384,10 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.e;
+                Command = SdCommand.e;
                 // The argument is a sector number, not a byte address: sector 3 seeks to byte
                 // 1536.
-                fs.Seek(e.Pack() * (long)sectorSize, SeekOrigin.Begin);
+                fs.Seek(header.Pack() * (long)sectorSize, SeekOrigin.Begin);
                 // A short read near the end of the image leaves the rest of data holding bytes
                 // from the previous transfer.
                 fs.Read(data, 0, sectorSize);
@@ -413,12 +412,12 @@ namespace Devices
         }
         /// <summary>
         /// A block write runs in three phases. The tick call stores the target sector and queues FF
-        /// FF 00. Reading those out ends in p.A, which the tail of this method turns back into p.f
+        /// FF 00. Reading those out ends in SdCommand.A, which the tail of this method turns back into SdCommand.f
         /// with readPointer at 0, so SessionChannel keeps forwarding host bytes. Received bytes
         /// then fill data. Once the sector is written, blockWritten routes reads to the 05 (0D on a
         /// failed seek) FF FF FE reply, whose last byte ends the exchange.
         /// </summary>
-        public byte ExchangeWriteBlock(PacketHeader e, bool tick, bool write, byte dat)
+        public byte ExchangeWriteBlock(PacketHeader header, bool tick, bool write, byte dat)
         {
             if (fs == null)
             {
@@ -428,8 +427,8 @@ namespace Devices
             int i;
             if (tick)
             {
-                Command = p.f;
-                receivedPointer = (int)e.Pack();
+                Command = SdCommand.f;
+                writeSector = (int)header.Pack();
                 blockWritten = 0;
                 ResetResponse();
                 for (i = 0; i < 2; i++)
@@ -467,7 +466,7 @@ namespace Devices
                         bool seekFailed = false;
                         try
                         {
-                            fs.Seek(receivedPointer * (long)sectorSize, SeekOrigin.Begin);
+                            fs.Seek(writeSector * (long)sectorSize, SeekOrigin.Begin);
                         }
                         catch (Exception ee)
                         {
@@ -491,7 +490,7 @@ namespace Devices
                         Respond(0xff);
                         Respond(0xfe);
                         blockWritten = 1;
-                        Command = p.f;
+                        Command = SdCommand.f;
                     }
                 }
                 return 0;
@@ -500,10 +499,10 @@ namespace Devices
             byte b = NextResponseByte();
             // Only reached while the FF FF 00 acknowledgement is read out, as described above the
             // method.
-            if (Command == p.A)
+            if (Command == SdCommand.A)
             {
                 readPointer = 0;
-                Command = p.f;
+                Command = SdCommand.f;
             }
             return b;
         }
@@ -515,7 +514,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.H;
+                Command = SdCommand.H;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -534,7 +533,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.h;
+                Command = SdCommand.h;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -554,7 +553,7 @@ namespace Devices
             }
             if (tick)
             {
-                Command = p.g;
+                Command = SdCommand.g;
                 ResetResponse();
                 for (int i = 0; i < 8; i++)
                 {
@@ -566,53 +565,52 @@ namespace Devices
             return NextResponseByte();
         }
         /// <summary>
-        /// Starts the reply for one complete six-byte header. Categories not listed leave Command
+        /// Starts the reply for one complete six-byte header. Commands not listed leave Command
         /// and any queued reply as they were.
         /// </summary>
-        public void DispatchCommand(PacketHeader e)
+        public void DispatchCommand(PacketHeader header)
         {
             if (fs == null)
             {
                 return;
             }
 
-            p state = e.Category;
-            switch (state)
+            switch (header.Command)
             {
-                case p.a:
+                case SdCommand.a:
                     ExchangeGoIdle(true);
                     return;
-                case p.B:
+                case SdCommand.B:
                     ExchangeInit(true);
                     return;
-                case p.b:
-                    ExchangeSendIfCond(e, true);
+                case SdCommand.b:
+                    ExchangeSendIfCond(header, true);
                     return;
-                case p.C:
+                case SdCommand.C:
                     ExchangeReadCsd(true);
                     return;
-                case p.D:
+                case SdCommand.D:
                     ExchangeStopTransmission(true);
                     return;
-                case p.d:
+                case SdCommand.d:
                     ExchangeAppCommand(true);
                     return;
-                case p.E:
-                    ExchangeSetBlockLength(e, true);
+                case SdCommand.E:
+                    ExchangeSetBlockLength(header, true);
                     return;
-                case p.e:
-                    ExchangeReadBlock(e, true);
+                case SdCommand.e:
+                    ExchangeReadBlock(header, true);
                     return;
-                case p.f:
-                    ExchangeWriteBlock(e, true, false, 0);
+                case SdCommand.f:
+                    ExchangeWriteBlock(header, true, false, 0);
                     break;
-                case p.H:
+                case SdCommand.H:
                     ExchangeReadOcr(true);
                     break;
-                case p.h:
+                case SdCommand.h:
                     ExchangeSendOcr(true);
                     break;
-                case p.g:
+                case SdCommand.g:
                     ExchangeSendStatus(true);
                     break;
             }
@@ -626,41 +624,41 @@ namespace Devices
 
             switch (Command)
             {
-                case p.a:
+                case SdCommand.a:
                     return ExchangeGoIdle(false);
-                case p.B:
+                case SdCommand.B:
                     return ExchangeInit(false);
-                case p.b:
+                case SdCommand.b:
                     // The null header is never read, because the tick-clear paths ignore it.
-                    return ExchangeSendIfCond((PacketHeader)null, false);
-                case p.C:
+                    return ExchangeSendIfCond(null, false);
+                case SdCommand.C:
                     return ExchangeReadCsd(false);
-                case p.D:
+                case SdCommand.D:
                     return ExchangeStopTransmission(false);
-                case p.d:
+                case SdCommand.d:
                     return ExchangeAppCommand(false);
 
-                case p.E:
-                    return ExchangeSetBlockLength((PacketHeader)null, false);
-                case p.e:
-                    return ExchangeReadBlock((PacketHeader)null, false);
-                case p.f:
-                    return ExchangeWriteBlock((PacketHeader)null, false, false, 0);
-                case p.H:
+                case SdCommand.E:
+                    return ExchangeSetBlockLength(null, false);
+                case SdCommand.e:
+                    return ExchangeReadBlock(null, false);
+                case SdCommand.f:
+                    return ExchangeWriteBlock(null, false, false, 0);
+                case SdCommand.H:
                     return ExchangeReadOcr(false);
-                case p.h:
+                case SdCommand.h:
                     return ExchangeSendOcr(false);
-                case p.g:
+                case SdCommand.g:
                     return ExchangeSendStatus(false);
             }
-            // Any other Command, including p.A, yields 0xFF.
+            // Any other Command, including SdCommand.A, yields 0xFF.
             return 0xff;
         }
 
         /// <summary>
         /// Only a block write in progress consumes host bytes. All other bytes are dropped.
         /// </summary>
-        public void ReceiveByte(byte e)
+        public void ReceiveByte(byte value)
         {
 
             if (fs == null)
@@ -668,9 +666,8 @@ namespace Devices
                 return;
             }
 
-            p state = Command;
-            if (state == p.f)
-                ExchangeWriteBlock((PacketHeader)null, false, true, e);
+            if (Command == SdCommand.f)
+                ExchangeWriteBlock(null, false, true, value);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Program.Tests
 			public void Shutdown() { }
 			public void GetCursorPosition(out int x, out int y) { x = y = 0; }
 			public SyncOptions GetButtons() { return SyncOptions.None; }
-			public bool IsCursorInWindow() { return false; }
+			public bool IsCursorInTitleBar() { return false; }
 			public void SetCursorPosition(int x, int y) { }
 			public int GetWheel() { return 3; }
 		}
@@ -166,7 +166,7 @@ namespace Program.Tests
 			Machine.Fresh();
 			InputDispatcher.ReleaseAll();
 			KeyHook hook = new KeyHook();
-			global::D.alb[PluginManager.NormalizeCommand(StringDecryptor.CtrlPrefix() + "x")] = new List<PluginInfo> { new PluginInfo(eAccess.KeyPress, 0, "", hook, 7, 0) };
+			global::Globals.KeyHooks[PluginManager.NormalizeCommand(StringDecryptor.CtrlPrefix() + "x")] = new List<PluginInfo> { new PluginInfo(eAccess.KeyPress, 0, "", hook, 7, 0) };
 			try
 			{
 				Press(Key.X, true);
@@ -180,7 +180,7 @@ namespace Program.Tests
 			}
 			finally
 			{
-				global::D.alb.Clear();
+				global::Globals.KeyHooks.Clear();
 				InputDispatcher.ReleaseAll();
 			}
 		}

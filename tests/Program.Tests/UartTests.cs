@@ -42,7 +42,7 @@ namespace Program.Tests
 			Z80 cpu = Machine.Fresh();
 			Emulator.uartTcpAddress = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
 			AppState.uart0Link = new ProtocolSession();
-			AppState.uart0Link.DeviceName(AppState.uart0DeviceName);
+			AppState.uart0Link.SetPortName(AppState.uart0DeviceName);
 			Assert.True(AppState.uart0Link.IsConnected());
 			Machine.Load(0x8000,
 				0x01, 0x3B, 0x13, 0x3E, 0x48, 0xED, 0x79, 0x3E, 0x49, 0xED, 0x79, // send "HI" to 0x133B
@@ -88,7 +88,7 @@ namespace Program.Tests
 		{
 			Z80 cpu = Machine.Fresh();
 			AppState.uart0Link = new SerialBridge();
-			AppState.uart0Link.DeviceName("/dev/no-such-serial-port");
+			AppState.uart0Link.SetPortName("/dev/no-such-serial-port");
 			Assert.False(AppState.uart0Link.IsConnected());
 			Machine.Load(0x8000, 0x01, 0x3B, 0x13, 0x3E, 0x41, 0xED, 0x79, 0xED, 0x78, 0x32, 0x00, 0x90, 0x76);
 			RunToHalt(cpu, 1000);

@@ -49,14 +49,14 @@ namespace App.Config
         public static ScrollDirection Platform;
         public static FileStore Recording;
 
-        private static void DisplayOpenTKVersion(int _Plugin)
+        private static void DisplayJoystickRemoved(int index)
         {
-            Console.WriteLine(StringDecryptor.Text16(), (object)_Plugin);
+            Console.WriteLine(StringDecryptor.Text16(), index);
         }
-        private static void DisplayJoyStickCaps(int _Plugin, JoystickCapabilities _Joy)
+        private static void DisplayJoyStickCaps(int index, JoystickCapabilities capabilities)
         {
-            Console.WriteLine(StringDecryptor.Text17(), (object)_Plugin);
-            Console.WriteLine(_Joy.ToString());
+            Console.WriteLine(StringDecryptor.Text17(), index);
+            Console.WriteLine(capabilities.ToString());
         }
 
         private static string SafeSubstring(string _String, int _Start, int _Length)
@@ -407,12 +407,12 @@ namespace App.Config
                 }
             }
         }
-        public static void DrawScaled(IFrameSource _Texture, float X, float Y, uint rgbmask, int angle=0)
+        public static void DrawScaled(IFrameSource texture, float scaleX, float scaleY, uint rgbmask, int angle=0)
         {
             var fillScreen = true;
 
-            var tw = (float) _Texture.FrameCount() * X;
-            var th = (float) _Texture.FrameIndex() * Y;
+            var tw = texture.GetWidth() * scaleX;
+            var th = texture.GetHeight() * scaleY;
 
             var windowWidth = (float)AppState.mainWindow.ClientWidth();
             var windowHeight = (float)AppState.mainWindow.ClientHeight();
@@ -424,47 +424,47 @@ namespace App.Config
                 temp = tw; tw = th; th = temp;
             }
 
-            float Scale, w, h, xx, yy, x1, y1;
+            float Scale, w, h, bottom, top, left, right;
             if (fillScreen)
             {
-                Scale = (float)tw / (float)th;
+                Scale = tw / th;
                 w = windowWidth / Scale;
                 if (w < windowHeight)
                 {
-                    Scale = (float)th / (float)tw;
+                    Scale = th / tw;
                     w = windowWidth * Scale;
 
-                    yy = ((float)windowHeight - w) / 2;
-                    xx = yy + w;
-                    x1 = 0;
-                    y1 = windowWidth;
+                    top = (windowHeight - w) / 2;
+                    bottom = top + w;
+                    left = 0;
+                    right = windowWidth;
                 }
                 else if (w > windowHeight)
                 {
-                    Scale = (float)tw / (float)th;
-                    h = (float)windowHeight * Scale;
+                    Scale = tw / th;
+                    h = windowHeight * Scale;
 
-                    x1 = ((float)windowWidth - h) / 2;
-                    y1 = x1 + h;
-                    yy = 0;
-                    xx = (float)windowHeight;
+                    left = (windowWidth - h) / 2;
+                    right = left + h;
+                    top = 0;
+                    bottom = windowHeight;
                 }
                 else
                 {
                     Scale = 1;
-                    x1 = 0;
-                    y1 = windowWidth;
-                    yy = 0;
-                    xx = windowHeight;
+                    left = 0;
+                    right = windowWidth;
+                    top = 0;
+                    bottom = windowHeight;
                 }
             }
             else
             {
                 Scale = 1;
-                x1 = 0;
-                y1 = windowWidth;
-                yy = 0;
-                xx = windowHeight;
+                left = 0;
+                right = windowWidth;
+                top = 0;
+                bottom = windowHeight;
             }
 
 
@@ -472,11 +472,11 @@ namespace App.Config
             {
                 RenderWindow.ActiveShader.Use();
             }
-            _Texture.Step(0);
+            texture.Bind(0);
 
             if (AppState.exactCopyMode)
             {
-                AppState.mainWindow.DrawTexture(x1, yy, y1 - x1 - 1, xx - yy - 1, rgbmask, angle);
+                AppState.mainWindow.DrawTexture(left, top, right - left - 1, bottom - top - 1, rgbmask, angle);
                 if (RenderWindow.ActiveShader != null)
                 {
                     RenderWindow.ActiveShader.Unuse();
@@ -484,12 +484,12 @@ namespace App.Config
             }
             else
             {
-                AppState.mainWindow.DrawTextureCentered(x1, yy, y1 - x1 - 1, xx - yy - 1, rgbmask, angle);
+                AppState.mainWindow.DrawTextureCentered(left, top, right - left - 1, bottom - top - 1, rgbmask, angle);
             }
-            LayerX = x1;
-            LayerY = yy;
-            LayerWidth = y1 - x1;
-            LayerHeight = xx - yy;
+            LayerX = left;
+            LayerY = top;
+            LayerWidth = right - left;
+            LayerHeight = bottom - top;
         }
         public static bool Paused = false;
 
@@ -585,7 +585,7 @@ namespace App.Config
             if (CurrentMouseButtons!= mouseButtonsHeld)
             {
                 mouseButtonsHeld = CurrentMouseButtons;
-                if (CurrentMouseButtons == SyncOptions.Wait && !AppState.UISteamProfile && !AppState.mouse.IsCursorInWindow())
+                if (CurrentMouseButtons == SyncOptions.Wait && !AppState.UISteamProfile && !AppState.mouse.IsCursorInTitleBar())
                 {
                     AppState.mouseCaptured = true;
                 }
@@ -661,14 +661,14 @@ namespace App.Config
 
                 do
                 {
-                    if (AppState.mainWindow.exit() || AppState.exit)
+                    if (AppState.mainWindow.IsExiting() || AppState.exit)
                     {
                         break;
                     }
                     AL.GetSource(als.Source, ALGetSourcei.BuffersProcessed, out position);
                 }while (position==0);
 
-                if (AppState.mainWindow.exit())
+                if (AppState.mainWindow.IsExiting())
                 {
                     break;
                 }
@@ -785,12 +785,11 @@ namespace App.Config
         }
         public static void RunProcess(string _process)
         {
-            var P = Process.Start(_process, StringDecryptor.Text69());
-            P.WaitForExit();
+            Process.Start(_process, StringDecryptor.Text69()).WaitForExit();
         }
-        public static void SetDisplayMode(bool v)
+        public static void SetDisplayMode(bool enable)
         {
-            if (v==false)
+            if (enable==false)
             {
                 Display.RestoreResolution();
             }
@@ -843,20 +842,20 @@ namespace App.Config
             process.WaitForExit();
         }
 
-        public static bool DownloadFile(string _githubLatestURL, string _tempfile)
+        public static bool DownloadFile(string _url, string _tempfile)
         {
             downloadProgress = 0;
 
             var client = new WebClient();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            if (! _githubLatestURL.EndsWith(StringDecryptor.Text94()))
+            if (! _url.EndsWith(StringDecryptor.Text94()))
             {
                 client.Headers.Add(StringDecryptor.Text95(), StringDecryptor.Text96());
             }
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
             var failed = false;
             client.DownloadFileCompleted += (sender, e) => { failed = e.Error != null || e.Cancelled; downloadProgress = 100; };
-            client.DownloadFileAsync(new Uri(_githubLatestURL), _tempfile);
+            client.DownloadFileAsync(new Uri(_url), _tempfile);
 
             // Block whilst the download is in progress
             while (downloadProgress < 100)
@@ -878,7 +877,7 @@ namespace App.Config
             Logger.WriteLine(StringDecryptor.Text97(), new object[0]);
             var downloadFrom = StringDecryptor.Text98();
             var tempArchiveLocation = Path.GetTempFileName();
-            var gzip = DownloadFile(StringDecryptor.Text99(), tempArchiveLocation);
+            DownloadFile(StringDecryptor.Text99(), tempArchiveLocation);
             var content = File.ReadAllText(tempArchiveLocation);
             var I = content.IndexOf(StringDecryptor.Text100());
             if (I > 0)
@@ -911,9 +910,7 @@ namespace App.Config
             try
             {
                 var tempArchiveLocation = Path.GetTempFileName();
-                var gzip = CheckLatestVersion(tempArchiveLocation);
-
-                if (gzip)
+                if (CheckLatestVersion(tempArchiveLocation))
                 {
                     Logger.WriteLine(StringDecryptor.Text106() + _runnerArchivedFile, new object[0]);
                     RunExternal(StringDecryptor.Text107() + tempArchiveLocation + StringDecryptor.Text102(), StringDecryptor.Text108() + _runnerArchivedFile + StringDecryptor.Text102(), StringDecryptor.Text109(), StringDecryptor.Text110());
@@ -1068,8 +1065,7 @@ namespace App.Config
 
             if (AppState.soundEnabled)
             {
-                var OSVersion = Environment.OSVersion;
-                var PlatformId = OSVersion.Platform;
+                var PlatformId = Environment.OSVersion.Platform;
                 if ( PlatformId == PlatformID.Win32NT || 
                      PlatformId == PlatformID.Win32Windows ||
                      PlatformId == PlatformID.WinCE)
@@ -1078,7 +1074,7 @@ namespace App.Config
 
                     var nativeMethods = new NativeMethods();
 
-                    if (!nativeMethods.HasDisplay())
+                    if (!nativeMethods.HasSoundLibrary())
                     {
                         var result = MessageBox.Show(StringDecryptor.Text118(), StringDecryptor.Text119(), MessageBoxButtons.YesNo);
                         if (result == DialogResult.No) {
@@ -1088,9 +1084,9 @@ namespace App.Config
                         {
                             Logger.WriteLine(StringDecryptor.Text120(), new object[0]);
                                         
-                            var SteamOVRDisplayPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                            var CSharpLibVR = Path.Combine(SteamOVRDisplayPath, StringDecryptor.Text121());
-                            RunProcess(CSharpLibVR);
+                            var exePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                            var soundSetupProgram = Path.Combine(exePath, StringDecryptor.Text121());
+                            RunProcess(soundSetupProgram);
                         }
                     }
                 }
@@ -1108,14 +1104,14 @@ namespace App.Config
             {
                 AppState.uart0Link = new ProtocolSession();
             }
-            AppState.uart0Link.DeviceName(AppState.uart0DeviceName);
+            AppState.uart0Link.SetPortName(AppState.uart0DeviceName);
             AppState.uart0Link.IsConnected();
 
             AppState.uart1Link = null;
             if (AppState.uart1DeviceName != StringDecryptor.Text69())
             {
                 AppState.uart1Link = new SerialBridge();
-                AppState.uart1Link.DeviceName(AppState.uart1DeviceName);
+                AppState.uart1Link.SetPortName(AppState.uart1DeviceName);
                 AppState.uart1Link.IsConnected();
             }
 
@@ -1161,14 +1157,13 @@ namespace App.Config
             {
                 AppState.mouse = new MouseTracker(AppState.mainWindow.nativeHandle());
             }
-            var I = AppState.mouse.Initialize();
-            if (I != 0)
+            if (AppState.mouse.Initialize() != 0)
             {
                 AppState.mouse = null;
             }
             AppState.joysticks = new JoystickPoller();
-            AppState.joysticks.JoystickConnected(new JoystickChangedHandler(DisplayJoyStickCaps));
-            AppState.joysticks.StatusChanged(new StatusHandler(DisplayOpenTKVersion));
+            AppState.joysticks.AddConnectedHandler(new JoystickChangedHandler(DisplayJoyStickCaps));
+            AppState.joysticks.AddDisconnectedHandler(new StatusHandler(DisplayJoystickRemoved));
 
             Logger.WriteLine(StringDecryptor.Text127(), new object[0]);
 
@@ -1283,22 +1278,22 @@ namespace App.Config
 
                 RestoreCursor();
                 ResetMachine();
-                PluginManager.StartPlugins();
+                PluginManager.OsTickPlugins();
 
                 if (AppState.soundEnabled)
                 {
-                    if (AppState.mainWindow.exit() || AppState.exit)
+                    if (AppState.mainWindow.IsExiting() || AppState.exit)
                     {
                         break;
                     }
-                    AppState.mainWindow.pushTextures();
+                    AppState.mainWindow.ProcessEvents();
                     UpdateVSyncMode();
                     AppState.mainWindow.UpdateVSync(AppState.refreshRate);
                 }
                 else
                 {
-                    AppState.mainWindow.pushTextures();
-                    if (AppState.mainWindow.exit() || AppState.exit)
+                    AppState.mainWindow.ProcessEvents();
+                    if (AppState.mainWindow.IsExiting() || AppState.exit)
                     {
                         break;
                     }
@@ -1346,7 +1341,7 @@ namespace App.Config
                     previousOverlay = VideoMemory.ReclaimRowBuffer();
                 }
 
-                AppState.mainWindow.UsingTexture(0u);
+                AppState.mainWindow.Clear(0u);
 
                 if (previousRendering == IntPtr.Zero)
                 {
@@ -1354,7 +1349,7 @@ namespace App.Config
                     previousRendering = VideoMemory.LastFrameBlock;
                 }
 
-                MainLayer.Seek(previousRendering);
+                MainLayer.Upload(previousRendering);
 
                 if (splashScreenRenderered || (VideoMemory.ReleasedBlocks.Count > 2))
                 {
@@ -1363,7 +1358,7 @@ namespace App.Config
                 else if (VideoMemory.ReleasedBlocks.Count > 1)
                 {
                     previousScreen = VideoMemory.ReclaimBlock();
-                    SecondLayer.Seek(previousScreen);
+                    SecondLayer.Upload(previousScreen);
                 }
 
                 if (previousDebug != IntPtr.Zero)
@@ -1377,7 +1372,7 @@ namespace App.Config
                     DrawScaled(MainLayer, 1, 2, uint.MaxValue, VideoMemory.ScreenRotation);
                     DrawScaled(SecondLayer, 1, 2, 2164260863, VideoMemory.ScreenRotation);
 
-                    ThirdLayer.Seek(previousScreen);
+                    ThirdLayer.Upload(previousScreen);
                     previousDebug = previousScreen;
                 }
                 else
@@ -1389,7 +1384,7 @@ namespace App.Config
                 {
                     if (previousOverlay != IntPtr.Zero)
                     {
-                        VideoMemory.DebuggerTexture.Seek(previousOverlay);
+                        VideoMemory.DebuggerTexture.Upload(previousOverlay);
                     }
 
                     DrawScaled(VideoMemory.DebuggerTexture, 1, 1, uint.MaxValue, VideoMemory.ScreenRotation);
@@ -1403,24 +1398,23 @@ namespace App.Config
                     LastFpsSample = T2;
                     if (AppState.showFrameRate)
                     {
-                        var window = AppState.mainWindow.nativeHandle();
-                        window.Title = StringDecryptor.Text135() + (FrameCounter / 2).ToString();
+                        AppState.mainWindow.nativeHandle().Title = StringDecryptor.Text135() + (FrameCounter / 2).ToString();
                     }
                     Interlocked.Exchange(ref FrameCounter, 0);
                 }
                 AppState.mainWindow.nativeHandle().ProcessEvents(false);
             }
             for (var i = 0;i< 4;i++) {
-                AppState.mainWindow.pushTextures();
+                AppState.mainWindow.ProcessEvents();
                 AppState.mainWindow.UpdateVSync(AppState.refreshRate);
-                AppState.mainWindow.UsingTexture(0u);
+                AppState.mainWindow.Clear(0u);
                 AppState.mainWindow.Refresh();
                 AppState.mainWindow.flushTextures();
-                AppState.mainWindow.pushTextures();
+                AppState.mainWindow.ProcessEvents();
 
                 Thread.Sleep(50);
             }
-            AppState.mainWindow.pushTextures();
+            AppState.mainWindow.ProcessEvents();
 
             if (AppState.fullscreenWindow)
             {
@@ -1428,7 +1422,7 @@ namespace App.Config
             }
 
             VideoMemory.StopRenderThread();
-            PluginManager.UpdatePlugins();
+            PluginManager.QuitPlugins();
             Emulator.Shutdown();
             Logger.Flush();
             AppState.mouse.Shutdown();

@@ -13,11 +13,11 @@ namespace App.Config
 		// <summary>
 		/// Labels keyed by physical (paged) address
 		/// </summary>
-		public Dictionary<int, Record> EntriesByAddress;
+		public Dictionary<int, Record> EntriesByPhysicalAddress;
 		// <summary>
-		/// Find the label from the memory address
+		/// Labels keyed by logical (16-bit) address
 		/// </summary>
-		public Dictionary<int, Record> EntriesById;
+		public Dictionary<int, Record> EntriesByLogicalAddress;
 		// <summary>
 		/// Find the label using the name string
 		/// </summary>
@@ -34,8 +34,8 @@ namespace App.Config
 		public RecordTable()
 		{
 			// Initialise the Arrays
-			EntriesByAddress = new Dictionary<int, Record>();
-			EntriesById = new Dictionary<int, Record>();
+			EntriesByPhysicalAddress = new Dictionary<int, Record>();
+			EntriesByLogicalAddress = new Dictionary<int, Record>();
 			EntriesByName = new Dictionary<string, Record>();
 			EntryCount = 0;
 		}
@@ -44,10 +44,10 @@ namespace App.Config
 		// <summary>
 		/// Find the given label by name
 		/// </summary>
-		public Record FindByName(string what)
+		public Record FindByName(string name)
 		{
 			Record value;
-			if (EntriesByName.TryGetValue(what, out value))
+			if (EntriesByName.TryGetValue(name, out value))
 			{
 				return value;
 			}
@@ -58,22 +58,22 @@ namespace App.Config
 		// <summary>
 		/// Store a label
 		/// </summary>
-		public Record AddEntry(string name, int address, int page, ResultCode type, uint type2)
+		public Record AddEntry(string name, int address, int physicalAddress, ResultCode type, uint flags)
 		{
-			Record bpn = new Record();
-			LastAdded         = bpn;
-			bpn.flags         = type2;
-			bpn.address       = address;
-			bpn.page          = page;
-			bpn.type          = type;
-			bpn.name          = name;
-			bpn.upperName     = name.ToUpper();
+			Record label = new Record();
+			LastAdded               = label;
+			label.flags             = flags;
+			label.address           = address;
+			label.physicalAddress   = physicalAddress;
+			label.type              = type;
+			label.name              = name;
+			label.upperName         = name.ToUpper();
 
 			// Names are unique case-insensitively; a second label with the same upper-cased name
 			// is not stored and null is returned, so callers must handle null.
 			if (!EntriesByName.ContainsKey(name.ToUpper()))
 			{
-				EntriesByName.Add(name.ToUpper(), bpn);
+				EntriesByName.Add(name.ToUpper(), label);
 				EntryCount++;
 			}
 			else
@@ -85,29 +85,29 @@ namespace App.Config
 			// lookups.
 			if (type != ResultCode.Failed)
 			{
-				// Only type 0 labels are keyed by page; the first label seen for a page or address
-				// wins and later ones are ignored.
-				if ((int)type == 0 && !EntriesByAddress.ContainsKey(page))
+				// Only type 0 labels are keyed by physical address; the first label seen for a
+				// physical or logical address wins and later ones are ignored.
+				if ((int)type == 0 && !EntriesByPhysicalAddress.ContainsKey(physicalAddress))
 				{
-					EntriesByAddress.Add(page, bpn);
+					EntriesByPhysicalAddress.Add(physicalAddress, label);
 				}
 
-				if (!EntriesById.ContainsKey(address))
+				if (!EntriesByLogicalAddress.ContainsKey(address))
 				{
-					EntriesById.Add(address, bpn);
+					EntriesByLogicalAddress.Add(address, label);
 				}
 			}
 
-			return bpn;
+			return label;
 		}
 
 		// <summary>
 		/// Find the label in the memory location
 		/// </summary>
-		private string GetLabel(int name)
+		private string GetLabel(int address)
 		{
 			Record value;
-			if (EntriesById.TryGetValue(name, out value))
+			if (EntriesByLogicalAddress.TryGetValue(address, out value))
 			{
 				return value.name;
 			}
@@ -122,29 +122,29 @@ namespace App.Config
 		{
 			// Splits a 16-bit address into a 3-bit slot (8 slots of 8K) and a 13-bit offset; e.g.
 			// 0xC123 gives slot 6, offset 0x0123.
-			int bpage   = (address >> 13) & 0x07;
-			int baddress = address & 0x1fff;
+			int slot   = (address >> 13) & 0x07;
+			int offset = address & 0x1fff;
 		   
-			int bx = Emulator.cpu.mmu[bpage];
+			int bank = Emulator.cpu.mmu[slot];
 
 			// A slot value of 0xff falls back to bank 0 or 1 by the low bit of the slot, so slots
 			// 0..7 map to 0,1,0,1,...
-			if (bx == 0xff)
+			if (bank == 0xff)
 			{
-				bx = (address / 0x2000) & 0x01;
+				bank = (address / 0x2000) & 0x01;
 			}
 
 			// Physical address is bank times 8K plus offset; e.g. bank 5, offset 0x0123 gives
-			// 0xA123, the key used by EntriesByAddress.
-			int testx = bx * 0x2000 + baddress;
+			// 0xA123, the key used by EntriesByPhysicalAddress.
+			int physical = bank * 0x2000 + offset;
 
 			Record value = null;
 
 			// When paging has been altered, the lookup uses the plain 16-bit address in
-			// EntriesById instead of the paged address.
+			// EntriesByLogicalAddress instead of the paged address.
 			if (Emulator.PagingAltered)
 			{
-				if (EntriesById.TryGetValue(address, out value))
+				if (EntriesByLogicalAddress.TryGetValue(address, out value))
 				{
 					if (calling)
 					{
@@ -159,7 +159,7 @@ namespace App.Config
 				}
 			}
 
-			if (EntriesByAddress.TryGetValue(testx, out value))
+			if (EntriesByPhysicalAddress.TryGetValue(physical, out value))
 			{
 				if (calling)
 				{
@@ -232,24 +232,24 @@ namespace App.Config
 				}
 				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
 					index++;// ignore whitespace
-				int page = 0;
+				int physicalAddress = 0;
 				while (index < bytes.Length)
 				{
 					c = (char)bytes[index];
 					if (c >= '0' && c <= '9')
 					{
-						page <<= 4;
-						page |= c - '0';
+						physicalAddress <<= 4;
+						physicalAddress |= c - '0';
 					}
 					else if (c >= 'a' && c <= 'f')
 					{
-						page <<= 4;
-						page |= c - 'a' + 10;
+						physicalAddress <<= 4;
+						physicalAddress |= c - 'a' + 10;
 					}
 					else if (c >= 'A' && c <= 'F')
 					{
-						page <<= 4;
-						page |= c - 'A' + 10;
+						physicalAddress <<= 4;
+						physicalAddress |= c - 'A' + 10;
 					}
 					else
 					
@@ -286,26 +286,26 @@ namespace App.Config
 				}
 				while (index < bytes.Length && (bytes[index] == ' ' || bytes[index] == '\t' || bytes[index] == '\n' || bytes[index] == '\r'))
 					index++;// ignore whitespace
-				string lab = StringDecryptor.Text69();
+				string label = StringDecryptor.Text69();
 				while (index < bytes.Length && (bytes[index] != '\n' && bytes[index] != '\r'))
 				{
 					// The label runs to the end of the line, so it may contain spaces.
-					lab = lab + (char) bytes[index++];
+					label = label + (char) bytes[index++];
 				}
 
-				lab = lab.ToUpper();
-				Emulator.asmLabels.AddEntry(lab, (address & 0xffff), page, (ResultCode) type, 0);
+				label = label.ToUpper();
+				Emulator.asmLabels.AddEntry(label, (address & 0xffff), physicalAddress, (ResultCode) type, 0);
 			}
 		}
-		public static long ParseHex(string x)
+		public static long ParseHex(string text)
 		{
-			string hexstring = StringDecryptor.Text76();
+			string hexDigits = StringDecryptor.Text76();
 			int index = 0;
 			long value = 0;
-			while (index < x.Length)
+			while (index < text.Length)
 			{
-				char c = x[index++];
-				int pos = hexstring.IndexOf(c);
+				char c = text[index++];
+				int pos = hexDigits.IndexOf(c);
 				if (pos < 0)
 				{
 					// Parsing stops at the first character not found in the digit string and
@@ -321,175 +321,175 @@ namespace App.Config
 		}
 
 		//Read Labels in from a file section
-		public static int ReadEntryRows(string[] breaklines, int ib)
+		public static int ReadEntryRows(string[] lines, int index)
 		{
-			for (; ib < breaklines.Length; ib++)
+			for (; index < lines.Length; index++)
 			{
-				string br = breaklines[ib];
+				string line = lines[index];
 				// A row starting with '[' ends the section; the index of that row is returned so
 				// the caller resumes there. An empty row throws here.
-				if (br[0] == '[') // new section??
-					return ib;
+				if (line[0] == '[') // new section??
+					return index;
 
 				// Rows need at least four space-separated fields: address, page, type and name;
 				// fewer throws.
-				string[] comps = br.Split(' ');
+				string[] fields = line.Split(' ');
 
 
-				string sAddress = comps[0];
-				string sPage    = comps[1];
-				string stype    = comps[2];
-				string name     = comps[3].ToUpper();
+				string sAddress  = fields[0];
+				string sPhysical = fields[1];
+				string sType     = fields[2];
+				string name      = fields[3].ToUpper();
 
-				Emulator.asmLabels.AddEntry(name, (int)ParseHex(sAddress) & 0xffff, (int)ParseHex(sPage), (ResultCode)ParseHex(stype), 0);
+				Emulator.asmLabels.AddEntry(name, (int)ParseHex(sAddress) & 0xffff, (int)ParseHex(sPhysical), (ResultCode)ParseHex(sType), 0);
 			}
 			
-			return ib;
+			return index;
 		}
 		//Load the listed source files
-		public static int LoadTextFiles(string[] breakLines, int ib)
+		public static int LoadTextFiles(string[] lines, int index)
 		{
-			for (; ib < breakLines.Length; ib++)
+			for (; index < lines.Length; index++)
 			{
-				string br = breakLines[ib];
-				if (br[0] == '[') // new section??
-					return ib;
+				string fileName = lines[index];
+				if (fileName[0] == '[') // new section??
+					return index;
 
-				Emulator.breakpointFiles.Add(br);
+				Emulator.breakpointFiles.Add(fileName);
 				
-				string[] filelines;
+				string[] fileLines;
 				try
 				{
-					filelines = File.ReadAllLines(br);
+					fileLines = File.ReadAllLines(fileName);
 				}
 				catch
 				{
-					filelines    = new string[1];
-					filelines[0] = StringDecryptor.GetString398();
+					fileLines    = new string[1];
+					fileLines[0] = StringDecryptor.GetString398();
 				}
 				
 				// expand tabs to 4 column tab stops
-				for (int ib1 = 0; ib1 < filelines.Length; ib1++)
+				for (int lineIndex = 0; lineIndex < fileLines.Length; lineIndex++)
 				{
-					string csa = filelines[ib1];
+					string text = fileLines[lineIndex];
 
 					while (true)
 					{
-						int i1 = csa.IndexOf('\t');
-						if (i1 < 0)
+						int tab = text.IndexOf('\t');
+						if (tab < 0)
 						{
 							break;
 						}
 
-						csa       = csa.Remove(i1, 1);
+						text = text.Remove(tab, 1);
 						// Spaces needed to reach the next multiple of 4; e.g. a tab at column 5
 						// gives (8>>2)*4-5 = 3. At a multiple of 4 the result is 0, so a full 4
 						// are inserted.
-						int insertnumber = (i1 + 3 >> 2) * 4 - i1;
+						int spaces = (tab + 3 >> 2) * 4 - tab;
 						
-						if (insertnumber == 0)
+						if (spaces == 0)
 						{
-							insertnumber += 4;
+							spaces += 4;
 						}
 
-						for (int ir = 0; ir < insertnumber; ir++)
+						for (int i = 0; i < spaces; i++)
 						{
-							// Inserts one text per step at the same position, so insertnumber
-							// copies end up at i1.
-							csa = csa.Insert(i1, StringDecryptor.Text92());
+							// Inserts one text per step at the same position, so that many
+							// copies end up at tab.
+							text = text.Insert(tab, StringDecryptor.Text92());
 						}
 
-						// i1 is recomputed from IndexOf on the next pass, so this update has no
+						// tab is recomputed from IndexOf on the next pass, so this update has no
 						// effect on the loop.
-						i1 += insertnumber;
+						tab += spaces;
 					}
 
-					filelines[ib1] = csa;
+					fileLines[lineIndex] = text;
 				}
 
-				Emulator.breakpointtext.Add(filelines);
+				Emulator.breakpointtext.Add(fileLines);
 			}
 			
-			return ib;
+			return index;
 		}
 
 		
 		// <summary>
 		/// Map memory addresses to source file lines
 		/// </summary>
-		public static int ReadSlotRows(string[] breakLines, int ib)
+		public static int ReadSlotRows(string[] lines, int index)
 		{
-			for (; ib < breakLines.Length; ib++)
+			for (; index < lines.Length; index++)
 			{
-				string br = breakLines[ib];
-				if (br[0] == '[') // new section??
-					return ib;
+				string line = lines[index];
+				if (line[0] == '[') // new section??
+					return index;
 
-				string[] sp = br.Split(' ');
-				string   sp0 = sp[0];
-				string   sp1 = sp[1];
-				string   sp2 = sp[2].ToUpper();
+				string[] fields = line.Split(' ');
+				string   sAddress = fields[0];
+				string   sLine = fields[1];
+				string   sFile = fields[2].ToUpper();
 
 
-				Slot bcpl = new Slot();
-				bcpl.address = (int)ParseHex(sp0);
-				bcpl.line = (int)ParseHex(sp1);
-				bcpl.file = (int)ParseHex(sp2);
+				Slot slot = new Slot();
+				slot.address = (int)ParseHex(sAddress);
+				slot.line = (int)ParseHex(sLine);
+				slot.file = (int)ParseHex(sFile);
 				// The file index must refer to a file already loaded from the source file section,
 				// so that section must come first or this throws.
-				bcpl.fileName = Emulator.breakpointFiles[bcpl.file];
+				slot.fileName = Emulator.breakpointFiles[slot.file];
 				// Add to the line numbers it appears
 
-				Emulator.asmLines[bcpl.address] = bcpl;
+				Emulator.asmLines[slot.address] = slot;
 
 				// Packs file index into bits 22 and up and line into the low 22 bits, e.g. file 2,
 				// line 0x10 gives 0x800010; lines must stay below 0x400000 or they collide with
 				// the file field.
-				uint lnum2 = (uint) (bcpl.file << 22 | bcpl.line);
+				uint lineKey = (uint) (slot.file << 22 | slot.line);
 
-				int k;
+				int known;
 
 				// Keeps the first address seen for each file and line, so a line maps to its
 				// lowest-listed address.
-				if (!Emulator.asmLabelsLines.TryGetValue(lnum2, out k))
+				if (!Emulator.asmLabelsLines.TryGetValue(lineKey, out known))
 				{
-					Emulator.asmLabelsLines.Add(lnum2, bcpl.address);
+					Emulator.asmLabelsLines.Add(lineKey, slot.address);
 				}
 			}
 
-			return ib;
+			return index;
 		}
 
-		public static void ParseDescriptors(string[] symlis,
-													out Dictionary<string, Descriptor> brks)
+		public static void ParseDescriptors(string[] lines,
+													out Dictionary<string, Descriptor> descriptors)
 		{
-			brks = new Dictionary<string, Descriptor>();
+			descriptors = new Dictionary<string, Descriptor>();
 			
-			Dictionary<string, bool> outp;
-			outp = new Dictionary <string, bool>();
+			Dictionary<string, bool> pages;
+			pages = new Dictionary <string, bool>();
 
-			int lindex = 0;
-			while (lindex < symlis.Length)
+			int index = 0;
+			while (index < lines.Length)
 			{
-				string lin = symlis[lindex++];
+				string line = lines[index++];
 
 				// Every line must split into at least eight fields, and nine when the eighth is
 				// non-empty, or indexing throws.
-				string[] ws = lin.Split(new[] {'=', ';', ',', ':'});
+				string[] fields = line.Split(new[] {'=', ';', ',', ':'});
 				
-				string name      = ws[0].Trim();
-				string address   = ws[1].Trim();
-				string symtype   = ws[2].Trim();
-				string value     = ws[3].Trim();
-				string val1      = ws[4].Trim();
-				string src       = ws[5].Trim();
-				string textpager = ws[6].Trim();
-				string desc      = ws[7].Trim();
+				string name      = fields[0].Trim();
+				string address   = fields[1].Trim();
+				string symtype   = fields[2].Trim();
+				string value     = fields[3].Trim();
+				string val1      = fields[4].Trim();
+				string src       = fields[5].Trim();
+				string pageName  = fields[6].Trim();
+				string sourceFile = fields[7].Trim();
 				
-				string bpdescription = string.Empty;
-				if (!string.IsNullOrEmpty(desc))
+				string fileIndexText = string.Empty;
+				if (!string.IsNullOrEmpty(sourceFile))
 				{
-					bpdescription = ws[8].Trim(); //not used yet
+					fileIndexText = fields[8].Trim(); //not used yet
 				}
 
 				if (address[0] == '$')
@@ -497,75 +497,74 @@ namespace App.Config
 					address = address.Substring(1);
 				}
 
-				long addy = ParseHex(address);
-				long phyy = addy;
+				long addressValue = ParseHex(address);
 				
-				if (!string.IsNullOrEmpty(textpager))
+				if (!string.IsNullOrEmpty(pageName))
 				{
-					bool old;
-					if (outp.TryGetValue(textpager, out old) == false)
+					bool seen;
+					if (pages.TryGetValue(pageName, out seen) == false)
 					{
-						outp.Add(textpager, true);
+						pages.Add(pageName, true);
 					}
 				}
 				else
 				{
 					if (name.StartsWith(StringDecryptor.GetString399()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
-						string[] sp = name.Split(new []{'_'});
-						string sssp3 = sp[3];
+						string[] parts = name.Split(new []{'_'});
+						string bankText = parts[3];
 
-						int bankno = -1;
-						if (int.TryParse(sssp3, out bankno))
+						int bank = -1;
+						if (int.TryParse(bankText, out bank))
 						{
-							Descriptor qs = new Descriptor();
-							qs.Name = name;
-							qs.Index = bankno; 
-							qs.Address = (int) addy;
+							Descriptor descriptor = new Descriptor();
+							descriptor.Name = name;
+							descriptor.Index = bank; 
+							descriptor.Address = (int) addressValue;
 
-							Descriptor comtmp2;
-							if (!brks.TryGetValue(name, out comtmp2))
+							Descriptor existing;
+							if (!descriptors.TryGetValue(name, out existing))
 							{
-								brks.Add(name, qs);
+								descriptors.Add(name, descriptor);
 							}
 						}
 					}
 					else if (name.StartsWith(StringDecryptor.GetString401()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
-						string[] sq = name.Split(new[] {'_'});
-						string sssq = sq[3];
+						string[] parts = name.Split(new[] {'_'});
+						string numberText = parts[3];
 
-						int intsize = -1;
+						int number = -1;
 
-						if (int.TryParse(sssq, out intsize))
+						if (int.TryParse(numberText, out number))
 						{
-							Descriptor qs = new Descriptor();
-							qs.Name    = name;
+							Descriptor descriptor = new Descriptor();
+							descriptor.Name    = name;
 							// The number in the name is doubled to give the bank index.
-							qs.Index   = intsize * 2;
-							qs.Address = (int) addy;
+							descriptor.Index   = number * 2;
+							descriptor.Address = (int) addressValue;
 
-							Descriptor comtmp2;
-							if (brks.TryGetValue(name, out comtmp2) == false)
+							Descriptor existing;
+							if (descriptors.TryGetValue(name, out existing) == false)
 							{
-								brks.Add(name, qs);
+								descriptors.Add(name, descriptor);
 							}
 						}
 					}
 					else if (name.StartsWith(StringDecryptor.GetString402()) && name.EndsWith(StringDecryptor.GetString400()))
 					{
-						Descriptor qs = new Descriptor();
+						Descriptor descriptor = new Descriptor();
 
-						qs.Name    = name;
+						descriptor.Name    = name;
 						// Index -1 marks a descriptor with no bank yet; ApplyDescriptors resolves
 						// it from another descriptor whose name contains the same page text.
-						qs.Index   = -1;
-						qs.Address = (int) addy;
+						descriptor.Index   = -1;
+						descriptor.Address = (int) addressValue;
 
-						Descriptor comtmp2;
-						if (brks.TryGetValue(name, out comtmp2) == false)
+						Descriptor existing;
+						if (descriptors.TryGetValue(name, out existing) == false)
 						{
-							brks.Add(name, qs);
+							descriptors.Add(name, descriptor);
 						}
 					}
 				}
@@ -577,34 +576,34 @@ namespace App.Config
 		// <summary>
 		/// Add the labels of a descriptor format file
 		/// </summary>
-		public static void ApplyDescriptors(string[] symlis)
+		public static void ApplyDescriptors(string[] lines)
 		{
-			Dictionary<string, Descriptor> qqq;
+			Dictionary<string, Descriptor> descriptors;
 			// Descriptors are collected in a first pass so every line can be resolved to a bank
 			// regardless of file order.
-			ParseDescriptors(symlis, out qqq);
+			ParseDescriptors(lines, out descriptors);
 
-			int ib = 0;
-			while (ib < symlis.Length)
+			int index = 0;
+			while (index < lines.Length)
 			{
-				string lin1 = symlis[ib++];
+				string line = lines[index++];
 
-				string[] ws = lin1.Split(new[] {'=', ';', ',', ':'});
+				string[] fields = line.Split(new[] {'=', ';', ',', ':'});
 				
-				string name		 = ws[0].Trim();
-				string address   = ws[1].Trim();
-				string symtype   = ws[2].Trim();
-				string value     = ws[3].Trim();
-				string val1      = ws[4].Trim();
-				string src       = ws[5].Trim();
-				string textpager = ws[6].Trim();
-				string desc      = ws[7].Trim();
+				string name		 = fields[0].Trim();
+				string address   = fields[1].Trim();
+				string symtype   = fields[2].Trim();
+				string value     = fields[3].Trim();
+				string val1      = fields[4].Trim();
+				string src       = fields[5].Trim();
+				string pageName  = fields[6].Trim();
+				string sourceFile = fields[7].Trim();
 				
-				string bpdescription = string.Empty;
+				string fileIndexText = string.Empty;
 				
-				if (!string.IsNullOrEmpty(desc))
+				if (!string.IsNullOrEmpty(sourceFile))
 				{
-					bpdescription = ws[8].Trim();
+					fileIndexText = fields[8].Trim();
 				}
 
 				if (address[0] == '$')
@@ -612,50 +611,50 @@ namespace App.Config
 					address = address.Substring(1);
 				}
 				
-				long hexaddy = ParseHex(address);
-				long phyy    = hexaddy;
+				long addressValue = ParseHex(address);
+				long physical = addressValue;
 
-				if (textpager.ToUpper().StartsWith(StringDecryptor.GetString404()))
+				if (pageName.ToUpper().StartsWith(StringDecryptor.GetString404()))
 				{
-					string[] sp = textpager.Split(new []{'_'});
-					string sssp1 = sp[1];
-					int ssdint = 0;
-					if (int.TryParse(sssp1, out ssdint) == false)
+					string[] parts = pageName.Split(new []{'_'});
+					string bankText = parts[1];
+					int bank = 0;
+					if (int.TryParse(bankText, out bank) == false)
 					{
-						phyy = hexaddy;
+						physical = addressValue;
 					}
 					else
 					{
 						// Physical address is the 8K offset placed in the named bank; e.g. bank 3
 						// and address 0xC010 give 0x0010 + 0x6000 = 0x6010.
-						int locad   = (int) hexaddy & 0x1fff;
-						phyy = locad + (ssdint * 0x2000);
+						int offset = (int) addressValue & 0x1fff;
+						physical = offset + (bank * 0x2000);
 					}
 				}
 				else
 				{
-					string qqname = StringDecryptor.GetString402() + textpager + StringDecryptor.GetString400();
-					Descriptor qel;
-					if (qqq.TryGetValue(qqname, out qel))
+					string descriptorName = StringDecryptor.GetString402() + pageName + StringDecryptor.GetString400();
+					Descriptor descriptor;
+					if (descriptors.TryGetValue(descriptorName, out descriptor))
 					{
-						if (qel.Index == -1)
+						if (descriptor.Index == -1)
 						{
 							// If several descriptors match, the last one enumerated wins.
-							foreach (var ssssq in qqq)
+							foreach (var entry in descriptors)
 							{
-								Descriptor sqw = ssssq.Value;
-								if (sqw.Name.Contains(textpager) && sqw.Index != - 1)
+								Descriptor other = entry.Value;
+								if (other.Name.Contains(pageName) && other.Index != - 1)
 								{
-									qel.Index = sqw.Index;
-									int xls = (int)hexaddy & 0x1fff;
-									phyy = (xls + (sqw.Index * 0x2000));
+									descriptor.Index = other.Index;
+									int offset = (int)addressValue & 0x1fff;
+									physical = (offset + (other.Index * 0x2000));
 								}
 							}
 						}
 						else
 						{
-							int locad   = (int) hexaddy & 0x1fff;
-							phyy = locad + (qel.Index * 0x2000);
+							int offset = (int) addressValue & 0x1fff;
+							physical = offset + (descriptor.Index * 0x2000);
 						}
 					}
 				}
@@ -665,37 +664,37 @@ namespace App.Config
 					name = name.Substring(1);
 				}
 
-				ResultCode lt = ResultCode.Failed;
+				ResultCode labelType = ResultCode.Failed;
 				if (symtype == StringDecryptor.GetString406())
 				{
-					lt = ResultCode.Pending;
+					labelType = ResultCode.Pending;
 				}
 
 				if (symtype == StringDecryptor.GetString407())
 				{
-					lt = ResultCode.Success;
+					labelType = ResultCode.Success;
 				}
 
-				Record bpline;
-				// The logical address goes to EntriesById and the physical one to
-				// EntriesByAddress.
-				bpline = Emulator.asmLabels.AddEntry(name, (int)hexaddy, (int)phyy, lt, 0);
+				Record label;
+				// The logical address goes to EntriesByLogicalAddress and the physical one to
+				// EntriesByPhysicalAddress.
+				label = Emulator.asmLabels.AddEntry(name, (int)addressValue, (int)physical, labelType, 0);
 
-				if (bpline != null && !string.IsNullOrEmpty(desc))
+				if (label != null && !string.IsNullOrEmpty(sourceFile))
 				{
-					int filethen = -1;
+					int fileIndex = -1;
 					// A non-numeric file index is treated as none.
-					if (!string.IsNullOrEmpty(bpdescription)
-						&& !int.TryParse(bpdescription, out filethen))
+					if (!string.IsNullOrEmpty(fileIndexText)
+						&& !int.TryParse(fileIndexText, out fileIndex))
 					{
-						filethen = -1;
+						fileIndex = -1;
 					}
 
-					bpline.srccodefilename = desc;
+					label.sourceFileName = sourceFile;
 
-					if (filethen != -1)
+					if (fileIndex != -1)
 					{
-						bpline.fileIndex = filethen;
+						label.fileIndex = fileIndex;
 					}
 				}
 			}
@@ -710,10 +709,10 @@ namespace App.Config
 				return;
 			}
 
-			string[] breaklines;
+			string[] lines;
 			try
 			{
-				breaklines = File.ReadAllLines(Emulator.breakpointFile);
+				lines = File.ReadAllLines(Emulator.breakpointFile);
 			}
 			catch
 			{
@@ -722,25 +721,25 @@ namespace App.Config
 
 			if (singlefile == true)
 			{
-				ApplyDescriptors(breaklines);
+				ApplyDescriptors(lines);
 				return;
 			}
 			
 			
-			if (breaklines.Length == 0 || !breaklines[0].StartsWith(StringDecryptor.GetString409()))
+			if (lines.Length == 0 || !lines[0].StartsWith(StringDecryptor.GetString409()))
 			{
 				// Old plain hex format
 				ReadHexRecords();
 			    return;
 			}
 				// load a new format file with some special sections
-			int ib = 0;
+			int index = 0;
 			bool cleared = false;
-			while (ib < breaklines.Length)
+			while (index < lines.Length)
 			{
 				// The && binds only to the second test, so the first section header always clears
 				// the tables, while the other clears them only once.
-				if (breaklines[ib] == StringDecryptor.GetString410() || breaklines[ib] == StringDecryptor.GetString411() && !(cleared))
+				if (lines[index] == StringDecryptor.GetString410() || lines[index] == StringDecryptor.GetString411() && !(cleared))
 				{
 					cleared = true;
 					// 256 banks of 8K slots, one per physical address.
@@ -750,54 +749,54 @@ namespace App.Config
 					Emulator.breakpointtext = new List<string[]>();
 					Emulator.asmLabelsLines = new Dictionary<uint, int>();
 				}
-				if (breaklines[ib] == StringDecryptor.GetString412())
+				if (lines[index] == StringDecryptor.GetString412())
 				{
-					ib++;
-					ib = ReadEntryRows(breaklines, ib);
+					index++;
+					index = ReadEntryRows(lines, index);
 				}
-				else if(breaklines[ib] == StringDecryptor.GetString410())
+				else if(lines[index] == StringDecryptor.GetString410())
 				{
-					ib++;
-					ib = LoadTextFiles(breaklines, ib);
+					index++;
+					index = LoadTextFiles(lines, index);
 				}
-				else if(breaklines[ib] == StringDecryptor.GetString411())
+				else if(lines[index] == StringDecryptor.GetString411())
 				{
-					ib++;
-					ib = ReadSlotRows(breaklines, ib);
+					index++;
+					index = ReadSlotRows(lines, index);
 				}
-				else if(breaklines[ib] == StringDecryptor.GetString413())
+				else if(lines[index] == StringDecryptor.GetString413())
 				{
 					break;
 				}
 				else
 				{
-					ib++;
+					index++;
 				}
 			}
 
 			// finally populate the blanks
-			Slot cl = null;
-			int sizeOfBnks = 0;
+			Slot lastSlot = null;
+			int lastFilled = 0;
 			// Finds the highest filled slot; filling stops below it, and stays empty if no slots
 			// are filled.
 			for (int i = 0; i < 0x2000 * 0x100; i++)
 			{
 				if (Emulator.asmLines[i] != null)
-					sizeOfBnks = i;
+					lastFilled = i;
 			}
 
-			for (int i = 0; i < sizeOfBnks; i++)
+			for (int i = 0; i < lastFilled; i++)
 			{
 				if (Emulator.asmLines[i] == null)
 				{
 					// Each empty slot inherits the nearest filled slot below it, so any address
 					// inside an instruction maps to its source line; slots before the first entry
 					// stay null.
-					Emulator.asmLines[i] = cl;
+					Emulator.asmLines[i] = lastSlot;
 				}
 				else
 				{
-					cl = Emulator.asmLines[i];
+					lastSlot = Emulator.asmLines[i];
 				}
 			}
 		}

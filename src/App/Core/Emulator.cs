@@ -169,9 +169,9 @@ namespace App.Core
 					BreakAt();
 					return;
 				}
-				if (global::D.ala[cpu.PC] != null)
+				if (global::Globals.ExecuteHooks[cpu.PC] != null)
 				{
-					PluginManager.Write(global::D.ala[cpu.PC], cpu.PC, cpu.Fetch(cpu.PC));
+					PluginManager.Write(global::Globals.ExecuteHooks[cpu.PC], cpu.PC, cpu.Fetch(cpu.PC));
 				}
 				int before = cpu.cycles;
 				cpu.ExecuteInstruction();
@@ -200,7 +200,7 @@ namespace App.Core
 							cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.FrameInterrupt);
 						}
 						VideoMemory.FrameCounter++;
-						PluginManager.StopPlugins();
+						PluginManager.TickPlugins();
 						return;
 					}
 				}
@@ -236,8 +236,8 @@ namespace App.Core
 		{
 			foreach (IBufferSink chip in cpu.ay)
 			{
-				chip.Seek(line * 4);
-				chip.Seek(line * 4 + 2);
+				chip.RenderSample(line * 4);
+				chip.RenderSample(line * 4 + 2);
 			}
 			beeperLevels[line] = (byte)(cpu.beeper ? 64 : 0);
 		}

@@ -69,7 +69,7 @@ namespace App.Core
             y = this.state->Second;
             int screenX = 0;
             int screenY = 0;
-            // This converts through MachineState.Display's window rather than this.window, and
+            // This converts through AppState.mainWindow's surface rather than this.window, and
             // treats the stored values as client coordinates.
             AppState.mainWindow.nativeHandle().ToScreenPoint(x, y, out screenX, out screenY);
             x = screenX;
@@ -90,13 +90,13 @@ namespace App.Core
             return this.state->Fourth;
         }
 
-        public unsafe bool IsCursorInWindow()
+        public unsafe bool IsCursorInTitleBar()
         {
             int x = this.state->First;
             int y = this.state->Second;
-            // Uses the raw stored position with no conversion, which IsPointInWindow compares
+            // Uses the raw stored position with no conversion, which IsPointInTitleBar compares
             // against screen bounds.
-            return this.window.IsPointInWindow(x, y);
+            return this.window.IsPointInTitleBar(x, y);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace App.Core
 		public string FilePath;
 		public List<FileEntry> Entries;
 		public const int MaxHandles = 256;
-		SeekableBuffer[] phandles;
+		SeekableBuffer[] handles;
 
 		/// <summary>
 		/// Directory creation and archive load failures are swallowed, so a store always
@@ -45,19 +45,18 @@ namespace App.Core
 			}
 			catch { }
 
-			phandles = new SeekableBuffer[MaxHandles];
+			handles = new SeekableBuffer[MaxHandles];
 			for (int i = 0; i < MaxHandles; i++)
-				phandles[i] = null;
+				handles[i] = null;
 		}
 
 		public FileEntry FindEntry(string name)
 		{
 			foreach(var file in Entries)
 			{
-				var f = file as FileEntry;
-				if (f.Name == name)
+				if (file.Name == name)
 				{
-					return f;
+					return file;
 				}
 			}
 			return null;
@@ -72,8 +71,7 @@ namespace App.Core
 		{
 			try
 			{
-				byte[] source = null;
-				source = File.ReadAllBytes(path);
+				byte[] source = File.ReadAllBytes(path);
 
 				SeekableBuffer s = new SeekableBuffer();
 				s.Data = source;
@@ -85,12 +83,12 @@ namespace App.Core
 				while (s.Position < s.Length)
 				{
 					//Read record length, file name, length then bytes
-					int magic = s.ReadInt32();
+					int recordLength = s.ReadInt32();
 					string name = s.ReadString();
 
-					int nb = s.ReadInt32();
-					byte[] bytes = new byte[nb];
-					s.ReadBytes(bytes, 0, nb);
+					int dataLength = s.ReadInt32();
+					byte[] bytes = new byte[dataLength];
+					s.ReadBytes(bytes, 0, dataLength);
 					FileEntry f = new FileEntry(name);
 					f.Data = bytes;
 					f.Dirty = false;
@@ -122,31 +120,30 @@ namespace App.Core
 			if (!anythingPending)
 				return;
 
-			var tfs = new SeekableBuffer();
+			var archive = new SeekableBuffer();
 			// The 16 KB starting buffer is only an initial size; TrimBuffer later cuts Data to the
 			// written length before it is saved.
-			tfs.Data = new byte[16 * 1024];
-			tfs.Position = 0;
-			tfs.Length = 0;
-			tfs.WriteString(Application.ProductVersion);
+			archive.Data = new byte[16 * 1024];
+			archive.Position = 0;
+			archive.Length = 0;
+			archive.WriteString(Application.ProductVersion);
 
-			foreach (var file in Entries)
+			foreach (var f in Entries)
 			{
-				var f = file as FileEntry;
 				// Empty entries are dropped from the archive, so a zero-length file does not
 				// survive a reload.
 				if (f.Data.Length == 0)
 					continue;
 				// Record length is name length plus 1 plus 4 plus data length; for a 5-character
 				// name and 100 bytes that is 5 + 1 + 4 + 100 = 110.
-				tfs.WriteInt32(f.Name.Length + 1 + 4 + f.Data.Length);
-				tfs.WriteString(f.Name);
-				tfs.WriteInt32(f.Data.Length);
-				tfs.WriteBytes(f.Data, 0, f.Data.Length);
+				archive.WriteInt32(f.Name.Length + 1 + 4 + f.Data.Length);
+				archive.WriteString(f.Name);
+				archive.WriteInt32(f.Data.Length);
+				archive.WriteBytes(f.Data, 0, f.Data.Length);
 			}
-			tfs.TrimBuffer();
-			File.WriteAllBytes(FilePath, tfs.Data);
-			tfs.Dispose();
+			archive.TrimBuffer();
+			File.WriteAllBytes(FilePath, archive.Data);
+			archive.Dispose();
 		}
 
 		/// <summary>
@@ -158,7 +155,7 @@ namespace App.Core
 			if (h < 0 || h >= MaxHandles)
 				return null;
 
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return null;
 			return fs.Name;
@@ -172,7 +169,7 @@ namespace App.Core
 			//Start at 1 as 0 is invalid handle
 			for (int i = 1; i < MaxHandles; i++)
 			{
-				if (phandles[i] == null)
+				if (handles[i] == null)
 					return i;
 			}
 			return -1;
@@ -192,7 +189,7 @@ namespace App.Core
 			fs.Name = name;
 			fs.Length = s.Length;
 			fs.Position = s.Position;
-			phandles[nh] = fs;
+			handles[nh] = fs;
 			return nh;
 		}
 
@@ -200,7 +197,7 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return false;
-			if (phandles[h] == null)
+			if (handles[h] == null)
 				return false;
 			return true;
 		}
@@ -209,9 +206,9 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			if (phandles[h] == null)
+			if (handles[h] == null)
 				return -1;
-			return phandles[h].Length;
+			return handles[h].Length;
 		}
 
 		/// <summary>
@@ -226,10 +223,10 @@ namespace App.Core
 				return -1;
 
 			string f = path;
-			string appPath = AppState.configFileSDCardFileName;
-			if (f.StartsWith(appPath))
+			string cardRoot = AppState.configFileSDCardFileName;
+			if (f.StartsWith(cardRoot))
 			{
-				f = f.Substring(appPath.Length, f.Length - appPath.Length);
+				f = f.Substring(cardRoot.Length, f.Length - cardRoot.Length);
 			}
 
 			try
@@ -332,12 +329,12 @@ namespace App.Core
 					}
 				}
 				// Every mode is handled above, so the stored handle always has a buffer.
-				phandles[h] = fs;
+				handles[h] = fs;
 				return h;
 			}
 			catch
 			{
-				phandles[h] = null;
+				handles[h] = null;
 				return -1;
 			}
 		}
@@ -351,7 +348,7 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return false;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return false; //Not open
 			fs.TrimBuffer();
@@ -374,7 +371,7 @@ namespace App.Core
 				}
 			}
 
-			phandles[h] = null;
+			handles[h] = null;
 			fs.Dispose();
 			SaveToDiskAsync();
 			return true;
@@ -394,18 +391,17 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
-			var ret = fs.ReadBytes(buffer, offset, count);
-			return ret;
+			return fs.ReadBytes(buffer, offset, count);
 		}
 
 		public int Write(int h, byte[] buffer, int offset, int count)
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
 			fs.WriteBytes(buffer, offset, count);
@@ -417,18 +413,17 @@ namespace App.Core
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
-			var ret = fs.Seek(offset, origin);
-			return ret;
+			return fs.Seek(offset, origin);
 		}
 
 		public long GetPosition(int h)
 		{
 			if (h <= 0 || h >= MaxHandles)
 				return -1;
-			var fs = phandles[h];
+			var fs = handles[h];
 			if (fs == null)
 				return -1;
 			return fs.Position;
@@ -442,10 +437,10 @@ namespace App.Core
 		{
 			//Strip path
 			string f = path;
-			string appPath = AppState.configFileSDCardFileName;
-			if (f.StartsWith(appPath))
+			string cardRoot = AppState.configFileSDCardFileName;
+			if (f.StartsWith(cardRoot))
 			{
-				f = f.Substring(appPath.Length, f.Length - appPath.Length);
+				f = f.Substring(cardRoot.Length, f.Length - cardRoot.Length);
 			}
 
 
@@ -469,14 +464,14 @@ namespace App.Core
 		{
 			//Strip path
 			string f = path;
-			string appPath = AppState.configFileSDCardFileName;
-			if (appPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
-				appPath = appPath.Substring(0, appPath.Length -1);
+			string cardRoot = AppState.configFileSDCardFileName;
+			if (cardRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
+				cardRoot = cardRoot.Substring(0, cardRoot.Length -1);
 			if (f.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				f = f.Substring(0, f.Length - 1);
-			if(f.StartsWith(appPath))
+			if(f.StartsWith(cardRoot))
 			{
-				f = f.Substring(appPath.Length, f.Length - appPath.Length);
+				f = f.Substring(cardRoot.Length, f.Length - cardRoot.Length);
 			}
 
 			List<string> ret = new List<string>();
@@ -484,11 +479,10 @@ namespace App.Core
 			//First find files of this name
 			foreach(var entry in Entries)
 			{
-				var ff = entry as FileEntry;
-				string d = Path.GetDirectoryName(ff.Name);
+				string d = Path.GetDirectoryName(entry.Name);
 				if (d.TrimStart(Path.DirectorySeparatorChar) == f.TrimStart(Path.DirectorySeparatorChar))
 				{
-					ret.Add(Path.Combine(path, Path.GetFileName(ff.Name)));
+					ret.Add(Path.Combine(path, Path.GetFileName(entry.Name)));
 				}
 			}
 
@@ -545,12 +539,12 @@ namespace App.Core
 		/// </summary>
 		public byte GetNextRegister(byte num)
 		{
-			return (byte)(Emulator.cpu.GetNextReg((int)num, false) & 255);
+			return (byte)(Emulator.cpu.GetNextReg(num, false) & 255);
 		}
 
 		public void SetNextRegister(byte num, byte val)
 		{
-			Emulator.cpu.SetNextReg((int)num, (int)val, false, false);
+			Emulator.cpu.SetNextReg(num, val, false, false);
 		}
 
 
@@ -561,12 +555,12 @@ namespace App.Core
 		/// <returns></returns>
 		public byte InPort(UInt16 port)
 		{
-			return (byte)(Emulator.cpu.InPort((int)port) & 255);
+			return (byte)(Emulator.cpu.InPort(port) & 255);
 		}
 
 		public void OutPort(UInt16 port, byte val)
 		{
-			Emulator.cpu.OutPort((int)port, (int)val, 0, Z80.PortAccess.Normal);
+			Emulator.cpu.OutPort(port, val, 0, Z80.PortAccess.Normal);
 		}
 
 		public byte[] Peek(UInt16 addr, int num)
@@ -587,8 +581,7 @@ namespace App.Core
 
 		public byte Peek(UInt16 addr)
 		{
-			var b = Peek(addr, 1);
-			return b[0];
+			return Peek(addr, 1)[0];
 		}
 
 		public unsafe byte[] PeekPhysical(int addr, int num)
@@ -605,8 +598,7 @@ namespace App.Core
 
 		public byte PeekPhysical(int addr)
 		{
-			var b = PeekPhysical(addr, 1);
-			return b[0];
+			return PeekPhysical(addr, 1)[0];
 		}
 
 		public unsafe byte[] PeekSprite(int addr, int num, byte[] data = null)
@@ -692,39 +684,39 @@ namespace App.Core
 			regs.SP = (UInt16)Emulator.cpu.SP;
 			regs.R = (byte)Emulator.cpu.RegR;
 			regs.I = (byte)Emulator.cpu.RegI;
-			regs.IFF1 = (bool)Emulator.cpu.IFF1();
-			regs.IFF2 = (bool)Emulator.cpu.IFF2();
+			regs.IFF1 = Emulator.cpu.IFF1();
+			regs.IFF2 = Emulator.cpu.IFF2();
 			regs.IM = (byte)Emulator.cpu.InterruptMode;
 			return regs;
 		}
 
 		public void SetRegs(Z80Regs regs)
 		{
-			Emulator.cpu.SetAF((int)regs.AF);
-			Emulator.cpu.SetBC((int)regs.BC);
-			Emulator.cpu.SetDE((int)regs.DE);
-			Emulator.cpu.SetHL((int)regs.HL);
+			Emulator.cpu.SetAF(regs.AF);
+			Emulator.cpu.SetBC(regs.BC);
+			Emulator.cpu.SetDE(regs.DE);
+			Emulator.cpu.SetHL(regs.HL);
 			// Same swap, write and swap-back sequence as GetRegs, so the alternate values land in
 			// the shadow set.
 			Emulator.cpu.Exx();
 			Emulator.cpu.ExAFAF();
 
-			Emulator.cpu.SetAF((int)regs._AF);
-			Emulator.cpu.SetBC((int)regs._BC);
-			Emulator.cpu.SetDE((int)regs._DE);
-			Emulator.cpu.SetHL((int)regs._HL);
+			Emulator.cpu.SetAF(regs._AF);
+			Emulator.cpu.SetBC(regs._BC);
+			Emulator.cpu.SetDE(regs._DE);
+			Emulator.cpu.SetHL(regs._HL);
 			Emulator.cpu.Exx();
 			Emulator.cpu.ExAFAF();
 
-			Emulator.cpu.IXValue = (int)regs.IX;
-			Emulator.cpu.IYValue = (int)regs.IY;
+			Emulator.cpu.IXValue = regs.IX;
+			Emulator.cpu.IYValue = regs.IY;
 			Emulator.cpu.PC = regs.PC;
-			Emulator.cpu.SP = (int)regs.SP;
-			Emulator.cpu.RegR = (int)regs.R;
-			Emulator.cpu.RegI = (int)regs.I;
+			Emulator.cpu.SP = regs.SP;
+			Emulator.cpu.RegR = regs.R;
+			Emulator.cpu.RegI = regs.I;
 			Emulator.cpu.iff1 = regs.IFF1;
 			Emulator.cpu.iff2 = regs.IFF2;
-			Emulator.cpu.InterruptMode = (int)regs.IM;
+			Emulator.cpu.InterruptMode = regs.IM;
 		}
 
 		public int Debugger(eDebugCommand command, int extra = 0)
@@ -748,7 +740,7 @@ namespace App.Core
 					return 0;
 
 				case eDebugCommand.STEP:  //Step instruction
-					Emulator.debugger.RunFrame(Emulator.cpu);
+					Emulator.debugger.SingleStep(Emulator.cpu);
 					Emulator.IsForce = false;
 					break;
 
@@ -763,7 +755,7 @@ namespace App.Core
 				case eDebugCommand.STEP_INTO:  //Step into
 					if (Emulator.IsDebug)
 					{
-						Emulator.debugger.RunFrame(Emulator.cpu);
+						Emulator.debugger.SingleStep(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -771,7 +763,7 @@ namespace App.Core
 				case eDebugCommand.RUN_TO:  //Run To - sets one time breakpoint
 					if (Emulator.IsDebug)
 					{
-						Emulator.debugger.ReturnFromCall(Emulator.cpu);
+						Emulator.debugger.RunToCursor(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -779,7 +771,7 @@ namespace App.Core
 				case eDebugCommand.STEP_OVER:  //Step to next instruction (skip over calls)
 					if (Emulator.IsDebug)
 					{
-						Emulator.debugger.StepInstruction(Emulator.cpu);
+						Emulator.debugger.StepOver(Emulator.cpu);
 						Emulator.IsForce = false;
 					}
 					break;
@@ -854,20 +846,20 @@ namespace App.Core
 
 		public DissassemblyLine DissasembleMemory(int c, bool symbolic)
 		{
-			// Fields of the disassembler's result are mapped onto the plugin line: Offset and
-			// Start become the two T-state counts and Index becomes the byte count.
+			// Fields of the disassembler's result are mapped onto the plugin line: TStates and
+			// OtherTStates become the two T-state counts and ByteCount becomes the byte count.
 			ChannelState line = VoiceParams.Disassemble(c, symbolic);
 			DissassemblyLine dl = new DissassemblyLine();
 			dl.line = line.Name;
-			dl.TStates1 = line.Offset;
-			dl.TStates2 = line.Start;
-			dl.bytes = line.Index;
+			dl.TStates1 = line.TStates;
+			dl.TStates2 = line.OtherTStates;
+			dl.bytes = line.ByteCount;
 			return dl;
 		}
 
 		public string LookUpSymbol(int addr)
 		{
-			return Emulator.debugger.CurrentView.ResolveName(addr, false);
+			return Emulator.debugger.Labels.ResolveName(addr, false);
 		}
 
 		public SSprite GetSprite(int index)
@@ -1133,8 +1125,7 @@ namespace App.Core
 		{
 			var c = VideoMemory.PaletteTable(colour);
 			// Only the low 9 bits of the value are stored.
-			int col = argb & 0x1ff;
-			c[offset]= (UInt32)col;
+			c[offset]= (UInt32)(argb & 0x1ff);
 		}
 
 
@@ -1187,31 +1178,31 @@ namespace App.Core
 	}
 
 	/// <summary>
-	/// Equality, hashing and ordering all use Order only; two plugins with the same Order count as
-	/// equal.
+	/// Equality, hashing and ordering all use Priority only; two plugins with the same Priority
+	/// count as equal.
 	/// </summary>
 	public class PluginInfo : IEquatable<PluginInfo>, IComparable<PluginInfo>
 	{
 		public eAccess Access;
+		public int Address;
+		public string Command;
 		public int Id;
-		public string DisplayName;
 		public int Priority;
-		public int Order;
 		public iPlugin Instance;
 
-		public PluginInfo(eAccess access, int id, string displayName, iPlugin instance, int priority, int order)
+		public PluginInfo(eAccess access, int address, string command, iPlugin instance, int id, int priority)
 		{
 			Access = access;
+			Address = address;
+			Command = command;
 			Id = id;
-			DisplayName = displayName;
-			Priority = priority;
 			Instance = instance;
-			Order = order;
+			Priority = priority;
 		}
 
 		public override int GetHashCode()
 		{
-			return Order.GetHashCode();
+			return Priority.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
@@ -1228,14 +1219,14 @@ namespace App.Core
 		{
 			if (other == null)
 				return 1;
-			return Order.CompareTo(other.Order);
+			return Priority.CompareTo(other.Priority);
 		}
 
 		public bool Equals(PluginInfo other)
 		{
 			if (other == null)
 				return false;
-			return Order.Equals(other.Order);
+			return Priority.Equals(other.Priority);
 		}
 	}
 }

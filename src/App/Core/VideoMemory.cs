@@ -860,65 +860,65 @@ namespace App.Core
 				RowBufferList = new List<IntPtr>();
 				for (int i = 0; i < BlockCount; i++)
 				{
-					IntPtr block = D.A(663552);
+					IntPtr block = Globals.Alloc(663552);
 					FreeBlocks.Add(block);
 					BlockList.Add(block);
 					// The size must match the guard offset that FillTables uses (BufferWidth *
 					// BufferHeight uints) plus 8192 guard bytes.
-					IntPtr rowBuffer = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
+					IntPtr rowBuffer = Globals.Alloc(BufferWidth * BufferHeight * 4 + RowPadding);
 					FreeRowBuffers.Add(rowBuffer);
 					RowBufferList.Add(rowBuffer);
 				}
 				SetActivePlane(null);
 				NullHandle = IntPtr.Zero;
-				UlaLineAlloc = D.A(10752);
+				UlaLineAlloc = Globals.Alloc(10752);
 				UlaLine = (uint*)UlaLineAlloc.ToPointer();
-				SpriteLineAlloc = D.A(10240);
+				SpriteLineAlloc = Globals.Alloc(10240);
 				SpriteLine = (uint*)SpriteLineAlloc.ToPointer();
-				TilemapLineAlloc = D.A(10752);
+				TilemapLineAlloc = Globals.Alloc(10752);
 				TilemapLine = (uint*)TilemapLineAlloc.ToPointer();
-				TableFiveAlloc = D.A(10752);
+				TableFiveAlloc = Globals.Alloc(10752);
 				TableFive = (uint*)TableFiveAlloc.ToPointer();
-				TableSixAlloc = D.A(10752);
+				TableSixAlloc = Globals.Alloc(10752);
 				TableSix = (uint*)TableSixAlloc.ToPointer();
-				TableSevenAlloc = D.A(10752);
+				TableSevenAlloc = Globals.Alloc(10752);
 				TableSeven = (uint*)TableSevenAlloc.ToPointer();
-				Layer2LineAlloc = D.A(10752);
+				Layer2LineAlloc = Globals.Alloc(10752);
 				Layer2Line = (uint*)Layer2LineAlloc.ToPointer();
-				Layer2Palette1Alloc = D.A(9216);
+				Layer2Palette1Alloc = Globals.Alloc(9216);
 				Layer2Palette1 = (uint*)Layer2Palette1Alloc.ToPointer();
-				Layer2Palette2Alloc = D.A(9216);
+				Layer2Palette2Alloc = Globals.Alloc(9216);
 				Layer2Palette2 = (uint*)Layer2Palette2Alloc.ToPointer();
-				SpritePalette1Alloc = D.A(9216);
-				SpritePalette2Alloc = D.A(9216);
+				SpritePalette1Alloc = Globals.Alloc(9216);
+				SpritePalette2Alloc = Globals.Alloc(9216);
 				SpritePalette1 = (uint*)SpritePalette1Alloc.ToPointer();
 				SpritePalette2 = (uint*)SpritePalette2Alloc.ToPointer();
-				UlaPalette1Alloc = D.A(9216);
-				UlaPalette2Alloc = D.A(9216);
+				UlaPalette1Alloc = Globals.Alloc(9216);
+				UlaPalette2Alloc = Globals.Alloc(9216);
 				UlaPalette1 = (uint*)UlaPalette1Alloc.ToPointer();
 				UlaPalette2 = (uint*)UlaPalette2Alloc.ToPointer();
-				TilemapPalette1Alloc = D.A(9216);
-				TilemapPalette2Alloc = D.A(9216);
+				TilemapPalette1Alloc = Globals.Alloc(9216);
+				TilemapPalette2Alloc = Globals.Alloc(9216);
 				TilemapPalette1 = (uint*)TilemapPalette1Alloc.ToPointer();
 				TilemapPalette2 = (uint*)TilemapPalette2Alloc.ToPointer();
-				ShiftTableAlloc = D.A(9216);
+				ShiftTableAlloc = Globals.Alloc(9216);
 				ShiftTable = (int*)ShiftTableAlloc.ToPointer();
-				ShiftTableBAlloc = D.A(9216);
+				ShiftTableBAlloc = Globals.Alloc(9216);
 				ShiftTableB = (int*)ShiftTableBAlloc.ToPointer();
-				Layer2Priority1Alloc = D.A(9216);
+				Layer2Priority1Alloc = Globals.Alloc(9216);
 				Layer2Priority1 = (bool*)Layer2Priority1Alloc.ToPointer();
-				Layer2Priority2Alloc = D.A(9216);
+				Layer2Priority2Alloc = Globals.Alloc(9216);
 				Layer2Priority2 = (bool*)Layer2Priority2Alloc.ToPointer();
 				BlockLock.ExitWriteLock();
-				TableEightAlloc = D.A(10240);
+				TableEightAlloc = Globals.Alloc(10240);
 				TableEight = (uint*)TableEightAlloc.ToPointer();
-				DebuggerScreenAlloc = D.A(2957312);
+				DebuggerScreenAlloc = Globals.Alloc(2957312);
 				DebuggerScreen = (uint*)DebuggerScreenAlloc.ToPointer();
 				Sprites = new SSprite[SpriteLimit];
 				// FillTables needs the pools and tables above to exist, so it must run after they
 				// are allocated.
 				FillTables();
-				PaletteAlloc = D.A(2048);
+				PaletteAlloc = Globals.Alloc(2048);
 				Palette = (uint*)PaletteAlloc.ToPointer();
 			}
 			else
@@ -1039,7 +1039,7 @@ namespace App.Core
 			BlockLock.EnterWriteLock();
 			if (FreeBlocks.Count == 0)
 			{
-				FreeBlocks.Add(D.A(663552));
+				FreeBlocks.Add(Globals.Alloc(663552));
 			}
 			IntPtr block = FreeBlocks[0];
 			FreeBlocks.RemoveAt(0);
@@ -1151,14 +1151,14 @@ namespace App.Core
 			BlockLock.EnterWriteLock();
 			foreach (IntPtr current in RowBufferList)
 			{
-				D.A(current);
+				Globals.Free(current);
 			}
 			FreeRowBuffers.Clear();
 			ReleasedRowBuffers.Clear();
 			RowBufferList.Clear();
 			for (int i = 0; i < BlockCount; i++)
 			{
-				IntPtr buffer = D.A(BufferWidth * BufferHeight * 4 + RowPadding);
+				IntPtr buffer = Globals.Alloc(BufferWidth * BufferHeight * 4 + RowPadding);
 				FreeRowBuffers.Add(buffer);
 				RowBufferList.Add(buffer);
 			}

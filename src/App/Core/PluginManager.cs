@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using System.IO.Ports;
-using static D;
 
 namespace App.Core
 {
@@ -25,9 +24,7 @@ namespace App.Core
         /// </summary>
         public static void RegisterFunctions(object instance)
         {
-            var methods = GetMethodsWithAttribute<Function>(instance);
-
-            foreach (var method in methods)
+            foreach (var method in GetMethodsWithAttribute<Function>(instance))
             {
                 // If the attribute appears more than once on a method, only the last one read is
                 // kept.
@@ -36,12 +33,9 @@ namespace App.Core
                 {
                     if (attribute.AttributeType == typeof(Function))
                     {
-                        var argument = attribute.ConstructorArguments[0];
-                        string name = (string)argument.Value;
-                        argument = attribute.ConstructorArguments[1];
-                        string title = (string)argument.Value;
-                        argument = attribute.ConstructorArguments[2];
-                        string tag = (string)argument.Value;
+                        string name = (string)attribute.ConstructorArguments[0].Value;
+                        string title = (string)attribute.ConstructorArguments[1].Value;
+                        string tag = (string)attribute.ConstructorArguments[2].Value;
 
                         entry = new PluginEntry(name, title, tag, method, instance);
                     }
@@ -73,8 +67,7 @@ namespace App.Core
             }
             // Only files matching the search pattern are tried. A file that fails to load, or
             // whose loader reports false, is skipped so the rest can still load.
-            var files = System.IO.Directory.GetFiles(path, StringDecryptor.PluginFilePattern());
-            foreach (var file in files)
+            foreach (var file in System.IO.Directory.GetFiles(path, StringDecryptor.PluginFilePattern()))
             {
                 try
                 {
@@ -83,7 +76,7 @@ namespace App.Core
                     {
                         plugins.Add(loader);
                         // Functions are registered only for add-ins that loaded, using the same
-                        // instance that receives the start, stop, update and reset calls.
+                        // instance that receives the OS tick, tick, quit and reset calls.
                         RegisterFunctions(loader.PluginInstance);
                     }
                 }
@@ -110,7 +103,6 @@ namespace App.Core
             return new string(characters);
         }
 
-        // SortModifier when we find a match
         public static string NormalizeCommand(string command)
         {
             //
@@ -172,27 +164,26 @@ namespace App.Core
                                 // Memory and port addresses are masked to 16 bits, so an address
                                 // past 65535 wraps into range instead of going out of the table's
                                 // bounds.
-                                var list = D.aku[io.Port & 65535];
+                                var list = Globals.PortWriteHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.aku[io.Port & 65535] = list;
+                                    Globals.PortWriteHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 // Each list is sorted after every add, so it stays in the order
-                                // PluginInfo's comparison defines, which by the constructor
-                                // argument is presumably priority.
+                                // PluginInfo's comparison defines: by priority.
                                 list.Sort();
                                 break;
                             }
 
                             case eAccess.Port_Read:
                             {
-                                var list = D.akv[io.Port & 65535];
+                                var list = Globals.PortReadHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akv[io.Port & 65535] = list;
+                                    Globals.PortReadHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -201,11 +192,11 @@ namespace App.Core
 
                             case eAccess.Memory_Write:
                             {
-                                var list = D.akw[io.Port & 65535];
+                                var list = Globals.MemoryWriteHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akw[io.Port & 65535] = list;
+                                    Globals.MemoryWriteHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -214,11 +205,11 @@ namespace App.Core
 
                             case eAccess.Memory_Read:
                             {
-                                var list = D.akx[io.Port & 65535];
+                                var list = Globals.MemoryReadHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akx[io.Port & 65535] = list;
+                                    Globals.MemoryReadHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -228,11 +219,11 @@ namespace App.Core
                             case eAccess.NextReg_Write:
                             {
                                 // Register numbers are masked to 8 bits, giving 256 slots.
-                                var list = D.aky[io.Port & 255];
+                                var list = Globals.NextRegWriteHooks[io.Port & 255];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.aky[io.Port & 255] = list;
+                                    Globals.NextRegWriteHooks[io.Port & 255] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -241,11 +232,11 @@ namespace App.Core
 
                             case eAccess.NextReg_Read:
                             {
-                                var list = D.akz[io.Port & 255];
+                                var list = Globals.NextRegReadHooks[io.Port & 255];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.akz[io.Port & 255] = list;
+                                    Globals.NextRegReadHooks[io.Port & 255] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -254,11 +245,11 @@ namespace App.Core
 
                             case eAccess.Memory_EXE:
                             {
-                                var list = D.ala[io.Port & 65535];
+                                var list = Globals.ExecuteHooks[io.Port & 65535];
                                 if (list == null)
                                 {
                                     list = new List<PluginInfo>();
-                                    D.ala[io.Port & 65535] = list;
+                                    Globals.ExecuteHooks[io.Port & 65535] = list;
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -271,10 +262,10 @@ namespace App.Core
                                 // written in the add-in does not matter.
                                 string key = NormalizeCommand(io.CMD);
                                 List<PluginInfo> list ;
-                                if (!D.alb.TryGetValue(key,out list))
+                                if (!Globals.KeyHooks.TryGetValue(key,out list))
                                 {
                                     list = new List<PluginInfo>();
-                                    D.alb.Add(key,list);
+                                    Globals.KeyHooks.Add(key,list);
                                 }
                                 list.Add(info);
                                 list.Sort();
@@ -287,7 +278,7 @@ namespace App.Core
             }
         }
 
-        public static void StartPlugins()
+        public static void OsTickPlugins()
         {
             if (plugins == null)
             {
@@ -295,13 +286,11 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                // The method name called here does not match this method's name; the mapping is
-                // kept exactly as written.
                 plugin.OsTickPlugin();
             }
         }
 
-        public static void StopPlugins()
+        public static void TickPlugins()
         {
             if (plugins == null)
             {
@@ -309,13 +298,11 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                // The method name called here does not match this method's name; the mapping is
-                // kept exactly as written.
                 plugin.TickPlugin();
             }
         }
 
-        public static void UpdatePlugins()
+        public static void QuitPlugins()
         {
             if (plugins == null)
             {
@@ -323,8 +310,6 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                // The method name called here does not match this method's name; the mapping is
-                // kept exactly as written.
                 plugin.QuitPlugin();
             }
         }
@@ -337,9 +322,8 @@ namespace App.Core
             }
             foreach (var plugin in plugins)
             {
-                var instance = plugin.PluginInstance;
                 // This throws if an add-in instance is null; nothing here guards against it.
-                instance.Reset();
+                plugin.PluginInstance.Reset();
             }
         }
 
