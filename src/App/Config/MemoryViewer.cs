@@ -1,4 +1,3 @@
-using Host = App.Core.Emulator;
 using System;
 using System.Collections.Generic;
 using OpenTK.Input;
@@ -54,11 +53,11 @@ namespace App.Config
 		{
             // The logical breakpoint tables cover the 64 KB address space. The physical table
             // covers 4194304 bytes of banked memory.
-            Host.cpu.Fill(Host.breakpoints, 0, 0, 65536);
-            Host.cpu.Fill(Host.breakReads, 0, 0, 65536);
-            Host.cpu.Fill(Host.breakWrites, 0, 0, 65536);
-            Host.cpu.Fill(Host.physicalBreakpoints, 0, 0, 4194304);
-            Host.command_line = StringDecryptor.Text69();
+            Emulator.cpu.Fill(Emulator.breakpoints, 0, 0, 65536);
+            Emulator.cpu.Fill(Emulator.breakReads, 0, 0, 65536);
+            Emulator.cpu.Fill(Emulator.breakWrites, 0, 0, 65536);
+            Emulator.cpu.Fill(Emulator.physicalBreakpoints, 0, 0, 4194304);
+            Emulator.command_line = StringDecryptor.Text69();
 
             // Ten dump bookmarks, one per number key, all start empty (-1).
             dumpBookmarks = new long[10];
@@ -67,8 +66,8 @@ namespace App.Config
                 dumpBookmarks[i] = -1L;
             }
 
-            Labels = Host.asmLabels;
-            Console = Host.console = new CommandConsole();
+            Labels = Emulator.asmLabels;
+            Console = Emulator.console = new CommandConsole();
 
             editKeys = new List<Key>
             {
@@ -148,21 +147,21 @@ namespace App.Config
         {
             // In source mode the visible range holds physical addresses, so PC is translated
             // before the comparison.
-            if (Host.sourceMode)
+            if (Emulator.sourceMode)
             {
-                int address = ResolveAddress(Host.cpu.PC);
-                if (address < Host.viewTop || address > Host.viewBottom)
+                int address = ResolveAddress(Emulator.cpu.PC);
+                if (address < Emulator.viewTop || address > Emulator.viewBottom)
                 {
                     // Resetting viewTop and the cursor makes the next frame recentre the listing
                     // on PC.
-                    Host.viewTop = -1;
-                    Host.cursorAddress = -1;
+                    Emulator.viewTop = -1;
+                    Emulator.cursorAddress = -1;
                 }
             }
-            else if (Host.cpu.PC < Host.viewTop || Host.cpu.PC > Host.viewBottom)
+            else if (Emulator.cpu.PC < Emulator.viewTop || Emulator.cpu.PC > Emulator.viewBottom)
             {
-                Host.viewTop = -1;
-                Host.cursorAddress = -1;
+                Emulator.viewTop = -1;
+                Emulator.cursorAddress = -1;
             }
         }
 
@@ -170,20 +169,20 @@ namespace App.Config
         public unsafe void ResumeExecution()
         {
             messageFrames = 0;
-            Host.running = true;
-            Host.IsDebug = false;
+            Emulator.running = true;
+            Emulator.IsDebug = false;
             // PC already sitting on a breakpoint is recorded as the break address before running
             // resumes. This lets execution leave that address instead of stopping on it at once.
-            if (Host.breakpoints[Host.cpu.PC] != 0)
+            if (Emulator.breakpoints[Emulator.cpu.PC] != 0)
             {
-                Host.breakAddress = Host.cpu.PC;
+                Emulator.breakAddress = Emulator.cpu.PC;
             }
 
             // Bits 13 to 15 of PC select one of eight 8 KB MMU slots, and the low 13 bits are the
             // offset inside the bank.
-            int slot = Host.cpu.PC >> 13 & 7;
-            int offset = Host.cpu.PC & 8191;
-            int bank = Host.cpu.mmu[slot];
+            int slot = Emulator.cpu.PC >> 13 & 7;
+            int offset = Emulator.cpu.PC & 8191;
+            int bank = Emulator.cpu.mmu[slot];
             // A bank of 255 has no physical mapping, so only the logical breakpoint table applies
             // to PC.
             if (bank == 255)
@@ -193,9 +192,9 @@ namespace App.Config
             // For example, bank 5 with offset 0x0100 gives physical address 5 * 8192 + 256 =
             // 41216.
             int physical = bank * 8192 + offset;
-            if (Host.physicalBreakpoints[physical] != 0)
+            if (Emulator.physicalBreakpoints[physical] != 0)
             {
-                Host.breakAddress = Host.cpu.PC;
+                Emulator.breakAddress = Emulator.cpu.PC;
             }
         }
 
@@ -206,11 +205,11 @@ namespace App.Config
         /// </summary>
         public void StopExecution()
         {
-            Host.running = false;
-            Host.IsDebug = true;
+            Emulator.running = false;
+            Emulator.IsDebug = true;
             lineCycles = 0;
-            Host.cpu.frameDone = 0;
-            Host.cursorAddress = -1;
+            Emulator.cpu.frameDone = 0;
+            Emulator.cursorAddress = -1;
             EnsurePcVisible();
         }
 
@@ -485,13 +484,13 @@ namespace App.Config
 					// A saved sequence is split on ';', and each part is parsed as if it were
 					// typed on the command line. The line is reset after each part, so no part
 					// sees leftovers of another.
-					string[] split = Host.bp_saves[load].Split(';');
+					string[] split = Emulator.bp_saves[load].Split(';');
 					foreach (string loading in split)
 					{
-						Host.command_line = loading;
+						Emulator.command_line = loading;
 						Console.Parse();
-						Host.command_line = StringDecryptor.Text69();
-						Host.command_pos = 0;
+						Emulator.command_line = StringDecryptor.Text69();
+						Emulator.command_pos = 0;
 					}
 					return;
 				}
@@ -506,11 +505,11 @@ namespace App.Config
 					// A bookmark stores the dump address together with ModeFlagBit when the dump
 					// is physical. -1 marks an empty slot.
 					long flag = 0L;
-					if (Host.physicalDump)
+					if (Emulator.physicalDump)
 					{
 						flag = ModeFlagBit;
 					}
-					dumpBookmarks[save] = flag | Host.dumpAddress;
+					dumpBookmarks[save] = flag | Emulator.dumpAddress;
 					return;
 				}
 			}
@@ -526,15 +525,15 @@ namespace App.Config
 					{
 						if ((state & ModeFlagBit) != 0L)
 						{
-							Host.physicalDump = true;
+							Emulator.physicalDump = true;
 						}
 						else
 						{
-							Host.physicalDump = false;
+							Emulator.physicalDump = false;
 						}
 						// Masking with int.MaxValue removes ModeFlagBit and leaves the stored
 						// address.
-						Host.dumpAddress = (int)dumpBookmarks[load] & int.MaxValue;
+						Emulator.dumpAddress = (int)dumpBookmarks[load] & int.MaxValue;
 					}
 					return;
 				}
@@ -547,7 +546,7 @@ namespace App.Config
 				// editing.
 				if (keyChar == '\r')
 				{
-					Host.debugger.isEditingHex = false;
+					Emulator.debugger.isEditingHex = false;
 					return;
 				}
 				string hexDigits = StringDecryptor.Text76();
@@ -559,13 +558,13 @@ namespace App.Config
 					if (hexDigits[digit] == typed)
 					{
 						byte value;
-						if (Host.physicalDump)
+						if (Emulator.physicalDump)
 						{
-							value = Host.cpu.memory[editAddress];
+							value = Emulator.cpu.memory[editAddress];
 						}
 						else
 						{
-							value = Host.cpu.ReadByte(editAddress & 65535);
+							value = Emulator.cpu.ReadByte(editAddress & 65535);
 						}
 
 						// The high nibble is typed first. For example, typing 'A' then '5' on 0x00
@@ -579,13 +578,13 @@ namespace App.Config
 							value = (byte)(value & 240 | digit);
 						}
 
-						if (Host.physicalDump)
+						if (Emulator.physicalDump)
 						{
-							Host.cpu.memory[editAddress] = value;
+							Emulator.cpu.memory[editAddress] = value;
 						}
 						else
 						{
-							Host.cpu.WriteByte(editAddress, value);
+							Emulator.cpu.WriteByte(editAddress, value);
 						}
 
 						// The edit address moves on only after the low nibble, so each byte takes
@@ -602,22 +601,22 @@ namespace App.Config
 
 						// When editing moves past the 304 bytes on screen (19 rows of 16), the
 						// dump scrolls down one row.
-						if (editAddress >= Host.dumpAddress + 304)
+						if (editAddress >= Emulator.dumpAddress + 304)
 						{
-							Host.dumpAddress += 16;
-							if (!Host.physicalDump)
+							Emulator.dumpAddress += 16;
+							if (!Emulator.physicalDump)
 							{
 								// 65232 is 65536 - 304, so a full screen of logical memory never
 								// runs past 0xFFFF. The physical limit 2158288 caps the physical
 								// dump in the same way.
-								if (Host.dumpAddress > 65232)
+								if (Emulator.dumpAddress > 65232)
 								{
-									Host.dumpAddress = 65232;
+									Emulator.dumpAddress = 65232;
 								}
 							}
-							else if (Host.dumpAddress > 2158288)
+							else if (Emulator.dumpAddress > 2158288)
 							{
-								Host.dumpAddress = 2158288;
+								Emulator.dumpAddress = 2158288;
 							}
 						}
 					}
@@ -705,7 +704,7 @@ namespace App.Config
 			// Shift+Enter moves PC to the cursor
 			if (shifted && AppState.KeyStates[(int)Key.Enter] != 0)
 			{
-				Host.cpu.PC = Host.cursorAddress;
+				Emulator.cpu.PC = Emulator.cursorAddress;
 				return;
 			}
 
@@ -715,59 +714,59 @@ namespace App.Config
                 return;
             }
 
-            int count = Host.command_line.Length;
+            int count = Emulator.command_line.Length;
             if (key == Key.BackSpace)
             {
                 // Backspace at the start of the line does nothing. Otherwise it removes the
                 // character before the cursor.
-                if (Host.command_pos == 0) return;
+                if (Emulator.command_pos == 0) return;
 
-                Host.command_line = Host.command_line.Remove(Host.command_pos - 1, 1);
-                Host.command_pos--;
+                Emulator.command_line = Emulator.command_line.Remove(Emulator.command_pos - 1, 1);
+                Emulator.command_pos--;
             }
             else if (key == Key.Delete)
             {
                 // Delete at the end of the line does nothing.
-                if (Host.command_pos == count) return;
-                Host.command_line = Host.command_line.Remove(Host.command_pos, 1);
+                if (Emulator.command_pos == count) return;
+                Emulator.command_line = Emulator.command_line.Remove(Emulator.command_pos, 1);
             }
             else if (key == Key.Enter)
             {
 				Console.Parse();
-				Host.command_line = StringDecryptor.Text69();
-				Host.command_pos = 0;
+				Emulator.command_line = StringDecryptor.Text69();
+				Emulator.command_pos = 0;
             }
             else if (key == Key.Left)
             {
-                Host.command_pos--;
-                if (Host.command_pos < 0)
+                Emulator.command_pos--;
+                if (Emulator.command_pos < 0)
                 {
-                    Host.command_pos = 0;
+                    Emulator.command_pos = 0;
                 }
             }
             else if (key == Key.Right)
             {
-                Host.command_pos++;
+                Emulator.command_pos++;
                 // The cursor may sit one past the last character, which is where the next typed
                 // character goes.
-                if (Host.command_pos >= count)
+                if (Emulator.command_pos >= count)
                 {
-                    Host.command_pos = count;
+                    Emulator.command_pos = count;
                 }
             }
             else if (key == Key.Home)
             {
-                Host.command_pos = 0;
+                Emulator.command_pos = 0;
             }
             else if (key == Key.End)
             {
-                Host.command_pos = count;
+                Emulator.command_pos = count;
             }
             else
             {
                 // A typed character goes in at the cursor, which moves on past it.
-                Host.command_line = Host.command_line.Insert(Host.command_pos, keyChar.ToString());
-                Host.command_pos++;
+                Emulator.command_line = Emulator.command_line.Insert(Emulator.command_pos, keyChar.ToString());
+                Emulator.command_pos++;
             }
         }
 
@@ -912,7 +911,7 @@ namespace App.Config
                 // The code panel title depends on source mode: entry Seven of headerLabels in
                 // source mode and entry Six otherwise.
                 RegisterPane pane = RegisterPane.Six;
-                if (Host.sourceMode)
+                if (Emulator.sourceMode)
                 {
                     pane = RegisterPane.Seven;
                 }
@@ -933,7 +932,7 @@ namespace App.Config
             DrawFrame(3, 688, 956, 716, frameColour);
 
             string title = StringDecryptor.Text151();
-            if (Host.sourceMode)
+            if (Emulator.sourceMode)
             {
                 title = StringDecryptor.Text152();
             }
@@ -1085,7 +1084,7 @@ namespace App.Config
             if (instruction.Name.Contains(StringDecryptor.Text268()))
             {
                 int port = instruction.Bytes[2];
-                text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text270(), Host.cpu.ReadPort(port, false));
+                text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text270(), Emulator.cpu.ReadPort(port, false));
             }
             else if (instruction.MemoryAccess != null && (instruction.MemoryAccess.Flags & ModifierKeys.CapsLock) != 0 && (instruction.MemoryAccess.Flags & ModifierKeys.Repeat) != 0)
             {
@@ -1138,18 +1137,18 @@ namespace App.Config
                 {
                     case 2:
                     case 10:
-                        address = Host.cpu.GetBC();
+                        address = Emulator.cpu.GetBC();
                         break;
                     case 18:
                     case 26:
-                        address = Host.cpu.GetDE();
+                        address = Emulator.cpu.GetDE();
                         break;
                     // A CB-prefixed operation touches memory only when its low three bits are 6,
                     // which selects (HL).
                     case 203:
                         if ((instruction.Bytes[1] & 7) == 6)
                         {
-                            address = Host.cpu.GetHL();
+                            address = Emulator.cpu.GetHL();
                         }
                         break;
                     case 221:
@@ -1159,7 +1158,7 @@ namespace App.Config
                             // The displacement is signed. For example, 0xFE with IX = 0x8000 gives
                             // 0x7FFE.
                             int displacement = (sbyte)instruction.Bytes[2];
-                            int index = opcode == 221 ? Host.cpu.IXValue : Host.cpu.IYValue;
+                            int index = opcode == 221 ? Emulator.cpu.IXValue : Emulator.cpu.IYValue;
                             if (UsesHLIndirect(sub) || sub == 203)
                             {
                                 address = index + displacement;
@@ -1169,7 +1168,7 @@ namespace App.Config
                     default:
                         if (UsesHLIndirect(opcode))
                         {
-                            address = Host.cpu.GetHL();
+                            address = Emulator.cpu.GetHL();
                         }
                         break;
                 }
@@ -1180,11 +1179,11 @@ namespace App.Config
             {
                 if (size == 1)
                 {
-                    text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text270(), Host.cpu.ReadByte(address & 65535));
+                    text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text270(), Emulator.cpu.ReadByte(address & 65535));
                 }
                 else
                 {
-                    text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text271(), Host.cpu.ReadByte(address & 65535) + (Host.cpu.ReadByte(address + 1 & 65535) << 8));
+                    text = StringDecryptor.Text269() + string.Format(StringDecryptor.Text271(), Emulator.cpu.ReadByte(address & 65535) + (Emulator.cpu.ReadByte(address + 1 & 65535) << 8));
                 }
             }
             return text;
@@ -1285,11 +1284,11 @@ namespace App.Config
                 }
                 // On the PC or cursor line the preview colour is darkened so it stays readable on
                 // the highlight.
-                if (Host.cpu.PC == instruction.Address)
+                if (Emulator.cpu.PC == instruction.Address)
                 {
                     previewInk = previewInk >> 3 & 0x1F1F1F;
                 }
-                else if (instruction.Address == Host.cursorAddress)
+                else if (instruction.Address == Emulator.cursorAddress)
                 {
                     previewInk = previewInk >> 2 & 0x3F3F3F;
                 }
@@ -1320,8 +1319,8 @@ namespace App.Config
             {
                 // The cycle count is reset before each read, so reads made only for display do not
                 // add to the emulated timing.
-                Host.cpu.cycles = 0;
-                text = text + string.Format(StringDecryptor.Text272(), Host.cpu.ReadByte(address + i & 65535));
+                Emulator.cpu.cycles = 0;
+                text = text + string.Format(StringDecryptor.Text272(), Emulator.cpu.ReadByte(address + i & 65535));
             }
             address = address + 2 & 65535;
             DrawSmallText(x, y, text, 0xFF707070);
@@ -1330,8 +1329,8 @@ namespace App.Config
             text = StringDecryptor.Text69();
             for (int i = 0; i < 10; i++)
             {
-                Host.cpu.cycles = 0;
-                text = text + string.Format(StringDecryptor.Text272(), Host.cpu.ReadByte(address + i & 65535));
+                Emulator.cpu.cycles = 0;
+                text = text + string.Format(StringDecryptor.Text272(), Emulator.cpu.ReadByte(address + i & 65535));
             }
             DrawSmallText(x, y, text, 0xFFC0C0C0);
         }
@@ -1343,7 +1342,7 @@ namespace App.Config
             int panelWidth = VideoMemory.CodePanelRight - VideoMemory.CodePanelX;
             int quarter = panelWidth / 4;
             int charWidth = GlyphWidth;
-            if (Host.smallFont)
+            if (Emulator.smallFont)
             {
                 charWidth = 8;
             }
@@ -1352,14 +1351,14 @@ namespace App.Config
             int drawX = x;
             int drawY = y;
             uint textInk = ink;
-            if (address == Host.cursorAddress)
+            if (address == Emulator.cursorAddress)
             {
                 FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFF00B7B7);
                 textInk = 0xFF000000;
             }
 
             bool hasBreakpoint = false;
-            if (Host.breakpoints[address] != 0)
+            if (Emulator.breakpoints[address] != 0)
             {
                 FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFFFF6000);
                 hasBreakpoint = true;
@@ -1367,11 +1366,11 @@ namespace App.Config
             // A line is highlighted for a physical breakpoint on the bank the address maps to now.
             // It is painted after a logical breakpoint, so it wins when both are set.
             int slot = address >> 13 & 7;
-            int bank = Host.cpu.mmu[slot];
+            int bank = Emulator.cpu.mmu[slot];
             if (bank != 255)
             {
                 int physical = bank * 8192 + (address & 8191);
-                if (Host.physicalBreakpoints[physical] != 0)
+                if (Emulator.physicalBreakpoints[physical] != 0)
                 {
                     FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFFB60000);
                     hasBreakpoint = true;
@@ -1379,7 +1378,7 @@ namespace App.Config
             }
             // The PC highlight is painted last, so it covers the cursor and breakpoint colours on
             // the same line.
-            if (address == Host.cpu.PC)
+            if (address == Emulator.cpu.PC)
             {
                 FillRect(drawX, drawY, VideoMemory.CodePanelRight - 3, drawY + 15, 0xFF247A00);
             }
@@ -1388,10 +1387,10 @@ namespace App.Config
             // ByteCount bytes moves it by that many.
             ChannelState instruction = VoiceParams.Disassemble(address, false);
             string text;
-            if (!Host.showLabels)
+            if (!Emulator.showLabels)
             {
                 text = string.Format(StringDecryptor.Text271(), address);
-                DrawText(drawX, drawY, text, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, Host.smallFont);
+                DrawText(drawX, drawY, text, textInk, 0u, null, VideoMemory.ViewWidth, GlyphWidth, Emulator.smallFont);
             }
             else
             {
@@ -1426,31 +1425,31 @@ namespace App.Config
             uint bytesInk = 0xFF3E7AA5;
             // Instruction bytes are drawn brighter unless the line has a breakpoint and is not at
             // PC.
-            if (Host.cpu.PC == address || !hasBreakpoint)
+            if (Emulator.cpu.PC == address || !hasBreakpoint)
             {
                 bytesInk = 0xFF4093CE;
             }
-            if (!Host.showLabels)
+            if (!Emulator.showLabels)
             {
-                Host.cpu.cycles = 0;
+                Emulator.cpu.cycles = 0;
                 // ByteCount picks how many bytes are shown. A length outside 1 to 4 falls back to the
                 // address and one byte.
                 switch (instruction.ByteCount)
                 {
                     case 1:
-                        text = string.Format(StringDecryptor.Text270(), Host.cpu.ReadByte(address & 65535));
+                        text = string.Format(StringDecryptor.Text270(), Emulator.cpu.ReadByte(address & 65535));
                         break;
                     case 2:
-                        text = string.Format(StringDecryptor.Text273(), Host.cpu.ReadByte(address & 65535), Host.cpu.ReadByte(address + 1 & 65535));
+                        text = string.Format(StringDecryptor.Text273(), Emulator.cpu.ReadByte(address & 65535), Emulator.cpu.ReadByte(address + 1 & 65535));
                         break;
                     case 3:
-                        text = string.Format(StringDecryptor.Text274(), Host.cpu.ReadByte(address & 65535), Host.cpu.ReadByte(address + 1 & 65535), Host.cpu.ReadByte(address + 2 & 65535));
+                        text = string.Format(StringDecryptor.Text274(), Emulator.cpu.ReadByte(address & 65535), Emulator.cpu.ReadByte(address + 1 & 65535), Emulator.cpu.ReadByte(address + 2 & 65535));
                         break;
                     case 4:
-                        text = string.Format(StringDecryptor.Text275(), Host.cpu.ReadByte(address & 65535), Host.cpu.ReadByte(address + 1 & 65535), Host.cpu.ReadByte(address + 2 & 65535), Host.cpu.ReadByte(address + 3 & 65535));
+                        text = string.Format(StringDecryptor.Text275(), Emulator.cpu.ReadByte(address & 65535), Emulator.cpu.ReadByte(address + 1 & 65535), Emulator.cpu.ReadByte(address + 2 & 65535), Emulator.cpu.ReadByte(address + 3 & 65535));
                         break;
                     default:
-                        text = string.Format(StringDecryptor.Text276(), address, Host.cpu.ReadByte(address & 65535));
+                        text = string.Format(StringDecryptor.Text276(), address, Emulator.cpu.ReadByte(address & 65535));
                         break;
                 }
                 DrawText(drawX, drawY, text, bytesInk, 0u, null, VideoMemory.ViewWidth, charWidth, true);
@@ -1464,7 +1463,7 @@ namespace App.Config
             {
                 drawX = 25 * charWidth;
             }
-            if (Host.smallFont)
+            if (Emulator.smallFont)
             {
                 drawX = drawX + 4 * charWidth;
             }
@@ -1482,8 +1481,8 @@ namespace App.Config
 
             // viewBottom ends up at the address of the last line drawn. Key handling and
             // EnsurePcVisible compare against it.
-            Host.viewBottom = address;
-            DrawInstruction(instruction, drawX, drawY, textInk, panelWidth - drawX, Host.smallFont);
+            Emulator.viewBottom = address;
+            DrawInstruction(instruction, drawX, drawY, textInk, panelWidth - drawX, Emulator.smallFont);
             // After the call, address points at the next instruction, ready for the following row.
             address = address + instruction.ByteCount;
         }
@@ -1496,7 +1495,7 @@ namespace App.Config
             // than 255. Otherwise the logical address itself is returned, so the two kinds of
             // address are not kept apart.
             int slot = address >> 13 & 7;
-            int bank = Host.cpu.mmu[slot];
+            int bank = Emulator.cpu.mmu[slot];
             if (bank != 255)
             {
                 return bank * 8192 + (address & 8191);
@@ -1508,7 +1507,7 @@ namespace App.Config
         public int FindLineAddress(uint key)
         {
             int address = 0;
-            if (Host.asmLabelsLines.TryGetValue(key, out address))
+            if (Emulator.asmLabelsLines.TryGetValue(key, out address))
             {
                 return address;
             }
@@ -1701,13 +1700,13 @@ namespace App.Config
             int row = 0;
             int rowHeight = RowHeight;
             int physical = ResolveAddress(address);
-            int pcPhysical = ResolveAddress(Host.cpu.PC);
+            int pcPhysical = ResolveAddress(Emulator.cpu.PC);
             // Source for the top address is used first, then source for PC. With neither, 32
             // disassembly rows are drawn instead.
-            Slot slot = Host.asmLines[physical];
+            Slot slot = Emulator.asmLines[physical];
             if (slot == null)
             {
-                slot = Host.asmLines[pcPhysical];
+                slot = Emulator.asmLines[pcPhysical];
                 if (slot == null)
                 {
                     for (int i = 0; i < 32; i++)
@@ -1724,14 +1723,14 @@ namespace App.Config
             // Source line keys hold the file index from bit 22 upward and the 1-based line number
             // below it. For example, file 2 line 10 is 0x00800000 | 10.
             uint fileKey = (uint)(slot.file << 22);
-            string[] lines = Host.breakpointtext[slot.file];
+            string[] lines = Emulator.breakpointtext[slot.file];
             int lineIndex = slot.line - 1;
             // The window is recentred only when the file changes or the line falls outside the 32
             // rows shown. Otherwise the current top is kept.
             if (lines != currentSourceLines || lineIndex < sourceTopLine || lineIndex >= sourceTopLine + rows)
             {
                 currentSourceLines = lines;
-                Host.viewTop = lineIndex - 1;
+                Emulator.viewTop = lineIndex - 1;
                 sourceTopLine = lineIndex;
                 currentSourceFile = slot.file;
             }
@@ -1752,7 +1751,7 @@ namespace App.Config
                     if (first)
                     {
                         first = false;
-                        Host.viewTop = lineAddress;
+                        Emulator.viewTop = lineAddress;
                     }
                     address = lineAddress;
                     physical = lineAddress;
@@ -1764,11 +1763,11 @@ namespace App.Config
                     physical = -1;
                 }
 
-                if (lineAddress == Host.cursorAddress)
+                if (lineAddress == Emulator.cursorAddress)
                 {
                     FillRect(lineX, lineY, 623, lineY + rowHeight, 0xFF00B7B7);
                 }
-                if (physical >= 0 && Host.physicalBreakpoints[physical] != 0)
+                if (physical >= 0 && Emulator.physicalBreakpoints[physical] != 0)
                 {
                     FillRect(lineX, lineY, 623, lineY + rowHeight, 0xFFB60000);
                 }
@@ -1788,13 +1787,13 @@ namespace App.Config
                 lineIndex++;
                 row++;
             }
-            Host.viewBottom = address;
+            Emulator.viewBottom = address;
         }
 
 
         private void DrawCodeView(ref int address, uint ink, int x, int y)
         {
-            if (Host.sourceMode)
+            if (Emulator.sourceMode)
             {
                 DrawSourceView(ref address, ink, x, y);
                 return;
@@ -1814,28 +1813,28 @@ namespace App.Config
         {
             int y = 0;
             int x = 0;
-            int address = Host.cursorAddress;
+            int address = Emulator.cursorAddress;
             uint ink = 0xFFC0C0C0;
             ClearScreen(0xFF182863);
             LayoutPanels();
 
             // Without a cursor, the listing starts at PC.
-            if (Host.cursorAddress < 0)
+            if (Emulator.cursorAddress < 0)
             {
-                address = Host.cursorAddress = Host.cpu.PC;
+                address = Emulator.cursorAddress = Emulator.cpu.PC;
             }
             // A cursor outside the drawn range moves the top of the listing to the cursor.
-            if (Host.cursorAddress < Host.viewTop || Host.cursorAddress > Host.viewBottom)
+            if (Emulator.cursorAddress < Emulator.viewTop || Emulator.cursorAddress > Emulator.viewBottom)
             {
-                Host.viewTop = -1;
+                Emulator.viewTop = -1;
             }
-            if (Host.viewTop < 0)
+            if (Emulator.viewTop < 0)
             {
-                Host.viewTop = Host.cursorAddress;
+                Emulator.viewTop = Emulator.cursorAddress;
             }
             else
             {
-                address = Host.viewTop;
+                address = Emulator.viewTop;
             }
             x = 6;
             y = 8;
@@ -1844,12 +1843,12 @@ namespace App.Config
             // Stack
             x = VideoMemory.StackPanelX + 9;
             y = VideoMemory.StackPanelY + 5;
-            int sp = Host.cpu.SP;
+            int sp = Emulator.cpu.SP;
             string text;
             for (int i = 0; i < 9; i++)
             {
                 // Nine words from SP upward are shown, wrapping at 16 bits.
-                int value = Host.cpu.ReadWord(sp);
+                int value = Emulator.cpu.ReadWord(sp);
                 sp += 2;
                 sp &= 65535;
                 text = string.Format(StringDecryptor.Text271(), value);
@@ -1860,21 +1859,21 @@ namespace App.Config
             // Registers
             x = VideoMemory.RegistersPanelX + 2;
             y = VideoMemory.RegistersPanelY + 5;
-            text = string.Format(StringDecryptor.Text279(), Host.cpu.GetAF(), Host.cpu.AFShadow);
+            text = string.Format(StringDecryptor.Text279(), Emulator.cpu.GetAF(), Emulator.cpu.AFShadow);
             DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
-            text = string.Format(StringDecryptor.Text280(), Host.cpu.GetBC(), Host.cpu.BCShadow);
+            text = string.Format(StringDecryptor.Text280(), Emulator.cpu.GetBC(), Emulator.cpu.BCShadow);
             DrawText(x, y + 16, text, ink, 0u, null, -1, GlyphWidth, false);
-            text = string.Format(StringDecryptor.Text281(), Host.cpu.GetDE(), Host.cpu.DEShadow);
+            text = string.Format(StringDecryptor.Text281(), Emulator.cpu.GetDE(), Emulator.cpu.DEShadow);
             DrawText(x, y + 32, text, ink, 0u, null, -1, GlyphWidth, false);
-            text = string.Format(StringDecryptor.Text282(), Host.cpu.GetHL(), Host.cpu.HLShadow);
+            text = string.Format(StringDecryptor.Text282(), Emulator.cpu.GetHL(), Emulator.cpu.HLShadow);
             DrawText(x, y + 48, text, ink, 0u, null, -1, GlyphWidth, false);
-            text = string.Format(StringDecryptor.Text283(), Host.cpu.IXValue, Host.cpu.IYValue);
+            text = string.Format(StringDecryptor.Text283(), Emulator.cpu.IXValue, Emulator.cpu.IYValue);
             DrawText(x, y + 64, text, ink, 0u, null, -1, GlyphWidth, false);
-            text = string.Format(StringDecryptor.Text284(), Host.cpu.PC, Host.cpu.SP);
+            text = string.Format(StringDecryptor.Text284(), Emulator.cpu.PC, Emulator.cpu.SP);
             DrawText(x, y + 80, text, ink, 0u, null, -1, GlyphWidth, false);
-            text = string.Format(StringDecryptor.Text271(), Host.cpu.PC);
+            text = string.Format(StringDecryptor.Text271(), Emulator.cpu.PC);
             DrawText(x + 48, y + 80, text, 0xFF00C000, 0u, null, -1, GlyphWidth, false);
-            text = string.Format(StringDecryptor.Text285(), Host.cpu.RegI << 8 | Host.cpu.RegR & 255);
+            text = string.Format(StringDecryptor.Text285(), Emulator.cpu.RegI << 8 | Emulator.cpu.RegR & 255);
             DrawText(x, y + 96, text, ink, 0u, null, -1, GlyphWidth, false);
 
             // Flags
@@ -1882,7 +1881,7 @@ namespace App.Config
             y = VideoMemory.FlagsPanelY + 4;
             text = string.Format(StringDecryptor.Text286());
             DrawText(x, y, text, ink, 0u, null, -1, GlyphWidth, false);
-            int flags = Host.cpu.GetFlags();
+            int flags = Emulator.cpu.GetFlags();
             // Flag bits 7, 6, 4, 2, 1 and 0 are shown, which leaves out bits 5 and 3.
             text = string.Format(StringDecryptor.Text287(), flags >> 7 & 1, flags >> 6 & 1, flags >> 4 & 1, flags >> 2 & 1, flags >> 1 & 1, flags & 1);
             DrawText(x, y + 16, text, ink, 0u, null, -1, GlyphWidth, false);
@@ -1893,20 +1892,20 @@ namespace App.Config
             int lineHeight = 9;
             text = string.Format(StringDecryptor.Text288(), VideoMemory.RasterLine);
             DrawSmallText(x, y, text, ink);
-            text = string.Format(StringDecryptor.Text289(), Host.cyclesPerLine, lineCycles);
+            text = string.Format(StringDecryptor.Text289(), Emulator.cyclesPerLine, lineCycles);
             DrawSmallText(x, y + lineHeight, text, ink);
-            text = string.Format(StringDecryptor.Text290(), VideoMemory.Extra1Shadow & 192, VideoMemory.Extra1Shadow, Host.cpu.speedMode);
+            text = string.Format(StringDecryptor.Text290(), VideoMemory.Extra1Shadow & 192, VideoMemory.Extra1Shadow, Emulator.cpu.speedMode);
             DrawSmallText(x, y + lineHeight * 2, text, ink);
-            text = string.Format(StringDecryptor.Text291(), Host.cpu.speedMode, Host.cpu.speedMode);
+            text = string.Format(StringDecryptor.Text291(), Emulator.cpu.speedMode, Emulator.cpu.speedMode);
             DrawSmallText(x + 190, y, text, ink);
 
             int iff1 = 0;
-            if (Host.cpu.IFF1())
+            if (Emulator.cpu.IFF1())
             {
                 iff1 = 1;
             }
             int iff2 = 0;
-            if (Host.cpu.IFF2())
+            if (Emulator.cpu.IFF2())
             {
                 iff2 = 1;
             }
@@ -1914,34 +1913,34 @@ namespace App.Config
             DrawSmallText(x + 190, y + lineHeight, text, ink);
 
             DrawSmallText(x, y + lineHeight * 3, StringDecryptor.Text293(), ink);
-            text = string.Format(StringDecryptor.Text294(), Host.cpu.mmu[0], Host.cpu.mmu[1], Host.cpu.mmu[2], Host.cpu.mmu[3], Host.cpu.mmu[4], Host.cpu.mmu[5], Host.cpu.mmu[6], Host.cpu.mmu[7]);
+            text = string.Format(StringDecryptor.Text294(), Emulator.cpu.mmu[0], Emulator.cpu.mmu[1], Emulator.cpu.mmu[2], Emulator.cpu.mmu[3], Emulator.cpu.mmu[4], Emulator.cpu.mmu[5], Emulator.cpu.mmu[6], Emulator.cpu.mmu[7]);
             DrawSmallText(x + 72, y + lineHeight * 3, text, ink);
 
             int nmi = 0;
-            if (Host.nmiPending)
+            if (Emulator.nmiPending)
             {
                 nmi = 1;
             }
-            DrawSmallText(x, y + lineHeight * 4, string.Format(StringDecryptor.Text295(), Host.cpu.InterruptMode, Host.cpu.NmiState, Host.cpu.IrqState, nmi), ink);
-            DrawSmallText(x, y + lineHeight * 5, string.Format(StringDecryptor.Text296(), Host.statusA, Host.statusB, Host.statusC, Host.statusD), ink);
-            DrawSmallText(x, y + lineHeight * 6, StringDecryptor.Text297() + string.Format(StringDecryptor.Text270(), Host.cpu.lastPort), ink);
-            DrawSmallText(x + 100, y + lineHeight * 6, StringDecryptor.Text298() + string.Format(StringDecryptor.Text299(), Host.cpu.lastPortValue), ink);
+            DrawSmallText(x, y + lineHeight * 4, string.Format(StringDecryptor.Text295(), Emulator.cpu.InterruptMode, Emulator.cpu.NmiState, Emulator.cpu.IrqState, nmi), ink);
+            DrawSmallText(x, y + lineHeight * 5, string.Format(StringDecryptor.Text296(), Emulator.statusA, Emulator.statusB, Emulator.statusC, Emulator.statusD), ink);
+            DrawSmallText(x, y + lineHeight * 6, StringDecryptor.Text297() + string.Format(StringDecryptor.Text270(), Emulator.cpu.lastPort), ink);
+            DrawSmallText(x + 100, y + lineHeight * 6, StringDecryptor.Text298() + string.Format(StringDecryptor.Text299(), Emulator.cpu.lastPortValue), ink);
 
-            ChannelBank channels = Host.cpu.channels;
+            ChannelBank channels = Emulator.cpu.channels;
             text = string.Format(StringDecryptor.Text300(), channels.Counters[0], channels.Counters[1], channels.Counters[2], channels.Counters[3]);
             DrawSmallText(x, y + lineHeight * 7, text, ink);
 
             // Memory at register pairs
             x = VideoMemory.PairsPanelX + 3;
             y = VideoMemory.PairsPanelY + 3;
-            DrawAddressRow(x, y, StringDecryptor.Text301(), Host.cpu.GetHL(), 0);
-            DrawAddressRow(x, y + 8, StringDecryptor.Text302(), Host.cpu.GetDE(), 1);
-            DrawAddressRow(x, y + 16, StringDecryptor.Text303(), Host.cpu.GetBC(), 0);
-            DrawAddressRow(x, y + 24, StringDecryptor.Text304(), Host.cpu.IXValue, 1);
-            DrawAddressRow(x, y + 32, StringDecryptor.Text305(), Host.cpu.IYValue, 0);
-            DrawAddressRow(x, y + 40, StringDecryptor.Text306(), Host.cpu.HLShadow, 1);
-            DrawAddressRow(x, y + 48, StringDecryptor.Text307(), Host.cpu.DEShadow, 0);
-            DrawAddressRow(x, y + 56, StringDecryptor.Text308(), Host.cpu.BCShadow, 1);
+            DrawAddressRow(x, y, StringDecryptor.Text301(), Emulator.cpu.GetHL(), 0);
+            DrawAddressRow(x, y + 8, StringDecryptor.Text302(), Emulator.cpu.GetDE(), 1);
+            DrawAddressRow(x, y + 16, StringDecryptor.Text303(), Emulator.cpu.GetBC(), 0);
+            DrawAddressRow(x, y + 24, StringDecryptor.Text304(), Emulator.cpu.IXValue, 1);
+            DrawAddressRow(x, y + 32, StringDecryptor.Text305(), Emulator.cpu.IYValue, 0);
+            DrawAddressRow(x, y + 40, StringDecryptor.Text306(), Emulator.cpu.HLShadow, 1);
+            DrawAddressRow(x, y + 48, StringDecryptor.Text307(), Emulator.cpu.DEShadow, 0);
+            DrawAddressRow(x, y + 56, StringDecryptor.Text308(), Emulator.cpu.BCShadow, 1);
 
             // Screen preview at half size
             if (VideoMemory.DebuggerTexture.GetHeight() >= 768)
@@ -1979,7 +1978,7 @@ namespace App.Config
             uint[] dumpColours = new uint[] { 0xFFFFFFFF, 0xFFC0C0C0, 0xFF808080, 0xFFE0E0E0, 0xFFA0A0A0, 0xFF606060 };
             int charWidth = 8;
             int cellWidth = 20;
-            int dumpAddress = Host.dumpAddress;
+            int dumpAddress = Emulator.dumpAddress;
             int left = x;
             int top = y;
             // Space left after the address columns and a 16-character text column, divided between
@@ -1992,7 +1991,7 @@ namespace App.Config
                 bool bookmarked = false;
                 // Odd rows use the second half of dumpColours, so rows alternate in shade.
                 int shade = (row & 1) * 3;
-                if (Host.physicalDump)
+                if (Emulator.physicalDump)
                 {
                     text = string.Format(StringDecryptor.Text310(), dumpAddress / 8192 & 255, dumpAddress & 8191 & 65535);
                 }
@@ -2005,7 +2004,7 @@ namespace App.Config
                     {
                         slot = 7;
                     }
-                    text = string.Format(StringDecryptor.Text311(), Host.cpu.mmu[slot] & 255, dumpAddress & 8191 & 65535);
+                    text = string.Format(StringDecryptor.Text311(), Emulator.cpu.mmu[slot] & 255, dumpAddress & 8191 & 65535);
                 }
 
                 uint colour = dumpColours[shade + 2];
@@ -2021,7 +2020,7 @@ namespace App.Config
                         }
                         // A row is shown in red when a bookmark has the same mode and the same
                         // address as the row's start.
-                        if (Host.physicalDump == physical && dumpAddress == (int)(state & int.MaxValue))
+                        if (Emulator.physicalDump == physical && dumpAddress == (int)(state & int.MaxValue))
                         {
                             colour = 0xFFFF0000;
                             bookmarked = true;
@@ -2083,7 +2082,7 @@ namespace App.Config
                 // Hex bytes
                 for (int col = 0; col < bytesPerRow; col++)
                 {
-                    if (Host.physicalDump)
+                    if (Emulator.physicalDump)
                     {
                         // The physical dump reads straight from RAM, with the row start capped at
                         // 2097152.
@@ -2091,12 +2090,12 @@ namespace App.Config
                         {
                             dumpAddress = 2097152;
                         }
-                        text = string.Format(StringDecryptor.Text270(), Host.cpu.memory[dumpAddress + col]);
+                        text = string.Format(StringDecryptor.Text270(), Emulator.cpu.memory[dumpAddress + col]);
                     }
                     else
                     {
-                        Host.cpu.cycles = 0;
-                        text = string.Format(StringDecryptor.Text270(), Host.cpu.ReadByte(dumpAddress + col & 65535));
+                        Emulator.cpu.cycles = 0;
+                        text = string.Format(StringDecryptor.Text270(), Emulator.cpu.ReadByte(dumpAddress + col & 65535));
                     }
 
                     if (editAddress == dumpAddress + col)
@@ -2128,14 +2127,14 @@ namespace App.Config
                 for (int col = 0; col < bytesPerRow; col++)
                 {
                     int value;
-                    if (Host.physicalDump)
+                    if (Emulator.physicalDump)
                     {
-                        value = Host.cpu.memory[dumpAddress + col];
+                        value = Emulator.cpu.memory[dumpAddress + col];
                     }
                     else
                     {
-                        Host.cpu.cycles = 0;
-                        value = Host.cpu.ReadByte(dumpAddress + col & 65535);
+                        Emulator.cpu.cycles = 0;
+                        value = Emulator.cpu.ReadByte(dumpAddress + col & 65535);
                     }
                     // Bytes outside 32 to 127 are shown as '.' (46) in the character column.
                     if (value < 32 || value > 127)
@@ -2160,13 +2159,13 @@ namespace App.Config
             // The command line is cut to the panel width, and the cursor is a one-pixel bar at
             // command_pos.
             int maxChars = commandWidth / GlyphWidth - 1;
-            string command = Host.command_line;
+            string command = Emulator.command_line;
             if (command.Length > maxChars)
             {
                 command = command.Substring(0, maxChars);
             }
             DrawText(VideoMemory.CommandPanelX + 3, VideoMemory.CommandPanelY + 7, command, ink, 0u, null, -1, GlyphWidth, false);
-            FillRect(VideoMemory.CommandPanelX + 3 + Host.command_pos * GlyphWidth, VideoMemory.CommandPanelY + 7, VideoMemory.CommandPanelX + 3 + Host.command_pos * GlyphWidth, VideoMemory.CommandPanelY + 7 + GlyphCellHeight, ink, null, -1);
+            FillRect(VideoMemory.CommandPanelX + 3 + Emulator.command_pos * GlyphWidth, VideoMemory.CommandPanelY + 7, VideoMemory.CommandPanelX + 3 + Emulator.command_pos * GlyphWidth, VideoMemory.CommandPanelY + 7 + GlyphCellHeight, ink, null, -1);
 
             if (messageFrames > 0)
             {
@@ -2187,12 +2186,12 @@ namespace App.Config
         // Step over: run to the next instruction unless this one transfers control
         public void StepOver(Z80 cpu)
         {
-            if (Host.breakpoints[cpu.PC] != 0)
+            if (Emulator.breakpoints[cpu.PC] != 0)
             {
-                Host.breakAddress = cpu.PC;
+                Emulator.breakAddress = cpu.PC;
             }
             ChannelState instruction = VoiceParams.Disassemble(cpu.PC, false);
-            Host.cpu.cycles = 0;
+            Emulator.cpu.cycles = 0;
             int opcode = cpu.ReadByte(cpu.PC);
             int next = cpu.ReadByte(cpu.PC + 1 & 65535);
             int target = next | cpu.ReadByte(cpu.PC + 2 & 65535) << 8;
@@ -2259,11 +2258,11 @@ namespace App.Config
             {
                 // A temporary breakpoint goes on the instruction after this one. HandleHeldKeys
                 // removes it again on the next pass before any other stepping action runs.
-                Host.tempBreakAddress = cpu.PC + instruction.ByteCount;
+                Emulator.tempBreakAddress = cpu.PC + instruction.ByteCount;
                 // Breakpoint entries are counters, not flags. A temporary one adds to a user
                 // breakpoint at the same address, and removing it leaves the user breakpoint in
                 // place.
-                Host.breakpoints[Host.tempBreakAddress]++;
+                Emulator.breakpoints[Emulator.tempBreakAddress]++;
                 ResumeExecution();
             }
             else
@@ -2281,51 +2280,51 @@ namespace App.Config
                         int pending;
                         do
                         {
-                            pending = Host.dma.Step(4);
+                            pending = Emulator.dma.Step(4);
                         } while (pending != 0);
 
                         if (VideoMemory.RasterLine == 0)
                         {
                             halts++;
                         }
-                        if (Host.lineInterruptLine == VideoMemory.RasterLine && (Host.lineInterruptControl & 2) != 0)
+                        if (Emulator.lineInterruptLine == VideoMemory.RasterLine && (Emulator.lineInterruptControl & 2) != 0)
                         {
-                            Host.lineInterruptControl |= 128;
-                            if (!Host.lineInterruptActive)
+                            Emulator.lineInterruptControl |= 128;
+                            if (!Emulator.lineInterruptActive)
                             {
                                 cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.LineInterrupt);
                             }
-                            Host.lineInterruptActive = true;
+                            Emulator.lineInterruptActive = true;
                             cpu.frameDone = 0;
                         }
                         else
                         {
-                            Host.lineInterruptActive = false;
-                            Host.lineInterruptControl &= 127;
+                            Emulator.lineInterruptActive = false;
+                            Emulator.lineInterruptControl &= 127;
                         }
                         cpu.ExecuteInstruction();
                         // halts counts the passes at which the current line is 0. Two of them mean
                         // a whole frame went by without the HALT being left.
                         if (halts == 2)
                         {
-                            Host.stepOver = false;
-                            Host.runToCursor = false;
+                            Emulator.stepOver = false;
+                            Emulator.runToCursor = false;
                             EnsurePcVisible();
                             return;
                         }
                     }
                     EnsurePcVisible();
-                    Host.stepOver = false;
-                    Host.runToCursor = false;
+                    Emulator.stepOver = false;
+                    Emulator.runToCursor = false;
                     cpu.frameDone = 0;
                     return;
                 }
                 // A control transfer cannot be stepped over with a breakpoint on the next address,
                 // so it falls back to a single instruction step.
-                Host.singleStep = true;
+                Emulator.singleStep = true;
             }
-            Host.stepOver = false;
-            Host.runToCursor = false;
+            Emulator.stepOver = false;
+            Emulator.runToCursor = false;
         }
 
 
@@ -2334,19 +2333,19 @@ namespace App.Config
         {
             // BeginStep and EndStep bracket exactly one instruction together with its scanline and
             // interrupt bookkeeping.
-            Host.cpu.BeginStep();
+            Emulator.cpu.BeginStep();
             int pending = 0;
             // DMA is run until it reports no work pending, with at most 4 units per call. The last
             // value it returned is added to the channel ticks below.
             do
             {
-                pending = Host.dma.Step(4);
+                pending = Emulator.dma.Step(4);
             } while (pending != 0);
 
             // A line interrupt fires once when the current line matches the programmed line and
             // bit 1 of the control is set. lineInterruptActive stops it from being raised again on
             // every instruction of the same line.
-            Host.CheckLineInterrupt();
+            Emulator.CheckLineInterrupt();
 
             // lastCycleCount is taken before the instruction runs, so the line counter can measure
             // how many cycles this instruction added.
@@ -2354,9 +2353,9 @@ namespace App.Config
             int before = cpu.cycles;
             cpu.ExecuteInstruction();
             int elapsed = cpu.cycles - before;
-            if (Host.cpu.channels.AnyTriggered)
+            if (Emulator.cpu.channels.AnyTriggered)
             {
-                Host.cpu.channels.Tick(elapsed * Host.cpu.cpuSpeedMultiplier + pending);
+                Emulator.cpu.channels.Tick(elapsed * Emulator.cpu.cpuSpeedMultiplier + pending);
             }
 
             if (cpu.frameDone != 0)
@@ -2379,9 +2378,9 @@ namespace App.Config
                 // When more than one line of cycles has built up, the remainder carries over. For
                 // example, with 224 cycles per line, a count of 230 becomes 6 and the line number
                 // advances.
-                if (lineCycles > Host.cyclesPerLine)
+                if (lineCycles > Emulator.cyclesPerLine)
                 {
-                    lineCycles -= Host.cyclesPerLine;
+                    lineCycles -= Emulator.cyclesPerLine;
                     // A remainder above 1000 is dropped, so one large cycle jump cannot push the
                     // counter several lines ahead.
                     if (lineCycles > 1000)
@@ -2406,26 +2405,26 @@ namespace App.Config
                 // interrupt, and that leaves the frame open.
                 while (VideoMemory.RasterLine < VideoMemory.LinesPerFrame)
                 {
-                    if (Host.lineInterruptLine == VideoMemory.RasterLine && (Host.lineInterruptControl & 2) != 0)
+                    if (Emulator.lineInterruptLine == VideoMemory.RasterLine && (Emulator.lineInterruptControl & 2) != 0)
                     {
-                        Host.lineInterruptControl |= 128;
-                        if (!Host.lineInterruptActive)
+                        Emulator.lineInterruptControl |= 128;
+                        if (!Emulator.lineInterruptActive)
                         {
                             cpu.cycles += cpu.RaiseInterrupt(Z80.InterruptSource.LineInterrupt);
                         }
                         interrupted = true;
-                        Host.lineInterruptActive = true;
+                        Emulator.lineInterruptActive = true;
                         cpu.frameDone = 0;
                         break;
                     }
-                    Host.lineInterruptActive = false;
-                    Host.lineInterruptControl &= 127;
+                    Emulator.lineInterruptActive = false;
+                    Emulator.lineInterruptControl &= 127;
                     Emulation.RenderScanline(VideoMemory.RasterLine, false);
                     VideoMemory.RasterLine++;
                 }
                 // The frame interrupt and the reset to line 0 happen only when no line interrupt
                 // stopped the frame and bit 2 of the control is clear.
-                if (!interrupted && (Host.lineInterruptControl & 4) == 0)
+                if (!interrupted && (Emulator.lineInterruptControl & 4) == 0)
                 {
                     cpu.cycles = 0;
                     cpu.RaiseInterrupt(Z80.InterruptSource.FrameInterrupt);
@@ -2434,9 +2433,9 @@ namespace App.Config
                 }
                 cpu.frameDone = 0;
             }
-            Host.cpu.EndStep();
+            Emulator.cpu.EndStep();
             EnsurePcVisible();
-            Host.singleStep = false;
+            Emulator.singleStep = false;
         }
 
 
@@ -2445,15 +2444,15 @@ namespace App.Config
         {
             // Reaching a user breakpoint that sits at the cursor is recorded first. The temporary
             // breakpoint added next would otherwise make it look like a plain cursor stop.
-            if (Host.breakpoints[Host.cursorAddress] != 0)
+            if (Emulator.breakpoints[Emulator.cursorAddress] != 0)
             {
-                Host.breakAddress = Host.cursorAddress;
+                Emulator.breakAddress = Emulator.cursorAddress;
             }
             // Running to the cursor uses the same temporary-breakpoint counter as step-over, so
             // HandleHeldKeys removes it on the next pass.
-            Host.tempBreakAddress = Host.cursorAddress;
-            Host.breakpoints[Host.tempBreakAddress]++;
-            Host.runToCursor = false;
+            Emulator.tempBreakAddress = Emulator.cursorAddress;
+            Emulator.breakpoints[Emulator.tempBreakAddress]++;
+            Emulator.runToCursor = false;
             ResumeExecution();
         }
 
@@ -2461,7 +2460,7 @@ namespace App.Config
         // Undo the most recent entry of the call stack
         public void StepOut(Z80 cpu)
         {
-            Host.stepOut = false;
+            Emulator.stepOut = false;
             List<CallFrame> stack = cpu.callStack;
             int count = stack.Count;
             if (count == 0)
@@ -2480,142 +2479,142 @@ namespace App.Config
         // Act on the debugger keys that were pressed since the last frame
         public unsafe void HandleHeldKeys()
         {
-            Z80 cpu = Host.cpu;
+            Z80 cpu = Emulator.cpu;
             bool shifted = AppState.KeyStates[(int)Key.ShiftLeft] != 0 || AppState.KeyStates[(int)Key.ShiftRight] != 0;
             bool ctrled = AppState.KeyStates[(int)Key.ControlLeft] != 0 || AppState.KeyStates[(int)Key.ControlRight] != 0;
 
             // The temporary breakpoint from a step-over or run-to-cursor is cleared first.
             // Otherwise it would stay set and stop execution there on a later run.
-            if (Host.tempBreakAddress >= 0)
+            if (Emulator.tempBreakAddress >= 0)
             {
-                Host.breakpoints[Host.tempBreakAddress]--;
-                Host.tempBreakAddress = -1;
+                Emulator.breakpoints[Emulator.tempBreakAddress]--;
+                Emulator.tempBreakAddress = -1;
             }
 
-            if (Host.runToCursor)
+            if (Emulator.runToCursor)
             {
                 RunToCursor(cpu);
                 return;
             }
-            if (Host.stepOver)
+            if (Emulator.stepOver)
             {
                 StepOver(cpu);
                 return;
             }
-            if (Host.stepOut)
+            if (Emulator.stepOut)
             {
                 StepOut(cpu);
                 return;
             }
-            if (Host.singleStep)
+            if (Emulator.singleStep)
             {
                 SingleStep(cpu);
                 return;
             }
 
-            if (Host.keyDown)
+            if (Emulator.keyDown)
             {
-                Host.keyDown = false;
+                Emulator.keyDown = false;
                 if (shifted && ctrled)
                 {
                     // Ctrl+Shift scrolls listScroll, which is capped at 65500 on the way down and
                     // 0 on the way up.
-                    if (Host.listScroll < 65500)
+                    if (Emulator.listScroll < 65500)
                     {
-                        Host.listScroll++;
+                        Emulator.listScroll++;
                     }
                 }
                 else if (shifted)
                 {
-                    Host.dumpAddress += 16;
-                    if (!Host.physicalDump)
+                    Emulator.dumpAddress += 16;
+                    if (!Emulator.physicalDump)
                     {
-                        if (Host.dumpAddress > 65232)
+                        if (Emulator.dumpAddress > 65232)
                         {
-                            Host.dumpAddress = 65232;
+                            Emulator.dumpAddress = 65232;
                         }
                     }
-                    else if (Host.dumpAddress > 2158288)
+                    else if (Emulator.dumpAddress > 2158288)
                     {
-                        Host.dumpAddress = 2158288;
+                        Emulator.dumpAddress = 2158288;
                     }
                 }
                 else
                 {
                     // Moving down at the last visible line scrolls the listing by one instruction.
-                    int previous = Host.cursorAddress;
-                    ChannelState instruction = VoiceParams.Disassemble(Host.cursorAddress, false);
-                    Host.cursorAddress += instruction.ByteCount;
-                    if (previous == Host.viewBottom)
+                    int previous = Emulator.cursorAddress;
+                    ChannelState instruction = VoiceParams.Disassemble(Emulator.cursorAddress, false);
+                    Emulator.cursorAddress += instruction.ByteCount;
+                    if (previous == Emulator.viewBottom)
                     {
-                        ChannelState topInstruction = VoiceParams.Disassemble(Host.viewTop, false);
-                        Host.viewTop += topInstruction.ByteCount;
-                        Host.viewBottom = Host.cursorAddress;
+                        ChannelState topInstruction = VoiceParams.Disassemble(Emulator.viewTop, false);
+                        Emulator.viewTop += topInstruction.ByteCount;
+                        Emulator.viewBottom = Emulator.cursorAddress;
                     }
                 }
             }
-            else if (Host.keyUp)
+            else if (Emulator.keyUp)
             {
-                Host.keyUp = false;
+                Emulator.keyUp = false;
                 if (shifted && ctrled)
                 {
-                    if (Host.listScroll > 0)
+                    if (Emulator.listScroll > 0)
                     {
-                        Host.listScroll--;
+                        Emulator.listScroll--;
                     }
                 }
                 else if (shifted)
                 {
-                    Host.dumpAddress -= 16;
-                    if (Host.dumpAddress < 0)
+                    Emulator.dumpAddress -= 16;
+                    if (Emulator.dumpAddress < 0)
                     {
-                        Host.dumpAddress = 0;
+                        Emulator.dumpAddress = 0;
                     }
                 }
                 else
                 {
                     // Find the instruction that ends at the cursor
-                    int start = Host.cursorAddress - 128;
+                    int start = Emulator.cursorAddress - 128;
                     if (start < 0)
                     {
                         start = 0;
                     }
                     int previous = start;
-                    while (start < Host.cursorAddress)
+                    while (start < Emulator.cursorAddress)
                     {
                         previous = start;
                         ChannelState instruction = VoiceParams.Disassemble(start, false);
                         start += instruction.ByteCount;
-                        if (start == Host.cursorAddress)
+                        if (start == Emulator.cursorAddress)
                         {
                             break;
                         }
                     }
-                    Host.cursorAddress = previous;
+                    Emulator.cursorAddress = previous;
                 }
             }
-            else if (Host.keyPageUp)
+            else if (Emulator.keyPageUp)
             {
-                Host.keyPageUp = false;
+                Emulator.keyPageUp = false;
                 if (shifted && ctrled)
                 {
-                    if (Host.listScroll < 32)
+                    if (Emulator.listScroll < 32)
                     {
-                        Host.listScroll = 0;
+                        Emulator.listScroll = 0;
                     }
                     else
                     {
-                        Host.listScroll -= 32;
+                        Emulator.listScroll -= 32;
                     }
                 }
                 else if (shifted)
                 {
                     // Shift with page keys moves the dump by 304 bytes, one screen of 19 rows of
                     // 16. Shift with arrows moves it by one row.
-                    Host.dumpAddress -= 304;
-                    if (Host.dumpAddress < 0)
+                    Emulator.dumpAddress -= 304;
+                    if (Emulator.dumpAddress < 0)
                     {
-                        Host.dumpAddress = 0;
+                        Emulator.dumpAddress = 0;
                     }
                 }
                 else
@@ -2624,19 +2623,19 @@ namespace App.Config
                     // 31 of them. At the very start of memory it stops at 0.
                     int[] starts = new int[200];
                     int count = 0;
-                    int start = Host.viewTop - 128;
+                    int start = Emulator.viewTop - 128;
                     if (start < 0)
                     {
                         start = 0;
                     }
-                    if (start < Host.viewTop)
+                    if (start < Emulator.viewTop)
                     {
-                        while (start < Host.viewTop)
+                        while (start < Emulator.viewTop)
                         {
                             starts[count++] = start;
                             ChannelState instruction = VoiceParams.Disassemble(start, false);
                             start += instruction.ByteCount;
-                            if (start == Host.viewTop)
+                            if (start == Emulator.viewTop)
                             {
                                 break;
                             }
@@ -2646,84 +2645,84 @@ namespace App.Config
                         {
                             count = 0;
                         }
-                        Host.viewTop = starts[count];
-                        Host.cursorAddress = Host.viewTop;
+                        Emulator.viewTop = starts[count];
+                        Emulator.cursorAddress = Emulator.viewTop;
                     }
                 }
             }
-            else if (Host.keyPageDown)
+            else if (Emulator.keyPageDown)
             {
-                Host.keyPageDown = false;
+                Emulator.keyPageDown = false;
                 if (shifted && ctrled)
                 {
-                    if (Host.listScroll < 65500)
+                    if (Emulator.listScroll < 65500)
                     {
-                        Host.listScroll += 32;
+                        Emulator.listScroll += 32;
                     }
                 }
                 else if (shifted)
                 {
-                    Host.dumpAddress += 304;
-                    if (!Host.physicalDump)
+                    Emulator.dumpAddress += 304;
+                    if (!Emulator.physicalDump)
                     {
-                        if (Host.dumpAddress > 65232)
+                        if (Emulator.dumpAddress > 65232)
                         {
-                            Host.dumpAddress = 65232;
+                            Emulator.dumpAddress = 65232;
                         }
                     }
-                    else if (Host.dumpAddress > 2158288)
+                    else if (Emulator.dumpAddress > 2158288)
                     {
-                        Host.dumpAddress = 2158288;
+                        Emulator.dumpAddress = 2158288;
                     }
                 }
                 else
                 {
                     // Page down starts the listing at the last line drawn.
-                    Host.viewTop = Host.viewBottom;
-                    Host.cursorAddress = Host.viewTop;
+                    Emulator.viewTop = Emulator.viewBottom;
+                    Emulator.cursorAddress = Emulator.viewTop;
                 }
             }
-            else if (Host.toggleBreakpoint)
+            else if (Emulator.toggleBreakpoint)
             {
-                Host.toggleBreakpoint = false;
+                Emulator.toggleBreakpoint = false;
                 // The breakpoint toggle goes to the physical table whenever the cursor's slot is
                 // mapped, and to the logical table only when it is not.
-                int slot = Host.cursorAddress >> 13 & 7;
-                int bank = Host.cpu.mmu[slot];
+                int slot = Emulator.cursorAddress >> 13 & 7;
+                int bank = Emulator.cpu.mmu[slot];
                 if (bank != 255)
                 {
-                    int physical = bank * 8192 + (Host.cursorAddress & 8191);
+                    int physical = bank * 8192 + (Emulator.cursorAddress & 8191);
                     // The count is stepped down or up by one, so a count above one needs more than
                     // one toggle to clear.
-                    if (Host.physicalBreakpoints[physical] != 0)
+                    if (Emulator.physicalBreakpoints[physical] != 0)
                     {
-                        Host.physicalBreakpoints[physical]--;
+                        Emulator.physicalBreakpoints[physical]--;
                     }
                     else
                     {
-                        Host.physicalBreakpoints[physical]++;
+                        Emulator.physicalBreakpoints[physical]++;
                     }
                     return;
                 }
-                if (Host.breakpoints[Host.cursorAddress] != 0)
+                if (Emulator.breakpoints[Emulator.cursorAddress] != 0)
                 {
-                    Host.breakpoints[Host.cursorAddress] -= 1;
+                    Emulator.breakpoints[Emulator.cursorAddress] -= 1;
                 }
                 else
                 {
-                    Host.breakpoints[Host.cursorAddress]++;
+                    Emulator.breakpoints[Emulator.cursorAddress]++;
                 }
             }
-            else if (Host.toggleLogicalBreakpoint)
+            else if (Emulator.toggleLogicalBreakpoint)
             {
-                Host.toggleLogicalBreakpoint = false;
-                if (Host.breakpoints[Host.cursorAddress] != 0)
+                Emulator.toggleLogicalBreakpoint = false;
+                if (Emulator.breakpoints[Emulator.cursorAddress] != 0)
                 {
-                    Host.breakpoints[Host.cursorAddress] -= 1;
+                    Emulator.breakpoints[Emulator.cursorAddress] -= 1;
                 }
                 else
                 {
-                    Host.breakpoints[Host.cursorAddress]++;
+                    Emulator.breakpoints[Emulator.cursorAddress]++;
                 }
             }
         }

@@ -1,4 +1,3 @@
-using Host = App.Core.Emulator;
 using App.Core;
 
 namespace App.Config {
@@ -140,7 +139,7 @@ namespace App.Config {
 		public void Advance(int delta, int match) {
 			// Convert bytes here to allow to run effectively at full speed
 			// but keeping track of real UART transmission speed
-			switch(Host.cpu.cpuSpeedMultiplier) {
+			switch(Emulator.cpu.cpuSpeedMultiplier) {
 				case 1:
 					delta *= 8;
 					break;
@@ -164,8 +163,8 @@ namespace App.Config {
 			// Cursor is a slot index here, matching DirtyFlags, which has one flag per slot.
 			if(!DirtyFlags[Cursor]) {
 				// No data to read
-				Host.stateLabel = "No comms:" + Cursor;
-				Host.stateLabelDirty = true;
+				Emulator.stateLabel = "No comms:" + Cursor;
+				Emulator.stateLabelDirty = true;
 				return;
 			}
 
@@ -231,7 +230,7 @@ namespace App.Config {
 					}
 
 					// Ready to show the colour!
-					if(Host.rasterShow)
+					if(Emulator.rasterShow)
 						VideoMemory.FrameCounter |= 0xff0000ff;
 				} else {
 					// This is a colour word
@@ -239,7 +238,7 @@ namespace App.Config {
 					int value = (info) & 0xff;
 
 					// Put colour into debug view
-					Host.cpu.SetNextReg(register, value, false, true);
+					Emulator.cpu.SetNextReg(register, value, false, true);
 				}
 
 				// Colour/status bytes now consumed

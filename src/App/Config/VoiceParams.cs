@@ -1,4 +1,3 @@
-using Host = App.Core.Emulator;
 using System;
 using App.Core;
 
@@ -37,12 +36,12 @@ namespace App.Config
             d.pc = address & 0xFFFF;
             d.symbolic = symbolic;
             // Debugger reads must not count as CPU time
-            int saved = Host.cpu.cycles;
+            int saved = Emulator.cpu.cycles;
             for (int i = 0; i < 4; i++)
             {
-                d.bytes[i] = Host.cpu.ReadByte((address + i) & 0xFFFF);
+                d.bytes[i] = Emulator.cpu.ReadByte((address + i) & 0xFFFF);
             }
-            Host.cpu.cycles = saved;
+            Emulator.cpu.cycles = saved;
 
             d.Decode();
 
@@ -147,9 +146,9 @@ namespace App.Config
             // An absolute address, shown as its label when symbols are wanted and one exists
             private string Address(int v)
             {
-                if (symbolic && Host.asmLabels != null)
+                if (symbolic && Emulator.asmLabels != null)
                 {
-                    string label = Host.asmLabels.ResolveName(v, false);
+                    string label = Emulator.asmLabels.ResolveName(v, false);
                     if (label != null)
                     {
                         return label;

@@ -7,8 +7,7 @@ using Devices;
 namespace App.Core
 {
 	/// <summary>
-	/// Settings and the state of the window, mouse, keys and joysticks. MainWindow and
-	/// NativeMouseSystem see it as MachineState, RenderWindow as InputState.
+	/// Settings and the state of the window, mouse, keys and joysticks.
 	/// </summary>
 	public static class AppState
 	{
