@@ -139,7 +139,7 @@ namespace Program.Tests
 		{
 			Start(true);
 			// Lines 2, 3 and 5 hold 8000, 8002 and 8008; line 4 has no address
-			Emulator.breakpointtext = new System.Collections.Generic.List<string[]> { new[] { "", "ld a,1", "call 8020", "", "ld b,2" } };
+			Emulator.sourceText = new System.Collections.Generic.List<string[]> { new[] { "", "ld a,1", "call 8020", "", "ld b,2" } };
 			Emulator.asmLabelsLines = new System.Collections.Generic.Dictionary<uint, int> { { 2, 0x8000 }, { 3, 0x8002 }, { 5, 0x8008 } };
 			Emulator.asmLines[0x8000] = new Slot { address = 0x8000, line = 2 };
 			Emulator.physicalBreakpoints[0x8002] = Emulator.physicalBreakpoints[0x8008] = 1;
@@ -220,7 +220,7 @@ namespace Program.Tests
 			// A macro is stored whole, then Alt+digit runs its parts
 			Emulator.command_line = "MACRO 3 BPD 8005;MP 14000;DE $BEEF";
 			Emulator.console.Parse();
-			Assert.Equal("BPD 8005;MP 14000;DE $BEEF", Emulator.bp_saves[3]);
+			Assert.Equal("BPD 8005;MP 14000;DE $BEEF", Emulator.macros[3]);
 			Assert.Equal(1, Emulator.breakpoints[0x8005]);
 			AppState.KeyStates[5] = 1;
 			AppState.KeyStates[(int)Key.Number3] = 1;
@@ -255,7 +255,7 @@ namespace Program.Tests
 				// Logical address, physical address, type, name; slot 4 holds bank 4 after reset
 				File.WriteAllText(file, "8000 8000 0 start\r\n8020 8020 0 Inc_C\n");
 				Emulator.asmLabels = new RecordTable();
-				Emulator.breakpointFile = file;
+				Emulator.symbolFile = file;
 				RecordTable.LoadData(false);
 				Start();
 				Assert.Same(Emulator.asmLabels, Emulator.debugger.Labels);
@@ -280,7 +280,7 @@ namespace Program.Tests
 			finally
 			{
 				File.Delete(file);
-				Emulator.breakpointFile = null;
+				Emulator.symbolFile = null;
 				Emulator.asmLabels = null;
 			}
 		}

@@ -10,7 +10,7 @@ namespace App.Config
 	/// address (execute, read, write breakpoint), BPD [address] (delete one or all), G address
 	/// (listing), M / MP address (logical / physical memory dump), SOURCE, LABELS, SMALL (view
 	/// toggles), a register name and value (A, HL, IX, SP, PC, AF' ...), and MACRO n text, which
-	/// stores the rest of the line as Alt+n's command sequence in Emulator.bp_saves.
+	/// stores the rest of the line as Alt+n's command sequence in Emulator.macros.
 	/// </summary>
 	public class CommandConsole
 	{
@@ -21,9 +21,9 @@ namespace App.Config
 			string line = Emulator.command_line.Trim();
 			string[] words = line.Split(Separators, 3, StringSplitOptions.RemoveEmptyEntries);
 			int slot;
-			if (words.Length >= 2 && words[0].ToUpper() == "MACRO" && int.TryParse(words[1], out slot) && slot >= 0 && slot < Emulator.bp_saves.Length)
+			if (words.Length >= 2 && words[0].ToUpper() == "MACRO" && int.TryParse(words[1], out slot) && slot >= 0 && slot < Emulator.macros.Length)
 			{
-				Emulator.bp_saves[slot] = words.Length == 3 ? words[2] : "";
+				Emulator.macros[slot] = words.Length == 3 ? words[2] : "";
 				return;
 			}
 			foreach (string part in line.Split(';'))

@@ -344,14 +344,14 @@ namespace App.Config
                     AppState.loadSnapshot = true;
                     AppState.snapshotClearAfterLoad = false;
                     AppState.writeSnapShotAfterLoad = true;
-                    Emulator.breakpointFile = Arg.Substring(StringDecryptor.Text73().Length);
+                    Emulator.symbolFile = Arg.Substring(StringDecryptor.Text73().Length);
                 }
                 else if (Arg.StartsWith(StringDecryptor.Text74()))
                 {
                     AppState.loadSnapshot = true;
                     AppState.snapshotClearAfterLoad = true;
                     AppState.writeSnapShotAfterLoad = true;
-                    Emulator.breakpointFile = Arg.Substring(StringDecryptor.Text74().Length);
+                    Emulator.symbolFile = Arg.Substring(StringDecryptor.Text74().Length);
                 }
                 else if (Arg.StartsWith(StringDecryptor.Text75()))
                 {

@@ -484,7 +484,7 @@ namespace App.Config
 					// A saved sequence is split on ';', and each part is parsed as if it were
 					// typed on the command line. The line is reset after each part, so no part
 					// sees leftovers of another.
-					string[] split = Emulator.bp_saves[load].Split(';');
+					string[] split = Emulator.macros[load].Split(';');
 					foreach (string loading in split)
 					{
 						Emulator.command_line = loading;
@@ -1723,7 +1723,7 @@ namespace App.Config
             // Source line keys hold the file index from bit 22 upward and the 1-based line number
             // below it. For example, file 2 line 10 is 0x00800000 | 10.
             uint fileKey = (uint)(slot.file << 22);
-            string[] lines = Emulator.breakpointtext[slot.file];
+            string[] lines = Emulator.sourceText[slot.file];
             int lineIndex = slot.line - 1;
             // The window is recentred only when the file changes or the line falls outside the 32
             // rows shown. Otherwise the current top is kept.

@@ -179,7 +179,7 @@ namespace App.Config
 		// </summary>
 		public static void ReadHexRecords()
 		{
-			if (Emulator.breakpointFile == null)
+			if (Emulator.symbolFile == null)
 			{
 				return;
 			}
@@ -187,7 +187,7 @@ namespace App.Config
 			byte[] bytes;
 			try
 			{
-				bytes = File.ReadAllBytes(Emulator.breakpointFile);
+				bytes = File.ReadAllBytes(Emulator.symbolFile);
 			}
 			catch
 			{
@@ -355,7 +355,7 @@ namespace App.Config
 				if (fileName[0] == '[') // new section??
 					return index;
 
-				Emulator.breakpointFiles.Add(fileName);
+				Emulator.sourceFiles.Add(fileName);
 				
 				string[] fileLines;
 				try
@@ -407,7 +407,7 @@ namespace App.Config
 					fileLines[lineIndex] = text;
 				}
 
-				Emulator.breakpointtext.Add(fileLines);
+				Emulator.sourceText.Add(fileLines);
 			}
 			
 			return index;
@@ -437,7 +437,7 @@ namespace App.Config
 				slot.file = (int)ParseHex(sFile);
 				// The file index must refer to a file already loaded from the source file section,
 				// so that section must come first or this throws.
-				slot.fileName = Emulator.breakpointFiles[slot.file];
+				slot.fileName = Emulator.sourceFiles[slot.file];
 				// Add to the line numbers it appears
 
 				Emulator.asmLines[slot.address] = slot;
@@ -704,7 +704,7 @@ namespace App.Config
 
 		public static void LoadData(bool singlefile = false)
 		{
-			if (Emulator.breakpointFile == null)
+			if (Emulator.symbolFile == null)
 			{
 				return;
 			}
@@ -712,7 +712,7 @@ namespace App.Config
 			string[] lines;
 			try
 			{
-				lines = File.ReadAllLines(Emulator.breakpointFile);
+				lines = File.ReadAllLines(Emulator.symbolFile);
 			}
 			catch
 			{
@@ -745,8 +745,8 @@ namespace App.Config
 					// 256 banks of 8K slots, one per physical address.
 					Emulator.asmLines = new Slot[0x2000 * 0x100];
 
-					Emulator.breakpointFiles = new List<string>();
-					Emulator.breakpointtext = new List<string[]>();
+					Emulator.sourceFiles = new List<string>();
+					Emulator.sourceText = new List<string[]>();
 					Emulator.asmLabelsLines = new Dictionary<uint, int>();
 				}
 				if (lines[index] == StringDecryptor.GetString412())

@@ -35,9 +35,9 @@ namespace App.Core
 		public static RecordTable asmLabels;
 		public static Slot[] asmLines = new Slot[0x200000];
 		public static Dictionary<uint, int> asmLabelsLines = new Dictionary<uint, int>();
-		public static string breakpointFile;
-		public static List<string> breakpointFiles = new List<string>();
-		public static List<string[]> breakpointtext = new List<string[]>();
+		public static string symbolFile;
+		public static List<string> sourceFiles = new List<string>();
+		public static List<string[]> sourceText = new List<string[]>();
 
 		public static string exePath;
 		public static bool storeUsingArchive;
@@ -69,7 +69,7 @@ namespace App.Core
 		public static string command_line = "";
 		public static int command_pos;
 		public static CommandConsole console;
-		public static string[] bp_saves = new string[10];
+		public static string[] macros = new string[10];
 		public static bool sourceMode, showLabels, smallFont;
 		public static int cyclesPerLine = 224;
 		public static int lineInterruptLine, lineInterruptControl;
@@ -84,9 +84,9 @@ namespace App.Core
 
 		public static void Initialise(bool firstTime)
 		{
-			for (int i = 0; i < bp_saves.Length; i++)
+			for (int i = 0; i < macros.Length; i++)
 			{
-				bp_saves[i] = bp_saves[i] ?? "";
+				macros[i] = macros[i] ?? "";
 			}
 			if (asmLabels == null)
 			{
