@@ -72,10 +72,10 @@ namespace Devices
             this.window.ProcessEvents();
         }
 
-        public void Hide()
+        public void SaveLayout()
         {
             // Saved layout is six 32-bit ints: format version, the VideoMemory.ScreenRotation value,
-            // window X, window Y, client width, client height; Close reads them back in this same
+            // window X, window Y, client width, client height; RestoreLayout reads them back in this same
             // order.
             int[] state = new int[]
             {
@@ -93,7 +93,7 @@ namespace Devices
             System.IO.File.WriteAllBytes(StringDecryptor.SettingsFileName(), bytes);
         }
 
-        public void Close()
+        public void RestoreLayout()
         {
             if (System.IO.File.Exists(StringDecryptor.SettingsFileName()))
             {
@@ -223,8 +223,8 @@ namespace Devices
             catch (IOException)
             {
             }
-            // The place and size saved at the last exit (Hide), if any.
-            this.Close();
+            // The place and size saved at the last exit (SaveLayout), if any.
+            this.RestoreLayout();
         }
 
         /// <summary>

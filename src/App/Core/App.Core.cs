@@ -103,9 +103,9 @@ namespace App.Core
 
 		void ProcessEvents();
 
-		void Hide();
+		void SaveLayout();
 
-		void Close();
+		void RestoreLayout();
 
 		void Initialise(int width, int height);
 

@@ -294,7 +294,7 @@ namespace App.Core
 			SdCardPorts.Close();
 			if (AppState.mainWindow != null)
 			{
-				AppState.mainWindow.Hide();
+				AppState.mainWindow.SaveLayout();
 				// OpenTK's input thread holds the process open until its toolkit is released
 				OpenTK.Toolkit.Init().Dispose();
 			}
