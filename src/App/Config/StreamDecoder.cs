@@ -137,8 +137,7 @@ namespace App.Config {
 		}
 
 		public void Advance(int delta, int match) {
-			// Convert bytes here to allow to run effectively at full speed
-			// but keeping track of real UART transmission speed
+			// Scale the budget by the CPU speed, so the list keeps to the raster at any speed
 			switch(Emulator.cpu.cpuSpeedMultiplier) {
 				case 1:
 					delta *= 8;
@@ -169,7 +168,7 @@ namespace App.Config {
 			}
 
 
-			// Work out scaled raster line of debug message
+			// Work out the raster line the list compares with
 			int raster = VideoMemory.RasterLine - (VideoMemory.FirstDisplayLine - 1) + VideoMemory.ScrollY;
 			while(raster < 0) {
 				raster += VideoMemory.LinesPerFrame;
@@ -201,7 +200,7 @@ namespace App.Config {
 
 			while(delta > 0) {
 				// Each slot holds a big-endian word: top bit set means raster match, clear means
-				// colour.
+				// a Next register write.
 				int hi = RawBytes[Cursor * 2];
 				int lo = RawBytes[1 + Cursor * 2];
 
@@ -229,19 +228,19 @@ namespace App.Config {
 						return;
 					}
 
-					// Ready to show the colour!
+					// The line is reached: go on to the next word
 					if(Emulator.rasterShow)
 						VideoMemory.FrameCounter |= 0xff0000ff;
 				} else {
-					// This is a colour word
+					// This is a register write word
 					int register = (info >> 8) & 0x7f;
 					int value = (info) & 0xff;
 
-					// Put colour into debug view
+					// Write the Next register
 					Emulator.cpu.SetNextReg(register, value, false, true);
 				}
 
-				// Colour/status bytes now consumed
+				// The word is now consumed
 				Cursor++;
 				Cursor &= SlotMask;
 				if(Cursor == 0) {
