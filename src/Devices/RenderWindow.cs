@@ -87,7 +87,7 @@ namespace Devices
                 this.window.ClientHeight
             };
             // Four bytes per int, so the file is always 24 bytes, which is the minimum length
-            // Close accepts.
+            // RestoreLayout accepts.
             byte[] bytes = new byte[4 * state.Length];
             System.Buffer.BlockCopy(state, 0, bytes, 0, state.Length * 4);
             System.IO.File.WriteAllBytes(StringDecryptor.SettingsFileName(), bytes);

@@ -52,12 +52,12 @@ namespace Devices
 		{
 		}
 
-		public void SetOutput(byte[] bytes, int sampleRate)
+		public void SetOutput(byte[] buffer, int sampleRate)
 		{
 			// The sample rate given replaces SampleRate, so the step count in RenderSample
 			// becomes ClockRate / sampleRate / 8.
 			this.SampleRate = sampleRate;
-			this.Bytes(bytes);
+			this.Bytes(buffer);
 		}
 
 		public void Reset()
@@ -100,11 +100,11 @@ namespace Devices
 			return (byte)this.GetGenerator().ReadRegister((Register)register);
 		}
 
-		public void SetStereoMode(ChannelId aySetting)
+		public void SetStereoMode(ChannelId mode)
 		{
-			this.Channel = aySetting;
-			// The setting's integer value indexes panTables, so it must be 0, 1 or 2.
-			this.scalars = this.panTables[(int)aySetting];
+			this.Channel = mode;
+			// The mode's integer value indexes panTables, so it must be 0, 1 or 2.
+			this.scalars = this.panTables[(int)mode];
 		}
 
 		public void SetSampleRate(int sampleRate)

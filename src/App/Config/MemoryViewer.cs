@@ -1455,9 +1455,9 @@ namespace App.Config
                 DrawText(drawX, drawY, text, bytesInk, 0u, null, VideoMemory.ViewWidth, charWidth, true);
             }
 
-            // Source line number
+            // T-state count
             drawX = (VideoMemory.CodePanelRight - VideoMemory.CodePanelX) / 3;
-            // The line-number column sits at a third of the panel width, but never further right
+            // The T-state column sits at a third of the panel width, but never further right
             // than 25 characters.
             if (drawX > 25 * charWidth)
             {
@@ -1476,8 +1476,8 @@ namespace App.Config
                 text = instruction.OtherTStates.ToString() + StringDecryptor.Text94() + instruction.TStates.ToString();
             }
             text = text.Trim();
-            int lineWidth = text.Length * 8 + 4;
-            DrawText(drawX - lineWidth, drawY, text, 0xFF505050, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
+            int countWidth = text.Length * 8 + 4;
+            DrawText(drawX - countWidth, drawY, text, 0xFF505050, 0u, null, VideoMemory.ViewWidth, GlyphWidth, true);
 
             // viewBottom ends up at the address of the last line drawn. Key handling and
             // EnsurePcVisible compare against it.

@@ -331,7 +331,7 @@ namespace App.Config
 				if (line[0] == '[') // new section??
 					return index;
 
-				// Rows need at least four space-separated fields: address, page, type and name;
+				// Rows need at least four space-separated fields: address, physical address, type and name;
 				// fewer throws.
 				string[] fields = line.Split(' ');
 

@@ -7,8 +7,7 @@ using App.Config;
 namespace App.Core
 {
 	/// <summary>
-	/// The emulated machine: its CPU, devices, debugger state and the frame loop. MemoryViewer and
-	/// StreamDecoder see it as Host.
+	/// The emulated machine: its CPU, devices, debugger state and the frame loop.
 	/// </summary>
 	public static partial class Emulator
 	{
